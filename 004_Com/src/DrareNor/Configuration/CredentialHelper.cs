@@ -1,0 +1,90 @@
+using System;
+using System.Text;
+using System.Net;
+using System.Xml;
+using Com.EltaNex.Common.Configuration;
+using System.Security.Cryptography;
+using System.Diagnostics;
+
+namespace Com.DrareNor.Configuration
+{
+    public class CredentialHelper
+    {
+        /// <summary>
+        /// Name of the RSA key container, so the same per-user key is reused to decrypt later.
+        /// </summary>
+        static readonly byte[] _containerName = new byte[] { 69, 68, 111, 99, 83, 121, 110, 99, 95, 99, 111, 110, 116, 97, 105, 110, 101, 114 };
+
+
+        public static void SaveCredentials(string key, NetworkCredential creds)
+        {
+            CspParameters cspParams = new CspParameters();
+            cspParams.KeyContainerName = ASCIIEncoding.ASCII.GetString(_containerName);
+            // Opening the container creates a key pair if none exists, so values saved by another
+            // user or machine cannot be decrypted.
+            RSACryptoServiceProvider rsaProvider = new RSACryptoServiceProvider(cspParams);
+            // generate the XML
+
+            XmlDocument doc = new XmlDocument();
+            XmlElement root = doc.CreateElement("Credentials");
+            doc.AppendChild(root);
+
+            XmlElement e = doc.CreateElement("domain");
+            e.InnerText = creds.Domain;
+            root.AppendChild(e);
+
+            e = doc.CreateElement("username");
+            e.InnerText = creds.UserName;
+            root.AppendChild(e);
+
+            e = doc.CreateElement("password");
+            e.InnerText = creds.Password;
+            root.AppendChild(e);
+
+
+            // RSA with PKCS#1 v1.5 padding encrypts a single block, so long credential XML makes
+            // Encrypt throw.
+            byte[] crypted = rsaProvider.Encrypt(ASCIIEncoding.UTF8.GetBytes(root.OuterXml), false);
+            AppConfigManager.SetCustomValue(key, Convert.ToBase64String(crypted));
+
+        }
+
+        public static NetworkCredential GetCredentials(string key)
+        {
+            string cr = AppConfigManager.GetCustomValue(key);
+            // Missing or empty stored value means no saved credentials.
+            if (string.IsNullOrEmpty(cr))
+                return null;
+
+            CspParameters cspParams = new CspParameters();
+            cspParams.KeyContainerName = ASCIIEncoding.ASCII.GetString(_containerName);
+            try
+            {
+                RSACryptoServiceProvider rsaProvider = new RSACryptoServiceProvider(cspParams);
+                byte[] buffer = rsaProvider.Decrypt(Convert.FromBase64String(cr), false);
+                XmlDocument d = new XmlDocument();
+                d.XmlResolver = null;
+                d.LoadXml(ASCIIEncoding.UTF8.GetString(buffer));
+                buffer = null;
+
+
+                string domain = d.SelectSingleNode("/Credentials/domain").InnerText;
+                string username = d.SelectSingleNode("/Credentials/username").InnerText;
+                string pwd = d.SelectSingleNode("/Credentials/password").InnerText;
+
+                // An empty domain yields a credential without a domain rather than an empty one.
+                if (string.IsNullOrEmpty(domain))
+                    return new NetworkCredential(username, pwd);
+
+                return new NetworkCredential(username, pwd, domain);
+            }
+            catch (Exception ex)
+            {
+                // Decryption or parse failures are traced and treated as having no credentials.
+                Trace.WriteLine("!> CH GtCRED: " + ex);
+
+                return null;
+            }
+        }
+    }
+}

@@ -1,0 +1,63 @@
+namespace Com.EltaNex.Common.UI.NextUI
+{
+    /// <summary>
+    /// Actions offered by menus; values are implicit and follow declaration order, so any code that
+    /// stores or compares them as numbers depends on that order.
+    /// </summary>
+    public enum UIMenuItemVerb
+    {
+        Refresh,
+        NewGroup,
+        Sort,
+        FindGroups,
+        FindUsers,
+        Conference,
+        ShowCheckOutFiles,
+        Configuration,
+        Notifications,
+        NotificationsLog,
+        TransfertInProgress,
+        Monitoring,
+        BugReport,
+        SendMsgToContact,
+        DeleteContact,
+        DeleteMessage,
+        AnswerMessage,
+        GroupProperties,
+        JoinGroup,
+        LeaveGroup,
+        DelegateModeration,
+        Archive,
+        DeleteGroup,
+        SendMsgToGroup,
+        NewFolder,
+        AddFiles,
+        Paste,
+        DeleteDirectoryFile,
+        FileProperties,
+        OpenFileReadOnly,
+        FileCheckOut,
+        Print,
+        FileHistory,
+        FileOpenWith,
+        MergeConflictReleases,
+        SynchronizeDocuments,
+        ForczalreTixhronization,
+        ForceFolderSynchronization,
+        UndoCheckOut,
+        CommentRelease,
+        ValidateRelease,
+        MergeSelectedRelease,
+        EmptyBin,
+        RevokeUser,
+        NewItem,
+        Destroy,
+        Undelete,
+        SendTo,
+        MarkAsRead,
+        FindFiles,
+        SearchReleases,
+        AddToIndex,
+        RemoveFromIndex
+    }
+}

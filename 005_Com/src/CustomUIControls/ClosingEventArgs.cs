@@ -1,0 +1,14 @@
+using System;
+
+namespace CustomUIControls
+{
+    /// <summary>
+    /// Carries no data; raising the event is the whole notification.
+    /// </summary>
+    public class ClosingEventArgs : EventArgs
+    {
+        public ClosingEventArgs()
+        {
+        }
+    }
+}

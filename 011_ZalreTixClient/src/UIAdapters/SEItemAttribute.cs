@@ -1,0 +1,31 @@
+namespace ZalreTix.Client.UIAdapters
+{
+    /// <summary>
+    /// Behaviour flags for an item. Values are sequential, not powers of two, so they cannot be
+    /// combined bitwise.
+    /// </summary>
+    public enum SEItemAttribute
+    {
+        None,
+        Browsable,
+        AutoCollapse,
+        CanRename,
+        CanDelete,
+        CanMove,
+        Sortable,
+        CanCopy,
+        OpenViewOnDoubleClick,
+        CustomViewOnDoubleClick,
+        DropTarget,
+        ExpandOnPopulate,
+        PopulateChildren,
+        ShrinkOnUpdate,
+        SelectWithAll,
+        ExpandChildren,
+        CancelView,
+        ItemLocked,
+        IsGroupItem,
+        SyncTreeViewOnDoubleClick
+    }
+
+}

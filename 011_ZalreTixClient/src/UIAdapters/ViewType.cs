@@ -1,0 +1,26 @@
+namespace ZalreTix.Client.UIAdapters
+{
+    /// <summary>
+    /// Kinds of view the interface can open. Default is zero, so an unset field means Default.
+    /// </summary>
+    public  enum ViewType
+    {
+        Default,
+        CreateGroup,
+        FindGroupOrPeer,
+        Chat,
+        About,
+        DirectoryCreateView,
+        DirectoryUpdateView,
+        FileCheckOut,
+        GroupMessage,
+        Delegation,
+        Conference,
+        GroupPanel,
+        SearchEngine,
+        FileProperty,
+        FileHistory,
+        FindDocument,
+        FindDocumentResult
+    }
+}

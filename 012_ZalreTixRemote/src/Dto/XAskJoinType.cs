@@ -1,0 +1,15 @@
+namespace ZalreTix.Remote.Dto
+{
+    /// <summary>
+    /// Pending membership request of a peer toward a group.
+    /// </summary>
+    public enum XAskJoinType
+    {
+        /// <summary>
+        /// Normal means no request is pending.
+        /// </summary>
+        Normal = 0,
+        JoinAsked = 1,
+        LeaveAsked = 2
+    }
+}

@@ -1,0 +1,13 @@
+namespace ZalreTix.Remote.TimeBomb
+{
+    /// <summary>
+    /// Unset is the zero default for a state not yet evaluated.
+    /// </summary>
+    public enum TimeBombState
+    {
+        Unset = 0,
+        InvalidateState,
+        VersionExpired,
+        VersionExpiresIn,
+    }
+}

@@ -1,0 +1,11 @@
+namespace ZalreTixWinExplorer.Helper.Forms
+{
+    /// <summary>
+    /// Tells the one folder form whether it is creating a folder or editing one.
+    /// </summary>
+    public enum FolderFormOperationType
+    {
+        AddFolder,
+        UpdateFolder
+    }
+}

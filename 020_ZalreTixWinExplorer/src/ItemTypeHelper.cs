@@ -1,0 +1,38 @@
+using System;
+using GalleNia.EZNamespaceExtensions;
+
+namespace ZalreTixWinExplorer
+{
+    public class ItemTypeHelper
+    {
+        /// <summary>
+        /// Every item whose Type has no bits outside itemType passes; items that do not implement
+        /// SEItemInterface are skipped and never fail the check.
+        /// </summary>
+        public static bool CheckItemType(NSEItem[] items, ItemType itemType)
+        {
+            
+            bool itemsTypeIsOk = true;
+            
+
+            if (items == null || items.Length == 0)
+                itemsTypeIsOk = false;
+
+            // A null array is still enumerated here after the flag is set, so callers must pass a
+            // non-null array.
+            foreach (NSEItem item in items)
+            {
+                if (item is SEItemInterface)
+                {
+                    if ((((SEItemInterface)item).Type & itemType) != ((SEItemInterface)item).Type)
+                    {
+                        itemsTypeIsOk = false;
+                        break;
+                    }
+                }
+            }
+
+            return itemsTypeIsOk;
+        }
+    }
+}

@@ -1,0 +1,29 @@
+#region Using
+
+#endregion
+
+namespace Com.EltaNex.Common.Global
+{
+    #region MERGED
+
+    public enum NetworkType
+    {
+        LAN,
+
+        Internet,
+
+        Relay,
+
+        /// <summary>
+        /// All shares Relay's value, so the two cannot be told apart.
+        /// </summary>
+        All = Relay,
+
+        /// <summary>
+        /// Follows All, so it takes the value after Relay.
+        /// </summary>
+        UnKnown
+    }
+
+    #endregion
+}

@@ -1,0 +1,50 @@
+using System;
+
+namespace SEInterfaces
+{
+    /// <summary>
+    /// may be this should be internal to the SE implementation
+    /// </summary>
+    [Flags]
+    public enum DocCharact
+    {
+        /// <summary>
+        /// Flags values; several may be combined on one document.
+        /// </summary>
+        None = 0,
+
+        /// <summary>
+        /// Delta storage in ascending order.
+        /// </summary>
+        AscDeltaStorage = 1,
+        /// <summary>
+        /// Delta storage in descending order.
+        /// </summary>
+        DescDeltaStorage = 2,
+        /// <summary>
+        /// The document has not been read.
+        /// </summary>
+        NotRead = 4,
+        /// <summary>
+        /// The document is indexed.
+        /// </summary>
+        Indexed = 0x8,
+        /// <summary>
+        /// Flag 0x10, paired with the release log.
+        /// </summary>
+        ReleaseLogOk = 0x10,
+        /// <summary>
+        /// when a release generate a lot of reverse deltas (more than 100)
+        /// </summary>
+        PartialIndexed = 0x20,
+        /// <summary>
+        /// Values 0x40 to 0x200 are unused here.
+        /// </summary>
+        TempStorage = 0x400,
+        /// <summary>
+        /// The copy on disk is not synchronised.
+        /// </summary>
+        DiskNotSynchronized = 0x800
+        //!!!! Si tu changes la liste, il faut changer l'init() de la classe Document
+    }
+}

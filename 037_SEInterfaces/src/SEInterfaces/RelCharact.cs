@@ -1,0 +1,44 @@
+using System;
+
+namespace SEInterfaces
+{
+    /// <summary>
+    /// Flags values; several may be combined on one release.
+    /// </summary>
+    [Flags]
+    public enum RelCharact
+    {
+        /// <summary>
+        /// No characteristic set.
+        /// </summary>
+        None = 0,              //0x0000
+        /// <summary>
+        /// The release is the reference.
+        /// </summary>
+        Reference = 1,         //0x0001
+        /// <summary>
+        /// The release is a conflict version.
+        /// </summary>
+        ConflictVersion = 2,    //0x0002
+        /// <summary>
+        /// The release results from a merge.
+        /// </summary>
+        MergeResult = 4,        //0x0004
+        /// <summary>
+        /// The release has not been read.
+        /// </summary>
+        NotRead = 8,     //0x0008
+        /// <summary>
+        /// The release is fully deleted.
+        /// </summary>
+        FullyDeleted = 0x10,//0x0010
+        /// <summary>
+        /// The release is indexed.
+        /// </summary>
+        Indexed = 0x20,//0x0020
+        /// <summary>
+        /// The release is only partly indexed.
+        /// </summary>
+        PartialIndexed = 0x40
+    }
+}

@@ -1,0 +1,14 @@
+namespace SEInterfaces.Remotable
+{
+    /// <summary>
+    /// Explicit values start at one, so zero is not a member.
+    /// </summary>
+    public enum TypeOfGroup
+    {
+        /// <summary>
+        /// Used as a filter value for GetKnownGroups.
+        /// </summary>
+        IsMemberOf = 1,
+        IsRevoked = 2
+    }
+}

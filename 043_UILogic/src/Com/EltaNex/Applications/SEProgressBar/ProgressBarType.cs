@@ -1,0 +1,8 @@
+namespace Com.EltaNex.Applications.SEProgressBar
+{
+    public enum ProgressBarType
+    {
+        AddFile,
+        Delete
+    }
+}

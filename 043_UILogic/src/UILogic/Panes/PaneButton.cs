@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+
+namespace UILogic.Panes
+{
+    public enum PageTab
+    {
+        Unknown = -1,
+
+        Nav,
+        User,
+        Group,
+        Dir,
+        File,
+        Find,
+        Delegate,
+        Message,
+        Conference,
+        NoAccess,
+        Monitoring,
+        About,
+        Download
+    }
+
+    //**********************************************
+    public delegate void GotoPaneHandler(PageTab from, PageTab to);
+
+    //**********************************************
+    public delegate void SEActionEventHandler(object sender, SEActionEventArgs e);
+
+    //**********************************************
+    public delegate void SERefreshEventHandler(object sender, SEActionEventArgs e);
+}
