@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using Com.EltaNex.Common.Global;
 
 namespace ZalreTix.Common.Network
 {
