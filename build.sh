@@ -3,7 +3,7 @@
 # "test" runs the xunit tests under Mono and prints "N passed, N failed".
 set -uo pipefail
 cd "$(dirname "$0")"
-if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || [ ! -e /usr/lib/mono/4.5/Mono.Data.Sqlite.dll ]; then
+if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || ! command -v gcc >/dev/null || [ ! -e /usr/lib/mono/4.5/Mono.Data.Sqlite.dll ]; then
   apt-get update -qq >/dev/null
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-devel libmono-system-windows-forms4.0-cil \
     libmono-sqlite4.0-cil xvfb xauth gcc >/dev/null
