@@ -2,13 +2,13 @@ using System;
 using System.Security.Cryptography;
 using System.IO;
 
-namespace DBProtection.Steps
+namespace Com.EltaNex.Common.ToolBox.Security.Cryptography
 {
     /// <summary>
     /// Splits data into blocks so RSA with PKCS#1 v1.5 padding (fOAEP false) can handle input
     /// longer than one block.
     /// </summary>
-    class CryptoHelper
+    public class RSAHelper
     {
         /// <summary>
         /// Size of each encrypted block. It must equal the ciphertext length the key produces, or
@@ -19,14 +19,15 @@ namespace DBProtection.Steps
         /// Plaintext bytes per block: 117 = 128 - 11 bytes of PKCS#1 padding, which fits a 1024-bit
         /// key.
         /// </summary>
-        private const int BLOCK_SIZE = 117;
+        private readonly int BLOCK_SIZE;
 
         private readonly RSACryptoServiceProvider provider;
         
-        public CryptoHelper()
+        public RSAHelper(int blockSize)
         {
-            // The size given here is overridden when FromXmlString loads the key.
-            provider = new RSACryptoServiceProvider(BLOCK_SIZE);
+            BLOCK_SIZE = blockSize;
+            // The key comes from FromXmlString on each call.
+            provider = new RSACryptoServiceProvider();
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using System.IO;
 using System.Resources;
 using System.Security.Cryptography;
 using System.Text;
+using Com.EltaNex.Common.ToolBox.Security.Cryptography;
 
 
 namespace DBProtection.Steps
@@ -61,7 +62,7 @@ namespace DBProtection.Steps
                 
                 try
                 {
-                    CryptoHelper crypto = new CryptoHelper();
+                    RSAHelper crypto = new RSAHelper(117);
                     byte[] decrypted = crypto.Decrypt(privateKey, encrypted, 0, encrypted.Length);
                     string pwd = Encoding.UTF8.GetString(decrypted);
 

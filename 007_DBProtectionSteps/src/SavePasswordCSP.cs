@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using Com.EltaNex.Common.ToolBox.Security.Cryptography;
 using Com.EltaNex.Common.ToolBox;
 
 namespace DBProtection.Steps
@@ -48,7 +49,7 @@ namespace DBProtection.Steps
 
             byte[] data = Encoding.UTF8.GetBytes(pwd);
 
-            CryptoHelper crypto = new CryptoHelper();
+            RSAHelper crypto = new RSAHelper(117);
 
             byte[] encrypted = crypto.Encrypt(publicKey, data, 0, data.Length);
 

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Security.AccessControl;
 using Com.EltaNex.Common.Localization;
 
-namespace ZalreTixWinExplorer.Helper
+namespace Com.EltaNex.Common.ToolBox
 {
     public class IllegalPathException : Exception
     {
@@ -13,7 +13,7 @@ namespace ZalreTixWinExplorer.Helper
         {
         }
     }
-    public class FileHelper
+    public partial class FileHelper
     {
         public static readonly String SystemPath;
 
@@ -26,6 +26,8 @@ namespace ZalreTixWinExplorer.Helper
         static FileHelper()
         {
             SystemPath = Environment.GetFolderPath(Environment.SpecialFolder.System);
+            // Mono off Windows has no system folder: the runtime's own folder stands for it.
+            if (SystemPath.Length == 0) SystemPath = Path.GetDirectoryName(typeof(object).Assembly.Location);
             String path = Directory.GetDirectoryRoot(SystemPath);
             if (String.Compare(path, Path.GetDirectoryName(SystemPath), true) != 0) SystemPath = Path.GetDirectoryName(SystemPath);
         }

@@ -2,9 +2,9 @@ using System;
 using System.Reflection;
 using System.IO;
 
-namespace DrareNor.Search.Utils
+namespace Com.EltaNex.Common.ToolBox
 {
-  static class AssemblyHelper
+  public static class AssemblyHelper
   {
     /// <summary>
     /// Matches the full resource name or its last dotted part, ignoring case; returns the first

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using Com.EltaNex.Common.ToolBox;
 using System.Runtime.Remoting;
 using System.Windows.Forms;
 using Com.EltaNex.Common;

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Com.EltaNex.Common.ToolBox;
 using System.Windows.Forms;
 using Com.EltaNex.Common.CalneDex.Permissions;
 using ZalreTixWinExplorer.Helper.Forms;

@@ -1,0 +1,94 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using Com.EltaNex.Common.ToolBox;
+using Com.EltaNex.Common.ToolBox.Security.Cryptography;
+using Xunit;
+using Assert = Xunit.Assert;
+using TB = Com.EltaNex.Common.ToolBox;
+
+namespace ZalreTix.Tests
+{
+    public class P006ToolBoxTests
+    {
+        [Fact]
+        public void Assert_ThrowsArgumentErrorsForArgumentsAndInvalidStateForTheRest()
+        {
+            Assert.Throws<ArgumentNullException>(() => TB.Assert.Argument(null, "a"));
+            Assert.Throws<ArgumentException>(() => TB.Assert.String("  ", "s"));
+            Assert.Throws<ArgumentOutOfRangeException>(() => TB.Assert.NaturalPositive(0, "w"));
+            Assert.Throws<InvalidStateException>(() => TB.Assert.State(null, "m_x"));
+            Assert.Throws<InvalidStateException>(() => TB.Assert.IsValid(null, "cannot_create"));
+            Assert.Throws<InvalidStateException>(() => TB.Assert.True(1 > 2, "idx"));
+            TB.Assert.Argument(Guid.Empty, "gid");
+            TB.Assert.False(false);
+        }
+
+        [Fact]
+        public void WriterLock_KeepsOtherThreadsOutUntilDisposed_AndUpgradesAReader()
+        {
+            ReaderWriterLock rwl = new ReaderWriterLock();
+            bool readElsewhere = true;
+            using (new WriterLock(rwl))
+            {
+                Thread t = new Thread(() => { try { new ReaderLock(rwl, 50).Dispose(); } catch (ApplicationException) { readElsewhere = false; } });
+                t.Start(); t.Join();
+            }
+            Assert.False(readElsewhere);
+            Assert.False(rwl.IsWriterLockHeld);
+
+            using (new ReaderLock(rwl))
+            {
+                using (new WriterLock(rwl, 1000)) Assert.True(rwl.IsWriterLockHeld);
+                Assert.True(rwl.IsReaderLockHeld);
+            }
+            Assert.False(rwl.IsReaderLockHeld);
+        }
+
+        [Fact]
+        public void Crypto_AesSymmetricAndRsaRoundTrip()
+        {
+            byte[] plain = Encoding.UTF8.GetBytes(new string('x', 250));
+            byte[] salt = Guid.NewGuid().ToByteArray();
+            MemoryStream enc = new MemoryStream();
+            using (CryptoStream cs = AES.GetEncryptStream(enc, "pwd", salt)) cs.Write(plain, 0, plain.Length);
+            MemoryStream dec = new MemoryStream();
+            CryptoStream ds = AES.GetDecryptStream(dec, "pwd", salt);
+            byte[] c = enc.ToArray();
+            ds.Write(c, 0, c.Length);
+            ds.FlushFinalBlock();
+            Assert.Equal(plain, dec.ToArray());
+
+            SymmetricAlgorithm sa = SymmetricAlgorithm.Create("RC2");
+            sa.Key = SymmetricHelper.CreatePasswordKey("pwd", "RC2", "SHA1");
+            sa.IV = new byte[8];
+            byte[] k = SymmetricHelper.CryptData(sa, plain, 0, 40);
+            Assert.Equal(Encoding.UTF8.GetBytes(new string('x', 40)), SymmetricHelper.DeCryptData(sa, k, 0, k.Length));
+
+            RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(1024);
+            byte[] r = new RSAHelper(117).Encrypt(rsa.ToXmlString(false), plain, 0, plain.Length);
+            Assert.Equal(3 * 128, r.Length);
+            Assert.Equal(plain, new RSAHelper(117).Decrypt(rsa.ToXmlString(true), r, 0, r.Length));
+        }
+
+        [Fact]
+        public void FileHelper_OnATempTree()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "tb" + Guid.NewGuid().ToString("N"));
+            string sub = Path.Combine(dir, "sub");
+            Directory.CreateDirectory(sub);
+            string f = Path.Combine(sub, "a.txt");
+            File.WriteAllText(f, "a");
+            FileHelper.SetReadOnly(f);
+            Assert.True(FileHelper.IsReadOnly(f));
+            Assert.Equal(2, FileHelper.GetFilesAndDirectories(new[] { dir }, true, FilesAndDirectoriesOptions.FilesAndDirectories).Count - 1);
+            Assert.True(FileHelper.TrySecureFileDelete(f, true));
+            Assert.False(File.Exists(f));
+            Assert.Throws<IllegalPathException>(() => FileHelper.SecureDirDelete(Path.GetPathRoot(dir), true));
+            FileHelper.SecureDirDelete(dir, true);
+            Assert.False(Directory.Exists(dir));
+        }
+    }
+}
