@@ -6,7 +6,7 @@ cd "$(dirname "$0")"
 if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || ! command -v gcc >/dev/null || [ ! -e /usr/lib/mono/4.5/Mono.Data.Sqlite.dll ]; then
   apt-get update -qq >/dev/null
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-devel libmono-system-windows-forms4.0-cil \
-    libmono-sqlite4.0-cil xvfb xauth gcc >/dev/null
+    libmono-sqlite4.0-cil libsqlite3-0 xvfb xauth gcc >/dev/null
 fi
 [ -f stubs/win32/build.sh ] && bash stubs/win32/build.sh
 dotnet build ZalreTix.sln -nologo -v q -clp:ErrorsOnly || exit 1
