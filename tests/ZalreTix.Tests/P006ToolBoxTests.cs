@@ -74,6 +74,26 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void CryptoManager_CryptsForAGroupOrAPeer_AndRefusesWithoutAKey()
+        {
+            AbstractCryptoManager cm = AbstractCryptoManager.GetManager();
+            Guid gid = Guid.NewGuid(), pid = Guid.NewGuid();
+            Rijndael r = Rijndael.Create();
+            cm.AddGroup(gid, r.Key, r.IV);
+            RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(1024);
+            cm.AddPeer(pid, rsa.ToXmlString(true), rsa.ToXmlString(false));
+            byte[] plain = Encoding.UTF8.GetBytes("method args");
+            Assert.Equal(plain, cm.DeCryptData(gid, pid, cm.EncryptData(gid, pid, plain)));
+            Assert.Equal(plain, cm.DeCryptData(Guid.Empty, pid, cm.EncryptData(Guid.Empty, pid, plain)));
+            Assert.Equal(16, cm.ComputeHash(plain).Length);
+            cm.RemoveGroup(gid);
+            Assert.Null(cm.GetGroup(gid));
+            Assert.Throws<CreditNotFoundException>(() => cm.EncryptData(gid, pid, plain));
+            cm.AddPeer(pid, "", rsa.ToXmlString(false));
+            Assert.Throws<CreditNotFoundException>(() => cm.DeCryptData(Guid.Empty, pid, plain));
+        }
+
+        [Fact]
         public void FileHelper_OnATempTree()
         {
             string dir = Path.Combine(Path.GetTempPath(), "tb" + Guid.NewGuid().ToString("N"));
