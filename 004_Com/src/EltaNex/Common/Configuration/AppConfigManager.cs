@@ -26,7 +26,7 @@ namespace Com.EltaNex.Common.Configuration
             _config = ConfigurationManager.OpenExeConfiguration(Assembly.GetEntryAssembly().Location);
 
             // for another executable (e.g. in console), need to load the ZalreTix.exe config file instead
-            if (_config == null || !_config.HasFile)
+            if (_config == null || !File.Exists(_config.FilePath))
             {
                 // A ConfigurationManager load that has no file falls back to ZalreTix.exe in the
                 // same folder as the entry assembly.
@@ -35,7 +35,7 @@ namespace Com.EltaNex.Common.Configuration
             }
             // Without a config file nothing else can work, so the static constructor throws and
             // the whole type becomes unusable.
-            if (_config == null || !_config.HasFile)
+            if (_config == null || !File.Exists(_config.FilePath))
             {
                 throw new ApplicationException("config_not_found for " + Path.GetFileName(Assembly.GetEntryAssembly().Location));
             }

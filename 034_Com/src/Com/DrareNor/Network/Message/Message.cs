@@ -6,7 +6,6 @@ namespace Com.DrareNor.Network.Message {
    public interface INetMessage {
       short MessageId { get; }
       int ByteLength { get; }
-      byte[] Encode ();
       /// <summary>
       /// These overloads write into a caller buffer from offset; ByteLength gives the size needed
       /// beforehand.
@@ -18,7 +17,6 @@ namespace Com.DrareNor.Network.Message {
    }
 
    public interface INetMessageHandler {
-      bool TryHandle (ConnectionContext ctxt, AMessageHeader head, INetMessage msg);
       bool TryHandle (ConnectionContext ctxt, AMessageHeader head, byte[] msg);
    }
 }
