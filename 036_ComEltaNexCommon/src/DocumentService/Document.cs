@@ -863,7 +863,7 @@ namespace Com.EltaNex.Common.DocumentService
         /// </summary>
         /// <param name="r"></param>
         /// <returns></returns>
-        public bool IsDiskDocSync(IRelease r)
+        public bool IsDiskDocSync(IRelease r = null)
         {
             string diskSignature = GetDiskSignature();
             string docSignature = r == null ? Signature : r.DocumentSignature;

@@ -44,7 +44,16 @@ namespace SEInterfaces
         /// <summary>
         /// The copy on disk is not synchronised.
         /// </summary>
-        DiskNotSynchronized = 0x800
+        DiskNotSynchronized = 0x800,
         //!!!! Si tu changes la liste, il faut changer l'init() de la classe Document
+        // names the callers of the other generation use
+        Default = None,
+        DescVersioning = DescDeltaStorage,
+        DSIndexed = Indexed,
+        Partial = PartialIndexed,
+        IsPartialSearchIndex = PartialIndexed,
+        UpdatesListCompleted = ReleaseLogOk,
+        IsStream = 0x40,
+        RangesListCompleted = 0x80
     }
 }

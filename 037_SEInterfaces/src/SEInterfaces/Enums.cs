@@ -8,9 +8,6 @@ using Com.EltaNex.Common.PeerService;
 using Com.EltaNex.Common.FolderService;
 using Com.EltaNex.Common.GroupService;
 using Com.EltaNex.Common.CalneDex;
-using Com.EltaNex.Common.CalneDex.SEDialogs;
-using DrareNor.Common.LogService;
-using Com.EltaNex.Common.Strings;
 using Com.EltaNex.Common.ToolBox;
 
 namespace SEInterfaces
@@ -191,7 +188,28 @@ namespace SEInterfaces
         /// <summary>
         /// A moderator refused.
         /// </summary>
-        ModeratorRefused = 0x40
+        ModeratorRefused = 0x40,
+        // names the callers of the other generation use
+        DELETED = Deleted,
+        LEFT = Left,
+        REVOKED = Revoked,
+        AllowedPullMessage = 0x80,
+        AutoJoin = 0x100,
+        Completed = 0x200,
+        FileDownloadForDocsBegun = 0x400,
+        GroupDeleting = 0x800,
+        GroupRefreshing = 0x1000,
+        LOCAL = 0x2000,
+        MergeError = 0x4000,
+        NOT_JOINED = 0x8000,
+        NotifyDeleted = 0x10000,
+        Private = 0x20000,
+        REGISTERED = 0x40000,
+        REGISTRATION_CANCELED = 0x80000,
+        Ready = 0x100000,
+        ResendRequest = 0x200000,
+        UNREGISTERED = 0x400000,
+        WaitingData = 0x800000
     }
 
     /// <summary>
@@ -230,7 +248,38 @@ namespace SEInterfaces
         /// <summary>
         /// initial accreditation problem
         /// </summary>
-        Certified = 0x100 // Means Temp Certif for the moment
+        Certified = 0x100, // Means Temp Certif for the moment
+        // names the callers of the other generation use
+        none = None,
+        UNKNOWN = None,
+        TRUSTED_PEER = Accepted,
+        AN_ACCEPTATION_REQUEST = AcceptRequestPending,
+        A_DECLINED_PEER = AcceptRefused,
+        AN_UNWANTED_PEER = AcceptRefusedRemote,
+        LocalAcceptRequest = FirstAcceptGroupRequest,
+        Verified = Certified,
+        AN_UNKNOWN_PEER = 0x20,
+        BANNED = 0x40,
+        BLOCK = BANNED,
+        Revoked = BANNED,
+        Online = 0x80,
+        KnownOnline = Online,
+        Connected = Online,
+        LOCAL = 0x200,
+        Guest = 0x400,
+        INSTALLED = 0x800,
+        Completed = 0x1000,
+        MergeError = 0x2000,
+        PasswordValidated = 0x4000,
+        Quarantine = 0x8000,
+        RED = 0x10000,
+        ReadyForTransfer = 0x20000,
+        RemoveForCommit = 0x40000,
+        RenewAdding = 0x80000,
+        Shared = 0x100000,
+        WaitForCommit = 0x200000,
+        WaitingData = 0x400000,
+        WHATEVER = 0x800000
     }
 
     /// <summary>
@@ -241,7 +290,9 @@ namespace SEInterfaces
         /// <summary>
         /// Deletion of a whole group.
         /// </summary>
-        DeleteGroup
+        DeleteGroup,
+        // names the callers of the other generation use
+        DELETE = DeleteGroup
     }
     #endregion
 

@@ -1,16 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using DrareNor.Common.LogService;
 using Com.EltaNex.Common.VirtualSpaceService;
-using Com.EltaNex.Common.CompositeObjectService;
-using Com.EltaNex.Common.Strings;
 using Com.EltaNex.Common.DocumentService;
 using Com.EltaNex.Common.GroupService;
 using Com.EltaNex.Common.FolderService;
 using Com.EltaNex.Common.PeerService;
-using Com.EltaNex.Common.ActivityService;
-using Com.EltaNex.Common.CalneDex.SEDialogs;
 using Com.EltaNex.Common.ToolBox;
 using Com.EltaNex.Common.CalneDex;
 

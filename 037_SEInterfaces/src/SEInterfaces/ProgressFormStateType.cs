@@ -15,6 +15,9 @@ namespace SEInterfaces
         /// <summary>
         /// The form has been disposed.
         /// </summary>
-        Disposed
+        Disposed,
+        // names the callers of the other generation use
+        Idle = Ready,
+        Closed = Disposed
     }
 }

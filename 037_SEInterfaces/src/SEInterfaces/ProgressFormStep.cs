@@ -16,6 +16,10 @@ namespace SEInterfaces
         /// <summary>
         /// The progress form is closing.
         /// </summary>
-        Close
+        Close,
+        // names the callers of the other generation use
+        STEP_1 = Creation,
+        STEP_2 = Initialization,
+        STEP_3 = Close
     }
 }

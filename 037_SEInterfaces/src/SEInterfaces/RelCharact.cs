@@ -39,6 +39,17 @@ namespace SEInterfaces
         /// <summary>
         /// The release is only partly indexed.
         /// </summary>
-        PartialIndexed = 0x40
+        PartialIndexed = 0x40,
+        // names the callers of the other generation use
+        InConflict = ConflictVersion,
+        PartialIndexing = PartialIndexed,
+        Unread = NotRead,
+        DSContained = 0x80,
+        DSContainer = 0x100,
+        Final = 0x200,
+        Invalid = 0x400,
+        IsLocal = 0x800,
+        LastRelease = 0x1000,
+        ReceivedCompleted = 0x2000
     }
 }

@@ -4,9 +4,6 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 using System.Runtime.Remoting.Channels.Tcp;
-using Com.EltaNex.Common.CalneDex.Util;
-using Com.EltaNex.Common.CalneDex.Exceptions;
-using SEInterfaces.PeerSearch;
 using System.Runtime.Serialization.Formatters;
 
 namespace SEInterfaces.Remotable

@@ -3,17 +3,10 @@ using System.Collections.Generic;
 using SEInterfaces;
 using System.Collections;
 using SEInterfaces.UILogic;
-using SEInterfaces.PeerSearch;
-using SEInterfaces.Exceptions;
-using ToolBox;
-using Com.EltaNex.Common.CalneDex.Util;
 using Com.EltaNex.Common.CalneDex.Permissions;
-using Com.EltaNex.Common.CalneDex.Path;
-using Com.EltaNex.Common.CalneDex.Exceptions;
 using System.Runtime.Remoting;
 using System.Diagnostics;
 using System.Runtime.Remoting.Contexts;
-using SEInterfaces.Util;
 
 namespace SEInterfaces.Remotable
 {

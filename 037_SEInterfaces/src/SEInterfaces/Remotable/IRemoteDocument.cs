@@ -16,7 +16,32 @@ namespace SEInterfaces.Remotable
         FileInConflict,
         File,
         FileDeleted,
-        FileSyncAndDeleted
+        FileSyncAndDeleted,
+        // names the callers of the other generation use
+        DOC_NORMAL = File,
+        IsNormal = File,
+        UpToDate = File,
+        DOC_SYNCHRO = FileSync,
+        synchro = FileSync,
+        IsUnsynced = FileSync,
+        DOC_CONFLICT = FileInConflict,
+        IsInConflict = FileInConflict,
+        DOC_COMING_CONFLICT = ConflictComing,
+        comingConflict = ConflictComing,
+        IsCheckedOutConflictComing = ConflictComing,
+        DOC_LOCKED = FileCheckout,
+        IsCheckedOut = FileCheckout,
+        IsCheckedOutConflict = ConflictCheckOut,
+        DOC_DELETED = FileDeleted,
+        IsDeleted = FileDeleted,
+        isSynchroDeleted = FileSyncAndDeleted,
+        IsUnsyncedDeleted = FileSyncAndDeleted,
+        wasSynchroDeleted = FileDeleted,
+        DOC_LOCKED_UNAVAILABLE = 8,
+        DOC_UNACCEPTED = 9,
+        invisible = 10,
+        conflictDown = 11,
+        conflictUp = 12
     }
 
     /// <summary>

@@ -17,7 +17,37 @@ namespace SEInterfaces.Remotable
         Release,
         ReleaseMerged,
         ReleaseQuarantine,
-        MergedInConflict
+        MergedInConflict,
+        // names the callers of the other generation use
+        Normal = Release,
+        UP_TO_DATE = Release,
+        CheckOut = FileCheckout,
+        LOCKED_DOC = FileCheckout,
+        CheckOutConflict = ConflictCheckOut,
+        Validated = ReleaseValidated,
+        ValidatedConflict = ConflictValidated,
+        SOLVED_CONFLICT = ConflictValidated,
+        InConflict = FileInConflict,
+        OPEN_CONFLICT = FileInConflict,
+        OVERLAY_CONFLICT_OPEN = FileInConflict,
+        Merged = ReleaseMerged,
+        Quarantine = ReleaseQuarantine,
+        QUARANTINED = ReleaseQuarantine,
+        OVERLAY_QUARANTINE = ReleaseQuarantine,
+        InConflictQuarantineResolution = MergedInConflict,
+        COPIED = FileSync,
+        None = 10,
+        OVERLAY_NONE = None,
+        EMPTY_RELEASE = None,
+        OVERLAY_COMPLETE_CONFLICT = 11,
+        OVERLAY_DRAFT = 12,
+        OVERLAY_INCOMPLETE = 13,
+        OVERLAY_INCOMPLETE_CONFLICT = 14,
+        OVERLAY_MONO_COMPLETE = 15,
+        OVERLAY_MONO_INCOMPLETE_CONFLICT = 16,
+        PENDING_SUM_CONFLICT = 17,
+        SOLVED_CONFLICT_WO_NEW = 18,
+        WRONG_SUM = 19
     }
 
     /// <summary>
@@ -55,7 +85,7 @@ namespace SEInterfaces.Remotable
 
         Guid ReleaseValidateId { get; }
 
-        Com.EltaNex.Common.DocumentService.RelCharact Characteristics { get; }
+        RelCharact Characteristics { get; }
 
         Guid GroupId { get; }
     }

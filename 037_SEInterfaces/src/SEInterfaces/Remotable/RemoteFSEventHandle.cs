@@ -45,7 +45,24 @@ namespace SEInterfaces.Remotable
         GroupPeerLeaved,
         GroupRefresh,
         GroupEmptyBin,
-        GroupWelcomePeer
+        GroupWelcomePeer,
+        // names the callers of the other generation use
+        DocumentUnCheckOut = DocumentCheckOutCancelled,
+        DocumentUndeleted = DocumentUndelete,
+        FOLDER_CREATED = FolderCreatedOrModified,
+        FolderCreated = FolderCreatedOrModified,
+        FOLDER_DELETED = FolderDeleted,
+        FOLDER_MOVED = FolderMoved,
+        FOLDER_UNDELETED = FolderUndeleted,
+        GroupPeerUnRevoked = GroupPeerUnrevoked,
+        ReleaseValidated = NewReleaseValidated,
+        ROOT_FOLDER_DELETE_LIST = FolderDeleteList,
+        ROOT_FOLDER_MOVE_LIST = FolderMoveList,
+        ROOT_FOLDER_DESTROYED = FolderDestroyed,
+        ROOT_FOLDER_UPDATE = FolderDataChanged,
+        DebugInfo = 32,
+        GroupSettingsApplied = 33,
+        UrlUpdate = 34
     }
 
     /// <summary>

@@ -9,6 +9,8 @@ namespace SEInterfaces.Remotable
         /// Used as a filter value for GetKnownGroups.
         /// </summary>
         IsMemberOf = 1,
-        IsRevoked = 2
+        IsRevoked = 2,
+        // names the callers of the other generation use
+        ClientServerAndCheckOut = 3
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using Com.EltaNex.Common.PeerService;
 using Com.EltaNex.Common.GroupService;
-using Com.EltaNex.Common.CalneDex.HistoryService;
 using Com.EltaNex.Common.VirtualSpaceService;
 
 namespace Com.EltaNex.Common.CalneDex

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using Com.EltaNex.Common.VirtualSpaceService;
 using Com.EltaNex.Common.CalneDex;
-using Com.EltaNex.Common.CalneDex.HistoryService;
 using Com.EltaNex.Common.CalneDex.SEConference;
 using System.Windows.Forms;
 using SEInterfaces;
+using SEInterfaces.Remotable;
 
 namespace Com.EltaNex.Common.PeerService
 {

@@ -73,5 +73,36 @@ namespace Com.EltaNex.Common.CalneDex.Permissions
         /// Dropping files into the shared space.
         /// </summary>
         DropFiles,
+        // names the callers of the other generation use
+        AddModifDocument = 17,
+        AttachDocumentCheckOut = 18,
+        AttachDocumentReadOnly = 19,
+        ChangeAttribute = 20,
+        CopyList = 21,
+        CreateDocument = 22,
+        CreateFolder = 23,
+        CreateSubFolders = 24,
+        DENIED_RIGHT_ADD = 25,
+        DENIED_RIGHT_ADD_LOCKED = 26,
+        DENIED_RIGHT_READ = 27,
+        DENIED_RIGHT_READ_LOCKED = 28,
+        DENIED_RIGHT_READ_OR_WRITE = 29,
+        DROP_EVENT = 30,
+        DeleteList = 31,
+        DocumentDelete = 32,
+        DocumentRight = 33,
+        FolderMove = 34,
+        ModifyDocument = 35,
+        MoveList = 36,
+        MoveTo = 37,
+        RIGHT_DOCUMENT_DELETION = 38,
+        RIGHT_FOLDER_DELETION = 39,
+        Rename = 40,
+        Restore = 41,
+        RestoreMulti = 42,
+        RestoreOne = 43,
+        SimpleList = 44,
+        Undefined = 45,
+        UpdateCanceledEvent = 46
     }
 }
