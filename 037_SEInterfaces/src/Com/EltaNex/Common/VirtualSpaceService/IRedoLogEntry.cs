@@ -1,7 +1,6 @@
 using System;
 
 using Com.EltaNex.Common.ToolBox;
-using Com.DrareNor.Search.Interface;
 
 namespace Com.EltaNex.Common.VirtualSpaceService
 {
