@@ -12,7 +12,7 @@ namespace DrareNor.Search.Lucene
       if (string.IsNullOrEmpty(name))
         return null;
       
-      return new Field(name, value, storeValue ? Field.Store.YES : Field.Store.NO , Field.Index.TOKENIZED );
+      return new Field(name, value, storeValue ? Field.Store.YES : Field.Store.NO , Field.Index.ANALYZED );
     }
 
     public static Field Text(string name, TextReader reader)
@@ -29,7 +29,7 @@ namespace DrareNor.Search.Lucene
         return null;
       
       // Stored untokenized and lowercased, so searches must lowercase too.
-      return new Field(name, value.ToLower() , Field.Store.YES, Field.Index.UN_TOKENIZED);
+      return new Field(name, value.ToLower() , Field.Store.YES, Field.Index.NOT_ANALYZED);
     }
 
     public static Field Keyword(string name, DateTime date)
@@ -38,7 +38,7 @@ namespace DrareNor.Search.Lucene
         return null;
 
       // Same yyyyMMdd form the query side uses, so text order equals date order.
-      return new Field(name, string.Format("{0:yyyyMMdd}" ,date), Field.Store.YES, Field.Index.UN_TOKENIZED);
+      return new Field(name, string.Format("{0:yyyyMMdd}" ,date), Field.Store.YES, Field.Index.NOT_ANALYZED);
     }
 
   }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lucene.Net.Analysis;
+using Lucene.Net.Analysis.TokenAttributes;
 using Lucene.Net.Index;
 
 namespace DrareNor.Search.Lucene.Analysis
@@ -9,23 +10,24 @@ namespace DrareNor.Search.Lucene.Analysis
   /// <summary>
   /// Strips a leading French elided article and apostrophe from each token.
   /// </summary>
-  class ElisionFilter : TokenFilter
+  sealed class ElisionFilter : TokenFilter
   {
     private readonly List<string > articles = null;
     private static readonly string apostrophes = "'’";
+    private readonly ICharTermAttribute termAtt;
 
     public ElisionFilter(TokenStream input) : base(input)
     {
       articles = new List<string>();
       articles.AddRange(new string[] { "l", "m", "t", "qu", "n", "s", "j", "c", "d", "ç" });
+      termAtt = AddAttribute<ICharTermAttribute>();
     }
 
-    public override Token Next()
+    public override bool IncrementToken()
     {
-      Token token = input.Next();
-      if (token == null) return null;
+      if (!m_input.IncrementToken()) return false;
 
-      string tokenText = token.TermText();
+      string tokenText = termAtt.ToString();
       int apostrophesIndex = -1;      
       
       // Uses the earliest of either apostrophe form found in the token.
@@ -40,10 +42,10 @@ namespace DrareNor.Search.Lucene.Analysis
       // "homme".
       if (apostrophesIndex != -1 && articles.Contains(tokenText.Substring(0, apostrophesIndex).ToLower()))
       {
-        tokenText = tokenText.Substring(apostrophesIndex + 1);
+        termAtt.SetEmpty().Append(tokenText.Substring(apostrophesIndex + 1));
       }     
 
-      return new Token(tokenText, token.StartOffset(), token.EndOffset(), token.Type());
+      return true;
     }
   }
 }

@@ -37,7 +37,7 @@ namespace DrareNor.Search.Lucene.Index
 		{
 			get
 			{
-				return m_field.Name();
+				return m_field.Name;
 			}
 		}
 
@@ -48,7 +48,7 @@ namespace DrareNor.Search.Lucene.Index
 		{
 			get
 			{
-				return m_field.StringValue();
+				return m_field.GetStringValue();
 			}
 		}
 

@@ -5,9 +5,11 @@ using System.Threading;
 using Lucene.Net.Analysis;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
-using Lucene.Net.QueryParsers;
+using Lucene.Net.QueryParsers.Classic;
 using Lucene.Net.Search;
 using Lucene.Net.Analysis.Snowball;
+using FSDirectory = Lucene.Net.Store.FSDirectory;
+using LuceneVersion = Lucene.Net.Util.LuceneVersion;
 using DrareNor.Search.Core;
 using DrareNor.Search.Index;
 using DrareNor.Search.Lucene.Analysis;
@@ -102,8 +104,8 @@ namespace DrareNor.Search.Lucene.Index
 			{
 				try
 				{
-					writer = new IndexWriter(this.IndexDirectory, this.analyzer);
-					writer.Optimize();
+					writer = OpenWriter(this.analyzer);
+					writer.ForceMerge(1);
 				}
 
 				finally
@@ -205,7 +207,7 @@ namespace DrareNor.Search.Lucene.Index
 						IndexWriter writer = null;
 						try
 						{
-							writer = new IndexWriter(this.IndexDirectory, this.analyzer);
+							writer = OpenWriter(this.analyzer);
 							// The writer's own analyzer is the default Latin one; the document is
 							// analyzed with the item's language instead.
 							writer.AddDocument(doc, GetAnalyzer(indexable.Language));
@@ -283,12 +285,12 @@ namespace DrareNor.Search.Lucene.Index
 					{
 						// This opens the directory directly without making sure an index exists,
 						// so it can throw on a new directory.
-						reader = IndexReader.Open(IndexDirectory);
-						count = reader.NumDocs();
+						reader = DirectoryReader.Open(FSDirectory.Open(IndexDirectory));
+						count = reader.NumDocs;
 					}
 					finally
 					{
-						Close(reader, false);
+						Close(reader);
 					}
 				}
 				return count;
@@ -330,14 +332,14 @@ namespace DrareNor.Search.Lucene.Index
 			AssumeIndexCreated();
 
 			BooleanQuery bq = new BooleanQuery();
-			BooleanClause.Occur occurRequest = BooleanClause.Occur.MUST;
+			Occur occurRequest = Occur.MUST;
 
 			// The same occur flag is used on every sub-query: AND gives MUST, OR gives SHOULD, NOT
 			// gives MUST_NOT.
 			if (clause == QueryClause.OR)
-				occurRequest = BooleanClause.Occur.SHOULD;
+				occurRequest = Occur.SHOULD;
 			else if (clause == QueryClause.NOT)
-				occurRequest = BooleanClause.Occur.MUST_NOT;
+				occurRequest = Occur.MUST_NOT;
 
 			BooleanQuery[] bqs = new BooleanQuery[queries.Length];
 
@@ -348,30 +350,30 @@ namespace DrareNor.Search.Lucene.Index
 			}
 
 			LuceneResultReader result = null;
-			if (bq.Clauses().Count > 0)
+			if (bq.Clauses.Count > 0)
 			{
 				lock (Lockers.Locker)
 				{
 					IndexSearcher searcher = null;
 					try
 					{
-						searcher = new IndexSearcher(this.IndexDirectory);
-						Hits hits;
+						searcher = OpenSearcher();
+						TopDocs hits;
 						if (sortingFields == null || sortingFields.Length == 0)
-							hits = searcher.Search(bq, Sort.RELEVANCE);
+							hits = Search(searcher, bq, Sort.RELEVANCE);
 						else
 						{
 							SortField[] fieldsToSort = new SortField[sortingFields.Length];
 							for (int i = 0; i < fieldsToSort.Length; i++)
 							{
-								// Each sort field uses the type Lucene picks automatically; the
-								// Reverse flag sets descending order.
-								fieldsToSort[i] = new SortField(sortingFields[i].FieldName, sortingFields[i].Reverse);
+								// Each sort field compares the stored keyword text; the Reverse flag sets
+								// descending order.
+								fieldsToSort[i] = new SortField(sortingFields[i].FieldName, SortFieldType.STRING, sortingFields[i].Reverse);
 							}
-							hits = searcher.Search(bq, new Sort(fieldsToSort));
+							hits = Search(searcher, bq, new Sort(fieldsToSort));
 						}
 						if (hits != null)
-							result = new LuceneResultReader(hits);
+							result = new LuceneResultReader(searcher, hits);
 					}
 					catch (Exception)
 					{
@@ -406,26 +408,30 @@ namespace DrareNor.Search.Lucene.Index
 			int result;
 			lock (Lockers.Locker)
 			{
-				IndexReader reader = null;
+				IndexWriter writer = null;
 				try
 				{
 					Term term = new Term(name, value);
-					reader = IndexReader.Open(IndexDirectory);
-					// Deletions through a reader stay pending until the reader commits on close.
-					int deleted = reader.DeleteDocuments(term);
+					writer = OpenWriter(this.analyzer);
+					// Deletions go through the writer and are committed when it closes; the count is
+					// of the documents the term matched before.
+					int deleted;
+					using (IndexReader reader = DirectoryReader.Open(writer, false))
+						deleted = new IndexSearcher(reader).Search(new TermQuery(term), 1).TotalHits;
+					writer.DeleteDocuments(term);
 					if (deleted > 0)
 						OnDeleted(EventArgs.Empty);
 					result = deleted;
 				}
 				catch
 				{
-					if (reader != null)
-						reader.UndeleteAll();
+					if (writer != null)
+						writer.Rollback();
 					result = 0;
 				}
 				finally
 				{
-					Close(reader, true);
+					Close(writer);
 				}
 			}
 			return result;
@@ -467,12 +473,30 @@ namespace DrareNor.Search.Lucene.Index
 		#endregion
 
 		#region Private members
-		private static void Close(Searchable searcher)
+		private IndexWriter OpenWriter(Analyzer analyzer)
+		{
+			return new IndexWriter(FSDirectory.Open(this.IndexDirectory), new IndexWriterConfig(LuceneVersion.LUCENE_48, analyzer));
+		}
+
+		private IndexSearcher OpenSearcher()
+		{
+			return new IndexSearcher(DirectoryReader.Open(FSDirectory.Open(this.IndexDirectory)));
+		}
+
+		/// <summary>
+		/// All the hits, as the old Hits gave them (at least one slot, as Lucene asks).
+		/// </summary>
+		private static TopDocs Search(IndexSearcher searcher, Query query, Sort sort)
+		{
+			return searcher.Search(query, Math.Max(1, searcher.IndexReader.MaxDoc), sort);
+		}
+
+		private static void Close(IndexSearcher searcher)
 		{
 			try
 			{
 				if (searcher != null)
-					searcher.Close();
+					searcher.IndexReader.Dispose();
 			}
 			catch
 			{
@@ -484,34 +508,19 @@ namespace DrareNor.Search.Lucene.Index
 			try
 			{
 				if (writer != null)
-					writer.Close();
+					writer.Dispose();
 			}
 			catch
 			{
 			}
 		}
 
-		/// <summary>
-		/// Commit failures are swallowed separately, so the reader still gets closed.
-		/// </summary>
-		private static void Close(IndexReader reader, bool commit)
+		private static void Close(IndexReader reader)
 		{
 			try
 			{
 				if (reader != null)
-				{
-					if (commit)
-					{
-						try
-						{
-							reader.Commit();
-						}
-						catch
-						{
-						}
-					}
-					reader.Close();
-				}
+					reader.Dispose();
 			}
 			catch
 			{
@@ -530,19 +539,19 @@ namespace DrareNor.Search.Lucene.Index
 			Analyzer toUse = GetAnalyzer(language);
 
 			BooleanQuery bq = new BooleanQuery();
-			BooleanClause.Occur occurRequest = BooleanClause.Occur.MUST;
+			Occur occurRequest = Occur.MUST;
 
 			if (query.Clause == QueryClause.OR)
-				occurRequest = BooleanClause.Occur.SHOULD;
+				occurRequest = Occur.SHOULD;
 			else if (query.Clause == QueryClause.NOT)
-				occurRequest = BooleanClause.Occur.MUST_NOT;
+				occurRequest = Occur.MUST_NOT;
 
 			foreach (LuceneSearchQuery.Item innerQuery in luceneQuery.ContentQueryTerms)
 			{
 				// Each content term is parsed against its own field, with AND between the words in
 				// it, so "a b" needs both words.
-				QueryParser qp = new QueryParser(innerQuery.Name, toUse);
-				qp.SetDefaultOperator(QueryParser.Operator.AND);
+				QueryParser qp = new QueryParser(LuceneVersion.LUCENE_48, innerQuery.Name, toUse);
+				qp.DefaultOperator = Operator.AND;
 				Query q = qp.Parse(innerQuery.Value);
 				bq.Add(q, occurRequest);
 			}
@@ -569,9 +578,7 @@ namespace DrareNor.Search.Lucene.Index
 					{
 						// Opening the writer and closing it at once creates an empty index if none
 						// is there.
-						iw = new IndexWriter(
-							this.IndexDirectory,
-							GetAnalyzer(Language.Neutral));
+						iw = OpenWriter(GetAnalyzer(Language.Neutral));
 					}
 					finally
 					{
@@ -584,16 +591,16 @@ namespace DrareNor.Search.Lucene.Index
 		private LuceneResultReader Find(BooleanQuery bq)
 		{
 			LuceneResultReader result = null;
-			if (bq.Clauses().Count > 0)
+			if (bq.Clauses.Count > 0)
 			{
 				lock (Lockers.Locker)
 				{
 					IndexSearcher searcher = null;
 					try
 					{
-						searcher = new IndexSearcher(this.IndexDirectory);
-						Hits hits = searcher.Search(bq, Sort.RELEVANCE);
-						result = new LuceneResultReader(hits);
+						searcher = OpenSearcher();
+						TopDocs hits = Search(searcher, bq, Sort.RELEVANCE);
+						result = new LuceneResultReader(searcher, hits);
 					}
 					finally
 					{
@@ -610,7 +617,7 @@ namespace DrareNor.Search.Lucene.Index
 			// A non-neutral language makes a new Snowball analyzer named after the enum's text, so
 			// enum names must match Snowball stemmer names.
 			if (language != Language.Neutral)
-				toUse = new SnowballAnalyzer(language.ToString());
+				toUse = new SnowballAnalyzer(LuceneVersion.LUCENE_48, language.ToString());
 			return toUse;
 		}
 

@@ -29,11 +29,13 @@ namespace DrareNor.Search.Lucene.Index
 		/// </summary>
 		private class InternalEnumerator : IEnumerator<ISearchResult>
 		{
-			private readonly Hits m_hits;
+			private readonly IndexSearcher m_searcher;
+			private readonly TopDocs m_hits;
 			private int m_index;
 
-			public InternalEnumerator(Hits hits)
+			public InternalEnumerator(IndexSearcher searcher, TopDocs hits)
 			{
+				m_searcher = searcher;
 				m_hits = hits;
 				// Starts before the first hit, so the first MoveNext lands on index 0.
 				m_index = -1;
@@ -45,7 +47,7 @@ namespace DrareNor.Search.Lucene.Index
 			{
 				get
 				{
-					Document doc = m_hits.Doc(m_index);
+					Document doc = m_searcher.Doc(m_hits.ScoreDocs[m_index].Doc);
 					return new LuceneSearchResult(doc);
 				}
 			}
@@ -70,7 +72,7 @@ namespace DrareNor.Search.Lucene.Index
 			/// </summary>
 			public bool MoveNext()
 			{
-				if (m_index + 1 < m_hits.Length())
+				if (m_index + 1 < m_hits.ScoreDocs.Length)
 				{
 					m_index++;
 					return true;
@@ -112,14 +114,14 @@ namespace DrareNor.Search.Lucene.Index
 		/// Every hit is copied into a list up front, so the reader stays usable after the searcher
 		/// that produced the hits is closed; a null or empty hits gives Count 0.
 		/// </summary>
-		public LuceneResultReader(Hits hits)
+		public LuceneResultReader(IndexSearcher searcher, TopDocs hits)
 		{
 			m_docs = new List<ISearchResult>();
-			if (hits != null && hits.Length() > 0)
+			if (hits != null && hits.ScoreDocs.Length > 0)
 			{
-				for (int i = 0; i < hits.Length(); i++)
+				for (int i = 0; i < hits.ScoreDocs.Length; i++)
 				{
-					m_docs.Add(new LuceneSearchResult((Document)hits.Doc(i)));
+					m_docs.Add(new LuceneSearchResult(searcher.Doc(hits.ScoreDocs[i].Doc)));
 				}
 			}
 		}

@@ -140,9 +140,10 @@ namespace DrareNor.Search.Lucene.Index
     }
 
     /// <summary>
-    /// Each of these is prefixed with a backslash before the text reaches the query parser.
+    /// Each of these is prefixed with a backslash before the text reaches the query parser
+    /// ('/' opens a regular expression since Lucene 4).
     /// </summary>
-    private const string SpecialCharacters = "\\+-!():^]{}~*?";
+    private const string SpecialCharacters = "\\+-!():^]{}~*?/";
 
     public void AddCriteria(string name, DateTime begin, DateTime end, bool include)
     {

@@ -70,12 +70,12 @@ namespace DrareNor.Search.Lucene.Index
 			{
 				// Fields that are not Field instances still yield an entry, as null, so the number
 				// of names matches FieldCount.
-				foreach (object item in m_document.Fields())
+				foreach (object item in m_document.Fields)
 				{
 					string name = null;
 					Field field = item as Field;
 					if (field != null)
-						name = field.Name();
+						name = field.Name;
 					yield return name;
 				}
 			}
@@ -90,7 +90,7 @@ namespace DrareNor.Search.Lucene.Index
 			get
 			{
 				if (m_fieldCount == -1)
-					m_fieldCount = m_document.GetFieldsCount();
+					m_fieldCount = m_document.Fields.Count;
 				return m_fieldCount;
 			}
 		}

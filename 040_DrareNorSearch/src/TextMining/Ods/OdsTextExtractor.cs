@@ -24,6 +24,9 @@ namespace DrareNor.Search.TextMining.Ods
         // If the cache folder lookup fails, TMP_DIR stays null and Extract throws
         // directory-not-found.
         TMP_DIR = Environment.GetFolderPath(Environment.SpecialFolder.InternetCache);
+        // Mono gives no InternetCache folder (an empty path): the system temp folder stands in.
+        if (string.IsNullOrEmpty(TMP_DIR))
+          TMP_DIR = Path.GetTempPath();
       }
       catch { }
     }

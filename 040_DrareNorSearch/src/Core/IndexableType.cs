@@ -1,0 +1,7 @@
+namespace DrareNor.Search.Core
+{
+  public enum IndexableType
+  {
+    File = 0
+  }
+}
