@@ -86,7 +86,7 @@ namespace ZalreTix.Admin
                         break;
                     case "--findpid":
                         // Reports the id and sets no command, so nothing runs after the switch.
-                        Console.Out.WriteLine("\n PID= " + Windows.GetMainInstallerPID() + "\n");
+                        Console.Out.WriteLine("\n PID= " + Utils.Windows.GetMainInstallerPID() + "\n");
                         break;
                     default:
                         PrintUsage();

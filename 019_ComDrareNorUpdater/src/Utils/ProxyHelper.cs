@@ -5,6 +5,7 @@ using System.Net;
 using Com.EltaNex.Common.Localization;
 using Com.DrareNor.Network.Win32;
 using Com.DrareNor.Updater.Forms;
+using Windows;
 
 namespace Com.DrareNor.Updater.Utils
 {

@@ -1,12 +1,12 @@
 using System;
 using System.Windows.Forms;
 
-namespace Com.DrareNor.Updater.Utils
+namespace Windows
 {
     /// <summary>
     /// static class to show a dialogbox modal
     /// </summary>
-    class WindowsHelper
+    public partial class WindowsHelper
     {
         /// <summary>
         /// Parent for modal dialogs; must be registered before ShowDialog is called with a zero
@@ -42,7 +42,7 @@ namespace Com.DrareNor.Updater.Utils
     /// <summary>
     /// Wraps a raw window handle so that it can be passed as a dialog owner.
     /// </summary>
-    class Win32Window : IWin32Window
+    public class Win32Window : IWin32Window
     {
         private IntPtr _hndl;
 

@@ -25,7 +25,7 @@ using UILogic.Forms;
 using SEInterfaces.UILogic;
 using System.Threading;
 using System.Drawing;
-using Windows.WindowsHelper;
+using static global::Windows.WindowsHelper;
 
 namespace UILogic
 {

@@ -17,7 +17,7 @@ using Com.EltaNex.Common.CalneDex;
 using System.Threading;
 using UILogic.ProgressBar;
 using CustomUIControls;
-using Windows.WindowsHelper;
+using static global::Windows.WindowsHelper;
 using System.Diagnostics;
 using SEInterfaces.MsgBox;
 using Com.EltaNex.Common.PeerService;

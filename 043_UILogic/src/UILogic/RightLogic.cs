@@ -19,7 +19,7 @@ using Com.EltaNex.Common.VirtualSpaceService;
 using Com.EltaNex.Common.Exceptions;
 using Com.EltaNex.Applications.SEProgressBar;
 using SEInterfaces.MsgBox;
-using Windows.WindowsHelper;
+using static global::Windows.WindowsHelper;
 using GlobalData;
 using Com.EltaNex.Common.Localization;
 using Com.EltaNex.Common.UI;

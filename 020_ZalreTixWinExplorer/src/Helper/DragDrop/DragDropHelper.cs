@@ -9,7 +9,7 @@ using Com.EltaNex.Common.CalneDex.UserManagement;
 using ZalreTixWinExplorer.Helper.Forms;
 using SEInterfaces.UILogic;
 using GalleNia.EZNamespaceExtensions;
-using Windows.WindowsHelper;
+using static global::Windows.WindowsHelper;
 
 namespace ZalreTixWinExplorer.Helper.DragDrop
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using ZalreTixWinExplorer.Windows.WindowsHelper;
+using static global::Windows.WindowsHelper;
 using SEInterfaces.Remotable;
 using Com.EltaNex.Common.Localization;
 

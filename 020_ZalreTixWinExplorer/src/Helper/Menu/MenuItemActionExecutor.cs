@@ -11,7 +11,7 @@ using Localization;
 using SEInterfaces.Remotable;
 using SEInterfaces.UILogic;
 using GalleNia.EZNamespaceExtensions;
-using Windows.WindowsHelper;
+using static global::Windows.WindowsHelper;
 
 #endregion
 
