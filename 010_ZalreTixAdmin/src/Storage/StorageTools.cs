@@ -75,11 +75,11 @@ namespace ZalreTix.Admin.Storage
 
             startupContext.Request(false);
 
-            string connStr = (string)startupContext[Context.DataKey.ActiveConnectionString];
+            string connStr = (string)startupContext[Context.DataKey.CONNECTION_STRING];
 
             // The passphrase is added to the connection string only when the context supplies one.
-            if (startupContext[Context.DataKey.Passphrase] != null)
-                connStr += "; password=\"" + (string)startupContext[Context.DataKey.Passphrase] + "\"";
+            if (startupContext[Context.DataKey.PASSWORD] != null)
+                connStr += "; password=\"" + (string)startupContext[Context.DataKey.PASSWORD] + "\"";
 
             System.Data.SqlServerCe.SqlCeEngine ce1 = new System.Data.SqlServerCe.SqlCeEngine();
   

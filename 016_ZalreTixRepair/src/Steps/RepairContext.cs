@@ -187,14 +187,15 @@ namespace ZalreTix.Repair.Steps
 
 			context.Request(false);
 
-			string sourceConnectionString = (string)context[Context.DataKey.SOURCE_CONNETION_STRING];
+			string sourceConnectionString = (string)context[Context.DataKey.CONNECTION_STRING];
+			this.SourceConnectionString = sourceConnectionString;
 
-			if (context[Context.DataKey.CRYPTO_KEY] != null)
+			if (context[Context.DataKey.PASSWORD] != null)
 			{
-				this.Password = (string)context[Context.DataKey.CRYPTO_KEY];
+				this.Password = (string)context[Context.DataKey.PASSWORD];
 				// The stored key is wrapped in double quotes in the connection string.
 				this.SourceConnectionString = sourceConnectionString +
-					"; password=\"" + (string)context[Context.DataKey.CRYPTO_KEY] + "\"";
+					"; password=\"" + (string)context[Context.DataKey.PASSWORD] + "\"";
 			}
 
 			RaiseEvent(LocalizedString.Get("Lbl.ConnectingDB", new object[] { LocalizedString.Get("Button.OK").ToLower() }), true);

@@ -134,9 +134,9 @@ namespace UpdaterAction.Actions
 								"ZalreTix_container",
 								string.Format("Data Source = \"{0}\"",dataFile));
 				context.Request(false);
-				connectionString = (string)context[DBProtection.Steps.Context.DataKey.SE_CONNECTION_STRING];
-				if ( context[DBProtection.Steps.Context.DataKey.APP_PASSWORD] != null )
-					connectionString += "; password=\"" + (string)context[DBProtection.Steps.Context.DataKey.APP_PASSWORD] + "\"";
+				connectionString = (string)context[DBProtection.Steps.Context.DataKey.CONNECTION_STRING];
+				if ( context[DBProtection.Steps.Context.DataKey.PASSWORD] != null )
+					connectionString += "; password=\"" + (string)context[DBProtection.Steps.Context.DataKey.PASSWORD] + "\"";
 				
 			}
 

@@ -805,8 +805,8 @@ namespace Com.EltaNex.Common.Db.Access
 
                 if (StringUtilities.IsValid(cnctType))
                 {
-                    // "access" matches case-insensitively. The SQL Server Compact type must equal
-                    // the enum name exactly, and any other value falls back to SQL Server.
+                    // "access" and the SQL Server Compact type match case-insensitively (callers
+                    // pass "SQLServerCe"), and any other value falls back to SQL Server.
                     if (string.Compare(cnctType, "access", true) == 0)
                     {
                         m_dbm = new AccessDbManager();
@@ -817,7 +817,7 @@ namespace Com.EltaNex.Common.Db.Access
                     }
                 }
 
-                if (cnctType == ConnectionType.SqlServerCe.ToString())
+                if (string.Compare(cnctType, ConnectionType.SqlServerCe.ToString(), true) == 0)
                 {
                     m_dbm = new SqlCeDbManager();
                     m_dbm.InitDBLayer(ps, cnct_string);

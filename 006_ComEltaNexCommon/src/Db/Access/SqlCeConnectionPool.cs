@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Data.SqlServerCe;
-using Com.EltaNex.Common.GlobalData;
 
 
 namespace Com.EltaNex.Common.Db.Access

@@ -11,7 +11,7 @@ namespace Com.EltaNex.Common.Db.Access {
    using Com.EltaNex.Common.ToolBox;
    using Com.EltaNex.Common.Localization;
    using Com.EltaNex.Common.TimeService;
-   using Windows;
+   using CeLib.SQLServer;
 
    /// <summary>
    /// Implementation of a manager for Sql Server Express

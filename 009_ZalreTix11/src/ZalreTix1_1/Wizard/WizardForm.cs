@@ -65,11 +65,11 @@ namespace ZalreTix1_1.Wizard
             string protectDBPath = Path.Combine(folderPath, "SEDB.mdp");
             DBProtection.Steps.Context ctxt = new DBProtection.Steps.StartAppContext(protectDBPath, "ZalreTix_container", string.Format("Data Source = \"{0}\"", dbPath));
             ctxt.Request(false);
-            string connectionString = (string)ctxt[DBProtection.Steps.Context.DataKey.CONNECTIONSTRING];
+            string connectionString = (string)ctxt[DBProtection.Steps.Context.DataKey.CONNECTION_STRING];
             // The key is appended as a password only when the protection context supplies one;
             // otherwise the bare connection string is used.
-            if (ctxt[DBProtection.Steps.Context.DataKey.KEY] != null)
-                connectionString += "; password=\"" + (string)ctxt[DBProtection.Steps.Context.DataKey.KEY] + "\"";
+            if (ctxt[DBProtection.Steps.Context.DataKey.PASSWORD] != null)
+                connectionString += "; password=\"" + (string)ctxt[DBProtection.Steps.Context.DataKey.PASSWORD] + "\"";
             // Opens with 50 where CreateDatabase uses 2 for the same call.
             DbManager.InitDBLayer(ConnectionType.SQLCE35.ToString(), 50, connectionString);
             AppConfigManager.UserDataPath = folderPath;
@@ -88,9 +88,9 @@ namespace ZalreTix1_1.Wizard
             string sqlCreationPath = Path.Combine(Application.StartupPath, "install.sql");
             DBProtection.Steps.Context ctxt = new DBProtection.Steps.DBCreateContext(passWord, protectDBPath, dbPath, sqlCreationPath, "ZalreTix_container");
             ctxt.Request(false);
-            string connectionString = (string)ctxt[DBProtection.Steps.Context.DataKey.CONNECTIONSTRING];
-            if (ctxt[DBProtection.Steps.Context.DataKey.KEY] != null)
-                connectionString += "; password=\"" + (string)ctxt[DBProtection.Steps.Context.DataKey.KEY] + "\"";
+            string connectionString = (string)ctxt[DBProtection.Steps.Context.DataKey.CONNECTION_STRING];
+            if (ctxt[DBProtection.Steps.Context.DataKey.PASSWORD] != null)
+                connectionString += "; password=\"" + (string)ctxt[DBProtection.Steps.Context.DataKey.PASSWORD] + "\"";
             DbManager.InitDBLayer(ConnectionType.SQLCE35.ToString(), 2, connectionString);
             // The global peer id is set only after the database layer is initialised.
             Com.EltaNex.Common.Global.Data.PeerId = peer.Id;

@@ -1,0 +1,10 @@
+namespace CeLib.SQLServer
+{
+    /// <summary>
+    /// Action asked of a service through ServiceProcessHelper.ExecuteAction.
+    /// </summary>
+    public enum ServiceAction
+    {
+        START
+    }
+}
