@@ -11,16 +11,16 @@ using Xunit;
 
 namespace ZalreTix.Tests
 {
-    public class P040SearchTests
+    public class P040SearchTests : IDisposable
     {
         readonly SearchConfigReader config = new SearchConfigReader();
         readonly IIndexer indexer;
+        readonly string dir = Path.Combine(Path.GetTempPath(), "p040" + Guid.NewGuid().ToString("N"));
 
         // A fresh index in a temp folder with three documents, indexed as 036 does: an .ods whose text the
         // configured extractor reads, and two documents with a comment text only.
         public P040SearchTests()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "p040" + Guid.NewGuid().ToString("N"));
             indexer = config.Factory.CreateIndexer();
             indexer.IndexDirectory = Path.Combine(dir, "index");
             string ods = Path.Combine(dir, "budget.ods");
@@ -33,6 +33,11 @@ namespace ZalreTix.Tests
             Add("1_a", ods, new DateTime(2024, 3, 15), 1, null);
             Add("1_b", Path.Combine(dir, "notes.txt"), new DateTime(2024, 6, 1), 2, "Meeting notes about the harbour project");
             Add("1_c", Path.Combine(dir, "letter.doc"), new DateTime(2025, 1, 10), 3, "Dear colleague, l'élève's invoice is attached");
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(dir, true);
         }
 
         void Add(string id, string file, DateTime date, int version, string comment)
