@@ -13,9 +13,10 @@ dotnet build ZalreTix.sln -nologo -v q -clp:ErrorsOnly || exit 1
 [ "${1:-}" = test ] || exit 0
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 export MONO_IOMAP=all
-xvfb-run -a mono "$runner" tests/ZalreTix.Tests/bin/Debug/ZalreTix.Tests.dll -noshadow -parallel none | tee /tmp/zalretix-tests.log
+log=$(mktemp)
+xvfb-run -a mono "$runner" tests/ZalreTix.Tests/bin/Debug/ZalreTix.Tests.dll -noshadow -parallel none | tee "$log"
 rc=${PIPESTATUS[0]}
-line=$(grep -E "Total: [0-9]+" /tmp/zalretix-tests.log | tail -1)
+line=$(grep -E "Total: [0-9]+" "$log" | tail -1)
 total=$(echo "$line" | sed -E 's/.*Total: ([0-9]+).*/\1/')
 failed=$(echo "$line" | sed -E 's/.*Failed: ([0-9]+).*/\1/')
 errors=$(echo "$line" | sed -E 's/.*Errors: ([0-9]+).*/\1/')

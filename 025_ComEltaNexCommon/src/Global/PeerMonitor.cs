@@ -355,7 +355,7 @@ namespace Com.EltaNex.Common.Global
         #region Groups
 
         /// <summary>Links the group to these members; the group becomes monitored when it is new.</summary>
-        public static void CreateGroupLinks(Guid gid, IList<Guid> members)
+        public static void CreateGroupLinks(Guid gid, IEnumerable<Guid> members)
         {
             bool isNew;
             lock (m_lock)
@@ -395,12 +395,16 @@ namespace Com.EltaNex.Common.Global
             lock (m_lock) return m_groups.ContainsKey(gid);
         }
 
+        /// <summary>
+        /// A copy of the group's members; null for a group not known (callers fall back to all
+        /// peers then).
+        /// </summary>
         public static List<Guid> GetGroupMembers(Guid gid)
         {
             lock (m_lock)
             {
                 List<Guid> l;
-                return m_groups.TryGetValue(gid, out l) ? new List<Guid>(l) : new List<Guid>();
+                return m_groups.TryGetValue(gid, out l) ? new List<Guid>(l) : null;
             }
         }
 
