@@ -99,7 +99,7 @@ namespace Com.EltaNex.Relay
         private bool m_isSSLPort = false;
         private int m_connection = 0;
         private long m_lastReceived = 0;
-        private static readonly Uri mpUrl = new Uri("http://meetingpoint.relayservice.example/track/MP3.php");
+        private static readonly Uri mpUrl = new Uri(AppConfigManager.GetCustomValue("MeetingPoint") ?? "http://meetingpoint.relayservice.example/track/MP3.php");
 
         public DateTime NextConnectionRetry { get { return DateTime.Now; } }
 
@@ -124,7 +124,7 @@ namespace Com.EltaNex.Relay
                         List<RelayServer> v = Com.EltaNex.Common.Global.PeerMonitor.RelayLocation;
                         if (v != null && v.Count > 0)
                         {
-                            this.SetParam(v[0].IP.ToString(), v[0].Port);
+                            SetParam(v[0].IP.ToString(), v[0].Port);
                         }
                     }
                 }
@@ -904,7 +904,7 @@ namespace Com.EltaNex.Relay
                     sslStream = new SslClientStream(new NetworkStream(innerSocket, true),
                         targetHost,
                         true,
-                        SecurityProtocolType.Default,
+                        Mono.Security.Protocol.Tls.SecurityProtocolType.Default,
                         certs);
                                     // The certificate check is attached after construction. No
                                     // handshake data has been exchanged before the first read or
