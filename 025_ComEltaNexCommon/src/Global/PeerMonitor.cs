@@ -578,29 +578,19 @@ namespace Com.EltaNex.Common.Global
         /// <summary>Registers this peer at the meeting point, so peers on the Internet can find it.</summary>
         public static bool RegisterOnWAN(string name, string email, string description, string publicKey)
         {
-            BEncodedDictionary d = new BEncodedDictionary();
-            d.Add("pid", m_local.ToString());
-            d.Add("name", name ?? string.Empty);
-            d.Add("email", email ?? string.Empty);
-            d.Add("description", description ?? string.Empty);
-            d.Add("key", publicKey ?? string.Empty);
-            return AskMeetingPoint("register", d) != null;
+            return AskMeetingPoint("register", "pid", m_local.ToString(), "name", name, "email", email,
+                "description", description, "key", publicKey) != null;
         }
 
         public static void UnregisterOnWAN(string publicKey)
         {
-            BEncodedDictionary d = new BEncodedDictionary();
-            d.Add("pid", m_local.ToString());
-            d.Add("key", publicKey ?? string.Empty);
-            AskMeetingPoint("unregister", d);
+            AskMeetingPoint("unregister", "pid", m_local.ToString(), "key", publicKey);
         }
 
         /// <summary>Whether the peer is registered at the meeting point; null when it can't say.</summary>
         public static bool? IsRegisterOnWeb(Guid pid)
         {
-            BEncodedDictionary d = new BEncodedDictionary();
-            d.Add("pid", pid.ToString());
-            BEncodedDictionary r = AskMeetingPoint("status", d);
+            BEncodedDictionary r = AskMeetingPoint("status", "pid", pid.ToString());
             IBEncodedValue v;
             if (r == null || !r.TryGetValue("registered", out v) || !(v is BEncodedNumber)) return null;
             return ((BEncodedNumber)v).Number != 0;
@@ -610,9 +600,7 @@ namespace Com.EltaNex.Common.Global
         public static List<Dictionary<string, string>> SearchPeerOnWAN(string request)
         {
             List<Dictionary<string, string>> l = new List<Dictionary<string, string>>();
-            BEncodedDictionary d = new BEncodedDictionary();
-            d.Add("pattern", request ?? string.Empty);
-            BEncodedDictionary r = AskMeetingPoint("search", d);
+            BEncodedDictionary r = AskMeetingPoint("search", "pattern", request);
             IBEncodedValue v;
             if (r == null || !r.TryGetValue("peers", out v) || !(v is BEncodedList)) return l;
             foreach (IBEncodedValue item in (BEncodedList)v)
@@ -630,25 +618,25 @@ namespace Com.EltaNex.Common.Global
         /// <summary>Asks the meeting point to certify this peer's e-mail address.</summary>
         public static void CertifyMe(string name, string email)
         {
-            BEncodedDictionary d = new BEncodedDictionary();
-            d.Add("pid", m_local.ToString());
-            d.Add("name", name ?? string.Empty);
-            d.Add("email", email ?? string.Empty);
-            if (AskMeetingPoint("certify", d) == null && m_last_error != null) throw m_last_error;
+            if (AskMeetingPoint("certify", "pid", m_local.ToString(), "name", name, "email", email) == null && m_last_error != null)
+                throw m_last_error;
         }
 
         /// <summary>
-        /// Sends one request through the relay manager. The answer is a dictionary; an "error" key
+        /// Sends one form-encoded request (cmd=action and the fields) through the relay manager. The
+        /// answer is a bencoded dictionary; an "error" key
         /// makes the call fail (kept in LastError), "license" refused raises LicenseRejected, and
         /// "contacts" carries contact requests waiting for this peer.
         /// </summary>
-        private static BEncodedDictionary AskMeetingPoint(string action, BEncodedDictionary request)
+        private static BEncodedDictionary AskMeetingPoint(string action, params string[] fields)
         {
             try
             {
                 if (m_relay_manager == null) throw new InvalidOperationException("No relay manager registered");
-                request.Add("action", action);
-                BEncodedDictionary answer = m_relay_manager.AskToMeetingPoint(Encoding.UTF8.GetString(request.Encode()), MEETING_POINT_TIMEOUT) as BEncodedDictionary;
+                StringBuilder req = new StringBuilder("cmd=" + action);
+                for (int i = 0; i + 1 < fields.Length; i += 2)
+                    req.Append('&').Append(fields[i]).Append('=').Append(Uri.EscapeDataString(fields[i + 1] ?? string.Empty));
+                BEncodedDictionary answer = m_relay_manager.AskToMeetingPoint(req.ToString(), MEETING_POINT_TIMEOUT) as BEncodedDictionary;
                 if (answer == null) throw new InvalidOperationException("Invalid answer of the meeting point");
                 IBEncodedValue v;
                 if (answer.TryGetValue("license", out v) && v.ToString() == "rejected")
