@@ -116,6 +116,22 @@ namespace Com.EltaNex.UI {
       "image.Info"     ,
       "image.Question"
     };
+
+    /// <summary>
+    /// The members of ZalteVanImageIndex after Question take the keys "image." + their name, or
+    /// the earlier key that differs from it only in case (resource names ignore case).
+    /// </summary>
+    static ImageHelper(){
+      string []names = Enum.GetNames(typeof(ZalteVanImageIndex));
+      string []keys = new string[names.Length];
+      Array.Copy(SEImageKeys, keys, SEImageKeys.Length);
+      for(int i = SEImageKeys.Length; i < names.Length; i++){
+        keys[i] = "image." + names[i];
+        for(int j = 0; j < i; j++)
+          if(String.Compare(keys[i], keys[j], StringComparison.OrdinalIgnoreCase) == 0) keys[i] = keys[j];
+      }
+      SEImageKeys = keys;
+    }
     #endregion
 
     #region Public Methods

@@ -11,6 +11,15 @@ namespace Com.EltaNex.Common.Global
         File = 0x00FF,
         Tracker = 0x0FF0,
         SERemotingLayer = 0x5555,
-        MRemotingLayer = 0x0F0F
+        MRemotingLayer = 0x0F0F,
+        /// <summary>
+        /// Multicast remoting (032) is the MRemoting layer.
+        /// </summary>
+        MulticastRemotingMessage = MRemotingLayer,
+        /// <summary>
+        /// The object-space invocations (types None, Remote, Identified) fall in category 0.
+        /// </summary>
+        MulticastMessage = 0,
+        BUG_REPORT = 0x0B0B
     }
 }

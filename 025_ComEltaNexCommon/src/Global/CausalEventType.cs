@@ -20,6 +20,17 @@ namespace Com.EltaNex.Common.Global
         FileContext = 0x00FF * 65536 + 1,
         FileSend = 0x00FF * 65536 + 2,
 
-        MRemotingOneWayCall = 0x0F0F * 65536
+        MRemotingOneWayCall = 0x0F0F * 65536,
+        MulticastRemotingMessage = MRemotingOneWayCall,
+
+        /// <summary>
+        /// A file message of 024's transfer channel (category File).
+        /// </summary>
+        LMessage = 0x00FF * 65536 + 3,
+
+        // object-space invocation flags, category MulticastMessage (0)
+        None = 0,
+        Remote = 1,
+        Identified = 2
     }
 }

@@ -22,7 +22,17 @@ namespace Com.EltaNex.Common.Global
         /// <summary>
         /// Follows All, so it takes the value after Relay.
         /// </summary>
-        UnKnown
+        UnKnown,
+
+        // names the peer monitor's callers use
+        Direct,
+        External,
+        Lan,
+        Local,
+        P2PNet,
+        Tcp,
+        UDP,
+        Wan
     }
 
     #endregion

@@ -27,7 +27,16 @@ namespace Com.EltaNex.Common.Global
 
         WaitUserCredentials = 5,
 
-        Disabled = 6
+        Disabled = 6,
+
+        // names the relay client's and the monitoring pane's callers use
+        Communication,
+        Connecting,
+        ConnectionRetries,
+        Error,
+        InitCommunication,
+        TryingConnect,
+        WaitForAcceptConnection
     }
 
     #endregion
