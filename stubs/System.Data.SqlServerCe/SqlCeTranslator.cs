@@ -6,7 +6,7 @@
 //   text columns in CREATE/ALTER TABLE -> COLLATE NOCASE   (SQL CE compares text without case)
 // and on string literals, the implicit conversions T-SQL makes:
 //   '3f2504e0-4f89-11d3-9a0c-0305e82c3301' -> X'...'  (the Guid's bytes, as parameters store it)
-//   'MM/DD/YYYY'                           -> 'YYYY-MM-DD' (the form dates are stored in)
+//   'MM/DD/YYYY'                           -> 'YYYY-MM-DD 00:00:00' (the form dates are stored in)
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -77,7 +77,7 @@ namespace System.Data.SqlServerCe
             }
             Match m = UsDate.Match(text);
             if (m.Success)
-                return string.Format("'{0}-{1:00}-{2:00}'", m.Groups[3].Value, int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value));
+                return string.Format("'{0}-{1:00}-{2:00} 00:00:00'", m.Groups[3].Value, int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value));
             return "'" + text + "'";
         }
     }
