@@ -44,9 +44,9 @@ namespace ZalreTix1_1
         public static SEPathSelector Create(Control container, ConnectionType dbType)
         {
             // Only SQL Server CE and SQL Server are handled; callers must handle null.
-            if (dbType == ConnectionType.SQLServerCe)
+            if (dbType == ConnectionType.SqlServerCe)
                 return new SQLCePathSelector(container);
-            if (dbType == ConnectionType.SQLDatabaseServer)
+            if (dbType == ConnectionType.SqlServer)
                 return new SQLServerPathSelector(container);
             return null;
         }

@@ -197,7 +197,7 @@ namespace ZalreTix.Server.Persist
 
             // The connection string here includes the password that actually succeeded, whether
             // supplied or loaded from the file.
-            Com.EltaNex.Common.Db.Access.DbManager.InitDBLayer(Com.EltaNex.Common.Db.Access.ConnectionType.SQLServerCe.ToString(), 50, connectionString);
+            Com.EltaNex.Common.Db.Access.DbManager.InitDBLayer(Com.EltaNex.Common.Db.Access.ConnectionType.SqlServerCe.ToString(), 50, connectionString);
             Com.EltaNex.Common.Db.Access.DbManager.CheckAndUpdate();
 
             

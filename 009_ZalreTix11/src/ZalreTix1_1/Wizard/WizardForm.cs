@@ -71,7 +71,7 @@ namespace ZalreTix1_1.Wizard
             if (ctxt[DBProtection.Steps.Context.DataKey.PASSWORD] != null)
                 connectionString += "; password=\"" + (string)ctxt[DBProtection.Steps.Context.DataKey.PASSWORD] + "\"";
             // Opens with 50 where CreateDatabase uses 2 for the same call.
-            DbManager.InitDBLayer(ConnectionType.SQLCE35.ToString(), 50, connectionString);
+            DbManager.InitDBLayer(ConnectionType.SqlServerCe.ToString(), 50, connectionString);
             AppConfigManager.UserDataPath = folderPath;
         }
 
@@ -91,7 +91,7 @@ namespace ZalreTix1_1.Wizard
             string connectionString = (string)ctxt[DBProtection.Steps.Context.DataKey.CONNECTION_STRING];
             if (ctxt[DBProtection.Steps.Context.DataKey.PASSWORD] != null)
                 connectionString += "; password=\"" + (string)ctxt[DBProtection.Steps.Context.DataKey.PASSWORD] + "\"";
-            DbManager.InitDBLayer(ConnectionType.SQLCE35.ToString(), 2, connectionString);
+            DbManager.InitDBLayer(ConnectionType.SqlServerCe.ToString(), 2, connectionString);
             // The global peer id is set only after the database layer is initialised.
             Com.EltaNex.Common.Global.Data.PeerId = peer.Id;
             this.Properties["NEW_PEER"] = peer;
@@ -202,7 +202,7 @@ namespace ZalreTix1_1.Wizard
             this.Properties["SE_FOLDER_PATH"] = startupPath;
             if (Directory.Exists(startupPath))
             {
-                SEPathSelector sel = SEPathSelector.Create(this, ConnectionType.SQLCE35);
+                SEPathSelector sel = SEPathSelector.Create(this, ConnectionType.SqlServerCe);
                 if (sel != null)
                 {
                     string log;
