@@ -94,6 +94,36 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void BitMap_WalksItsSetBits_AndSurvivesSerialization()
+        {
+            BitMap b = new BitMap(70);
+            b.Fill(true);
+            b[0] = false; b[1] = false;
+            MemoryStream m = new MemoryStream();
+            Com.EltaNex.Common.Serialization.SerializationHelper.SerializeObject(m, b);
+            m.Position = 0;
+            BitMap c = (BitMap)Com.EltaNex.Common.Serialization.SerializationHelper.DeserializeObject(m);
+            Assert.Equal(68, c.TrueCount);
+            Assert.Equal(2, c.FalseCount);
+            Assert.Equal(2, c.First());
+            Assert.Equal(-1, c.Next(69));
+            Assert.Equal(3, c.SizeIndex);
+        }
+
+        [Fact]
+        public void BlockingQueue_EnqueueWaitsWhileFull_EvenUnderTheCallersLock()
+        {
+            BlockingQueue<int> q = new BlockingQueue<int>(1);
+            q.Enqueue(1);
+            Thread t = new Thread(() => { lock (q) q.Enqueue(2); });
+            t.Start();
+            Assert.False(t.Join(200));
+            lock (q) Assert.Equal(1, q.Dequeue());
+            Assert.True(t.Join(2000));
+            Assert.Equal(2, q.Peek());
+        }
+
+        [Fact]
         public void FileHelper_OnATempTree()
         {
             string dir = Path.Combine(Path.GetTempPath(), "tb" + Guid.NewGuid().ToString("N"));
