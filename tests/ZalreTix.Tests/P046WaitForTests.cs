@@ -15,7 +15,8 @@ namespace ZalreTix.Tests
             Directory.CreateDirectory(dir);
             foreach (string f in new[] { "WaitFor.exe", "WaitFor.exe.config", "NetFwTypeLib.dll", "libwin32stub.so" })
                 File.Copy(Path.Combine(ProgramRunner.OutDir, f), Path.Combine(dir, f));
-            File.WriteAllText(Path.Combine(dir, "ZalreTix.exe"), "#!/bin/sh\necho started > \"$(dirname \"$0\")/zalretix.ran\"\n");
+            // exec: the orphan it leaves is not named ZalreTix.exe (the Admin tests look for that name)
+            File.WriteAllText(Path.Combine(dir, "ZalreTix.exe"), "#!/bin/sh\nexec /bin/echo started > \"$(dirname \"$0\")/zalretix.ran\"\n");
             Process.Start("chmod", "+x " + Path.Combine(dir, "ZalreTix.exe")).WaitForExit();
             return dir;
         }
