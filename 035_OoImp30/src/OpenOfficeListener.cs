@@ -279,6 +279,27 @@ namespace OoImp30
 
         readonly XDesktop _deskTop;
         XComponent _xComponent;
+
+        /// <summary>
+        /// Loads the document unless it is already loaded (as after a merge), then attaches the
+        /// listeners that raise DocumentClose and ApplicationQuit. A second call does nothing.
+        /// </summary>
+        public void Open()
+        {
+            if (_opened)
+                return;
+            if (_shouldLoadFile)
+                _xComponent = ((XComponentLoader)_deskTop).loadComponentFromURL(_initialDocumentPath, "_blank", 0, new PropertyValue[0]);
+            if (_xComponent != null)
+            {
+                ModifyListener20 modifyListener = new ModifyListener20();
+                ((XModifyBroadcaster)_xComponent).addModifyListener(modifyListener);
+                ((XCloseable)_xComponent).addCloseListener(new CloseDocumentHandle(modifyListener, this));
+                ((XCloseable)_deskTop.getCurrentFrame()).addCloseListener(new QuitApplicationHandle(this));
+            }
+            _opened = true;
+        }
+
         /// <summary>
         /// Call this method to close the document
         /// </summary>

@@ -25,7 +25,7 @@ namespace MergerInterface.OpenOffice
                 impAssembly = Assembly.Load("OoImp20, Version=1.0.0.0, Culture=neutral, PublicKeyToken=36db68b1f256e4a0");
                 impClass = "OoImp20.OpenOfficeListener";
             } else {
-                impAssembly = Assembly.Load("OoImp30, Version=1.0.0.0, Culture=neutral, PublicKeyToken=36db68b1f256e4a0");
+                impAssembly = Assembly.Load("OoImp30, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null");
                 impClass = "OoImp30.OpenOfficeListener";
             }
 
@@ -52,7 +52,7 @@ namespace MergerInterface.OpenOffice
                 impAssembly = Assembly.Load("OoImp20, Version=1.0.0.0, Culture=neutral, PublicKeyToken=36db68b1f256e4a0");
                 impClass = "OoImp20.OpenOfficeMerger";
             } else {
-                impAssembly = Assembly.Load("OoImp30, Version=1.0.0.0, Culture=neutral, PublicKeyToken=36db68b1f256e4a0");
+                impAssembly = Assembly.Load("OoImp30, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null");
                 impClass = "OoImp30.OpenOfficeMerger";
             }
 
