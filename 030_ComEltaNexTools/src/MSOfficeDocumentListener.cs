@@ -57,7 +57,7 @@ namespace Com.EltaNex.Tools
         {
             get
             {
-                return (Type.GetTypeFromProgID("Word.Application") != null);
+                return (Windows.FileAssociationHelper.GetTypeFromProgID("Word.Application") != null);
             }
         }
 

@@ -31,7 +31,7 @@ namespace Com.EltaNex.Tools
 		{
 			get
 			{
-				Type type = Type.GetTypeFromProgID("com.sun.star.ServiceManager");
+				Type type = FileAssociationHelper.GetTypeFromProgID("com.sun.star.ServiceManager");
 				return (type != null);
 			}
 		}

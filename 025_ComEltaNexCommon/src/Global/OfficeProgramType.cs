@@ -13,6 +13,16 @@ namespace Com.EltaNex.Common.Global
 
         OpenOffice,
 
-        MicrosoftOffice
+        MicrosoftOffice,
+
+        /// <summary>
+        /// OpenOffice Writer: stored code 1.
+        /// </summary>
+        Writer = OpenOffice,
+
+        /// <summary>
+        /// Microsoft Word: stored code 2.
+        /// </summary>
+        Word = MicrosoftOffice
     }
 }
