@@ -172,9 +172,11 @@ namespace Com.EltaNex.Tools
                     // for merge is taken. If none qualifies, the result stays null.
                     foreach (KeyValuePair<OfficeProgramType, OfficeDocumentService> pair in registeredServices)
                     {
-                        bool isDefault = pair.Value.IsDefaultApplication(filePath);
-                        bool recommandForMerge = pair.Value.IsFileMergeRecommended(filePath, configManager);
+                        // A program that is not installed is not asked: Word reads its version from
+                        // the registry and throws when it finds none.
                         bool isServiceInstalled = pair.Value.IsApplicationInstalled;
+                        bool isDefault = isServiceInstalled && pair.Value.IsDefaultApplication(filePath);
+                        bool recommandForMerge = isServiceInstalled && pair.Value.IsFileMergeRecommended(filePath, configManager);
                         if ((isDefault || recommandForMerge)
                             && isServiceInstalled)
                         {

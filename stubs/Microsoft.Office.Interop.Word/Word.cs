@@ -74,6 +74,7 @@ namespace Microsoft.Office.Interop.Word
 
         readonly Documents documents;
         readonly Template normalTemplate = new Template();
+        bool quit;
 
         public event ApplicationEvents2_QuitEventHandler ApplicationEvents2_Event_Quit;
         public event ApplicationEvents2_DocumentChangeEventHandler ApplicationEvents2_Event_DocumentChange;
@@ -103,6 +104,9 @@ namespace Microsoft.Office.Interop.Word
 
         public void Quit(ref object SaveChanges, ref object OriginalFormat, ref object RouteDocument)
         {
+            if (quit)
+                throw new COMException("The object invoked has disconnected from its clients.");
+            quit = true;
             while (documents.Count > 0)
                 ActiveDocument.Close(ref SaveChanges, ref OriginalFormat, ref RouteDocument);
             lock (RunningInstances)
@@ -176,6 +180,7 @@ namespace Microsoft.Office.Interop.Word
         readonly ApplicationClass application;
         readonly List<string> lines;
         string fullName;
+        bool closed;
 
         public event DocumentEvents_CloseEventHandler Close;
 
@@ -242,6 +247,9 @@ namespace Microsoft.Office.Interop.Word
         /// <summary>SaveChanges true (or wdSaveChanges, -1) saves first; anything else closes unsaved.</summary>
         void _Document.Close(ref object SaveChanges, ref object OriginalFormat, ref object RouteDocument)
         {
+            if (closed)
+                throw new COMException("The object invoked has disconnected from its clients.");
+            closed = true;
             if (Equals(SaveChanges, true) || Equals(SaveChanges, -1))
             {
                 object missing = System.Reflection.Missing.Value;
