@@ -23,6 +23,55 @@ namespace ZalreTix.Tests
             public void On(object sender, EventArgs e) { Seen.Add((string)e.GetType().GetProperty("Message").GetValue(e)); }
         }
 
+        /// <summary>Runs the steps as Execute does after its free-space check, on one engine over the source.</summary>
+        static void RunSteps(object ctx, params object[] steps)
+        {
+            Call(ctx, "GetConnectionString");
+            string source = (string)ctx.GetType().GetProperty("SourceConnectionString").GetValue(ctx);
+            using (var engine = new SqlCeEngine(source))
+                foreach (object step in steps)
+                {
+                    step.GetType().GetProperty("Engine").SetValue(step, engine);
+                    step.GetType().GetProperty("Context").SetValue(step, ctx);
+                    Call(step, "Execute");
+                }
+        }
+
+        static void Fill(string sdf, int rows)
+        {
+            using (var c = new SqlCeConnection(string.Format("Data Source = \"{0}\"; password=pw", sdf)))
+            {
+                c.Open();
+                for (int i = 0; i < rows; i++)
+                    new SqlCeCommand(string.Format("INSERT INTO t_config (content_key, content) VALUES ('K{0}', '{1}')", i, new string('x', 200)), c).ExecuteNonQuery();
+            }
+        }
+
+        [Fact]
+        public void Verify_OnADamagedFile_SaysHigh_AndTheRepairKeepsTheReadableRows()
+        {
+            string sdf = Path.Combine(P007DBProtectionTests.CreateDatabase("pw"), "SEDB.sdf");
+            Fill(sdf, 2000);
+            using (var fs = new FileStream(sdf, FileMode.Open))
+            {
+                fs.Seek(fs.Length / 2, SeekOrigin.Begin);
+                fs.Write(new byte[4096], 0, 4096);
+            }
+            object ctx = New("RepairContext");
+            ctx.GetType().GetProperty("DataBasePath").SetValue(ctx, sdf);
+
+            RunSteps(ctx, New("verify"), New("RepairStep"));
+
+            Assert.Equal("High", ctx.GetType().GetProperty("CorruptLevel").GetValue(ctx).ToString());
+            string repaired = Path.Combine(Path.GetDirectoryName(sdf), (string)ctx.GetType().GetProperty("TempDataBaseFileName").GetValue(ctx));
+            using (var c = new SqlCeConnection(string.Format("Data Source = \"{0}\"; password=pw", repaired)))
+            {
+                c.Open();
+                int kept = (int)new SqlCeCommand("SELECT COUNT(*) FROM t_config WHERE content_key LIKE 'K%'", c).ExecuteScalar();
+                Assert.InRange(kept, 1, 1999);
+            }
+        }
+
         [Fact]
         public void RepairSteps_OnACopy_KeepTheDataAndLeaveABackup()
         {
@@ -49,15 +98,7 @@ namespace ZalreTix.Tests
             Assert.False(File.Exists(sdf + ".old"));
 
             // the rest of Execute, step by step: connect (password from SEDB.mdp), the steps, the swap
-            Call(ctx, "GetConnectionString");
-            string source = (string)ctx.GetType().GetProperty("SourceConnectionString").GetValue(ctx);
-            using (var engine = new SqlCeEngine(source))
-                foreach (object step in steps)
-                {
-                    step.GetType().GetProperty("Engine").SetValue(step, engine);
-                    step.GetType().GetProperty("Context").SetValue(step, ctx);
-                    Call(step, "Execute");
-                }
+            RunSteps(ctx, steps.ToArray());
             Call(ctx, "DeleteCorruptDataBase");
             Call(ctx, "MoveDataBase");
 
