@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -133,7 +134,19 @@ namespace ZalreTix.Tests
             File.WriteAllText(f, "a");
             FileHelper.SetReadOnly(f);
             Assert.True(FileHelper.IsReadOnly(f));
-            Assert.Equal(2, FileHelper.GetFilesAndDirectories(new[] { dir }, true, FilesAndDirectoriesOptions.FilesAndDirectories).Count - 1);
+            string empty = Path.Combine(dir, "empty");
+            Directory.CreateDirectory(empty);
+            Assert.Equal(new[] { empty, f }, FileHelper.GetFilesAndDirectories(new[] { dir }, true, FilesAndDirectoriesOptions.EmptyDirectories).OrderBy(p => p));
+            Assert.Equal(new[] { dir }, FileHelper.GetFilesAndDirectories(new[] { dir }, true, FilesAndDirectoriesOptions.OnlyTopLevelDirectory | FilesAndDirectoriesOptions.IncludeFiles));
+
+            string zip = Path.Combine(dir, "a.zip");
+            DateTime date = new DateTime(2020, 5, 17, 10, 30, 0);
+            FileHelper.CreateZipFile(new[] { f + "|/Group/Sub" }, new[] { date }, zip);
+            using (ICSharpCode.SharpZipLib.Zip.ZipFile z = new ICSharpCode.SharpZipLib.Zip.ZipFile(zip))
+            {
+                Assert.Equal("Group/Sub/a.txt", z[0].Name);
+                Assert.Equal(date, z[0].DateTime);
+            }
             Assert.True(FileHelper.TrySecureFileDelete(f, true));
             Assert.False(File.Exists(f));
             Assert.Throws<IllegalPathException>(() => FileHelper.SecureDirDelete(Path.GetPathRoot(dir), true));

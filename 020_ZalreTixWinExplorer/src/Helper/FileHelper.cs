@@ -141,7 +141,13 @@ namespace Com.EltaNex.Common.ToolBox
                 if (Directory.Exists(path))
                 {
                     if ((options & FilesAndDirectoriesOptions.Directories) ==
-                        FilesAndDirectoriesOptions.Directories) filesList.Add(path);
+                        FilesAndDirectoriesOptions.Directories
+                        || (options & FilesAndDirectoriesOptions.OnlyTopLevelDirectory) == FilesAndDirectoriesOptions.OnlyTopLevelDirectory
+                        || ((options & FilesAndDirectoriesOptions.EmptyDirectories) == FilesAndDirectoriesOptions.EmptyDirectories
+                            && Directory.GetFileSystemEntries(path).Length == 0)) filesList.Add(path);
+                    if ((options & FilesAndDirectoriesOptions.OnlyTopLevelDirectory) == FilesAndDirectoriesOptions.OnlyTopLevelDirectory) continue;
+                    if ((options & FilesAndDirectoriesOptions.SkipReparsePoints) == FilesAndDirectoriesOptions.SkipReparsePoints
+                        && (File.GetAttributes(path) & FileAttributes.ReparsePoint) == FileAttributes.ReparsePoint) continue;
                     if ((options & FilesAndDirectoriesOptions.Files) == FilesAndDirectoriesOptions.Files)
                     {
                         files = Directory.GetFiles(path);
