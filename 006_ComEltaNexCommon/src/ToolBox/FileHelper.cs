@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 using System.Runtime.InteropServices;
 using ICSharpCode.SharpZipLib.Zip;
-using Microsoft.Win32;
 using Microsoft.Win32.SafeHandles;
 
 namespace Com.EltaNex.Common.ToolBox
@@ -137,20 +136,6 @@ namespace Com.EltaNex.Common.ToolBox
             {
                 if (!String.IsNullOrEmpty(user)) wc.Credentials = new NetworkCredential(user, password);
                 return wc.DownloadString(url);
-            }
-        }
-
-        /// <summary>
-        /// The "Content Type" the registry gives the file's extension, or an empty string.
-        /// </summary>
-        public static String GetMimeTypeFromRegistry(String fileName)
-        {
-            String ext = Path.GetExtension(fileName);
-            if (String.IsNullOrEmpty(ext)) return String.Empty;
-            using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(ext.ToLowerInvariant()))
-            {
-                object value = key == null ? null : key.GetValue("Content Type");
-                return value == null ? String.Empty : value.ToString();
             }
         }
 
