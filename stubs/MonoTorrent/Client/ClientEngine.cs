@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using MonoTorrent.Client.Connections;
 using MonoTorrent.Client.Encryption;
 using MonoTorrent.Client.Managers;
 using MonoTorrent.Client.PeerMessages;
@@ -43,7 +44,7 @@ namespace MonoTorrent.Client
 
         private readonly EngineSettings settings;
         private readonly List<ITorrentManager> torrents = new List<ITorrentManager>();
-        private Socket listener;
+        private ConnectionListener listener;
         private Timer timer;
         private int ticks;
         private readonly AsyncCallback handshakeReceived;
@@ -63,7 +64,7 @@ namespace MonoTorrent.Client
 
         public bool IsRunning { get { return timer != null; } }
 
-        public int ListeningPort { get { return listener == null ? 0 : ((IPEndPoint)listener.LocalEndPoint).Port; } }
+        public int ListeningPort { get { return listener == null ? 0 : listener.Port; } }
 
         public void Register(TorrentManager manager)
         {
@@ -72,16 +73,17 @@ namespace MonoTorrent.Client
             manager.Engine = this;
         }
 
-        public void Remove(TorrentManager manager)
+        public virtual void Remove(ITorrentManager torrent)
         {
-            if (manager == null) return;
-            if (manager.State != TorrentState.Stopped) Stop(manager);
-            lock (torrents) torrents.Remove(manager);
+            if (torrent == null) return;
+            if (torrent.State != TorrentState.Stopped) Stop(torrent);
+            lock (torrents) torrents.Remove(torrent);
         }
 
         /// <summary>Hash-checks the torrent's file and starts exchanging pieces; false if it cannot start.</summary>
-        public bool Start(TorrentManager manager)
+        public virtual bool Start(ITorrentManager torrent)
         {
+            TorrentManager manager = torrent as TorrentManager;
             if (manager == null || manager.Torrent.PieceCount == 0) return false;
             Register(manager);
             manager.HashCheck();
@@ -91,8 +93,9 @@ namespace MonoTorrent.Client
             return true;
         }
 
-        public void Stop(TorrentManager manager)
+        public void Stop(ITorrentManager torrent)
         {
+            TorrentManager manager = torrent as TorrentManager;
             if (manager == null || manager.State == TorrentState.Stopped) return;
             manager.State = TorrentState.Stopped;
             foreach (PeerConnectionID id in manager.Peers.ConnectedPeers)
@@ -105,7 +108,7 @@ namespace MonoTorrent.Client
         public virtual void Stop()
         {
             foreach (ITorrentManager m in Torrents)
-                Stop(m as TorrentManager);
+                Stop(m);
             StopListening();
             if (timer != null) { timer.Dispose(); timer = null; }
         }
@@ -130,9 +133,14 @@ namespace MonoTorrent.Client
                     foreach (PeerConnectionID id in tm.Peers.AvailablePeers)
                         if (id.Peer.Connection == null || id.Peer.IsRelayed)
                             ConnectionManager.ConnectToPeer(tm, id);
-                    foreach (PeerConnectionID id in tm.Peers.ConnectedPeers)
+                    List<PeerConnectionID> links = tm.Peers.ConnectedPeers;
+                    foreach (PeerConnectionID id in links)
                         ConnectionManager.RequestNext(id);
-                    if (announce && tm.TrackerManager != null) tm.TrackerManager.Announce(TorrentEvent.None);
+                    if (announce && tm.TrackerManager != null)
+                    {
+                        tm.TrackerManager.Announce(TorrentEvent.None);
+                        if (links.Count == 0 && tm.State == TorrentState.Downloading) tm.TrackerManager.Scrape();
+                    }
                 }
                 catch (Exception e) { Logger.Log("Engine tick: " + e); }
             }
@@ -141,10 +149,7 @@ namespace MonoTorrent.Client
         public void StartListening(int port)
         {
             StopListening();
-            listener = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            listener.Bind(new IPEndPoint(IPAddress.Any, port));
-            listener.Listen(16);
-            listener.BeginAccept(OnAccept, listener);
+            listener = new ConnectionListener(port, OnAccept);
             StartTimer();
         }
 
@@ -152,25 +157,13 @@ namespace MonoTorrent.Client
         {
             if (listener != null)
             {
-                listener.Close();
+                listener.Dispose();
                 listener = null;
             }
         }
 
-        private void OnAccept(IAsyncResult result)
+        private void OnAccept(Socket s)
         {
-            Socket l = (Socket)result.AsyncState;
-            Socket s;
-            try
-            {
-                s = l.EndAccept(result);
-            }
-            catch (ObjectDisposedException) { return; }
-            catch (SocketException) { s = null; }
-            try { l.BeginAccept(OnAccept, l); }
-            catch (ObjectDisposedException) { }
-            if (s == null) return;
-
             IPEndPoint ep = (IPEndPoint)s.RemoteEndPoint;
             PeerConnectionID id = new PeerConnectionID(new Peer(string.Empty, ep.Address + ":" + ep.Port));
             id.IsIncomingConnection = true;

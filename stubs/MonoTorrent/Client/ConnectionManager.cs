@@ -202,6 +202,8 @@ namespace MonoTorrent.Client
             if (tm == null) { CleanupSocket(id, true, "no torrent"); return; }
             id.Peer.ClearConnectionAttempts();
             tm.Peers.MoveToConnected(id);
+            if (tm.Torrent.HasPieceHashes)
+                Send(id, new PieceHashesMessage(tm.Torrent.GetPieceHashes()));
             Send(id, new BitfieldMessage(tm.Bitfield));
             Receive(id, 4, lengthReceived);
         }
@@ -302,10 +304,15 @@ namespace MonoTorrent.Client
         internal void HandleWireMessage(PeerConnectionID id, IPeerMessageInternal message)
         {
             TorrentManager tm = (TorrentManager)id.TorrentManager;
-            if (message is BitfieldMessage)
+            if (message is PieceHashesMessage)
+            {
+                tm.Torrent.AdoptPieceHashes(((PieceHashesMessage)message).Hashes);
+            }
+            else if (message is BitfieldMessage)
             {
                 id.RemoteBitField = ((BitfieldMessage)message).BitField;
                 id.Peer.IsSeeder = id.RemoteBitField.AllTrue;
+                UpdateInterest(id, tm);
                 RequestNext(id);
             }
             else if (message is HaveMessage)
@@ -314,6 +321,7 @@ namespace MonoTorrent.Client
                 if (id.RemoteBitField == null) id.RemoteBitField = new BitField(tm.Bitfield.Length);
                 if (i >= 0 && i < id.RemoteBitField.Length) id.RemoteBitField[i] = true;
                 id.Peer.IsSeeder = id.RemoteBitField.AllTrue;
+                UpdateInterest(id, tm);
                 RequestNext(id);
             }
             else if (message is RequestMessage)
@@ -333,7 +341,9 @@ namespace MonoTorrent.Client
                 if (p.PieceIndex != id.PendingPiece || p.StartOffset != 0) return;
                 id.PendingPiece = -1;
                 if (tm.Bitfield[p.PieceIndex]) { RequestNext(id); return; }
-                if (tm.ReceivePiece(p.PieceIndex, p.Data))
+                bool passed = tm.ReceivePiece(p.PieceIndex, p.Data);
+                UpdateInterest(id, tm);
+                if (passed)
                 {
                     foreach (PeerConnectionID other in tm.Peers.ConnectedPeers)
                         Send(other, new HaveMessage(p.PieceIndex));
@@ -347,11 +357,19 @@ namespace MonoTorrent.Client
             }
         }
 
+        private static void UpdateInterest(PeerConnectionID id, TorrentManager tm)
+        {
+            PeerConnectionBase c = id.Peer.Connection;
+            if (c == null || id.RemoteBitField == null) return;
+            c.AmInterested = id.RemoteBitField.FirstMissingFrom(tm.Bitfield) >= 0;
+            c.IsInterested = tm.Bitfield.FirstMissingFrom(id.RemoteBitField) >= 0;
+        }
+
         /// <summary>Asks the link's peer for one piece it has and we lack (and no other link is fetching), within the speed limits.</summary>
         internal void RequestNext(PeerConnectionID id)
         {
             TorrentManager tm = id.TorrentManager as TorrentManager;
-            if (tm == null || tm.State != TorrentState.Downloading || id.RemoteBitField == null || id.PendingPiece != -1) return;
+            if (tm == null || tm.State != TorrentState.Downloading || !tm.Torrent.HasPieceHashes || id.RemoteBitField == null || id.PendingPiece != -1) return;
             int limit = Math.Max(tm.Settings.MaxDownloadSpeed, 0);
             if (tm.Engine != null && tm.Engine.Settings.GlobalMaxDownloadSpeed > 0 && (limit == 0 || tm.Engine.Settings.GlobalMaxDownloadSpeed < limit))
                 limit = tm.Engine.Settings.GlobalMaxDownloadSpeed;

@@ -149,19 +149,28 @@ namespace MonoTorrent.Client
     /// <summary>The engine's trace log.</summary>
     public static class Logger
     {
+        private static readonly List<TraceListener> listeners = new List<TraceListener>();
+
+        public static void AddListener(TraceListener listener)
+        {
+            lock (listeners) listeners.Add(listener);
+        }
+
         public static void Log(string message)
         {
-            Trace.WriteLine(message);
+            lock (listeners)
+                foreach (TraceListener l in listeners) l.WriteLine(message);
         }
 
         public static void Log(PeerConnectionID id, string message)
         {
-            Trace.WriteLine((id == null ? string.Empty : id.ToString()) + ": " + message);
+            Log((id == null ? string.Empty : id.ToString()) + ": " + message);
         }
 
         public static void FlushToDisk(PeerConnectionID id)
         {
-            Trace.Flush();
+            lock (listeners)
+                foreach (TraceListener l in listeners) l.Flush();
         }
     }
 }

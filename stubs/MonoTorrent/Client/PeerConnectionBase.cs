@@ -50,6 +50,16 @@ namespace MonoTorrent.Client
 
         public abstract byte[] AddressBytes { get; }
 
+        /// <summary>The engine never chokes and has no fast-peer extension: every request is answered.</summary>
+        public bool AmChoking { get { return false; } }
+        public bool IsChoking { get { return false; } }
+        public bool SupportsFastPeer { get { return false; } }
+        /// <summary>We want a piece the peer has.</summary>
+        public bool AmInterested { get; internal set; }
+        public bool IsInterestingToMe { get { return AmInterested; } }
+        /// <summary>The peer lacks a piece we have.</summary>
+        public bool IsInterested { get; internal set; }
+
         public void EnQueue(IPeerMessageInternal message)
         {
             lock (sendQueue) sendQueue.Enqueue(message);

@@ -55,7 +55,7 @@ namespace MonoTorrent.Client
         public BitField MyBitField { get { return manager.Bitfield; } }
     }
 
-    /// <summary>Transfer speeds (bytes/s over the last engine tick) and the hashing progress.</summary>
+    /// <summary>Transfer speeds (bytes/s over the last engine tick) and the download progress in percent points.</summary>
     public class ConnectionMonitor
     {
         private long lastDown, lastUp;
@@ -227,21 +227,24 @@ namespace MonoTorrent.Client
             return Peers.AddAvailable(id) ? 1 : 0;
         }
 
-        /// <summary>Checks every piece of the file on disk against its hash (skipped when fast resume may trust the last check).</summary>
+        /// <summary>
+        /// Checks every piece of the file on disk against its hash (skipped when fast resume may trust the
+        /// last check). A torrent without piece hashes whose whole file is on disk takes them from the file.
+        /// </summary>
         internal void HashCheck()
         {
             if (hashedOnce && Settings.FastResumeEnabled) return;
+            TorrentState before = State;
             State = TorrentState.Hashing;
-            int n = torrent.PieceCount, reported = 0;
-            for (int i = 0; i < n; i++)
+            if (!torrent.HasPieceHashes && File.Exists(FilePath) && new FileInfo(FilePath).Length == torrent.Size)
+                torrent.ComputePieceHashes(FilePath);
+            for (int i = 0; i < torrent.PieceCount; i++)
             {
                 byte[] data = ReadPiece(i);
                 bitfield[i] = data != null && torrent.IsValidPiece(i, data, 0, data.Length);
-                int pct = (i + 1) * 100 / n;
-                Monitor.RaiseProgress(this, pct - reported);
-                reported = pct;
             }
             hashedOnce = true;
+            if (State == TorrentState.Hashing) State = before;
         }
 
         internal byte[] ReadPiece(int index)
@@ -269,6 +272,7 @@ namespace MonoTorrent.Client
             bool passed = data.Length == torrent.PieceSize(index) && torrent.IsValidPiece(index, data, 0, data.Length);
             if (passed)
             {
+                int before = (int)Progress;
                 lock (fileLock)
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(FilePath)));
@@ -280,6 +284,7 @@ namespace MonoTorrent.Client
                 }
                 bitfield[index] = true;
                 Monitor.DataBytesDownloaded += data.Length;
+                Monitor.RaiseProgress(this, (int)Progress - before);
             }
             if (PieceHashed != null) PieceHashed(this, new PieceHashedEventArgs(index, passed));
             if (passed && IsComplete)

@@ -100,7 +100,45 @@ namespace MonoTorrent.Common
             get { return pieceLength <= 0 ? 0 : (int)((size + pieceLength - 1) / pieceLength); }
         }
 
-        public byte[] PieceHash(int index) { return pieceHashes[index]; }
+        /// <summary>Whether the SHA-1 of every piece is known (a torrent made from an announce has none until a holder sends them).</summary>
+        public bool HasPieceHashes { get { return PieceCount > 0 && pieceHashes.Length == PieceCount; } }
+
+        /// <summary>The piece hashes, 20 bytes each, concatenated.</summary>
+        public byte[] GetPieceHashes()
+        {
+            byte[] b = new byte[pieceHashes.Length * 20];
+            for (int i = 0; i < pieceHashes.Length; i++) Buffer.BlockCopy(pieceHashes[i], 0, b, i * 20, 20);
+            return b;
+        }
+
+        /// <summary>Takes the hashes a holder sent, if this torrent has none and the count fits.</summary>
+        public bool AdoptPieceHashes(byte[] hashes)
+        {
+            lock (this)
+            {
+                if (HasPieceHashes || hashes == null || hashes.Length != PieceCount * 20) return false;
+                SetPieces(size, pieceLength, hashes);
+                return true;
+            }
+        }
+
+        /// <summary>The SHA-1 of every piece of <paramref name="path"/>.</summary>
+        public void ComputePieceHashes(string path)
+        {
+            byte[] hashes = new byte[PieceCount * 20];
+            using (SHA1 sha = SHA1.Create())
+            using (System.IO.FileStream fs = System.IO.File.OpenRead(path))
+            {
+                byte[] b = new byte[pieceLength];
+                for (int i = 0; i < PieceCount; i++)
+                {
+                    int n = PieceSize(i), read = 0, r;
+                    while (read < n && (r = fs.Read(b, read, n - read)) > 0) read += r;
+                    Buffer.BlockCopy(sha.ComputeHash(b, 0, n), 0, hashes, i * 20, 20);
+                }
+            }
+            lock (this) SetPieces(size, pieceLength, hashes);
+        }
 
         public int PieceSize(int index)
         {
@@ -109,7 +147,7 @@ namespace MonoTorrent.Common
 
         public bool IsValidPiece(int index, byte[] data, int offset, int count)
         {
-            if (index < 0 || index >= pieceHashes.Length || pieceHashes[index] == null) return false;
+            if (index < 0 || index >= pieceHashes.Length) return false;
             using (SHA1 sha = SHA1.Create())
             {
                 byte[] h = sha.ComputeHash(data, offset, count);

@@ -117,6 +117,7 @@ namespace MonoTorrent.Client.PeerMessages
                 case BitfieldMessage.MessageId: m = new BitfieldMessage(new BitField(pieceCount)); break;
                 case RequestMessage.MessageId: m = new RequestMessage(); break;
                 case PieceMessage.MessageId: m = new PieceMessage(); break;
+                case PieceHashesMessage.MessageId: m = new PieceHashesMessage(); break;
                 default: throw new MonoTorrent.Client.Messages.MessageException("Unknown message id " + buffer[offset]);
             }
             m.Decode(buffer, offset + 1, length - 1);
@@ -204,6 +205,32 @@ namespace MonoTorrent.Client.PeerMessages
             PieceIndex = ReadInt(buffer, offset); StartOffset = ReadInt(buffer, offset + 4);
             Data = new byte[length - 8];
             Buffer.BlockCopy(buffer, offset + 8, Data, 0, Data.Length);
+        }
+    }
+}
+
+namespace MonoTorrent.Client.PeerMessages
+{
+    /// <summary>
+    /// The SHA-1 of every piece, sent by a holder before its bitfield: a torrent announced between
+    /// peers carries only size and piece length, so a downloader learns the hashes from the holders.
+    /// </summary>
+    public class PieceHashesMessage : WireMessage
+    {
+        public const byte MessageId = 20;
+        public byte[] Hashes = new byte[0];
+
+        public PieceHashesMessage() { }
+        public PieceHashesMessage(byte[] hashes) { Hashes = hashes; }
+
+        protected override byte Id { get { return MessageId; } }
+        protected override int BodyLength { get { return Hashes.Length; } }
+        protected override void EncodeBody(byte[] buffer, int offset) { Buffer.BlockCopy(Hashes, 0, buffer, offset, Hashes.Length); }
+
+        public override void Decode(byte[] buffer, int offset, int length)
+        {
+            Hashes = new byte[length];
+            Buffer.BlockCopy(buffer, offset, Hashes, 0, length);
         }
     }
 }

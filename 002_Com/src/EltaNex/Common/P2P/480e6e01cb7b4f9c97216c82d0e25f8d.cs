@@ -12,6 +12,8 @@ namespace Com.EltaNex.Common.P2P
         SearchPeerResult = 6,
         Announce = 10,
         Scrape = 11,
+        AnnounceReceived = Announce,
+        ScrapeReceived = Scrape,
         NOOP = 12
     }
 
