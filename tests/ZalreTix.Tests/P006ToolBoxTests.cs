@@ -125,6 +125,23 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void WaitForm_StaysHiddenUntilEverySuspensionIsResumed()
+        {
+            WaitFormManager.Visible = true;
+            System.Windows.Forms.Form f = System.Windows.Forms.Application.OpenForms[System.Windows.Forms.Application.OpenForms.Count - 1];
+            Assert.True(f.Visible);
+            WaitFormManager.SuspendVisibility();
+            WaitFormManager.SuspendVisibility();
+            WaitFormManager.ResumeVisibility();
+            Assert.False(f.Visible);
+            WaitFormManager.ResumeVisibility();
+            Assert.True(f.Visible);
+            WaitFormManager.CloseWaitForm();
+            Assert.True(f.IsDisposed);
+            Assert.False(WaitFormManager.Visible);
+        }
+
+        [Fact]
         public void FileHelper_OnATempTree()
         {
             string dir = Path.Combine(Path.GetTempPath(), "tb" + Guid.NewGuid().ToString("N"));
