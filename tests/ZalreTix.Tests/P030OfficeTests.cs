@@ -58,8 +58,9 @@ namespace ZalreTix.Tests
 
         static void Uninstall()
         {
-            foreach (string key in new[] { "Word.Application", ".doc", "Word.Document.8", "com.sun.star.ServiceManager" })
+            foreach (string key in new[] { "Word.Application", ".doc", "Word.Document.8", "com.sun.star.ServiceManager", @"Applications\swriter.exe" })
                 Registry.ClassesRoot.DeleteSubKeyTree(key, false);
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Windows\CurrentVersion\Explorer\FileExts\.doc", false);
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Classes\Word.Application", false);
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\" + Wow + "OpenOffice.org", false);
             Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\" + Wow + "OpenOffice.org", false);
@@ -205,6 +206,24 @@ namespace ZalreTix.Tests
             Assert.False(service.IsTextFileExtension("csv", mcm));
             Assert.False(service.IsTextFileExtension(".tar.gz", mcm));
             Assert.Null(OfficeDocumentService.CreateMergeServiceFromFileName(NewFile("data.csv", "x"), mcm));
+        }
+
+        [Fact]
+        public void FindExecutable_TakesTheUsersChoiceBeforeTheRegisteredType_UntilItIsPutBack()
+        {
+            InstallWord();
+            string path = NewFile("letter.doc", "x");
+            Assert.Equal(@"C:\Program Files\Microsoft Office\OFFICE12\WINWORD.EXE", Windows.FileAssociationHelper.FindExecutable(path));
+
+            string oldApp, oldProgId;
+            Windows.FileAssociation.ApplicationInfo.CreateApplication(@"C:\OOo\swriter.exe");
+            Windows.FileAssociation.ApplicationInfo.SetDefaultApplication(".doc", "swriter.exe", null, out oldApp, out oldProgId);
+            Assert.Equal(@"C:\OOo\swriter.exe", Windows.FileAssociationHelper.FindExecutable(path));
+            Assert.Null(OfficeDocumentService.CreateServiceFromFileName(path));
+
+            Windows.FileAssociation.ApplicationInfo.SetDefaultApplication(".doc", oldApp, oldProgId, out oldApp, out oldProgId);
+            Assert.Equal("swriter.exe", oldApp);
+            Assert.NotNull(OfficeDocumentService.CreateServiceFromFileName(path));
         }
     }
 }

@@ -11,6 +11,11 @@ namespace Com.EltaNex.Common.Global
         /// </summary>
         None,
 
+        /// <summary>
+        /// 009's name for None.
+        /// </summary>
+        UNDEFINED = None,
+
         OpenOffice,
 
         MicrosoftOffice,

@@ -43,6 +43,49 @@ namespace Windows.FileAssociation
 
     public static class ApplicationInfo
     {
+        const string FileExts = @"Software\Microsoft\Windows\CurrentVersion\Explorer\FileExts\";
+
+        /// <summary>The program (file name under HKEY_CLASSES_ROOT\Applications) the user chose for the extension.</summary>
+        internal static string GetUserChoice(string extension)
+        {
+            if (string.IsNullOrEmpty(extension))
+                return null;
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(FileExts + extension))
+                return key == null ? null : key.GetValue("Application") as string;
+        }
+
+        /// <summary>
+        /// Makes the program (empty: none) the user's choice for the extension and the ProgID (when
+        /// given) its registered type; gives back the ones they replace.
+        /// </summary>
+        public static void SetDefaultApplication(string extension, string application, string progId,
+            out string oldApplication, out string oldProgId)
+        {
+            oldApplication = GetUserChoice(extension);
+            oldProgId = new FileAssociationInfo(extension).ProgID;
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(FileExts + extension))
+            {
+                if (string.IsNullOrEmpty(application))
+                    key.DeleteValue("Application", false);
+                else
+                    key.SetValue("Application", application);
+            }
+            if (!string.IsNullOrEmpty(progId))
+                using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(extension))
+                    key.SetValue("", progId);
+        }
+
+        /// <summary>
+        /// Registers the program under HKEY_CLASSES_ROOT\Applications (its open command takes the
+        /// file as its argument), so it can be chosen for a file type.
+        /// </summary>
+        public static void CreateApplication(string executablePath)
+        {
+            string name = System.IO.Path.GetFileName(executablePath);
+            using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(@"Applications\" + name + @"\shell\open\command"))
+                key.SetValue("", "\"" + executablePath + "\" \"%1\"");
+        }
+
         /// <summary>
         /// The extension's "Open with" programs (HKEY_CLASSES_ROOT\.ext\OpenWithList), by program
         /// name, each with the executable its Applications\name open command starts; programs
