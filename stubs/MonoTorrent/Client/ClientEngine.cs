@@ -131,7 +131,7 @@ namespace MonoTorrent.Client
                 {
                     tm.Monitor.Tick();
                     foreach (PeerConnectionID id in tm.Peers.AvailablePeers)
-                        if (id.Peer.Connection == null || id.Peer.IsRelayed)
+                        if (id.Peer.Connection == null)
                             ConnectionManager.ConnectToPeer(tm, id);
                     List<PeerConnectionID> links = tm.Peers.ConnectedPeers;
                     foreach (PeerConnectionID id in links)

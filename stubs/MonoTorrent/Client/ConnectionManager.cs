@@ -47,7 +47,7 @@ namespace MonoTorrent.Client
         {
             lock (id)
             {
-                if (id.Peer.Connection != null && !id.Peer.IsRelayed) return;
+                if (id.Peer.Connection != null) return;
                 lock (open)
                 {
                     if (open.Contains(id)) return;
@@ -108,9 +108,6 @@ namespace MonoTorrent.Client
             HandshakeMessage hs = new HandshakeMessage(id.TorrentManager.Torrent.InfoHash, ClientEngine.PeerId, HandshakeMessage.BitTorrentProtocol);
             byte[] b = new byte[hs.ByteLength];
             hs.Encode(b, 0);
-            PeerAEncryption pa = enc as PeerAEncryption;
-            if (pa != null && !id.IsIncomingConnection)
-                enc.AddInitialData(pa.SKey, 0, ClientEngine.SKeyLength);
             enc.AddInitialData(b, 0, b.Length);
             enc.SetPeerConnectionID(id);
             enc.onEncryptorReady -= encryptorReady;

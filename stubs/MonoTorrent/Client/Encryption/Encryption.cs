@@ -1,7 +1,9 @@
 // Stand-in for MonoTorrent.Client.Encryption (a private MonoTorrent fork no registry serves): the
 // encryptor a link starts with. This stand-in carries the stream in plain text, which the callers'
 // level (PlainTextAllowed) permits; a level that demands encryption is refused with the encryption
-// error event. Starting sends the initial data (the caller's handshake) and then reports ready.
+// error event. Starting sends the initial data (the caller's handshake) and then reports ready; the
+// dialling side's encryptor (PeerAEncryption) first sends its 20-byte key (SKEY), which the listener
+// checks against the keys it expects.
 using System;
 using System.Net.Sockets;
 
@@ -53,6 +55,9 @@ namespace MonoTorrent.Client.Encryption
         /// <summary>Whether this encryptor may carry the stream in plain text.</summary>
         protected virtual bool PlainTextAllowed { get { return true; } }
 
+        /// <summary>Bytes sent before the initial data (none here).</summary>
+        protected virtual byte[] Preamble { get { return new byte[0]; } }
+
         public void Start(PeerConnectionBase connection)
         {
             this.connection = connection;
@@ -61,6 +66,11 @@ namespace MonoTorrent.Client.Encryption
                 if (onEncryptorEncryptionError != null) onEncryptorEncryptionError(id);
                 return;
             }
+            byte[] pre = Preamble;
+            byte[] b = new byte[pre.Length + initial.Length];
+            Buffer.BlockCopy(pre, 0, b, 0, pre.Length);
+            Buffer.BlockCopy(initial, 0, b, pre.Length, initial.Length);
+            initial = b;
             sent = 0;
             SendInitial();
         }
@@ -121,6 +131,16 @@ namespace MonoTorrent.Client.Encryption
         }
 
         public byte[] SKey { get { return skey; } }
+
+        protected override byte[] Preamble
+        {
+            get
+            {
+                byte[] k = new byte[ClientEngine.SKeyLength];
+                if (skey != null) Buffer.BlockCopy(skey, 0, k, 0, Math.Min(k.Length, skey.Length));
+                return k;
+            }
+        }
 
         protected override bool PlainTextAllowed
         {
