@@ -121,6 +121,7 @@ namespace Com.DrareNor.Updater.Tasks
                 else
                 {
                     OnLogWrite("\t+ " + LocalizedString.Get("file") + " " + relativePath + "\\" + Path.GetFileName(oldFilepath));
+                    Directory.CreateDirectory(Path.GetDirectoryName(oldFilepath));
                     // An empty marker in the save directory records that this file did not exist
                     // before the update.
                     FileStream stream = File.Create(Path.Combine(uInfos.CurrentSaveDir, "Add_" + Path.GetFileName(oldFilepath) + ".txt"));

@@ -5,6 +5,7 @@ using System.Reflection;
 
 using Com.DrareNor.Updater.Model;
 using Com.DrareNor.Updater.Utils;
+using Com.EltaNex.Updater;
 
 namespace Com.DrareNor.Updater.Tasks
 {

@@ -17,7 +17,7 @@ namespace Com.DrareNor.Updater.Utils
         /// Opened once for the entry assembly's exe config; every AppSettings read and write goes
         /// through this instance.
         /// </summary>
-        private static readonly Configuration _config;
+        private static readonly System.Configuration.Configuration _config;
 
         /// <summary>
         /// Path of the per-user XML config; when null, custom values fall back to the exe config's

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using Com.EltaNex.Common.Localization;
 using Com.DrareNor.Network.Win32;
+using Com.DrareNor.Configuration.UI;
 using Com.DrareNor.Updater.Forms;
 using Windows;
 

@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 
     namespace Com.DrareNor.Updater.Utils
     {
@@ -46,6 +48,15 @@ using System;
                 if (result != 0) return result;
                 // With equal common segments the longer string wins: "1.2" < "1.2.0".
                 return split1.Length.CompareTo(split2.Length);
+            }
+
+            /// <summary>
+            /// File version of an installed file, null when the file is absent.
+            /// </summary>
+            public static string GetVersion(string path)
+            {
+                if (!File.Exists(path)) return null;
+                return FileVersionInfo.GetVersionInfo(path).FileVersion;
             }
             #endregion
         }

@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
 using Com.DrareNor.Updater.Utils;
 
 namespace Com.DrareNor.Updater.Model
@@ -15,6 +18,11 @@ namespace Com.DrareNor.Updater.Model
         private UpdateInfo _parent;
         private string _newVersion;
         private string _url;
+        private string _appName;
+        private string _currentConfig = "beta";
+        private string _baseDir;
+        private string _tmpDir;
+        private string _saveDir;
 
         public UpdateInfo()
         {
@@ -46,6 +54,55 @@ namespace Com.DrareNor.Updater.Model
         {
             get { return _config; }
             set { _config = value; }
+        }
+
+        public string ServerConfiguration
+        {
+            get { return _config; }
+            set { _config = value; }
+        }
+
+        /// <summary>
+        /// Edition of the installed program; "beta" until the updater reads it from the server
+        /// assembly.
+        /// </summary>
+        public string CurrentConfiguration
+        {
+            get { return _currentConfig; }
+            set { _currentConfig = value; }
+        }
+
+        public string ApplicationName
+        {
+            get { return _appName; }
+            set { _appName = value; }
+        }
+
+        /// <summary>
+        /// Installation folder: the folder of the updater.
+        /// </summary>
+        public string BaseDir
+        {
+            get { return _baseDir ?? (_baseDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)); }
+            set { _baseDir = value; }
+        }
+
+        /// <summary>
+        /// Folder the package is unpacked into.
+        /// </summary>
+        public string TmpDir
+        {
+            get { return _tmpDir ?? (_tmpDir = Path.Combine(BaseDir, "tmpUpdate")); }
+            set { _tmpDir = value; }
+        }
+
+        /// <summary>
+        /// Folder the replaced files are saved into, one per update.
+        /// </summary>
+        public string CurrentSaveDir
+        {
+            get { return _saveDir ?? (_saveDir = Path.Combine(BaseDir, String.Format("Save_{0:yyyyMMddTHHmmss}", DateTime.Now))); }
+            set { _saveDir = value; }
         }
 
         public bool IsFirstUpdate
