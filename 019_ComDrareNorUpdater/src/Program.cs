@@ -3,6 +3,7 @@ using System.Windows.Forms;
 
 using Com.DrareNor.Updater.Forms;
 using Com.DrareNor.Updater.Utils;
+using Windows;
 
 namespace Com.DrareNor.Updater
 {
