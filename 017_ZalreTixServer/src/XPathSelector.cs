@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Com.EltaNex.Common.Localization;
-using Com.EltaNex.Common.ToolBox.FileSystem;
 using ZalreTix.Remote.Server;
 using ZalreTix.Server.State;
 

@@ -63,6 +63,13 @@ namespace Com.EltaNex.UI {
 					Large = 0, Small = 1
 				}
 
+				/// <summary>
+				/// Icons of Shell32.dll; a negative index is the icon's resource id.
+				/// </summary>
+				public enum SystemIconType : int {
+					DeletedFolder = -32
+				}
+
 				private enum SHGFI : int {
 						LARGEICON = 0x00000000,
 						SMALLICON = 0x00000001,

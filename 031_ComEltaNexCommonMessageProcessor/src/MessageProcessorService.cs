@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 
-using Com.EltaNex.Common.ToolBox.Instrumentation;
 using Com.EltaNex.Common.ToolBox.Security.Cryptography;
 using Com.EltaNex.Common.Global;
 using Com.EltaNex.Common;

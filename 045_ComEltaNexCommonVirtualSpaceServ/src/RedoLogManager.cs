@@ -20,7 +20,6 @@ namespace Com.EltaNex.Common.VirtualSpaceService {
     using Threads;
     using TimeService;
     using ToolBox;
-    using ToolBox.Db;
     using ToolBox.Security.Cryptography;
     using Trace;
 

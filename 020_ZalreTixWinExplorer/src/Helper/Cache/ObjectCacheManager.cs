@@ -5,7 +5,7 @@ using GalleNia.EZNamespaceExtensions;
 using ZalreTixWinExplorer.Helper.Icon;
 using ZalreTixWinExplorer.Helper.Remotable;
 using SEInterfaces.Remotable;
-using ZalreTixWinExplorer.Helper.Windows;
+using Windows;
 using ZalreTixWinExplorer.Helper.Forms;
 using SEInterfaces.UILogic;
 

@@ -21,7 +21,6 @@ using Com.EltaNex.Common.Localization;
 using Com.EltaNex.Common.VirtualSpaceService;
 using Com.EltaNex.Common.DocumentService;
 using Com.EltaNex.Common.PeerService;
-using Com.EltaNex.Common.ToolBox.Log;
 using System.Threading;
 using Com.EltaNex.Common.ToolBox;
 using Com.EltaNex.Common.CalneDex.SearchEngine;

@@ -16,7 +16,6 @@ using Com.EltaNex.Common.ToolBox;
 using Com.EltaNex.UI;
 using Com.EltaNex.Common.Global;
 using Com.EltaNex.Common.Localization;
-using Com.EltaNex.Common.ToolBox.WebSiteConnection;
 using System.Diagnostics;
 using Com.EltaNex.Common.VirtualSpaceService;
 using SEInterfaces.MsgBox;

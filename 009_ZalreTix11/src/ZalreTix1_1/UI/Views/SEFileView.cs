@@ -10,7 +10,6 @@ using Com.EltaNex.Common.GroupService;
 using Com.EltaNex.Common.CalneDex;
 using Com.EltaNex.Common.CalneDex.Permissions;
 using Com.EltaNex.Common.VirtualSpaceService;
-using Com.EltaNex.Common.ToolBox.CustomException;
 using Com.EltaNex.Common.UI.NextUI;
 using Com.EltaNex.UI;
 using Com.EltaNex.Common.Global;

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using Com.EltaNex.Common.Configuration;
 using Com.EltaNex.Common.Db.Access;
 using Com.EltaNex.Common.DocumentService.Data;
-using Com.EltaNex.Common.ToolBox.DataStructure;
 using DrareNor.Search;
 using DrareNor.Search.Index;
 using SEInterfaces.SearchEngine;
