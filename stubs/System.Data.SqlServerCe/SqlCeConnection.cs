@@ -119,9 +119,9 @@ namespace System.Data.SqlServerCe
 
         internal static SqliteConnection OpenFile(string path)
         {
-            // "Default Timeout" lets a writer wait for the file lock instead of failing at once;
-            // in WAL mode readers and a writer on other connections go on side by side, as in SQL CE
-            SqliteConnection c = new SqliteConnection(string.Format("Data Source={0};Version=3;Default Timeout=30;Journal Mode=WAL", path));
+            // a writer waits for the file lock as long as SQL CE's default lock timeout (2 s), then
+            // fails (25090); in WAL mode readers and a writer on other connections go on side by side
+            SqliteConnection c = new SqliteConnection(string.Format("Data Source={0};Version=3;Default Timeout=2;Journal Mode=WAL", path));
             SqlCeException.Wrap(() => { c.Open(); return 0; });
             return c;
         }
