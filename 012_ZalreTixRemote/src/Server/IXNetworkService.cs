@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using ZalreTix.Common.Network;
+using Com.EltaNex.Common.Global;
 
 namespace ZalreTix.Remote.Server
 {

@@ -1,5 +1,6 @@
 using System;
 using ZalreTix.Common.Network;
+using Com.EltaNex.Common.Global;
 
 namespace ZalreTix.Remote.Server
 {

@@ -1,3 +1,5 @@
+using ZalreTix.Remote.Plugin;
+
 namespace Com.EltaNex.Common.Configuration
 {
     /// <summary>
