@@ -34,6 +34,9 @@ namespace Com.EltaNex.Common.P2P
         AcceptJoin = 9,
         ForceSynchro = 10,
         ConnectionInfo = 11,
-        GroupDeleted = 12
+        GroupDeleted = 12,
+        Let = NotifyGroup,
+        ThisIsMyLocalPort = ConnectionInfo,
+        SynchronizeAllGroups = ForceSynchro
     }
 }

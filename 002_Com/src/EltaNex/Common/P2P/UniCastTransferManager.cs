@@ -16,7 +16,6 @@ using Com.EltaNex.Common.Exceptions;
 
 using Com.EltaNex.Common.FileTransfer;
 using SEInterfaces;
-using Com.EltaNex.MessageProcessor;
 using Com.EltaNex.P2P;
 using Com.EltaNex.Common.P2P;
 
