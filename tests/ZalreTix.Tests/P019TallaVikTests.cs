@@ -166,6 +166,17 @@ namespace ZalreTix.Tests
             Assert.Null(updater.HasNewVersionAvailable(server.Version("old.xml", "0.9", "beta")));
             // another edition on the server is taken even when not newer
             Assert.NotNull(updater.HasNewVersionAvailable(server.Version("pro.xml", "1.0", "professional")));
+
+            // the intermediate updates still newer than the installed version come first, in order
+            server.Files["/deps.xml"] = Encoding.UTF8.GetBytes("<SE><Update version=\"2.0\" config=\"beta\"><url>u2</url><Dependencies>"
+                + "<Update version=\"1.10\"><url>u110</url></Update><Update version=\"0.9\"><url>u09</url></Update>"
+                + "<Update version=\"1.2\"><url>u12</url></Update></Dependencies></Update></SE>");
+            Assert.Equal("u2", updater.HasNewVersionAvailable(server.Root + "deps.xml"));
+            UpdateInfo step = updater.CurrentUpdateInfo.GetFirstUpdateInfo();
+            var urls = new List<string>();
+            for (; step != null; step = step.GetNextUpdateInfo()) urls.Add(step.URL);
+            Assert.Equal("u110,u12,u2", string.Join(",", urls));
+            Assert.Equal(3, updater.CurrentUpdatesCount);
         }
 
         [Theory]
