@@ -18,7 +18,19 @@ namespace ZalreTix.Remote
         Revoked = 8,
         Deleted = 16,
         Refused = 32,
-        ModeratorRefused = 64
+        ModeratorRefused = 64,
+        /// <summary>
+        /// Data states the server maps from the core's group characteristics; Undefined is None.
+        /// </summary>
+        Undefined = None,
+        GroupDeleting = 128,
+        GroupRefreshing = 256,
+        Ready = 512,
+        WaitingData = 1024,
+        MergeError = 2048,
+        Completed = 4096,
+        FileDownloadForDocsBegun = 8192,
+        IAmBanned = 16384
     }
 
     /// <summary>
@@ -31,7 +43,15 @@ namespace ZalreTix.Remote
         /// </summary>
         Normal = 1,
         Moderated = 2,
-        Confidential = 3
+        Confidential = 3,
+        /// <summary>
+        /// The server's names (GroupType Free/Open/Private) and the clients' names of the same kinds.
+        /// </summary>
+        Free = Normal, Standard = Normal, Public = Normal,
+        Open = Moderated,
+        Private = Confidential,
+        MySpace = 4,
+        Manual = 5
     }
 
     /// <summary>
@@ -50,7 +70,31 @@ namespace ZalreTix.Remote
         /// Certified sits at 256, apart from the acceptance flags, and may be combined with any of
         /// them.
         /// </summary>
-        Certified = 256
+        Certified = 256,
+        IsCertified = Certified,
+        /// <summary>
+        /// Data states the server maps from the core's peer characteristics, then the clients' names.
+        /// </summary>
+        Completed = 512,
+        Connected = 1024,
+        MergeError = 2048,
+        ReadyForTransfer = 4096,
+        WaitingData = 8192,
+        PasswordValidated = 16384,
+        IsMe = 32768,
+        IsUser = 65536,
+        IsContact = 131072,
+        CanBeContact = 262144,
+        CanReceiveMessage = 524288,
+        IsDistant = 1048576,
+        Favorite = 2097152,
+        Friend = 4194304,
+        Backup = 8388608,
+        Against = 16777216,
+        WaitRemoteAccept = 33554432,
+        WantAccept = 67108864,
+        Refused = 134217728,
+        Revoked = 268435456
     }
 
     /// <summary>
@@ -69,6 +113,16 @@ namespace ZalreTix.Remote
         NotRead = 8,
         FullyDeleted = 16,
         Indexed = 32,
-        PartialIndexed = 64
+        PartialIndexed = 64,
+        /// <summary>
+        /// Data states the server maps from the core's release characteristics.
+        /// </summary>
+        Completed = 128,
+        InConflict = 256,
+        InQuarantine = 512,
+        IsVirtual = 4096,
+        MergeError = 8192,
+        SignatureError = 16384,
+        Validated = 32768
     }
 }

@@ -41,6 +41,20 @@ namespace ZalreTix.Remote
         /// </summary>
         TempStorage = 1024,
 
-        DiskNotSynchronized = 2048
+        DiskNotSynchronized = 2048,
+
+        /// <summary>
+        /// The clients' names of the two above, then the data states the server maps from the
+        /// core's document characteristics.
+        /// </summary>
+        OnTempStorage = TempStorage,
+        SynchronizeDiskStorage = DiskNotSynchronized,
+        Completed = 4096,
+        MergeError = 8192,
+        InConflict = 16384,
+        IsVirtual = 32768,
+        InQuarantine = 65536,
+        SignatureError = 131072,
+        Validated = 262144
     }
 }

@@ -10,6 +10,12 @@ namespace ZalreTix.Remote.Dto
         /// </summary>
         Normal = 0,
         JoinAsked = 1,
-        LeaveAsked = 2
+        LeaveAsked = 2,
+        /// <summary>
+        /// The clients' names.
+        /// </summary>
+        XAJT_NA = Normal,
+        XAJT_JOIN = JoinAsked,
+        XAJT_LEAVE = LeaveAsked
     }
 }

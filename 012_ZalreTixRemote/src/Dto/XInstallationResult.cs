@@ -11,7 +11,17 @@ namespace ZalreTix.Remote.Dto
         DeferredLicense,
         DeferredDemo,
         NotLicensed,
-        LicenseDisabled
+        LicenseDisabled,
+        /// <summary>
+        /// The server's names (017 ZalreTixLicenseManager, XLicenseService).
+        /// </summary>
+        Permanent,
+        Evaluation,
+        Invalid,
+        PermanentDeferred,
+        EvaluationDeferred,
+        Deferred,
+        DeferredAfterPermanent
     }
 
     /// <summary>
@@ -21,7 +31,8 @@ namespace ZalreTix.Remote.Dto
     {
         Ok = 0,
         Close = 1,
-        Continue = 2
+        Continue = 2,
+        Open = 3
     }
 
     public enum XValidationStatus
@@ -76,6 +87,25 @@ namespace ZalreTix.Remote.Dto
         /// </summary>
         LicenseFileNotFound,
 
+        /// <summary>
+        /// The server's statuses (017 ZalreTixLicenseManager). The server compares them with '>':
+        /// after RefreshFailed networking stops (XLicenseService), after LicencedChanged a licence
+        /// or trial must be installed (VerifyLicenseState); so the usable ones come first.
+        /// </summary>
+        Valid,
+        GracePeriod,
+        LicencedDemo,
+        RefreshFailed,
+        LicencedSystemUnMatch,
+        LicencedDemoExpired,
+        LicencedChanged,
+        ReinstallRequiredDeferred,
+        ReinstallRequired,
+        NotLicencedDemoExpired,
+        NotLicencedDemoReinstall,
+        NotLicencedChanged,
+        NotLicencedUnmatch,
+        NoLicenseFile,
     }
     
     /// <summary>
@@ -85,14 +115,27 @@ namespace ZalreTix.Remote.Dto
     {
         None,
         NoError,
+        /// <summary>
+        /// The server's results (017 ZalreTixLicenseManager.Install) stand among these: from
+        /// CodeReuseBlocked on, the server deletes the licence file (XLicenseService.Install).
+        /// </summary>
+        Success,
+        SuccessInstalled = Success,
         Error,
         CodeReuseWarning,
+        Deferred,
+        DeferredPending,
         DeferServerError,
         NoLicenseServer,
+        ServerUnavailable,
+        Cancelled,
         ServerError,
         FatalError,
         CodeReuseBlocked,
         InvalidCode,
         NoSuchApplication,
+        Failure,
+        SystemMatchRequired,
+        RemovalRequired,
     }
 }

@@ -34,7 +34,9 @@ namespace ZalreTix.Remote.Dto
         /// <summary>
         /// A message.
         /// </summary>
-        Message = 5
+        Message = 5,
+        FOLDER = Folder,
+        DOCUMENT = Document
     }
 
     /// <summary>

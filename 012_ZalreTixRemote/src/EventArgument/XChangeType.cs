@@ -11,6 +11,7 @@ namespace ZalreTix.Remote.EventArgument
         Unknown = -1,
         Create = 0,
         Modify = 1,
-        Delete = 2
+        Delete = 2,
+        Created = Create
     }
 }

@@ -21,7 +21,18 @@ namespace ZalreTix.Remote.EventArgument
 		/// <summary>
 		/// Deletes the peer's local copy only.
 		/// </summary>
-		DeletePeerLocally  }
+		DeletePeerLocally,
+		/// <summary>
+		/// States the server passes on from the core (XObjectCreator), then the clients' names.
+		/// </summary>
+		DbAlreadyExist,
+		DbNotFoundForSend,
+		GroupNotRegistered,
+		RegistrationNotFound,
+		Default,
+		Unknown,
+		Active,
+		Add  }
 
 	/// <summary>
     /// Action performed toward a group according to a peer.
@@ -36,6 +47,16 @@ namespace ZalreTix.Remote.EventArgument
 		AcceptJoin,
 		Leave,
 		RefuseLeave,
-		AcceptLeave
+		AcceptLeave,
+		/// <summary>
+		/// The core's actions the server passes on (XObjectCreator), then the clients' names.
+		/// </summary>
+		JoinWithoutPassword,
+		RejectInvitation,
+		CantLeaveModerator,
+		UnknownInvitation,
+		XGA_ACCEPT = AcceptJoin,
+		XGA_REJECT = RefuseJoin,
+		XGA_DIAG
 	}
 }

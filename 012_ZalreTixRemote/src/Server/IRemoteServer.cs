@@ -116,7 +116,72 @@ namespace ZalreTix.Remote.Server
         /// <summary>
         /// LicenseRejectedMessage holds the matching text.
         /// </summary>
-        RelayLicenseRejected
+        RelayLicenseRejected,
+
+        ChangedLicenseValidationStatus,
+        ClientStopping,
+        ServerStarted,
+        VersionExpired,
+        VersionExpiresSoon,
+        TimeBombExpired,
+        TimeBombInvalidState,
+        PersonalLicenseExpired,
+        LicenseRejected,
+        EVT_USER_TRIAL_NERROR_INSTALL,
+        Firewall_Required_For_Wan,
+        PasswordRequired,
+        SettingsChanged,
+        ProgressChanged,
+        ProgressEvent,
+        IndexNotify,
+        DocumentCreated,
+        ValidationConflictsFound,
+        ReceiveMessage,
+        PeerConnectivityChanged,
+        PeerMessageChanged,
+        PeerModified,
+        PeerOnlineStatusChanged,
+        GroupPeerLeaved,
+        GroupDiscoverComplete,
+        NewClientUpdateAvailable,
+        StateChanged,
+        Created,
+        Deleted,
+        Joined,
+        Leaved,
+        NameChanged,
+        MessageReceived,
+        DelegationChanged,
+        PeerAcceptRequest,
+        PeerJoinAsked,
+        PeerRevoked,
+        PeerRevokeAnnuled,
+        UserAcceptationRequest,
+        UserAcceptedRemote,
+        UserDataChanged,
+        UserDeleted,
+        UserModified,
+        UserStateChanged,
+        XConfMessageReceived,
+        XDelegationChanged,
+        XDocumentChanged,
+        XDocumentCheckedIn,
+        XPeerCreationOrbitaryModification,
+        AfterConferenceMessageSentOrReceived,
+        ConnectivityError,
+        DiscoverGroup,
+
+        /// <summary>
+        /// Names the server (017), the clients (011, 015) and the plug-ins (014) use beside the
+        /// ones above; these seven are other spellings of events above.
+        /// </summary>
+        WrongPassWord = WrongPassword,
+        FireWallBlocked = FireWallBlock,
+        StartUpCompleted = StartUpComplete,
+        Document_ConflictsFound = DocumentConflictsFound,
+        Document_Indexed = DocumentIndexed,
+        Document_Moved = DocumentMoved,
+        DocumentCheckOutCancelled = DocumentCheckedOutCancelled,
     }
 
     /// <summary>

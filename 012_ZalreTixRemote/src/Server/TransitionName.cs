@@ -19,5 +19,19 @@ namespace ZalreTix.Remote.Server
         LicenseRequired,
         FireWallBlock,
         InvalidDataBase,
+        /// <summary>
+        /// The server's transitions (017 State): a step succeeded or not, start, abort, the end
+        /// point is published, a profile password is given, it was wrong, the database holds no
+        /// local peer, the firewall blocks.
+        /// </summary>
+        OK,
+        NOK,
+        Start,
+        Abort,
+        Registered,
+        ProfilePassword,
+        WrongPassword,
+        PeerNotFound,
+        FireWallBlocked,
     }
 }

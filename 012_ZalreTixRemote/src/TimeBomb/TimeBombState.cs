@@ -9,5 +9,12 @@ namespace ZalreTix.Remote.TimeBomb
         InvalidateState,
         VersionExpired,
         VersionExpiresIn,
+        /// <summary>
+        /// The server's states (017 TimeBomb).
+        /// </summary>
+        NotStarted,
+        Authorized,
+        Expired,
+        PermissionDenied,
     }
 }
