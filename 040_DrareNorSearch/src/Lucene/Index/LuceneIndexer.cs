@@ -14,6 +14,7 @@ using DrareNor.Search.Core;
 using DrareNor.Search.Index;
 using DrareNor.Search.Lucene.Analysis;
 using DrareNor.Search.Utils;
+using Com.EltaNex.Common.ToolBox;
 
 namespace DrareNor.Search.Lucene.Index
 {
