@@ -37,5 +37,28 @@ namespace ZalreTix.Tests
             engine.Patch(new MemoryStream(old), patch, result);
             Assert.Equal(neu, result.ToArray());
         }
+
+        [Fact]
+        public void Patch_TruncatedOrForeign_ThrowsBadPatch()
+        {
+            byte[] old = new byte[5000];
+            new Random(3).NextBytes(old);
+            var patch = new MemoryStream();
+            DeltaServiceSingleton.Get().ComputeDelta(new MemoryStream(old), new MemoryStream(Edit2(old)), patch);
+            byte[] cut = new byte[patch.Length - 1];
+            Array.Copy(patch.ToArray(), cut, cut.Length);
+            Assert.Throws<BadPatchException>(() => DeltaServiceSingleton.Get().Patch(new MemoryStream(old), new MemoryStream(cut), new MemoryStream()));
+            // a copy reaching past the end of a shorter source
+            patch.Seek(0, SeekOrigin.Begin);
+            Assert.Throws<BadPatchException>(() => DeltaServiceSingleton.Get().Patch(new MemoryStream(new byte[100]), patch, new MemoryStream()));
+            Assert.Throws<BadPatchException>(() => DeltaServiceSingleton.Get().GetResultSizeFromPatch(new MemoryStream(old)));
+        }
+
+        static byte[] Edit2(byte[] old)
+        {
+            byte[] b = (byte[])old.Clone();
+            b[2500] ^= 0xFF;
+            return b;
+        }
     }
 }
