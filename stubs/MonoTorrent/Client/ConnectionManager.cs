@@ -52,6 +52,7 @@ namespace MonoTorrent.Client
                 {
                     if (open.Contains(id)) return;
                     if (tm.Engine != null && open.Count >= tm.Engine.Settings.GlobalMaxConnections) return;
+                    if (tm.Settings.MaxConnections > 0 && tm.Peers.ConnectedPeers.Count >= tm.Settings.MaxConnections) return;
                     open.Add(id);
                 }
                 id.TorrentManager = tm;
@@ -267,6 +268,8 @@ namespace MonoTorrent.Client
         }
 
         private const int MaxMessageLength = 4 * 1024 * 1024;
+        /// <summary>A piece asked for and not received within this time is asked for again (of any peer holding it).</summary>
+        private static readonly TimeSpan RequestTimeout = TimeSpan.FromSeconds(30);
 
         private void MessageReceived(PeerConnectionID id)
         {
@@ -366,6 +369,8 @@ namespace MonoTorrent.Client
         internal void RequestNext(PeerConnectionID id)
         {
             TorrentManager tm = id.TorrentManager as TorrentManager;
+            if (id.PendingPiece != -1 && DateTime.Now - id.PendingSince > RequestTimeout)
+                id.PendingPiece = -1;
             if (tm == null || tm.State != TorrentState.Downloading || !tm.Torrent.HasPieceHashes || id.RemoteBitField == null || id.PendingPiece != -1) return;
             int limit = Math.Max(tm.Settings.MaxDownloadSpeed, 0);
             if (tm.Engine != null && tm.Engine.Settings.GlobalMaxDownloadSpeed > 0 && (limit == 0 || tm.Engine.Settings.GlobalMaxDownloadSpeed < limit))
@@ -386,6 +391,7 @@ namespace MonoTorrent.Client
                 }
                 if (index < 0) return;
                 id.PendingPiece = index;
+                id.PendingSince = DateTime.Now;
             }
             Send(id, new RequestMessage(index, 0, tm.Torrent.PieceSize(index)));
         }

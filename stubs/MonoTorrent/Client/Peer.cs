@@ -86,8 +86,9 @@ namespace MonoTorrent.Client
 
         /// <summary>The remote pieces, once its bitfield arrived.</summary>
         internal MonoTorrent.Common.BitField RemoteBitField { get; set; }
-        /// <summary>The piece asked for and not yet received, or -1.</summary>
+        /// <summary>The piece asked for and not yet received, or -1; and when it was asked.</summary>
         internal int PendingPiece = -1;
+        internal DateTime PendingSince;
 
         public override string ToString()
         {
