@@ -17,5 +17,9 @@ namespace ZalreTix.Remote {
         public U Key { get { return this.key; } }
 
         public V Value { get { return this.value; } }
+
+        public U First { get { return this.key; } }
+
+        public V Second { get { return this.value; } }
     }
 }

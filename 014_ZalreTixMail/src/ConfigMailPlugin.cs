@@ -50,7 +50,7 @@ namespace ZalreTix.Mail
 		public void OnStateChanged(Exit i)
 		{
 			if(StateChanged != null)
-				StateChanged(this, new StateChangedArgs(i));
+				StateChanged(this, new Com.EltaNex.Common.Configuration.StateChangedArgs(i));
 		}
 		#endregion
 
