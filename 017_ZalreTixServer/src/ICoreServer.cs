@@ -17,7 +17,6 @@ using ZalreTix.Remote.EndPoint;
 
 using SEInterfaces;
 using SEInterfaces.SearchEngine;
-using Desaware.MachineLicense.Net;
 
 namespace ZalreTix.Server
 {
