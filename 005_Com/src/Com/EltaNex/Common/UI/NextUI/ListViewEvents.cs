@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Diagnostics;
 using SEInterfaces.UILogic;
+using ListViewItemComparer = ZalreTix.Client.UIAdapters.WinForms.ListViewItemComparer;
 
 namespace Com.EltaNex.Common.UI.NextUI
 {

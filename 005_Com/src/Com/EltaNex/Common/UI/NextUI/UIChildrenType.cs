@@ -7,5 +7,13 @@ namespace Com.EltaNex.Common.UI.NextUI
     {
         LeftPanelItem,
         RightPanelItem,
+        // the names callers use: the tree's children (left pane) or the list's (right pane)
+        TreeView = RightPanelItem,
+        Shortcut = LeftPanelItem,
+        PERMANANT = LeftPanelItem,
+        DYNAMIC_SORT_AND_FILTER = RightPanelItem,
+        CHILDREN_DATA = RightPanelItem,
+        SubJobs = RightPanelItem,
+        Grid = RightPanelItem,
     }
 }

@@ -1,5 +1,4 @@
 using Com.EltaNex.Common;
-using Com.EltaNex.Applications.Resources;
 
 namespace Com.EltaNex.Common.UI.NextUI
 {
@@ -39,5 +38,40 @@ namespace Com.EltaNex.Common.UI.NextUI
         Column_Version,
         Column_SEPath,
         Column_Group,
+        // the names callers use for the columns above (the headings are indexed by value)
+        Name = Column_Name,
+        NAME = Column_Name,
+        COLTYPE_NAME = Column_Name,
+        Size = Column_Size,
+        SIZE = Column_Size,
+        FILE_SIZE = Column_Size,
+        COLTYPE_DOC_SIZE = Column_Size,
+        Comment = Column_Comment,
+        Remark = Column_Comment,
+        Description = Column_Description,
+        COL_DESCRIPTION = Column_Description,
+        Date = Column_Date,
+        COLTYPE_CREATE = Column_CreationDate,
+        UpdateDate = Column_Modif,
+        MODIFY_DATE = Column_Modif,
+        COLTYPE_DATE_LAST_CHECKIN = Column_Modif,
+        LAST_SYNCED = Column_Rcv,
+        Version = Column_Version,
+        FILE_VERSION = Column_Version,
+        COLTYPE_RELEASE_SEQ = Column_Version,
+        COLTYPE_RELEASE_OWNER = Column_Author,
+        PUBLISHER = Column_Author,
+        UPDATER = Column_Author,
+        OriginPeer = Column_Peer_Name,
+        COL_GROUP = Column_Group,
+        COL_EVERYTHING = Column_Details,
+        DISPLAY_PATH = Column_SEPath,
+        FULL_PATH = Column_SEPath,
+        SourcePath = Column_SEPath,
+        Media = Column_ItemType,
+        MsgContent = Column_Msg,
+        MessageSource = Column_From,
+        MessageTarget = Column_To,
+
     }
 }

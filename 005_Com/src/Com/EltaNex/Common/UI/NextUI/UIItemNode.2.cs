@@ -7,10 +7,7 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 
 using Com.EltaNex.Common.VirtualSpaceService;
-using Com.EltaNex.Common.VirtualSpaceService.StatusCode;
 using Com.EltaNex.Common.CalneDex;
-using Com.EltaNex.UI.Alternate.Controls;
-using Com.EltaNex.Common.VirtualSpaceService.Impl;
 using SEInterfaces.MsgBox;
 using System.IO;
 
