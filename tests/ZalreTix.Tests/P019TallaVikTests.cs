@@ -162,13 +162,15 @@ namespace ZalreTix.Tests
         {
             var updater = new ZalreTixUpdater();
             Assert.Equal(server.Root + "ZalreTix.update", updater.HasNewVersionAvailable(server.Version("new.xml", "2.0", "beta")));
-            Assert.Null(updater.HasNewVersionAvailable(server.Version("same.xml", "1.0", "beta")));
-            Assert.Null(updater.HasNewVersionAvailable(server.Version("old.xml", "0.9", "beta")));
+            // the installed edition: ZalreTix.Server.dll's AssemblyConfiguration, else "beta"
+            string edition = updater.CurrentUpdateInfo.CurrentConfiguration;
+            Assert.Null(updater.HasNewVersionAvailable(server.Version("same.xml", "1.0", edition)));
+            Assert.Null(updater.HasNewVersionAvailable(server.Version("old.xml", "0.9", edition)));
             // another edition on the server is taken even when not newer
             Assert.NotNull(updater.HasNewVersionAvailable(server.Version("pro.xml", "1.0", "professional")));
 
             // the intermediate updates still newer than the installed version come first, in order
-            server.Files["/deps.xml"] = Encoding.UTF8.GetBytes("<SE><Update version=\"2.0\" config=\"beta\"><url>u2</url><Dependencies>"
+            server.Files["/deps.xml"] = Encoding.UTF8.GetBytes("<SE><Update version=\"2.0\"><url>u2</url><Dependencies>"
                 + "<Update version=\"1.10\"><url>u110</url></Update><Update version=\"0.9\"><url>u09</url></Update>"
                 + "<Update version=\"1.2\"><url>u12</url></Update></Dependencies></Update></SE>");
             Assert.Equal("u2", updater.HasNewVersionAvailable(server.Root + "deps.xml"));
