@@ -60,7 +60,10 @@ namespace Com.EltaNex.Common.P2P
             return false;
         }
 
-        /// <summary>An incoming link to a share: its peer is the one its key names, once, never ourselves.</summary>
+        /// <summary>
+        /// An incoming link to a share: its peer is the one its key names, once, never ourselves. When
+        /// both sides dial each other at once, the peer with the smaller id keeps its own link.
+        /// </summary>
         protected override bool AcceptIncomingPeer(TorrentManager manager, PeerConnectionID id)
         {
             FileShareManager man = manager as FileShareManager;
@@ -70,8 +73,16 @@ namespace Com.EltaNex.Common.P2P
             if (id.PeerId == Guid.Empty && id.Peer.EncryptionKey != null)
                 id.PeerId = PeerConnection.GetPeerId(id.Peer.EncryptionKey);
 
-            if (id.PeerId == Guid.Empty || id.PeerId == m_local || manager.Peers.ExistsPeer(id.PeerId))
+            if (id.PeerId == Guid.Empty || id.PeerId == m_local)
                 return false;
+
+            PeerConnectionID mine = manager.Peers.GetPeer(id.PeerId);
+            if (mine != null)
+            {
+                if (manager.Peers.ConnectedPeers.Contains(mine) || m_local.CompareTo(id.PeerId) < 0)
+                    return false;
+                ConnectionManager.CleanupSocket(mine, true, "crossed links");
+            }
 
             return base.AcceptIncomingPeer(manager, id);
         }
