@@ -81,6 +81,7 @@ namespace ZalreTix.Tests
             plugin.Init((RemoteServer)server.GetTransparentProxy());
             settings.SetValue("Server", "127.0.0.1:" + ((IPEndPoint)sink.LocalEndpoint).Port);
             settings.SetValue("Email", "me@example.test");
+            settings.SetValue("Enable", "true");
             plugin.Load();
             Assert.Same(plugin, server.Listeners[0]);
 
