@@ -19,6 +19,7 @@ using MonoTorrent.Common;
 
 namespace Com.EltaNex.Common.P2P
 {
+    using Logger = MonoTorrent.Client.Logger; // namespace Com.EltaNex.Logger (005) shadows the engine's log
     public sealed class SEP2PConnectionManager : ISpecialConnectionBuilder
     {
         #region Members

@@ -33,6 +33,7 @@ using MonoTorrent.BEncoding;
 
 namespace Com.EltaNex.Common.P2P
 {
+    using Logger = MonoTorrent.Client.Logger; // namespace Com.EltaNex.Logger (005) shadows the engine's log
     [ConfigTypeName("P2PNet")]
     public class UniCastTransferManager : IInitializable
     {
