@@ -111,7 +111,7 @@ namespace Com.EltaNex.Common.FileTransfer
         public FileTransferManager(INetworkChannel nc, DirectoryInfo dir)
         {
             Assert.Argument(dir, "dir");
-            Assert.Directory(dir, "dir");
+            Assert.Directory(dir.FullName, "dir");
 
 
             m_base_dir_incoming = dir;

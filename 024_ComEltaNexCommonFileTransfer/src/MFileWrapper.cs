@@ -4,10 +4,8 @@ using System.IO;
 using Com.EltaNex.Common.MessageProcessor;
 using Com.EltaNex.Common.ToolBox;
 using Com.EltaNex.Common.Global;
-using Com.EltaNex.Common.GlobalData;
 
 using Com.DrareNor.Network;
-using Com.EltaNex.Common.P2P;
 using Com.EltaNex.Common.FileTransfer.Message;
 
 namespace Com.EltaNex.Common.FileTransfer

@@ -1,7 +1,7 @@
 // Stand-in for the product's meeting point (not in the tree): an HTTP server that takes the POST
-// bodies of 038 RalsaTix.AskToMeetingPoint (form-encoded: cmd=register&pid=..&ip=..&port=..,
-// cmd=lookup&pid=.., cmd=relays) and answers in bencoding: d6:status2:oke, a peer dictionary
-// (pid, ip, port), the relay list it was started with, or d5:error..e.
+// bodies PeerMonitor sends through 038 RalsaTix.AskToMeetingPoint (form-encoded cmd=register,
+// unregister, status, search, certify with their fields) and answers in bencoding: d6:status2:oke,
+// d10:registeredi1ee, d5:peersl..ee (the registered fields of each match) or d5:error..e.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -16,14 +16,11 @@ namespace MeetingPoint
     public class Server
     {
         readonly HttpListener listener = new HttpListener();
-        readonly Dictionary<string, string[]> peers = new Dictionary<string, string[]>();
-        readonly List<string[]> relays = new List<string[]>();
+        readonly Dictionary<string, Dictionary<string, string>> peers = new Dictionary<string, Dictionary<string, string>>();
 
-        public Server(int port, params string[] relayEndpoints)
+        public Server(int port)
         {
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            foreach (string r in relayEndpoints)
-                relays.Add(r.Split(':'));
         }
 
         public void Start()
@@ -60,36 +57,55 @@ namespace MeetingPoint
             switch (q["cmd"])
             {
                 case "register":
-                    if (string.IsNullOrEmpty(pid) || string.IsNullOrEmpty(q["ip"]) || string.IsNullOrEmpty(q["port"]))
-                        return Error("missing_argument");
-                    lock (peers) peers[pid] = new string[] { q["ip"], q["port"] };
-                    return "d6:status2:oke";
-                case "lookup":
-                    string[] p;
+                    if (string.IsNullOrEmpty(pid))
+                        return Error("missing_pid");
+                    Dictionary<string, string> fields = new Dictionary<string, string>();
+                    foreach (string k in q.AllKeys)
+                        if (k != "cmd") fields[k] = q[k] ?? "";
+                    lock (peers) peers[pid] = fields;
+                    return Ok();
+                case "unregister":
+                    lock (peers) peers.Remove(pid ?? "");
+                    return Ok();
+                case "status":
+                    lock (peers) return "d10:registeredi" + (pid != null && peers.ContainsKey(pid) ? 1 : 0) + "ee";
+                case "certify":
                     lock (peers)
-                        if (pid == null || !peers.TryGetValue(pid, out p))
+                        if (pid == null || !peers.ContainsKey(pid))
                             return Error("unknown_peer");
-                    return "d2:ip" + Str(p[0]) + "3:pid" + Str(pid) + "4:porti" + int.Parse(p[1]) + "ee";
-                case "relays":
-                    StringBuilder sb = new StringBuilder("d6:relaysl");
-                    foreach (string[] r in relays)
-                        sb.Append("d2:ip").Append(Str(r[0])).Append("4:porti").Append(int.Parse(r[1])).Append("ee");
+                    return Ok();
+                case "search":
+                    string pattern = (q["pattern"] ?? "").ToLowerInvariant();
+                    StringBuilder sb = new StringBuilder("d5:peersl");
+                    lock (peers)
+                        foreach (Dictionary<string, string> p in peers.Values)
+                        {
+                            string name, email;
+                            p.TryGetValue("name", out name);
+                            p.TryGetValue("email", out email);
+                            if (pattern.Length == 0 || (name ?? "").ToLowerInvariant().Contains(pattern) || (email ?? "").ToLowerInvariant().Contains(pattern))
+                            {
+                                sb.Append('d');
+                                foreach (string k in new SortedSet<string>(p.Keys, StringComparer.Ordinal))
+                                    sb.Append(Str(k)).Append(Str(p[k]));
+                                sb.Append('e');
+                            }
+                        }
                     return sb.Append("ee").ToString();
                 default:
                     return Error("unknown_command");
             }
         }
 
+        static string Ok() { return "d6:status2:oke"; }
         static string Str(string s) { return Encoding.UTF8.GetByteCount(s) + ":" + s; }
         static string Error(string e) { return "d5:error" + Str(e) + "e"; }
 
-        /// <summary>MeetingPoint.exe [port] [relayip:port ...], on 127.0.0.1; Enter stops it.</summary>
+        /// <summary>MeetingPoint.exe [port], on 127.0.0.1; Enter stops it.</summary>
         public static void Main(string[] args)
         {
             int port = args.Length > 0 ? int.Parse(args[0]) : 8080;
-            string[] relayList = new string[Math.Max(0, args.Length - 1)];
-            Array.Copy(args, Math.Min(1, args.Length), relayList, 0, relayList.Length);
-            Server s = new Server(port, relayList);
+            Server s = new Server(port);
             s.Start();
             Console.WriteLine("meeting point on http://127.0.0.1:{0}/track/MP3.php", port);
             Console.ReadLine();

@@ -13,9 +13,19 @@ namespace Com.EltaNex.Common.FileTransfer.Handler
 	{
 		readonly UniCastTransferManager m_uft = null;
 
-		public FTMsgHandler()
+		public FTMsgHandler(UniCastTransferManager uft)
 		{
+			m_uft = uft;
+		}
 
+		public void Dispose()
+		{
+			NetworksManager.Instance.UnregisterMessageHandler(this);
+			lock (this)
+			{
+				m_requestInfoHandler = null;
+				m_requestContentHandler = null;
+			}
 		}
 
 

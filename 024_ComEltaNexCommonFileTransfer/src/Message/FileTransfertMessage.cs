@@ -1,6 +1,5 @@
 using System;
 using Com.DrareNor.Network.Message;
-using Com.EltaNex.Common.P2P;
 
 namespace Com.EltaNex.Common.FileTransfer.Message
 {

@@ -9,7 +9,7 @@ namespace Com.EltaNex.Common.Global
     public class PeerStateEventArgs : EventArgs
     {
         private readonly Guid peerId;
-        private readonly bool isOnline;
+        private readonly bool? isOnline;
 
         public PeerStateEventArgs(Guid peerId, bool isOnline)
         {
@@ -18,7 +18,7 @@ namespace Com.EltaNex.Common.Global
         }
 
         public Guid PeerId { get { return peerId; } }
-        public bool IsOnline { get { return isOnline; } }
+        public bool? IsOnline { get { return isOnline; } }
     }
 
     /// <summary>

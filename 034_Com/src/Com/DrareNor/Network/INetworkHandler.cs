@@ -16,7 +16,8 @@ namespace Com.DrareNor.Network {
    public enum NetworkUsage {
       Default,
       Mandatory,
-      Exclusive
+      Exclusive,
+      Limited
    }
 
    /// <summary>

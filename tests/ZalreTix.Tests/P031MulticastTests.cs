@@ -1,0 +1,195 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Messaging;
+using System.Threading;
+using Com.EltaNex.Common.Global;
+using Com.EltaNex.Common.MessageProcessor;
+using Com.EltaNex.Common.MRemoting;
+using Com.EltaNex.Common.Network;
+using Com.EltaNex.Common.ToolBox.Security.Cryptography;
+using Xunit;
+
+namespace ZalreTix.Tests
+{
+    /// <summary>Published over multicast remoting (032) by the receiving peer; keeps the calls.</summary>
+    public class P031Board : MarshalByRefObject
+    {
+        internal static readonly List<string> Posts = new List<string>();
+
+        [OneWay]
+        public void Post(int n, string text)
+        {
+            lock (Posts) { Posts.Add(n + ":" + text); Monitor.PulseAll(Posts); }
+        }
+    }
+
+    /// <summary>Lets each message of another peer through once (the object space's part).</summary>
+    class P031Interact : IMessageProcessorInteract
+    {
+        readonly HashSet<Guid> marked = new HashSet<Guid>();
+        public bool CanProcessMessage(MessageHeader mh) { return mh.FromPeerID != Data.PeerId; }
+        public bool IsAlreadyReceived(Guid mid) { lock (marked) return marked.Contains(mid); }
+        public bool IsMessageMarked(Guid mid) { lock (marked) return marked.Contains(mid); }
+        public void AllowMessage(Guid mid) { lock (marked) marked.Remove(mid); }
+        public void MarkMessage(Guid mid) { lock (marked) marked.Add(mid); }
+    }
+
+    /// <summary>A peer in its own application domain (the message processor is one per domain).</summary>
+    public class P031Peer : MarshalByRefObject
+    {
+        public static readonly byte[] Key = new byte[32], IV = new byte[16];
+
+        public static P031Peer Create(List<AppDomain> domains)
+        {
+            string dir = FreshDomain.ProgramDir("");
+            AppDomain d = AppDomain.CreateDomain("peer", null, AppDomain.CurrentDomain.SetupInformation);
+            domains.Add(d);
+            File.Copy(Path.Combine(ProgramRunner.OutDir, "SyncGAC.exe"), Path.Combine(dir, "SyncGAC.exe"), true);
+            d.ExecuteAssembly(Path.Combine(dir, "SyncGAC.exe"));
+            return (P031Peer)d.CreateInstanceAndUnwrap(typeof(P031Peer).Assembly.FullName, typeof(P031Peer).FullName);
+        }
+
+        public static int FreePort()
+        {
+            using (Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+            {
+                s.Bind(new IPEndPoint(IPAddress.Any, 0));
+                return ((IPEndPoint)s.LocalEndPoint).Port;
+            }
+        }
+
+        public static string RandomGroup()
+        {
+            Random r = new Random();
+            return "239.255." + r.Next(1, 255) + "." + r.Next(1, 255);
+        }
+
+        public NetworkChannel Channel;
+
+        /// <summary>The object space's start: channel, multicast remoting, the board published or used.</summary>
+        public void Start(string group, int port, Guid pid, Guid gid, bool publish)
+        {
+            Data.PeerId = pid;
+            Data.IncomingDirectoryPath = Path.GetTempPath();
+            AbstractCryptoManager.GetManager().AddGroup(gid, Key, IV);
+            Channel = new NetworkChannel(false);
+            Channel.MulticastGroupIP = IPAddress.Parse(group);
+            Channel.MulticastGroupPort = port;
+            Channel.Init();
+            MRemotingManagement.Init(new P031Interact(), Channel);
+            if (publish)
+                MRemotingManagement.RegisterSkeleton("P031Board", typeof(P031Board), WellKnownObjectMode.Singleton);
+            else
+                MRemotingManagement.RegisterStub("P031Board", typeof(P031Board));
+            MRemotingManagement.ServerStart();
+        }
+
+        public void Post(Guid gid, int n, string text)
+        {
+            ThreadMessageHeader.SetHeader(Guid.NewGuid(), gid, Data.PeerId, Guid.Empty);
+            // a proxy to the group (RegisterStub); created by reflection, as Mono's JIT would call
+            // a method of a fresh 'new' object directly
+            P031Board board = (P031Board)Activator.CreateInstance(typeof(P031Board));
+            board.Post(n, text);
+        }
+
+        public string[] Posts(int count, int timeoutMs)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
+            lock (P031Board.Posts)
+            {
+                while (P031Board.Posts.Count < count && DateTime.Now < end)
+                    Monitor.Wait(P031Board.Posts, 100);
+                return P031Board.Posts.ToArray();
+            }
+        }
+
+        /// <summary>A datagram as the channel's receive thread hands it on.</summary>
+        public void Feed(byte[] datagram)
+        {
+            MulticastPacket p = new MulticastPacket();
+            p.Data = datagram;
+            p.From = new IPEndPoint(IPAddress.Loopback, 9);
+            ((IMessageProcessor)MessageProcessorServiceSingleton.Get()).Process(p);
+        }
+
+        public void Stop()
+        {
+            MessageProcessorServiceSingleton.Get().Close();
+        }
+    }
+
+    public class P031MulticastTests : IDisposable
+    {
+        readonly List<AppDomain> domains = new List<AppDomain>();
+        readonly List<P031Peer> peers = new List<P031Peer>();
+        readonly Guid gid = Guid.NewGuid();
+
+        P031Peer Peer(string group, int port, bool publish)
+        {
+            P031Peer p = P031Peer.Create(domains);
+            p.Start(group, port, Guid.NewGuid(), gid, publish);
+            peers.Add(p);
+            return p;
+        }
+
+        public void Dispose()
+        {
+            foreach (P031Peer p in peers)
+                try { p.Stop(); } catch { }
+            foreach (AppDomain d in domains)
+                try { AppDomain.Unload(d); } catch { }
+        }
+
+        [Fact]
+        public void GroupCallsArriveWholeAndInOrder()
+        {
+            string group = P031Peer.RandomGroup();
+            int port = P031Peer.FreePort();
+            P031Peer receiver = Peer(group, port, true);
+            P031Peer sender = Peer(group, port, false);
+
+            string big = new string('x', 20000) + "end"; // about 20 fragments
+            sender.Post(gid, 1, "first");
+            sender.Post(gid, 2, big);
+            sender.Post(gid, 3, "last");
+
+            Assert.Equal(new[] { "1:first", "2:" + big, "3:last" }, receiver.Posts(3, 20000));
+        }
+
+        [Fact]
+        public void CorruptedFragmentIsRefused()
+        {
+            string group = P031Peer.RandomGroup();
+            int port = P031Peer.FreePort();
+            using (Socket tap = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+            {
+                tap.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                tap.Bind(new IPEndPoint(IPAddress.Any, port));
+                tap.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, new MulticastOption(IPAddress.Parse(group)));
+                tap.ReceiveTimeout = 10000;
+                // the receiver listens elsewhere: it gets the fragment only from Feed
+                P031Peer receiver = Peer(P031Peer.RandomGroup(), P031Peer.FreePort(), true);
+                P031Peer sender = Peer(group, port, false);
+
+                sender.Post(gid, 1, "secret");
+                byte[] buf = new byte[65536];
+                int n = tap.Receive(buf);
+                byte[] datagram = new byte[n];
+                Array.Copy(buf, datagram, n);
+
+                byte[] corrupted = (byte[])datagram.Clone();
+                corrupted[110 + 2 + 8] ^= 0x55; // inside the encrypted fragment
+                receiver.Feed(corrupted);
+                Assert.Empty(receiver.Posts(1, 1500));
+
+                receiver.Feed(datagram);
+                Assert.Equal(new[] { "1:secret" }, receiver.Posts(1, 5000));
+            }
+        }
+    }
+}
