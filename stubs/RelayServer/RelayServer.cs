@@ -15,7 +15,7 @@ using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 
-namespace RelayServer
+namespace RelayService
 {
     public class Relay
     {

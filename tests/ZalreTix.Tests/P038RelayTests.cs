@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Com.EltaNex.Common.Configuration;
+using Com.EltaNex.Common.Global;
+using Com.EltaNex.Relay;
+using Xunit;
+
+namespace ZalreTix.Tests
+{
+    /// <summary>A peer in its own application domain (RalsaTix is one per domain).</summary>
+    public class P038Peer : MarshalByRefObject
+    {
+        readonly List<string> received = new List<string>();
+
+        /// <summary>A program folder whose settings point the relay and meeting point at 127.0.0.1.</summary>
+        public static P038Peer Create(List<AppDomain> domains, int relayPort, int meetingPointPort)
+        {
+            string dir = FreshDomain.ProgramDir("<add key=\"Relay\" value=\"127.0.0.1:" + relayPort + "\"/>"
+                + "<add key=\"MeetingPoint\" value=\"http://127.0.0.1:" + meetingPointPort + "/track/MP3.php\"/>");
+            AppDomain d = AppDomain.CreateDomain("peer", null, AppDomain.CurrentDomain.SetupInformation);
+            domains.Add(d);
+            File.Copy(Path.Combine(ProgramRunner.OutDir, "SyncGAC.exe"), Path.Combine(dir, "SyncGAC.exe"), true);
+            d.ExecuteAssembly(Path.Combine(dir, "SyncGAC.exe"));
+            P038Peer p = (P038Peer)d.CreateInstanceAndUnwrap(typeof(P038Peer).Assembly.FullName, typeof(P038Peer).FullName);
+            p.Init(dir);
+            return p;
+        }
+
+        public static int FreePort()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        public Guid Id;
+
+        void Init(string dir)
+        {
+            Id = Guid.NewGuid();
+            Data.PeerId = Id;
+            AConfigStorage.Init("XML", Path.Combine(dir, "settings.xml"));
+            Initializer.Init(AConfigStorage.Get());
+            PeerMonitor.Init(Id);
+        }
+
+        /// <summary>What the synchronization manager does (002 SynchroManager.Init and Start).</summary>
+        public void Connect(Guid other)
+        {
+            PeerMonitor.MonitorPeer(other);
+            RalsaTix.MessageReceived += (s, e) =>
+            {
+                lock (received) { received.Add(e.From + ":" + Encoding.UTF8.GetString(e.Message, 0, e.Length)); Monitor.PulseAll(received); }
+            };
+            RalsaTix.InitConnection(Data.PeerId);
+            List<RelayServer> relays = PeerMonitor.RelayLocation;
+            RalsaTix.SetParam(relays[0]);
+            Thread.Sleep(300); // Init and Start are two steps of the program's start
+            RalsaTix.Start();
+        }
+
+        public bool WaitConnected(int timeoutMs)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
+            while (!RalsaTix.IsConnectedToRelay && DateTime.Now < end)
+                Thread.Sleep(100);
+            return RalsaTix.IsConnectedToRelay;
+        }
+
+        public bool Send(Guid to, string text)
+        {
+            byte[] b = Encoding.UTF8.GetBytes(text);
+            return RalsaTix.Instance.BeginSendTo(b, 0, b.Length, to, null, null);
+        }
+
+        public string[] Received(int count, int timeoutMs)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
+            lock (received)
+            {
+                while (received.Count < count && DateTime.Now < end)
+                    Monitor.Wait(received, 100);
+                return received.ToArray();
+            }
+        }
+
+        public bool RegisterAndCheck()
+        {
+            RalsaTix.InitConnection(Data.PeerId); // registers the relay manager PeerMonitor asks through
+            return PeerMonitor.RegisterOnWAN("Ann", "ann@example.org", "tester", "key") && PeerMonitor.IsRegisterOnWeb(Id) == true;
+        }
+
+        public void Stop()
+        {
+            RalsaTix.Stop();
+        }
+    }
+
+    public class P038RelayTests : IDisposable
+    {
+        readonly List<AppDomain> domains = new List<AppDomain>();
+        readonly List<P038Peer> peers = new List<P038Peer>();
+
+        P038Peer Peer(int relayPort, int meetingPointPort)
+        {
+            P038Peer p = P038Peer.Create(domains, relayPort, meetingPointPort);
+            peers.Add(p);
+            return p;
+        }
+
+        public void Dispose()
+        {
+            foreach (P038Peer p in peers)
+                try { p.Stop(); } catch { }
+            foreach (AppDomain d in domains)
+                try { AppDomain.Unload(d); } catch { }
+        }
+
+        [Fact]
+        public void TwoPeersExchangeThroughTheRelayOverTls()
+        {
+            RelayService.Relay relay = new RelayService.Relay(IPAddress.Loopback, 0, RelayService.Relay.DefaultCertificate());
+            relay.Start();
+            try
+            {
+                P038Peer a = Peer(relay.Port, 1), b = Peer(relay.Port, 1);
+                a.Connect(b.Id);
+                b.Connect(a.Id);
+                Assert.True(a.WaitConnected(20000));
+                Assert.True(b.WaitConnected(20000));
+
+                Assert.True(a.Send(b.Id, "hello B"));
+                Assert.Equal(new[] { a.Id + ":hello B" }, b.Received(1, 10000));
+            }
+            finally { relay.Stop(); }
+        }
+
+        [Fact]
+        public void MeetingPointRegistersThePeer()
+        {
+            int port = P038Peer.FreePort();
+            MeetingPoint.Server mp = new MeetingPoint.Server(port);
+            mp.Start();
+            try
+            {
+                Assert.True(Peer(1, port).RegisterAndCheck());
+            }
+            finally { mp.Stop(); }
+        }
+    }
+}
