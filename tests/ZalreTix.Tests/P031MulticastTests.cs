@@ -68,7 +68,13 @@ namespace ZalreTix.Tests
             return "239.255." + r.Next(1, 255) + "." + r.Next(1, 255);
         }
 
-        public NetworkChannel Channel;
+        NetworkChannel Channel;
+
+        /// <summary>A disconnected channel (trial mode) drops what arrives.</summary>
+        public void Disconnect(bool disconnected)
+        {
+            Channel.Disconnected = disconnected;
+        }
 
         /// <summary>The object space's start: channel, multicast remoting, the board published or used.</summary>
         public void Start(string group, int port, Guid pid, Guid gid, bool publish)
@@ -159,6 +165,60 @@ namespace ZalreTix.Tests
             sender.Post(gid, 3, "last");
 
             Assert.Equal(new[] { "1:first", "2:" + big, "3:last" }, receiver.Posts(3, 20000));
+        }
+
+        static Socket Tap(string group, int port)
+        {
+            Socket tap = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            tap.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            tap.Bind(new IPEndPoint(IPAddress.Any, port));
+            tap.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, new MulticastOption(IPAddress.Parse(group)));
+            return tap;
+        }
+
+        static List<byte[]> Capture(Socket tap, int quietMs)
+        {
+            List<byte[]> l = new List<byte[]>();
+            byte[] buf = new byte[65536];
+            tap.ReceiveTimeout = 10000;
+            try
+            {
+                for (; ; )
+                {
+                    int n = tap.Receive(buf);
+                    byte[] d = new byte[n];
+                    Array.Copy(buf, d, n);
+                    l.Add(d);
+                    tap.ReceiveTimeout = quietMs;
+                }
+            }
+            catch (SocketException) { }
+            return l;
+        }
+
+        [Fact]
+        public void LostFragmentIsAskedForAndResent()
+        {
+            string group = P031Peer.RandomGroup();
+            int port = P031Peer.FreePort();
+            using (Socket tap = Tap(group, port))
+            {
+                P031Peer receiver = Peer(group, port, true);
+                P031Peer sender = Peer(group, port, false);
+
+                receiver.Disconnect(true);
+                string text = new string('y', 5000);
+                sender.Post(gid, 1, text);
+                List<byte[]> fragments = Capture(tap, 1000);
+                receiver.Disconnect(false);
+                Assert.True(fragments.Count > 2);
+
+                // fragment 1 is lost; the receiver asks the sender for it
+                foreach (byte[] f in fragments)
+                    if (BitConverter.ToInt32(f, 105) != 1)
+                        receiver.Feed(f);
+                Assert.Equal(new[] { "1:" + text }, receiver.Posts(1, 15000));
+            }
         }
 
         [Fact]
