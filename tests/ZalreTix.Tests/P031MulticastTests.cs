@@ -43,14 +43,16 @@ namespace ZalreTix.Tests
     {
         public static readonly byte[] Key = new byte[32], IV = new byte[16];
 
-        public static P031Peer Create(List<AppDomain> domains)
+        /// <summary>A new domain started as a program of a folder holding ZalreTix.exe.config.</summary>
+        public static T Create<T>(List<AppDomain> domains, string appSettings = "") where T : MarshalByRefObject
         {
-            string dir = FreshDomain.ProgramDir("");
+            string dir = FreshDomain.ProgramDir(appSettings);
             AppDomain d = AppDomain.CreateDomain("peer", null, AppDomain.CurrentDomain.SetupInformation);
             domains.Add(d);
             File.Copy(Path.Combine(ProgramRunner.OutDir, "SyncGAC.exe"), Path.Combine(dir, "SyncGAC.exe"), true);
             d.ExecuteAssembly(Path.Combine(dir, "SyncGAC.exe"));
-            return (P031Peer)d.CreateInstanceAndUnwrap(typeof(P031Peer).Assembly.FullName, typeof(P031Peer).FullName);
+            d.SetData("dir", dir);
+            return (T)d.CreateInstanceAndUnwrap(typeof(T).Assembly.FullName, typeof(T).FullName);
         }
 
         public static int FreePort()
@@ -137,7 +139,7 @@ namespace ZalreTix.Tests
 
         P031Peer Peer(string group, int port, bool publish)
         {
-            P031Peer p = P031Peer.Create(domains);
+            P031Peer p = P031Peer.Create<P031Peer>(domains);
             p.Start(group, port, Guid.NewGuid(), gid, publish);
             peers.Add(p);
             return p;

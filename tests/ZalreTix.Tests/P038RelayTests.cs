@@ -20,14 +20,9 @@ namespace ZalreTix.Tests
         /// <summary>A program folder whose settings point the relay and meeting point at 127.0.0.1.</summary>
         public static P038Peer Create(List<AppDomain> domains, int relayPort, int meetingPointPort)
         {
-            string dir = FreshDomain.ProgramDir("<add key=\"Relay\" value=\"127.0.0.1:" + relayPort + "\"/>"
+            P038Peer p = P031Peer.Create<P038Peer>(domains, "<add key=\"Relay\" value=\"127.0.0.1:" + relayPort + "\"/>"
                 + "<add key=\"MeetingPoint\" value=\"http://127.0.0.1:" + meetingPointPort + "/track/MP3.php\"/>");
-            AppDomain d = AppDomain.CreateDomain("peer", null, AppDomain.CurrentDomain.SetupInformation);
-            domains.Add(d);
-            File.Copy(Path.Combine(ProgramRunner.OutDir, "SyncGAC.exe"), Path.Combine(dir, "SyncGAC.exe"), true);
-            d.ExecuteAssembly(Path.Combine(dir, "SyncGAC.exe"));
-            P038Peer p = (P038Peer)d.CreateInstanceAndUnwrap(typeof(P038Peer).Assembly.FullName, typeof(P038Peer).FullName);
-            p.Init(dir);
+            p.Init();
             return p;
         }
 
@@ -42,8 +37,9 @@ namespace ZalreTix.Tests
 
         public Guid Id;
 
-        void Init(string dir)
+        public void Init()
         {
+            string dir = (string)AppDomain.CurrentDomain.GetData("dir");
             Id = Guid.NewGuid();
             Data.PeerId = Id;
             AConfigStorage.Init("XML", Path.Combine(dir, "settings.xml"));
