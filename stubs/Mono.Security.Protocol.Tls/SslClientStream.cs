@@ -54,6 +54,9 @@ namespace Mono.Security.Protocol.Tls
         bool Validate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
         {
             int[] codes = new int[0];
+            // Mono reports no name mismatch once the chain is in error: the name is checked here
+            if (certificate != null && string.Compare(new X509Certificate2(certificate).GetNameInfo(X509NameType.DnsName, false), targetHost, StringComparison.OrdinalIgnoreCase) != 0)
+                errors |= SslPolicyErrors.RemoteCertificateNameMismatch;
             if (errors != SslPolicyErrors.None)
             {
                 var l = new System.Collections.Generic.List<int>();

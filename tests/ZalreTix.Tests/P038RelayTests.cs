@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using Com.EltaNex.Common.Configuration;
@@ -16,6 +17,7 @@ namespace ZalreTix.Tests
     public class P038Peer : MarshalByRefObject
     {
         readonly List<string> received = new List<string>();
+        readonly List<Guid> notAvailable = new List<Guid>();
 
         /// <summary>A program folder whose settings point the relay and meeting point at 127.0.0.1.</summary>
         public static P038Peer Create(List<AppDomain> domains, int relayPort, int meetingPointPort)
@@ -55,6 +57,10 @@ namespace ZalreTix.Tests
             {
                 lock (received) { received.Add(e.From + ":" + Encoding.UTF8.GetString(e.Message, 0, e.Length)); Monitor.PulseAll(received); }
             };
+            RalsaTix.DestinationNotAvailable += (s, e) =>
+            {
+                lock (notAvailable) { notAvailable.Add(e.IdDestination); Monitor.PulseAll(notAvailable); }
+            };
             RalsaTix.InitConnection(Data.PeerId);
             List<RelayServer> relays = PeerMonitor.RelayLocation;
             RalsaTix.SetParam(relays[0]);
@@ -84,6 +90,17 @@ namespace ZalreTix.Tests
                 while (received.Count < count && DateTime.Now < end)
                     Monitor.Wait(received, 100);
                 return received.ToArray();
+            }
+        }
+
+        public bool WaitNotAvailable(Guid id, int timeoutMs)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
+            lock (notAvailable)
+            {
+                while (!notAvailable.Contains(id) && DateTime.Now < end)
+                    Monitor.Wait(notAvailable, 100);
+                return notAvailable.Contains(id);
             }
         }
 
@@ -136,6 +153,46 @@ namespace ZalreTix.Tests
                 Assert.Equal(new[] { a.Id + ":hello B" }, b.Received(1, 10000));
             }
             finally { relay.Stop(); }
+        }
+
+        [Fact]
+        public void FrameForAnAbsentPeerComesBackAsNotAvailable()
+        {
+            RelayService.Relay relay = new RelayService.Relay(IPAddress.Loopback, 0, RelayService.Relay.DefaultCertificate());
+            relay.Start();
+            try
+            {
+                P038Peer a = Peer(relay.Port, 1);
+                a.Connect(Guid.NewGuid());
+                Assert.True(a.WaitConnected(20000));
+                Guid absent = Guid.NewGuid();
+                Assert.True(a.Send(absent, "anyone?"));
+                Assert.True(a.WaitNotAvailable(absent, 5000));
+            }
+            finally { relay.Stop(); }
+        }
+
+        /// <summary>
+        /// The relay's certificate must chain to the embedded test CA and carry the relay's name:
+        /// a self-signed one under that name and the CA's meeting point certificate are refused.
+        /// </summary>
+        [Fact]
+        public void RelayWithAnotherCertificateIsRefused()
+        {
+            string data = Path.Combine(Path.GetDirectoryName(typeof(P038RelayTests).Assembly.Location), "..", "..", "data");
+            RelayService.Relay rogue = new RelayService.Relay(IPAddress.Loopback, 0, new X509Certificate2(Path.Combine(data, "P038rogue.pfx"), ""));
+            RelayService.Relay wrongName = new RelayService.Relay(IPAddress.Loopback, 0, new X509Certificate2(Path.Combine(data, "P038wrongname.pfx"), ""));
+            rogue.Start();
+            wrongName.Start();
+            try
+            {
+                P038Peer a = Peer(rogue.Port, 1), b = Peer(wrongName.Port, 1);
+                a.Connect(Guid.NewGuid());
+                b.Connect(Guid.NewGuid());
+                Assert.False(a.WaitConnected(3000));
+                Assert.False(b.WaitConnected(100));
+            }
+            finally { rogue.Stop(); wrongName.Stop(); }
         }
 
         [Fact]
