@@ -94,7 +94,12 @@ namespace ZalreTix.Remote
         WaitRemoteAccept = 33554432,
         WantAccept = 67108864,
         Refused = 134217728,
-        Revoked = 268435456
+        Revoked = 268435456,
+        /// <summary>
+        /// The client's names of the acceptance flags.
+        /// </summary>
+        RegisterEvritra = Accepted, TempRequest = AcceptRequestPending,
+        RefusedRegistery = AcceptRefused, RefusedRegisteryRemote = AcceptRefusedRemote
     }
 
     /// <summary>

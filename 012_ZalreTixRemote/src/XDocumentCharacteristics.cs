@@ -55,6 +55,11 @@ namespace ZalreTix.Remote
         IsVirtual = 32768,
         InQuarantine = 65536,
         SignatureError = 131072,
-        Validated = 262144
+        Validated = 262144,
+        /// <summary>
+        /// The clients' names: a document marked favourite, a document in conflict.
+        /// </summary>
+        Favorite = 524288,
+        MasterConflict = InConflict
     }
 }

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using DrareNor.Common.Application;
 using ZalreTix.Client.PM;
 using ZalreTix.Client.UIAdapters;
-using ZalreTix.Remote.Logging;
-using DrareNor.ToolBox.ErrorHandling;
 using ZalreTix.Remote;
 using Com.EltaNex.Common.ToolBox;
 using ZalreTix.Remote.Dto;
@@ -31,5 +28,16 @@ namespace ZalreTix.Client.Commands
         /// WinForms popup
         /// </summary>
         WinForms,
+    }
+}
+
+namespace ZalreTix.Client.Commands
+{
+    /// <summary>
+    /// What a box's ShowDialog returns when the user pressed its first button (OK, Yes).
+    /// </summary>
+    public static class UIResult
+    {
+        public const int OK = 0;
     }
 }

@@ -6,7 +6,6 @@ using ZalreTix.Remote.Server;
 using ZalreTix.Client.PM;
 using ZalreTix.Client.Commands.Terminal;
 using Com.EltaNex.Common.Localization;
-using ZalreTix.Client.Exceptions;
 using System.Diagnostics;
 using ZalreTix.Remote.Dto;
 using System.Runtime.Remoting;
@@ -32,6 +31,16 @@ namespace ZalreTix.Client.Commands
         public abstract InfoBox CreateInfoBox(string message, string title, MessageBoxIcon icon, IList<UIButton> buttons);
 
         public abstract PromptMessage CreatePromptMessage(string title, string message, IList<UIButton> buttons);
+
+        public InfoBox CreateInfoBox(string message, string title, MessageBoxIcon icon, params UIButton[] buttons)
+        {
+            return CreateInfoBox(message, title, icon, (IList<UIButton>)buttons);
+        }
+
+        public PromptMessage CreatePromptMessage(string title, string message, params UIButton[] buttons)
+        {
+            return CreatePromptMessage(title, message, (IList<UIButton>)buttons);
+        }
 
         public abstract PromptMessage CreateAnswerMessage(string title, string message, XInstantMessage xim);
         public abstract void Print(XDocument document, IXDocumentService service);
@@ -92,13 +101,13 @@ namespace ZalreTix.Client.Commands
             return ib.ShowDialog(state);
         }
 
-        public int ShowAlert(string message, object state, params string[] args)
+        public int ShowAlert(string message, object state = null, params string[] args)
         {
             InfoBox ib = this.CreateInfoBox(LocalizedString.Get(message, args), "Title.MessageBox.Alert", System.Windows.Forms.MessageBoxIcon.Warning, new UIButton[] {UIButton.ButtonOK});
             return ib.ShowDialog(state);
         }
 
-        public int ShowError(string message, object state, params string[] args)
+        public int ShowError(string message, object state = null, params string[] args)
         {
             // The raw message key is traced before localization, so logs show the key rather than
             // the translated text.
@@ -107,7 +116,7 @@ namespace ZalreTix.Client.Commands
             return ib.ShowDialog(state);
         }
 
-        public int ShowInfo(string message, object state, params string[] args)
+        public int ShowInfo(string message, object state = null, params string[] args)
         {
             InfoBox ib = this.CreateInfoBox(LocalizedString.Get(message, args), "Title.MessageBox.Info", System.Windows.Forms.MessageBoxIcon.Asterisk, new UIButton[]{UIButton.ButtonOK});
             return ib.ShowDialog(state);
@@ -145,7 +154,7 @@ namespace ZalreTix.Client.Commands
             return ShowError(ex.Message, null);
         }
 
-        public int AskConfirm(string message, object state, params string[] args)
+        public int AskConfirm(string message, object state = null, params string[] args)
         {
             InfoBox ib = this.CreateInfoBox(LocalizedString.Get(message, args), "se_confirm", System.Windows.Forms.MessageBoxIcon.Question, new UIButton[]{UIButton.ButtonYes0, UIButton.ButtonNo0});
             return ib.ShowDialog(state);
@@ -162,7 +171,7 @@ namespace ZalreTix.Client.Commands
         /// Same as AskConfirm but with No first, so index 0 means No here while it means Yes in
         /// AskConfirm; callers must read the index accordingly.
         /// </summary>
-        public int AskConfirm2(string message, object state, params string[] args)
+        public int AskConfirm2(string message, object state = null, params string[] args)
         {
             InfoBox ib = this.CreateInfoBox(LocalizedString.Get(message, args), "se_confirm", System.Windows.Forms.MessageBoxIcon.Question, new UIButton[]{UIButton.ButtonNo0, UIButton.ButtonYes0});
             return ib.ShowDialog(state);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ZalreTix.Remote.Dto;
-using DrareNor.ToolBox;
 using ZalreTix.Remote;
 
 namespace ZalreTix.Client.PM

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using DrareNor.Common.Application;
 using ZalreTix.Client.UIAdapters;
 using ZalreTix.Remote.Dto;
 using System.Drawing;
@@ -433,6 +432,12 @@ namespace ZalreTix.Client.PM
         /// Icon for the recycle bin root.
         /// </summary>
         RecycleBin,
+        /// <summary>
+        /// The names the members and releases use for the icons above.
+        /// </summary>
+        User = UserNormal, UserOnline = UserNormal, UserOffline = UserNormalOffline,
+        Moderator = UserModerator, ModeratorDisconnected = UserModeratorOffline, UserDelegateDisconnected = UserDelegateOffline,
+        ValidatedRelease = ReleaseValidated, CheckedOutRelease = FileCheckout,
     }
 
     /// <summary>

@@ -20,6 +20,11 @@ namespace ZalreTix.Client.PM
     /// </summary>
     public class PMContact : PMObject, IPMPeer
     {
+        public override bool Rename(string newName)
+        {
+            return false;
+        }
+
         #region Private fields
         private readonly object parent;
         private readonly XPeer peer;
@@ -485,7 +490,7 @@ namespace ZalreTix.Client.PM
             {
                 PromptMessage prompt = PMZalreTix.Root.PromptFactory.AcceptationMessage();
 
-                if (prompt.ShowDialog(state) == (int)UIButton.ButtonOK)
+                if (prompt.ShowDialog(state) == UIResult.OK)
                 {
                     // The prompt text goes as the request message; the cast assumes an IPMPeer's
                     // Object is an XPeer.
@@ -499,7 +504,7 @@ namespace ZalreTix.Client.PM
             List<UIButton> bts = new List<UIButton> { UIButton.ButtonOK, UIButton.ButtonCancel };
             PromptMessage prompt = PMZalreTix.Root.PromptFactory.CreatePromptMessage("MessageBox_title", string.Empty, bts);            
 
-            if (prompt.ShowDialog(state) == (int)UIButton.ButtonOK)
+            if (prompt.ShowDialog(state) == UIResult.OK)
             {
                 // Blank text stops the send with an exception before any contact is messaged; a
                 // cancelled dialog sends nothing.
@@ -543,16 +548,16 @@ namespace ZalreTix.Client.PM
         {
             // Three steps must each be confirmed: the warning, the file name, then the password;
             // cancelling any one saves nothing.
-            if (PMZalreTix.Root.PromptFactory.AskConfirm("Message.SaveProfilSpeech", null) == (int)UIButton.ButtonOK)
+            if (PMZalreTix.Root.PromptFactory.AskConfirm("Message.SaveProfilSpeech", null) == UIResult.OK)
             {
                 FileBox saveBox = PMZalreTix.Root.PromptFactory.CreateSaveBox(".profile", LocalizedString.Get("Title.SaveProfile"));
                 saveBox.Filter = "Profile Files ";
 
-                if (saveBox.ShowDialog(null) == (int)UIButton.ButtonOK)
+                if (saveBox.ShowDialog(null) == UIResult.OK)
                 {
                     PasswordBox passBox = PMZalreTix.Root.PromptFactory.CreatePasswordBox(LocalizedString.Get("Message.GivePassword.SaveProfile"));
 
-                    if (passBox.ShowDialog(state) == (int)UIButton.ButtonOK)
+                    if (passBox.ShowDialog(state) == UIResult.OK)
                     {                        
                         PeerService.SaveProfile(saveBox.FileName, passBox.Password);
                         PMZalreTix.Root.PromptFactory.ShowInfo("Message.ProfileBackuped");

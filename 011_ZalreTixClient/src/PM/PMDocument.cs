@@ -7,9 +7,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
-using Com.EltaNex.Common.Commands;
 using Com.EltaNex.Common.Global;
-using Com.EltaNex.Common.Globalization;
 using Com.EltaNex.Common.Localization;
 using Com.EltaNex.Common.ToolBox;
 using Com.DrareNor.Common.Global;
@@ -19,7 +17,6 @@ using ZalreTix.Client.PM.Task.Common;
 using ZalreTix.Client.UIAdapters;
 using ZalreTix.Remote;
 using ZalreTix.Remote.Dto;
-using ZalreTix.Remote.Permission;
 
 namespace ZalreTix.Client.PM
 {
@@ -155,7 +152,7 @@ namespace ZalreTix.Client.PM
         {
             get
             {
-                return ((document.Characteristics & XCharacteristics.Indexed) == XCharacteristics.Indexed);
+                return ((document.Characteristics & XDocumentCharacteristics.Indexed) == XDocumentCharacteristics.Indexed);
             }
         }
 
@@ -163,7 +160,7 @@ namespace ZalreTix.Client.PM
         {
             get
             {
-                return ((document.Characteristics & XCharacteristics.PartialIndexed) == XCharacteristics.PartialIndexed);
+                return ((document.Characteristics & XDocumentCharacteristics.PartialIndexed) == XDocumentCharacteristics.PartialIndexed);
             }
         }
 
@@ -308,7 +305,7 @@ namespace ZalreTix.Client.PM
             {
                 // Zero means the regular style; only the Favorite flag makes the name bold.
                 FontStyle fontStyle = 0;
-                if ((document.Characteristics & XCharacteristics.Favorite) == XCharacteristics.Favorite)
+                if ((document.Characteristics & XDocumentCharacteristics.Favorite) == XDocumentCharacteristics.Favorite)
                     fontStyle = FontStyle.Bold;
                 return fontStyle;
             }
@@ -490,7 +487,7 @@ namespace ZalreTix.Client.PM
                     buf.AppendFormat("\n\n[Label.InConflictWith] ");
                     // Only the master side of a conflict compares against the file on disk, and
                     // only if that file exists.
-                    if ((document.Characteristics & XCharacteristics.MasterConflict) == XCharacteristics.MasterConflict)
+                    if ((document.Characteristics & XDocumentCharacteristics.MasterConflict) == XDocumentCharacteristics.MasterConflict)
                     {
                         FileInfo fi = new FileInfo(FullPath);
                         if (fi.Exists)
@@ -942,7 +939,7 @@ namespace ZalreTix.Client.PM
 
                     // DialogResult.None is what AskConfirm returns for a confirmation here; any
                     // other result cancels the undo for this document only.
-                    if (PMZalreTix.Root.PromptFactory.AskConfirm("doc_checkout_cancel", null, document.Name) == DialogResult.None)
+                    if (PMZalreTix.Root.PromptFactory.AskConfirm("doc_checkout_cancel", null, document.Name) == (int)DialogResult.None)
                     {
                         PMZalreTix.Root.DocumentService.UndoCheckOut(document.Id);
                     }
@@ -1039,7 +1036,7 @@ namespace ZalreTix.Client.PM
 
                 // As elsewhere, DialogResult.None means confirmed; anything else aborts before any
                 // change.
-                if (PMZalreTix.Root.PromptFactory.AskConfirm("Message.AddFileAsNewVersion", null, paths[0], document.Name) != DialogResult.None) return;
+                if (PMZalreTix.Root.PromptFactory.AskConfirm("Message.AddFileAsNewVersion", null, paths[0], document.Name) != (int)DialogResult.None) return;
 
                 // Extensions must match, ignoring case, so a new version cannot change the file
                 // type.
@@ -1131,8 +1128,8 @@ namespace ZalreTix.Client.PM
                         IList<XRelease> releases = PMZalreTix.Root.DocumentService.GetReleaseHistory(doc.Id);
                         foreach (XRelease release in releases)
                         {
-                            bool isReleasePartialIndexed = ((release.Characteristics & XCharacteristics.PartialIndexed) == XCharacteristics.PartialIndexed);
-                            bool isReleaseIndexed = ((release.Characteristics & XCharacteristics.ReleaseIndexed) == XCharacteristics.ReleaseIndexed);
+                            bool isReleasePartialIndexed = ((release.Characteristics & XReleaseCharacteristics.PartialIndexed) == XReleaseCharacteristics.PartialIndexed);
+                            bool isReleaseIndexed = ((release.Characteristics & XReleaseCharacteristics.Indexed) == XReleaseCharacteristics.Indexed);
 
                             // A release is indexed when it is live and not indexed in the store,
                             // or when neither index flag is set on it, even if deleted.

@@ -1,8 +1,6 @@
 namespace ZalreTix.Client.PM {
-	using DataCenter;
 	using System.Collections.Generic;
 	using Remote.Dto;
-	using Common.Enumerations;
 
 	public class PMDocumentsCollection : PMCollection<PMDocument> {
 		private readonly PMFolder parentFolder;

@@ -765,7 +765,7 @@ namespace ZalreTix.Client.PM
             {
                 PasswordBox result = PMZalreTix.Root.PromptFactory.CreatePasswordBox(LocalizedString.Get("Message.GrpPassword", group.Name));
                 result.Password = group.Group.Password;
-                if (result.ShowDialog(state) == (int)UIButton.ButtonOK)
+                if (result.ShowDialog(state) == UIResult.OK)
                 {
                     ok = true;
                     pass = result.Password;
@@ -804,7 +804,7 @@ namespace ZalreTix.Client.PM
                 result = PMZalreTix.Root.PromptFactory.CreatePromptMessage("MessageBox_title", string.Empty, UIButton.ButtonOK, UIButton.ButtonCancel);
 
                 // Cancelling the prompt sends nothing.
-                returnvalue |= result.ShowDialog(state) != (int)UIButton.ButtonOK;
+                returnvalue |= result.ShowDialog(state) != UIResult.OK;
                 if (returnvalue)
                     return;
 
@@ -822,7 +822,7 @@ namespace ZalreTix.Client.PM
             {
                 List<UIButton> buttons = new List<UIButton> { UIButton.ButtonOK, UIButton.ButtonCancel };
                 PromptMessage result = PMZalreTix.Root.PromptFactory.CreatePromptMessage("MessageBox_title", string.Empty, buttons);
-                if (result.ShowDialog(state) == (int)UIButton.ButtonOK)
+                if (result.ShowDialog(state) == UIResult.OK)
                 {
                     // The text is checked only after OK. Invalid text throws instead of being
                     // sent.
@@ -856,10 +856,10 @@ namespace ZalreTix.Client.PM
 
                 // Two dialogs run in turn: a confirmation, then the farewell text. Cancelling
                 // either one keeps the membership.
-                if (PMZalreTix.Root.PromptFactory.AskConfirm("se_confirm_msg", state) == (int)UIButton.ButtonOK)
+                if (PMZalreTix.Root.PromptFactory.AskConfirm("se_confirm_msg", state) == UIResult.OK)
                 {
                     PromptMessage result = PMZalreTix.Root.PromptFactory.CreatePromptMessage("MessageBox_title", string.Empty, UIButton.ButtonOK, UIButton.ButtonCancel);
-                    if (result.ShowDialog(state) == (int)UIButton.ButtonOK)
+                    if (result.ShowDialog(state) == UIResult.OK)
                         PMZalreTix.Root.GroupService.Leave(localPeerId, group.Id, string.IsNullOrEmpty(result.InputText) ? LocalizedString.Get("empty_msg") : result.InputText);
                 }
             }
@@ -870,7 +870,7 @@ namespace ZalreTix.Client.PM
             {
                 if (pmGroup.CanDelete)
                 {
-                    if (PMZalreTix.Root.PromptFactory.AskConfirm("Message.Confirm.Destroy", state, pmGroup.Name) == (int)UIButton.ButtonOK)
+                    if (PMZalreTix.Root.PromptFactory.AskConfirm("Message.Confirm.Destroy", state, pmGroup.Name) == UIResult.OK)
                     {
                         // A password-protected group has its access withdrawn before it is
                         // destroyed.
@@ -1033,7 +1033,7 @@ namespace ZalreTix.Client.PM
                     if (moderator != null && moderator.Id == localPeerId)
                     {
                         result = PMZalreTix.Root.PromptFactory.AskConfirm("Error.Moderator.RefuseGroup", state);
-                        returnValue = result == (int)UIButton.ButtonOK;
+                        returnValue = result == UIResult.OK;
                     }
                 }
                 if (returnValue)

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Com.EltaNex.Common.Localization;
 using ZalreTix.Client.Commands;
-using ZalreTix.Client.Message;
-using ZalreTix.Client.UI;
 using ZalreTix.Client.UIAdapters;
 using ZalreTix.Remote.Dto;
 using ZalreTix.Remote.Server;

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using ZalreTix.Client.Security;
 using ZalreTix.Client.UIAdapters;
 using ZalreTix.Remote.Dto;
-using ZalreTix.Remote.Exceptions;
 using ZalreTix.Remote.Server;
 using ZalreTix.Remote.EventArgument;
 using ZalreTix.Client.Commands;
@@ -56,7 +54,7 @@ namespace ZalreTix.Client.PM
                 if (pmGroup == null)
                     continue;
 
-                groupService.AddSearchedGroup(pmGroup.Group);
+                groupService.AddSearchedGroup((XGroup)pmGroup.Group);
             }
         }
 

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZalreTix.Client.Security;
-using ZalreTix.Client.UI;
 using ZalreTix.Client.UIAdapters;
 using ZalreTix.Remote.Dto;
 

@@ -1,9 +1,5 @@
 using System.Collections.Generic;
-using ZalreTix.Client.Prompting;
-using ZalreTix.Remote.Service;
 using ZalreTix.Remote.Dto;
-using ZalreTix.Remote.Events;
-using ZalreTix.Client.Server;
 using ZalreTix.Remote.Server;
 
 namespace ZalreTix.Client.PM

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using ZalreTix.Client.Commands;
-using Com.EltaNex.Common.Globalization;
 using Com.EltaNex.Common.Localization;
-using Com.EltaNex.Common.Windows;
-using ZalreTix.Client.ImageHelpers;
 using ZalreTix.Client.UIAdapters;
 using ZalreTix.Remote;
 using ZalreTix.Remote.Dto;

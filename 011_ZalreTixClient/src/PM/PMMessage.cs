@@ -1,3 +1,4 @@
+using ZalreTix.Client.UIAdapters;
 using System;
 using System.Collections.Generic;
 using ZalreTix.Client.Commands;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZalreTix.Client.Security;
 using ZalreTix.Client.UIAdapters;
 using ZalreTix.Remote.Dto;
 using ZalreTix.Remote.EventArgument;
@@ -87,7 +86,7 @@ namespace ZalreTix.Client.PM
             PMDocument document = Documents[args.Document.Id];
             if (document != null)
             {
-                Documents.Remove(document);
+                Documents.Remove(document.Id);
             }
         }
 

@@ -4,8 +4,6 @@ using ZalreTix.Remote.Dto;
 using ZalreTix.Client.PM.Task;
 using ZalreTix.Client.PM.Task.Common;
 using ZalreTix.Client.UIAdapters;
-using Com.EltaNex.Common.Util.Log;
-using IconName=ZalreTix.Client.PM.PMIconInfo.IconName;
 
 namespace ZalreTix.Client.PM
 {
@@ -18,6 +16,11 @@ namespace ZalreTix.Client.PM
     /// </remarks>
     public class PMRecycleBin : PMObject
     {
+        public override bool Rename(string newName)
+        {
+            return false;
+        }
+
         /// <summary>
         /// The group this bin belongs to; identity, path, parent and backing object are all taken
         /// from it, so the bin has no state of its own.

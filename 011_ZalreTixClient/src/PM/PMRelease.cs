@@ -1,3 +1,4 @@
+using Com.DrareNor.Common.Global;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +13,6 @@ using System.Drawing;
 using ZalreTix.Remote.Dto;
 using System.IO;
 using ZalreTix.Client.UIAdapters;
-using IconName=ZalreTix.Client.PM.PMIconInfo.IconName;
 
 namespace ZalreTix.Client.PM
 {
@@ -83,7 +83,7 @@ namespace ZalreTix.Client.PM
         {
             get
             {
-                return (release.Characteristics & Characteristics.Indexed) == Characteristics.Indexed;
+                return (release.Characteristics & XReleaseCharacteristics.Indexed) == XReleaseCharacteristics.Indexed;
             }
         }
 
@@ -248,7 +248,7 @@ namespace ZalreTix.Client.PM
         {
             get
             {
-                return (release.Characteristics & Characteristics.PartialIndexed) == Characteristics.PartialIndexed;
+                return (release.Characteristics & XReleaseCharacteristics.PartialIndexed) == XReleaseCharacteristics.PartialIndexed;
             }
         }
 

@@ -1,4 +1,3 @@
-using Com.EltaNex.Common.Util.Log;
 namespace ZalreTix.Client.PM {
     using System;
     using System.Collections.Generic;

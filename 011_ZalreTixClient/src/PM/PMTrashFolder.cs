@@ -1,5 +1,3 @@
-using Com.EltaNex.Common.Util.Log;
-using ZalreTix.Client.PM.UI.Dialog;
 namespace ZalreTix.Client.PM
 {
     using System;

@@ -2,11 +2,6 @@ namespace ZalreTix.Client.PM
 {
 using ZalreTix.Remote;
 using ZalreTix.Remote.Dto;
-using ZalreTix.Remote.Service;
-using ZalreTix.Remote.Service.DataAccess;
-using ZalreTix.Remote.Service.Management;
-using ZalreTix.Remote.Service.Operation;
-using ZalreTix.Remote.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,13 +9,8 @@ using ZalreTix.Client.PM.Task;
 using Com.EltaNex.Common.Global;
 using Com.EltaNex.Common.Localization;
 using ZalreTix.Client.PM.Task.Common;
-using Com.EltaNex.FileExplorer.Client;
-using Com.EltaNex.Common.Asynchronous;
 using System.Windows.Forms;
 using ZalreTix.Client.Commands;
-using ZalreTix.Client.Utility;
-using Com.EltaNex.Common.Data;
-using ZalreTix.Client.Core;
 using Com.DrareNor.Common.Global;
 
     /// <summary>

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using ZalreTix.Client.Remoting;
 using ZalreTix.Client.Commands;
 using ZalreTix.Client.Windows;
+using ZalreTix.Remote;
 using ZalreTix.Remote.Dto;
 using ZalreTix.Remote.Server;
 using ZalreTix.Remote.EventArgument;
-using ZalreTix.Client.Common;
 
 namespace ZalreTix.Client.PM
 {

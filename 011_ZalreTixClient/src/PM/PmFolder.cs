@@ -10,19 +10,15 @@ using Com.EltaNex.Common.Global;
 using Com.EltaNex.Common.Localization;
 using Com.EltaNex.Common.ToolBox;
 
-using Com.DrareNor.Common.ExtendedType;
 using Com.DrareNor.Common.Global;
-using Com.DrareNor.GlobalData.Synchronisation.Group;
 
 using ZalreTix.Client.Commands;
-using ZalreTix.Client.Main;
 using ZalreTix.Client.PM.Task;
 using ZalreTix.Client.PM.Task.Common;
 using ZalreTix.Client.UIAdapters;
 
 using ZalreTix.Remote;
 using ZalreTix.Remote.Dto;
-using ZalreTix.Remote.Service;
 
 using Windows;
 namespace ZalreTix.Client.PM

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using Com.EltaNex.Common.Localization;
-using ZalreTix.Common.ExtensionMethods;
 
 namespace ZalreTix.Client.PM
 {

@@ -1,3 +1,4 @@
+using Com.EltaNex.Common.Global;
 using System;
 using System.Collections.Generic;
 using System.Collections;
@@ -9,7 +10,6 @@ using ZalreTix.Remote;
 using ZalreTix.Remote.Dto;
 using ZalreTix.Remote.EndPoint;
 using ZalreTix.Remote.EventArgument;
-using ZalreTix.Remote.Exception;
 using ZalreTix.Remote.Server;
 using ZalreTix.Remote.Server.TimeBomb;
 using DrareNor.Search.BelveDor;
@@ -2050,7 +2050,7 @@ namespace ZalreTix.Client.Remoting
             }
         }
 
-        bool IXPeerMonitor.IsConnected(System.Guid pid, ZalreTix.Common.Network.NetworkType nt)
+        bool IXPeerMonitor.IsConnected(System.Guid pid, NetworkType nt)
         {
             try
             {
@@ -2063,7 +2063,7 @@ namespace ZalreTix.Client.Remoting
             }
         }
 
-        bool IXPeerMonitor.IsAvailableOn(System.Guid pid, ZalreTix.Common.Network.NetworkType nt)
+        bool IXPeerMonitor.IsAvailableOn(System.Guid pid, NetworkType nt)
         {
             try
             {

@@ -570,7 +570,7 @@ namespace ZalreTix.Client.UIAdapters
         {
             try
             {
-                if (e.FromExternal(e.DragArgs.Data))   //isExternal data
+                if (e.FromExternal)   //isExternal data
                 {
                     if (e.DragArgs.Data.GetDataPresent(DataFormats.FileDrop))
                     {

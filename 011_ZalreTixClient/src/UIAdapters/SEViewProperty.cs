@@ -2,7 +2,6 @@ using System;
 using ZalreTix.Client;
 using System.Drawing;
 using ZalreTix.Client.PM;
-using ZalreTix.Client.UI;
 
 namespace ZalreTix.Client.UIAdapters
 {

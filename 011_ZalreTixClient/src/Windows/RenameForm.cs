@@ -8,14 +8,10 @@ using Com.EltaNex.Common.Localization;
 using Com.EltaNex.Common.ToolBox;
 
 using ZalreTix.Common;
-using ZalreTix.Common.Localization.ClientLog;
 
 using ZalreTix.Remote.Dto;
 using ZalreTix.Client.PM;
-using ZalreTix.Client.Sync;
 
-using ZalreTix.Client.PM.Sync;
-using ZalreTix.Client.PM.Task.Executables;
 
 using Windows;
 

@@ -1,8 +1,6 @@
 using System.IO;
 using System.Windows.Forms;
 using ZalreTix.Common;
-using ZalreTix.Common.Localization;
-using ZalreTix.Common.ToolBox;
 
 using Com.EltaNex.Common.Localization;
 using Com.EltaNex.Common.ToolBox;

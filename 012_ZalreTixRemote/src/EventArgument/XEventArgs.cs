@@ -72,35 +72,31 @@ namespace ZalreTix.Remote.EventArgument
     }
 
     [Serializable]
-    public class XDocumentCheckedInOutArgs : EventArgs
+    public class XDocumentCheckedInOutArgs : XDocumentEventArgs
     {
         public XDocumentCheckedInOutArgs(XDocument document, XPeer peer, string comment, Guid previousReleaseId, XRelease release)
+            : base(null, document, peer, comment)
         {
-            Document = document;
-            Peer = peer;
             Comment = comment;
             PreviousReleaseId = previousReleaseId;
             Release = release;
         }
 
-        public XDocument Document { get; private set; }
-        public XPeer Peer { get; private set; }
         public string Comment { get; private set; }
         public Guid PreviousReleaseId { get; private set; }
         public XRelease Release { get; private set; }
     }
 
     [Serializable]
-    public class XDocumentConflictsFoundArgs : EventArgs
+    public class XDocumentConflictsFoundArgs : XDocumentEventArgs
     {
         public XDocumentConflictsFoundArgs(XDocument document, IList<XRelease> conflicts, XRelease release)
+            : base(null, document, null, null)
         {
-            Document = document;
             Conflicts = conflicts;
             Release = release;
         }
 
-        public XDocument Document { get; private set; }
         public IList<XRelease> Conflicts { get; private set; }
         public XRelease Release { get; private set; }
     }

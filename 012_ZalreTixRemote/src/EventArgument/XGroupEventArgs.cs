@@ -32,7 +32,9 @@ namespace ZalreTix.Remote.EventArgument
 		Default,
 		Unknown,
 		Active,
-		Add  }
+		Add,
+		Join,
+		Leave  }
 
 	/// <summary>
     /// Action performed toward a group according to a peer.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Com.EltaNex.Common.Localization;
-using ZalreTix.Client.Exceptions;
 using ZalreTix.Remote.Dto;
 using ZalreTix.Remote.Server;
 namespace ZalreTix.Client.Commands.Terminal

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using ZalreTix.Client.WinForms;
 using Com.EltaNex.Common.Localization;
 
 namespace ZalreTix.Client.Commands.WinForms

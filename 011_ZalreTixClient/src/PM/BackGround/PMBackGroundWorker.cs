@@ -236,7 +236,7 @@ namespace ZalreTix.Client.PM.BackGround
                             // Adds what the callback reports, not the batch size. Items of a
                             // failed batch are not counted.
                             itemsProceeded += itemsProceed;
-                            if (!OnSuccessHandle(itemsProcessingByPlayer))
+                            if (OnSuccessHandle(itemsProcessingByPlayer))
                             {
                                 Context["NEXT_BGW"] = null; //get out of the parents delegate;
                                 return;

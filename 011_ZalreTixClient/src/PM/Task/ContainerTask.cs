@@ -16,6 +16,11 @@ namespace ZalreTix.Client.PM.Task
         /// Constructs new container task from series of sub tasks
         /// </summary>
         /// <param name="tasks">collection of tasks that will be run sequentially</param>
+        public ContainerTask(params IBaseTask[] tasks)
+            : this((IEnumerable<IBaseTask>)tasks)
+        {
+        }
+
         public ContainerTask(IEnumerable<IBaseTask> tasks)
             : base(true)
         {

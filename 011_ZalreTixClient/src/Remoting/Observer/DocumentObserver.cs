@@ -87,7 +87,7 @@ namespace ZalreTix.Client.Remoting.Observer
                     cm.Update((docArg as EventArgument.XDocumentConflictsFoundArgs).Release);
                     // A conflict carries the current release and the list of releases involved;
                     // both are cached so that screens reacting to the conflict find them.
-                    cm.Update((docArg as EventArgument.XDocumentConflictsFoundArgs).Releases);
+                    cm.Update((docArg as EventArgument.XDocumentConflictsFoundArgs).Conflicts);
                 }
             }
             else if (args is EventArgument.XReleaseChangedArgs)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Com.EltaNex.Common.Localization;
 using ZalreTix.Client.PM;
 using ZalreTix.Client.UIAdapters;
-using ZalreTix.Common.Crypto;
 using ZalreTix.Remote.Dto;
 using ZalreTix.Remote.EventArgument;
 using ZalreTix.Remote.Server;

@@ -1,3 +1,4 @@
+using Com.EltaNex.Common.Global;
 using System;
 using System.Collections.Generic;
 using ZalreTix.Common.Network;

@@ -130,16 +130,16 @@ namespace ZalreTix.Client.Remoting.Observer
 					// A peer flagged RegisterEvritra is accepted automatically and subscribers
 					// never see the request; this check runs before the refusal check, so a peer
 					// carrying both flags is accepted.
-					if ((e.Peer.Characteristics & (XPeerCharacteristic.RegisterEvritra)) 
-						== XPeerCharacteristic.RegisterEvritra)
+					if ((e.Peer.Characteristics & (XPeerCharacteristics.RegisterEvritra)) 
+						== XPeerCharacteristics.RegisterEvritra)
 					{
 						PMZalreTix.Root.PeerService.SendAcceptationResponse(e.Peer.Id, true, true);
 						return;
 					}
 					// A peer flagged RefusedRegisteryRemote is refused automatically, again
 					// without raising PeerAcceptationRequest.
-					if ((e.Peer.Characteristics & (XPeerCharacteristic.RefusedRegisteryRemote))
-						== XPeerCharacteristic.RefusedRegisteryRemote)
+					if ((e.Peer.Characteristics & (XPeerCharacteristics.RefusedRegisteryRemote))
+						== XPeerCharacteristics.RefusedRegisteryRemote)
 					{
 						PMZalreTix.Root.PeerService.SendAcceptationResponse(e.Peer.Id, false, true);
 						return;
@@ -215,7 +215,7 @@ namespace ZalreTix.Client.Remoting.Observer
 					{
 						// Only requests flagged TempRequest produce a notification; this runs
 						// after the raise, even when the request was answered automatically.
-						if ((e.Peer.Characteristics & XPeerCharacteristic.TempRequest) == XPeerCharacteristic.TempRequest)
+						if ((e.Peer.Characteristics & XPeerCharacteristics.TempRequest) == XPeerCharacteristics.TempRequest)
 						{
 							notifier.Notify("se_info", "Message.UserAcceptRequest", e.Peer.Name);
 						}
@@ -256,13 +256,13 @@ namespace ZalreTix.Client.Remoting.Observer
 						{
 							// RefusedRegisteryRemote is tested before RefusedRegistery, so a peer
 							// with both flags gets the remote-refusal message.
-							if ((e.Peer.Characteristics & XPeerCharacteristic.RefusedRegisteryRemote)
-								== XPeerCharacteristic.RefusedRegisteryRemote)
+							if ((e.Peer.Characteristics & XPeerCharacteristics.RefusedRegisteryRemote)
+								== XPeerCharacteristics.RefusedRegisteryRemote)
 							{
 								notifier.Notify("se_info", "Message.User.RefuseRemote", e.Peer.Name);
 							}
-							else if ((e.Peer.Characteristics & XPeerCharacteristic.RefusedRegistery)
-									  == XPeerCharacteristic.RefusedRegistery)
+							else if ((e.Peer.Characteristics & XPeerCharacteristics.RefusedRegistery)
+									  == XPeerCharacteristics.RefusedRegistery)
 							{
 								notifier.Notify("se_info", "Message.User.Refuse", e.Peer.Name);
 							}

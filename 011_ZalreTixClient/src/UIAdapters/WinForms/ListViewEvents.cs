@@ -5,8 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Com.EltaNex.Common.ToolBox;
 using ZalreTix.Client.PM;
-using ZalreTix.Client.PM.PMZalreTix;
-using ZalreTix.Client.PMZalreTix;
 using ListView=System.Windows.Forms.ListView;
 
 namespace ZalreTix.Client.UIAdapters.WinForms

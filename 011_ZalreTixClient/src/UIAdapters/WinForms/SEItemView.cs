@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using ZalreTix.Client.Results;
 using Localization;
 using ZalreTix.Client.Commands;
 using ZalreTix.Client.PM;

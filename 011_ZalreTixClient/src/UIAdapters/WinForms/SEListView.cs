@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
-using ZalreTix.Client.Configuration;
 using ZalreTix.Client.PM;
 using ZalreTix.Common;
-using ZalreTix.Client.Core.Concepts;
 
 namespace ZalreTix.Client.UIAdapters.WinForms
 {

@@ -2,22 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using Com.EltaNex.WinForms.TreeList;
 using ZalreTix.Client.PM;
-using ZalreTix.Client.UI;
 using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
-using Com.EltaNex.WinForms;
 using System.Reflection;
 using System.Diagnostics;
-using ZalreTix.Client.PM.PMSearch;
 using ZalreTix.Client.UIAdapters;
-using Com.EltaNex.Globalization;
 using Localization;
 using System.Collections;
 using ZalreTix.Common;
-using ZalreTix.Common.Domain;
 
 namespace ZalreTix.Client.UIAdapters.WinForms
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using ZalreTix.Common.Localization;
 using ZalreTix.Client.PM.Task;
 using ZalreTix.Common;
 using Com.EltaNex.Common.Localization;

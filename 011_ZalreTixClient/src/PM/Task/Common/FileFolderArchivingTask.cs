@@ -2,20 +2,10 @@ namespace ZalreTix.Client.PM.Task.Common
 {
 using System.Collections.Generic;
 using ZalreTix.Client.Commands;
-using ZalreTix.Client.Utility;
 using ZalreTix.Remote;
-using ZalreTix.Remote.Service.DataAccess;
-using ZalreTix.Remote.Service.Operation;
-using ZalreTix.Remote.ServiceHost;
-using ZalreTix.Remote.Util;
-using Com.EltaNex.Common.IO;
-using Com.EltaNex.Common.Asynchronous;
 using Com.DrareNor.Common.Global;
 using ZalreTix.Remote.Dto;
-using ZalreTix.Client.PM.UI;
 using Com.EltaNex.Common.Localization;
-using ZalreTix.Client.Commands.Task.FileExplorer;
-using ZalreTix.Client.Core;
 using ZalreTix.Client.PM.Task;
 
     /// <summary>

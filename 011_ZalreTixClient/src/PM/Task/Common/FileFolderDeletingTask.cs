@@ -2,8 +2,6 @@ namespace ZalreTix.Client.PM.Task.Common
 {
     using System;
     using System.Collections.Generic;
-    using ZalreTix.Client.Core;
-    using ZalreTix.Client.PM.UI;
     using Com.EltaNex.Common.Localization;
 
     /// <summary>

@@ -5,13 +5,8 @@ using System.Collections.Generic;
 using ZalreTix.Remote;
 using ZalreTix.Remote.Dto;
 using Com.EltaNex.Common.Localization;
-using Com.EltaNex.Common.Asynchronous;
 using Com.DrareNor.Common.Global;
-using FileCounter = ZalreTix.Remote.Dto.FileCounter;
 using Local = Com.EltaNex.Common.Localization.LocalizedString;
-using ZalreTix.Client.Utility;
-using ZalreTix.Client.Core;
-using Com.EltaNex.Common.IO;
 
     /// <summary>
     /// Builds destructive tasks for whole groups or for recycle-bin items, with an optional zip
