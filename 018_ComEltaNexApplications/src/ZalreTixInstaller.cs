@@ -17,7 +17,8 @@ using Com.EltaNex.Common.Localization;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.Windows.Forms;
-using Com.EltaNex.Installer.ToolBox;
+using Com.EltaNex.Common.ToolBox;
+using FSHelper = Com.EltaNex.Common.ToolBox.FileHelper;
 
 
 using System.Net;
@@ -25,7 +26,7 @@ using System.Text;
 using System.Globalization;
 
 using Microsoft.Win32;
-using Com.EltaNex.Installer.Utils;
+using Com.EltaNex.Updater;
 using System.Threading;
 
 
@@ -183,7 +184,14 @@ namespace Com.EltaNex.Applications
             // Add the rule to the registry security and apply it
             RS.AddAccessRule(rule);
 
-            key.SetAccessControl(RS);
+            try
+            {
+                key.SetAccessControl(RS);
+            }
+            catch (PlatformNotSupportedException)
+            {
+                // Mono keeps no access rules on registry keys: the key keeps its default access
+            }
         }
 
         private static void UnSetVirtualize(String path)
@@ -349,7 +357,7 @@ namespace Com.EltaNex.Applications
                     {
                         if (System.IO.File.Exists(file))
                         {
-                            Com.EltaNex.Installer.ToolBox.FSHelper.SecureFileDelete(file);
+                            FSHelper.SecureFileDelete(file);
                             WriteLog(String.Format("\t _DeleteShortCut {0}  ... OK", file));
                         }
                         else
@@ -370,7 +378,7 @@ namespace Com.EltaNex.Applications
 
             // drop SE icon on Desktop
             String desktopFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "ZalreTix.lnk");
-            Com.EltaNex.Installer.ToolBox.FSHelper.SecureFileDelete(desktopFile);
+            FSHelper.SecureFileDelete(desktopFile);
 
 
             WriteLog("DeleteShortCuts begin");
@@ -498,15 +506,15 @@ namespace Com.EltaNex.Applications
                 if (System.IO.File.Exists(file))
                 {
                     System.Runtime.InteropServices.ComTypes.IPersistFile linkFile = null; ;
-                    global::ZalreTixInstaller.Win32.IShellLinkDataList d = null;
+                    UpdaterInterfaces.WindowsAPI.IShellLinkDataList d = null;
                     try
                     {
                         IntPtr pLink;
-                        if (global::ZalreTixInstaller.Win32.Win32API.CoCreateInstance(
-                            ref global::ZalreTixInstaller.Win32.Win32API.CLSID_ShellLink,
+                        if (UpdaterInterfaces.WindowsAPI.CoCreateInstance(
+                            ref UpdaterInterfaces.WindowsAPI.CLSID_ShellLink,
                             IntPtr.Zero,
                             CLSCTX_INPROC_SERVER,
-                            ref global::ZalreTixInstaller.Win32.Win32API.IID_IShellLinkDataList,
+                            ref UpdaterInterfaces.WindowsAPI.IID_IShellLinkDataList,
                             out pLink) == 0)
                         {
                             linkFile = Marshal.GetTypedObjectForIUnknown(pLink, typeof(IPersistFile)) as IPersistFile;
@@ -516,9 +524,9 @@ namespace Com.EltaNex.Applications
                                 linkFile.Load(file, STGM_READWRITE);
 
                                 IntPtr pLinkDataList;
-                                if (Marshal.QueryInterface(pLink, ref global::ZalreTixInstaller.Win32.Win32API.IID_IShellLinkDataList, out pLinkDataList) == 0)
+                                if (Marshal.QueryInterface(pLink, ref UpdaterInterfaces.WindowsAPI.IID_IShellLinkDataList, out pLinkDataList) == 0)
                                 {
-                                    d = Marshal.GetTypedObjectForIUnknown(pLinkDataList, typeof(global::ZalreTixInstaller.Win32.IShellLinkDataList)) as global::ZalreTixInstaller.Win32.IShellLinkDataList;
+                                    d = Marshal.GetTypedObjectForIUnknown(pLinkDataList, typeof(UpdaterInterfaces.WindowsAPI.IShellLinkDataList)) as UpdaterInterfaces.WindowsAPI.IShellLinkDataList;
                                     if (d != null)
                                     {
                                         UInt32 flags;
@@ -575,7 +583,7 @@ namespace Com.EltaNex.Applications
 
             try
             {
-                Com.EltaNex.Installer.ToolBox.FSHelper.SecureFileDelete(shortCutTarget);
+                FSHelper.SecureFileDelete(shortCutTarget);
             }
             catch
             {
