@@ -1,18 +1,12 @@
-using Com.EltaNex.Common.Installation;
-using Com.EltaNex.Common.Message;
 using Com.EltaNex.Common.PeerService;
 using Com.EltaNex.Common.VirtualSpaceService;
 using Com.EltaNex.Common.GroupService;
-using Com.EltaNex.Common.TreeService;
-using Com.EltaNex.Common.MailService;
 using Com.EltaNex.Common.DocumentService;
 using Com.EltaNex.Common.Serialization;
 using Com.EltaNex.Common.FolderService;
 using Com.EltaNex.Common.ToolBox;
 using Com.EltaNex.Common.Configuration;
 using Com.EltaNex.Common.Global;
-using Com.EltaNex.Common.EDIFB;
-using Localization;
 using ZalreTix.Remote.EndPoint;
 
 using SEInterfaces;

@@ -10,7 +10,7 @@ namespace Com.EltaNex.Common.PeerService
     {
         public static IPeer CreatePeer(string name, string email, string description)
         {
-            IPeer peer = Peer.CreatePeer(name, description);
+            IPeer peer = PeerServiceSingleton.Get().CreatePeer(name, description, false);
             peer.Email = email;
             return peer;
         }

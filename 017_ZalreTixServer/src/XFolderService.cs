@@ -8,13 +8,9 @@ using ZalreTix.Remote.Dto;
 using ZalreTix.Remote.Server;
 using Com.EltaNex.Common;
 using Com.EltaNex.Common.Configuration;
-using Com.EltaNex.Common.DBManager;
 using Com.EltaNex.Common.DocumentService;
-using Com.EltaNex.Common.FileConverter;
 using Com.EltaNex.Common.FolderService;
 using Com.EltaNex.Common.Global;
-using Com.EltaNex.Common.HelperObjects;
-using Com.EltaNex.Common.Licence;
 using Com.EltaNex.Common.MessageProcessor;
 using Com.EltaNex.Common.PeerService;
 using Com.EltaNex.Common.CalneDex;
@@ -22,6 +18,7 @@ using Com.EltaNex.Common.CalneDex.Permissions;
 using Com.EltaNex.Common.ToolBox;
 using Com.EltaNex.Common.VirtualSpaceService;
 using ZalreTix.Server.State;
+using SEInterfaces;
 
 namespace ZalreTix.Server
 {

@@ -9,8 +9,6 @@ using Com.EltaNex.Common.Global;
 using Com.EltaNex.Common.Localization;
 using Com.EltaNex.Common.PeerService;
 using Com.EltaNex.Common.VirtualSpaceService;
-using Com.EltaNex.Common.ProtocolManager.BasicProtocols;
-using Com.EltaNex.Common.ConfigSettings;
 using Global = Com.EltaNex.Common.Global;
 
 namespace ZalreTix.Server

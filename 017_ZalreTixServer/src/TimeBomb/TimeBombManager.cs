@@ -10,7 +10,6 @@ using Com.EltaNex.Common.ToolBox.Security.Cryptography;
 using Microsoft.Win32;
 using Com.EltaNex.Common.Global;
 using Com.EltaNex.Common.Db.Access;
-using Com.EltaNex.Common.Processors;
 using System.Collections.Generic;
 using ZalreTix.Server.State;
 using ZalreTix.Remote.Server.TimeBomb;
