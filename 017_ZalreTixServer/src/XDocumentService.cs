@@ -15,6 +15,7 @@ namespace ZalreTix.Server
     using ZalreTix.Remote.Dto;
     using ZalreTix.Remote.Server;
     using ZalreTix.Server.State;
+    using SEInterfaces;
     using SEInterfaces.SearchEngine;
     using Windows;
 

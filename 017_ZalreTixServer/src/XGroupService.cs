@@ -194,12 +194,12 @@ namespace ZalreTix.Server
 			IGroup group;
 
 			if (xlistCustomPerm == null || xdefaultPerm == null)
-				group = GroupService.CreateGroup(n, d, gt, listPeer, modPeer, password, passwordRequired);
+				group = GroupService.CreateGroup(n, d, ObjCreator.CreateGroupType(gt), listPeer, modPeer, password, passwordRequired);
 			else
 			{
 				List<Permission> listCustomPerm = xlistCustomPerm.Select(perm => new Permission(perm.ObjectId, perm.PeerId, Remote.Dto.XPermission.GetIntFrom(perm.Perm))).ToList();
 				Permission defaultPerm = new Permission(xdefaultPerm.ObjectId, xdefaultPerm.PeerId, Remote.Dto.XPermission.GetIntFrom(xdefaultPerm.Perm));
-				group = GroupService.CreateGroupMode(n, d, gt, listPeer, modPeer, password, passwordRequired, listCustomPerm, defaultPerm);
+				group = GroupService.CreateGroupMode(n, d, ObjCreator.CreateGroupType(gt), listPeer, modPeer, password, passwordRequired, listCustomPerm, defaultPerm);
 			}
 			
 			return ObjCreator.CreateGroup(group);

@@ -10,7 +10,9 @@ using ZalreTix.Remote;
 using ZalreTix.Remote.EventArgument;
 using ZalreTix.Server.State;
 
+using Com.EltaNex.Common;
 using Com.EltaNex.Common.CalneDex;
+using SEInterfaces;
 using Com.EltaNex.Common.PeerService;
 using Com.EltaNex.Common.ToolBox;
 using Com.EltaNex.Common.Global;

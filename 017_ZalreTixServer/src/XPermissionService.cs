@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using ZalreTix.Remote.Server;
 using ZalreTix.Remote.Dto;
 using ZalreTix.Server.State;
+using Com.EltaNex.Common;
 using Com.EltaNex.Common.CalneDex.Permissions;
 
 using ZalreTix.Remote.Utils;
