@@ -10,7 +10,6 @@ using ZalreTix.Remote;
 using ZalreTix.Remote.EventArgument;
 using ZalreTix.Server.State;
 
-using Com.EltaNex.Common;
 using Com.EltaNex.Common.CalneDex;
 using SEInterfaces;
 using Com.EltaNex.Common.PeerService;
@@ -150,7 +149,7 @@ namespace ZalreTix.Server
             // directly below, so this call can return results synchronously.
             PeerService.DiscoverPeers(sid, exp);
 
-            List<Dictionary<string, string>> props = Global.PeerMonitor.SearchPeerOnWAN(pat);
+            List<Dictionary<string, string>> props = Com.EltaNex.Common.Global.PeerMonitor.SearchPeerOnWAN(pat);
             ArrayList arrayList = new ArrayList();
 
             if (null != props)
@@ -212,7 +211,7 @@ namespace ZalreTix.Server
                 if (o is IPeer
                     && ((pId = ((IPeer)o).Id) != Guid.Empty)
                     && !peerIds.Contains(pId)
-                    && pId != Global.Data.PeerId)
+                    && pId != Com.EltaNex.Common.Global.Data.PeerId)
                 {
                     IPeer p = (IPeer)o;
 
@@ -538,7 +537,7 @@ namespace ZalreTix.Server
 
             // The local peer is loaded by the global peer id, and false is returned if it is not
             // found.
-            IPeer local = PeerService.LoadPeerById(Global.Data.PeerId);
+            IPeer local = PeerService.LoadPeerById(Com.EltaNex.Common.Global.Data.PeerId);
             if (null != local) return local.AskForCertification();
 
             return false;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using ZalreTix.Remote.Server;
 using ZalreTix.Remote.Dto;
 using ZalreTix.Server.State;
-using Com.EltaNex.Common;
 using Com.EltaNex.Common.CalneDex.Permissions;
 
 using ZalreTix.Remote.Utils;
@@ -106,7 +105,7 @@ namespace ZalreTix.Server
         {
             // This is a shortcut for the local peer's own permission on the item. It asserts
             // through the overload it calls.
-            return this.GetPermission(itemId, Global.Data.PeerId);
+            return this.GetPermission(itemId, Com.EltaNex.Common.Global.Data.PeerId);
         }
 
         public Dictionary<Guid, XPeerObjectPermission> GetCustomPeersDocPermission(Guid oid)
