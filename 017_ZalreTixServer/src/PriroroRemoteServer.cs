@@ -686,14 +686,14 @@ namespace ZalreTix.Server
         /// </summary>
         private void PeerMonitor_RelayStateChanged(object sender, Com.EltaNex.Common.Global.RelayStateEventArgs e)
         {
-            ConnectivityEventArgs ar = new ConnectivityEventArgs(NetworkType.Relayed, e.Message);
+            ConnectivityEventArgs ar = new ConnectivityEventArgs(Com.EltaNex.Common.Global.NetworkType.Relayed, e.Message);
 
             UpdateClients(EventType.NetworkChanged, ar);
         }
 
         private void PeerMonitor_Error(object sender, Com.EltaNex.Common.Global.MonitorErrorArgs e)
         {
-            ConnectivityEventArgs ar = new ConnectivityEventArgs(NetworkType.Relayed, e.Message, e.Exception);
+            ConnectivityEventArgs ar = new ConnectivityEventArgs(Com.EltaNex.Common.Global.NetworkType.Relayed, e.Message, e.Exception);
 
             UpdateClients(EventType.NetworkChanged, ar);
         }

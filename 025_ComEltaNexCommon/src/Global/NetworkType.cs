@@ -32,7 +32,8 @@ namespace Com.EltaNex.Common.Global
         P2PNet,
         Tcp,
         UDP,
-        Wan
+        Wan,
+        Relayed = Relay
     }
 
     #endregion
