@@ -7,7 +7,6 @@ using GalleNia.EZNamespaceExtensions;
 using GalleNia.EZShellExtensions20.Win32;
 using System.Collections;
 
-using Com.EltaNex.ZalreTix.Common;
 using ZalreTixWinExplorer.Helper;
 using ZalreTixWinExplorer.Helper.Column;
 using ZalreTixWinExplorer.Helper.Forms;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using GalleNia.EZNamespaceExtensions;
-using Com.EltaNex.Common.ExceptionService;
 using Path = System.IO.Path;
 using Environment = System.Environment;
 using BinaryWriter = System.IO.BinaryWriter;

@@ -7,16 +7,11 @@ using ZalreTixWinExplorer.Helper;
 using ZalreTixWinExplorer.Helper.Menu;
 using ZalreTixWinExplorer.Helper.Cache;
 using Com.EltaNex.Common.Configuration;
-using Com.EltaNex.Session;
-using Com.EltaNex.Widgets.Forms;
 using Com.EltaNex.Common.Localization;
 using Com.EltaNex.UI;
 using ZalreTixWinExplorer.Helper.Forms;
-using Com.EltaNex.Common.Configuration.ConfigData;
-using Com.EltaNex.Widgets.Forms.SessionForm;
 using SEInterfaces.Remotable;
 using System.Runtime.Remoting;
-using Com.EltaNex.Common.Serializable;
 using ZalreTixWinExplorer.Helper.Icon;
 
 
@@ -65,7 +60,7 @@ namespace ZalreTixWinExplorer
         public bool IsIndexed
         {
             // True only when the Indexed flag is set; other flags are ignored.
-            get { return (RemoteDocument.Characteristics & (RemoteDocumentCharacteristics.Indexed)) == (RemoteDocumentCharacteristics.Indexed); }
+            get { return (RemoteDocument.Characteristics & (SEInterfaces.DocCharact.Indexed)) == (SEInterfaces.DocCharact.Indexed); }
         }
 
         public string Key
@@ -316,7 +311,7 @@ namespace ZalreTixWinExplorer
                         result = doc.Name;
                         // A checked-out document gets a "(*)" prefix in the Name column only; the
                         // display name uses "*".
-                        if ((doc.Characteristics & RemoteDocumentCharacteristics.CheckedOut) == RemoteDocumentCharacteristics.CheckedOut)
+                        if (doc.IsCheckedOut)
                             result = "(*)" + result;
                         break;
 
@@ -531,7 +526,7 @@ namespace ZalreTixWinExplorer
             try
             {
                 strName = this.RemoteDocument.Name;
-                if ((this.RemoteDocument.Characteristics & RemoteDocumentCharacteristics.CheckedOut) == RemoteDocumentCharacteristics.CheckedOut)
+                if (this.RemoteDocument.IsCheckedOut)
                     strName = "*" + strName;
             }
             catch

@@ -4,7 +4,6 @@ using System.Runtime.Remoting;
 using System.Windows.Forms;
 using System.IO;
 using System.Collections.Generic;
-using ZalreTixWinExplorer.Model;
 using ZalreTixWinExplorer.Helper;
 using ZalreTixWinExplorer.Helper.Forms;
 using ZalreTixWinExplorer.Helper.Column;
@@ -320,7 +319,7 @@ namespace ZalreTixWinExplorer
 							continue;
 
 						// Find an equivalent release object
-						seRelease = remoteHelper.GetExplorerObject(release.Id, Model.ItemType.Release, true) as SERelease;
+						seRelease = remoteHelper.GetExplorerObject(release.Id, ItemType.Release, true) as SERelease;
 
 						// Add it to the child collection
 						container.Add(seRelease);

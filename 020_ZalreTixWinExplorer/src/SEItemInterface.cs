@@ -19,7 +19,10 @@ namespace ZalreTixWinExplorer
         DocumentCheckedOut = 512,
         RecycleBin = 1024,
         RecycleDocument = 2048,
-        RecycleFolder = 4096
+        RecycleFolder = 4096,
+        // names the multi-selection menu uses
+        DocumentFolder = Folder,
+        CheckOutDocFolder = CheckOutFolder
     }
 
     /// <summary>

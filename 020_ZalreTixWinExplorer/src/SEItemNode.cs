@@ -1,7 +1,6 @@
 using System;
 using GalleNia.EZNamespaceExtensions;
 using Microsoft.Win32;
-using Com.EltaNex.Common.ExceptionService;
 
 namespace ZalreTixWinExplorer
 {

@@ -1,7 +1,6 @@
 using System;
 using GalleNia.EZNamespaceExtensions;
 using System.IO;
-using Com.EltaNex.Common.Parser;
 using ZalreTixWinExplorer.Helper.View;
 
 namespace ZalreTixWinExplorer

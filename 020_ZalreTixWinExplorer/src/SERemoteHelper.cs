@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using Com.EltaNex.Common.CalneDex.Permissions;
-using ImageHelper;
 using SEInterfaces.Remotable;
 using GalleNia.EZNamespaceExtensions.Common;
 using GalleNia.EZNamespaceExtensions;
@@ -10,7 +9,6 @@ using Com.EltaNex.Common.DocumentService;
 using SEInterfaces.UILogic;
 using System.Runtime.Remoting;
 using System.Windows.Forms;
-using Localization;
 using Com.EltaNex.Common.GroupService;
 using ZalreTixWinExplorer.Helper.Cache;
 

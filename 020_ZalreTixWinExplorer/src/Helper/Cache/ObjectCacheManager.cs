@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using GalleNia.EZNamespaceExtensions;
 using ZalreTixWinExplorer.Helper.Icon;
-using ZalreTixWinExplorer.Helper.Remotable;
+using SEInterfaces;
 using SEInterfaces.Remotable;
 using Windows;
 using ZalreTixWinExplorer.Helper.Forms;

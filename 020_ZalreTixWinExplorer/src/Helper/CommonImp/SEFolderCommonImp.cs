@@ -6,6 +6,7 @@ using Com.EltaNex.Common.ToolBox;
 using System.Runtime.Remoting;
 using System.Windows.Forms;
 using Com.EltaNex.Common;
+using GroupService = Com.EltaNex.Common.GroupService;
 using Com.EltaNex.UI;
 using ZalreTixWinExplorer.Helper.Cache;
 using ZalreTixWinExplorer.Helper.Forms;
@@ -311,7 +312,7 @@ namespace ZalreTixWinExplorer.Helper.CommonImp
 		{
 			if(item!=null && (item.Type == ItemType.RecycleDocument || item.Type == ItemType.RecycleFolder))
 			{
-				for(SEFolder next = item.ParentFolder as SEFolder;next!=null;next = next.ParentFolder as SEFolder)
+				for(SEFolder next = ((NSEItem)item).ParentFolder as SEFolder;next!=null;next = next.ParentFolder as SEFolder)
 				{
 					if(next.Type == ItemType.RecycleBin) break;
 

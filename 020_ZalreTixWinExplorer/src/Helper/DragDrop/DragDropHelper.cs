@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.Remoting;
 using System.Windows.Forms;
 using Com.EltaNex.Common.Localization;
 using Com.EltaNex.Common.CalneDex.Permissions;
-using Com.EltaNex.Common.CalneDex.UserManagement;
 using ZalreTixWinExplorer.Helper.Forms;
 using SEInterfaces.UILogic;
 using GalleNia.EZNamespaceExtensions;

@@ -7,7 +7,6 @@ using Com.EltaNex.Common.ToolBox;
 using System.Windows.Forms;
 using Com.EltaNex.Common.CalneDex.Permissions;
 using ZalreTixWinExplorer.Helper.Forms;
-using Localization;
 using SEInterfaces.Remotable;
 using SEInterfaces.UILogic;
 using GalleNia.EZNamespaceExtensions;
@@ -735,7 +734,7 @@ namespace ZalreTixWinExplorer.Helper.Menu
                 var doc = arg.Children[0] as SEDocument;
                 if (doc != null)
                 {
-                    DocumentLogic.MergeDocument(doc.RemoteDocument, forceResponsible: true , hWnd: arg.HWnd);
+                    DocumentLogic.MergeDocument(doc.RemoteDocument, true, arg.HWnd);
                 }
             }
         }
@@ -750,7 +749,7 @@ namespace ZalreTixWinExplorer.Helper.Menu
                     if (rel.RemoteRelease != null)
                         br.Add(rel.RemoteRelease);
             }
-            DocumentLogic.MergeReleases(br, forceResponsible: true, hWnd: arg.HWnd);
+            DocumentLogic.MergeReleases(br, true, arg.HWnd);
         }
 
         /// <summary>

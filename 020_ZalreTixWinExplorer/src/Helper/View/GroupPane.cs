@@ -5,9 +5,6 @@ using System.Windows.Forms;
 using Com.EltaNex.Common.Localization;
 using GalleNia.EZShellExtensions.Globals;
 using System.Collections.Generic;
-using Com.EltaNex.Common.CalneDex.Logic.Remotable;
-using Com.EltaNex.Common.CalneDex.UserManagement;
-using ZalreTixWinExplorer.Helper.Hierarchy;
 
 namespace ZalreTixWinExplorer.Helper.View
 {

@@ -47,6 +47,8 @@ namespace SEInterfaces.UILogic {
         void DeleteReleases(Guid did, IList<Guid> releasesId, IntPtr hwnd);
         void MergeDocument(IDocument document, bool async);
         void MergeDocument(IDocument document, bool async, IntPtr hwnd, AfterCloseCallBack closeCallBack);
+        void MergeDocument(SEInterfaces.Remotable.IRemoteDocument document, bool async, IntPtr hwnd);
+        void MergeReleases(IList<SEInterfaces.Remotable.IRemoteRelease> remoteReleases, bool async, IntPtr hwnd);
 
         void OpenForModification(Guid documentId, bool async);
         void OpenForModification(Guid documentId, bool async, System.IntPtr hwnd, AfterCloseCallBack closeCallBack );

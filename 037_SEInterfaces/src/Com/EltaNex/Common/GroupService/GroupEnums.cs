@@ -55,7 +55,9 @@ namespace Com.EltaNex.Common.GroupService
         DbAlreadyExist = 11,
         DbNotFoundForSend = 12,
         GroupNotRegistered = 13,
-        RegistrationNotFound = 14
+        RegistrationNotFound = 14,
+        // states the explorer (020) refreshes on
+        Online = 15, Offline = 16, SynchronizationEnd = 17
     }
 
     /// <summary>
