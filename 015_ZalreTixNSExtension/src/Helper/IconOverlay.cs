@@ -12,8 +12,8 @@ namespace ZalreTix.NSExtension.Helper
         /// </summary>
         public static IntPtr Apply(string iconFile,string overlayFile,int cx, int cy)
         {
-            Icon icon = Icon.FromHandle(Utils.LoadIconFromFile(iconFile, cx, cy));
-            Icon overlay = Icon.FromHandle(Utils.LoadIconFromFile(overlayFile, cx, cy));
+            System.Drawing.Icon icon = System.Drawing.Icon.FromHandle(Utils.LoadIconFromFile(iconFile, cx, cy));
+            System.Drawing.Icon overlay = System.Drawing.Icon.FromHandle(Utils.LoadIconFromFile(overlayFile, cx, cy));
 
             Bitmap b = icon.ToBitmap();
 
@@ -35,8 +35,8 @@ namespace ZalreTix.NSExtension.Helper
             Com.EltaNex.UI.ImageHelper.IconSize size = Com.EltaNex.UI.ImageHelper.IconSize.Large;
             if (cx < 32)
                 size = Com.EltaNex.UI.ImageHelper.IconSize.Small;
-            Icon icon = Com.EltaNex.UI.ImageHelper.GetIconOfFileExt(extension,size );
-            Icon overlay = Icon.FromHandle(Utils.LoadIconFromFile(overlayFile,cx,cy ));
+            System.Drawing.Icon icon = Com.EltaNex.UI.ImageHelper.GetIconOfFileExt(extension,size );
+            System.Drawing.Icon overlay = System.Drawing.Icon.FromHandle(Utils.LoadIconFromFile(overlayFile,cx,cy ));
 
             Bitmap b = icon.ToBitmap();
 

@@ -6,6 +6,8 @@ using System.IO;
 using GalleNia.EZNamespaceExtensions;
 using ZalreTix.NSExtension.Helper;
 using ZalreTix.NSExtension.Helper.Column;
+using Cache = ZalreTix.NSExtension.Helper.Cache;
+using Column = ZalreTix.NSExtension.Helper.Column;
 using ZalreTix.Client.PM;
 using ZalreTix.Client.UIAdapters;
 using ZalreTix.Remote.Dto;

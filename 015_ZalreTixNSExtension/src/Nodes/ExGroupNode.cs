@@ -4,6 +4,8 @@ using System.Text;
 using GalleNia.EZNamespaceExtensions;
 using System.Collections;
 using ZalreTix.NSExtension.Helper.Column;
+using Cache = ZalreTix.NSExtension.Helper.Cache;
+using Column = ZalreTix.NSExtension.Helper.Column;
 using ZalreTix.NSExtension.Helper;
 using ZalreTix.Client.PM;
 using ZalreTix.Client.UIAdapters;

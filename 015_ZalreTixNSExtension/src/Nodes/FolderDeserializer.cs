@@ -9,7 +9,6 @@ namespace ZalreTix.NSExtension.Nodes
     using ZalreTix.Client.PM;
     using ZalreTix.NSExtension.Helper;
     using ZalreTix.NSExtension.Helper.Cache;
-    using ZalreTix.NSExtension.Helper.Cache.InfoHolder;
     using ZalreTix.NSExtension.Helper.Icon;
 
     using GalleNia.EZNamespaceExtensions;

@@ -3,6 +3,8 @@ namespace ZalreTix.NSExtension.Helper.Column
     public enum SEShellColumns
     {
         Name = 10,
+        // index of the name column in every column set
+        ColumnName = 0,
         Author = 30,
         CreationDate = 31,
         Description = 32,
