@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Microsoft.Win32;
+using Xunit;
+using ZalreTixWinExplorer;
+
+namespace ZalreTix.Tests
+{
+    public class P020WinExplorerTests
+    {
+        const string Clsid = "{5280EF75-6F75-431A-8FB5-CD1CF5BC46C2}";
+
+        // 023 (or the installer) registers the DLL: the root's COM register function puts the root
+        // folder under HKCR\CLSID and in the desktop's namespace; unregistering takes both away
+        [Fact]
+        public void RegisterFunction_PutsTheRootInTheShellNamespace()
+        {
+            const BindingFlags flags = BindingFlags.Static | BindingFlags.NonPublic;
+            string place = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\Desktop\NameSpace\" + Clsid;
+            typeof(SEBrowserRoot).GetMethod("Register", flags).Invoke(null, new object[] { typeof(SEBrowserRoot) });
+            using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(@"CLSID\" + Clsid))
+            {
+                Assert.Equal("ZalreTix", key.GetValue(""));
+                Assert.EndsWith(Path.Combine("Helper", "Icon", "image.LogoSE.ico") + ",0", (string)key.OpenSubKey("DefaultIcon").GetValue(""));
+            }
+            Assert.NotNull(Registry.LocalMachine.OpenSubKey(place));
+
+            typeof(SEBrowserRoot).GetMethod("Unregister", flags).Invoke(null, new object[] { typeof(SEBrowserRoot) });
+            Assert.Null(Registry.ClassesRoot.OpenSubKey(@"CLSID\" + Clsid));
+            Assert.Null(Registry.LocalMachine.OpenSubKey(place));
+        }
+
+        // the tree is for the Professional, Beta and Private editions of ZalreTix.exe beside the DLL:
+        // another edition (here a Debug build) gets the notice and no groups
+        [Fact]
+        public void OtherEdition_ShowsTheNoticeAndNoGroups()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "p020" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            foreach (string file in new[] { "Explorer.exe", "ZalreTixWinExplorer.dll", "ZalreTix.Common.dll", "GalleNia.EZNamespaceExtensions.dll",
+                "GalleNia.EZShellExtensions20.dll", "GalleNia.EZShellExtensions.dll" })
+                File.Copy(Path.Combine(ProgramRunner.OutDir, file), Path.Combine(dir, file));
+            File.Copy(typeof(P020WinExplorerTests).Assembly.Location, Path.Combine(dir, "ZalreTix.exe"));
+
+            var r = ProgramRunner.Run("Explorer.exe", "ZalreTixWinExplorer.dll --wait 1", 60000, dir);
+            Assert.Contains("root: ZalreTix", r.Output);
+            Assert.Contains("view: MessageView Message.ProVersionOnlyW", r.Output);
+            Assert.DoesNotContain("\n  ", r.Output); // no child listed
+        }
+    }
+}
