@@ -493,6 +493,14 @@ namespace ZalreTix.Server
         /// </summary>
         /// <param name="pid"></param>
         /// <returns></returns>
+        /// <summary>
+        /// The server reads its own storage each time, so a refresh asks nothing more.
+        /// </summary>
+        public XPeer LoadPeerById(Guid pid, bool refresh)
+        {
+            return LoadPeerById(pid);
+        }
+
         public XPeer LoadPeerById(Guid pid)
         {
             Assert();

@@ -116,7 +116,7 @@ namespace ZalreTix.Server.State
                 Trace("Start VSS Initialization");
                 Initializer.LoadState(context.CoreServer.VirtualSpaceService as IInitializable);
                 Initializer.LoadState(new IInitializableNotif());                 
-                Initializer.LoadState(SearchClientFactory.Intance);
+                Initializer.LoadState(SearchClientFactory.Intance as IInitializable);
                 Initializer.LoadState(MergeConfigManager.Instance);
                 //stop the vss first
                 context.CoreServer.VirtualSpaceService.StopNetworking();
