@@ -43,9 +43,9 @@ namespace ZalreTix.Client.PM
                 documents = new PMDocumentsCheckedOutCollection(new IPMObject[] { parent });
             }
             // subcribe document event
-            PMZalreTix.Root.Observer.Subcribe2Event(EventType.XDocumentCheckedIn, DocumentCheckedIn);
+            PMZalreTix.Root.Observer.Subcribe2Event(EventType.DocumentCheckedIn, DocumentCheckedIn);
             // doc event
-            PMZalreTix.Root.Observer.Subcribe2Event(EventType.XDocumentChanged, DocumentDataChanged);
+            PMZalreTix.Root.Observer.Subcribe2Event(EventType.DocumentDataChanged, DocumentDataChanged);
         }
 
 
@@ -151,9 +151,9 @@ namespace ZalreTix.Client.PM
         public override void Dispose()
         {
             // unsubcribe file event
-            PMZalreTix.Root.Observer.Unsubcribe2Event(EventType.XDocumentCheckedIn, DocumentCheckedIn);
+            PMZalreTix.Root.Observer.Unsubcribe2Event(EventType.DocumentCheckedIn, DocumentCheckedIn);
             // doc event
-            PMZalreTix.Root.Observer.Unsubcribe2Event(EventType.XDocumentChanged, DocumentDataChanged);
+            PMZalreTix.Root.Observer.Unsubcribe2Event(EventType.DocumentDataChanged, DocumentDataChanged);
         }
     }
 }

@@ -1650,7 +1650,7 @@ namespace ZalreTix.Client.PM
 			// Peers events
 			this.observer.Subcribe2Event(EventType.PeerDeleted, PeerDeleted);
 			this.observer.Subcribe2Event(EventType.PeerAcceptRemote, PeerAcceptRemote);
-			this.observer.Subcribe2Event(EventType.PeerAcceptRequest, PeerAcceptRequest);
+			this.observer.Subcribe2Event(EventType.PeerAcceptationRequest, PeerAcceptRequest);
 			this.observer.Subcribe2Event(EventType.PeerCreatedOrModified, PeerCreatedOrModified);
 
 			// Documents events
@@ -1662,7 +1662,7 @@ namespace ZalreTix.Client.PM
 			this.observer.Subcribe2Event(EventType.GroupDeleted, GroupDeleted);
 			this.observer.Subcribe2Event(EventType.GroupStateChanged, GroupStateChanged);
 			this.observer.Subcribe2Event(EventType.GroupPeerJoined, GroupPeerJoined);
-			this.observer.Subcribe2Event(EventType.GroupLeaved, GroupLeaved);
+			this.observer.Subcribe2Event(EventType.GroupPeerLeaved, GroupLeaved);
 			this.observer.Subcribe2Event(EventType.GroupPeerRevoked, GroupPeerRevoked);
 			this.observer.Subcribe2Event(EventType.GroupPeerUnrevoked, GroupPeerUnrevoked);
 			this.observer.Subcribe2Event(EventType.GroupDelegationChanged, GroupDelegationChanged);
@@ -1695,7 +1695,7 @@ namespace ZalreTix.Client.PM
 			this.Observer.Subcribe2Event(EventType.DocumentCheckedIn, DocumentCheckedIn);
 			this.Observer.Subcribe2Event(EventType.DocumentCheckedOutCancelled, DocumentCheckedOutCancelled);
 			this.Observer.Subcribe2Event(EventType.DocumentCheckedOut, DocumentCheckedOut);
-			this.Observer.Subcribe2Event(EventType.FileFragmentReceived, FileFragmentReceived);
+			this.Observer.Subcribe2Event(EventType.ProgressChanged, FileFragmentReceived);
 			// This counts how many instances have been constructed; the field is static and is
 			// never decremented.
 			n++;
@@ -1797,7 +1797,7 @@ namespace ZalreTix.Client.PM
 			this.observer.Unsubcribe2Event(EventType.PeerMessageSent, MessageSent);
 			this.observer.Unsubcribe2Event(EventType.PeerDeleted, PeerDeleted);
 			this.observer.Unsubcribe2Event(EventType.PeerAcceptRemote, PeerAcceptRemote);
-			this.observer.Unsubcribe2Event(EventType.PeerAcceptRequest, PeerAcceptRequest);
+			this.observer.Unsubcribe2Event(EventType.PeerAcceptationRequest, PeerAcceptRequest);
 			this.observer.Unsubcribe2Event(EventType.PeerCreatedOrModified, PeerCreatedOrModified);
 
 			this.observer.Unsubcribe2Event(EventType.Document_Indexed, new EventHandler(this.DocumentIndexed));
@@ -1809,7 +1809,7 @@ namespace ZalreTix.Client.PM
 			this.observer.Unsubcribe2Event(EventType.GroupStateChanged, GroupStateChanged);
 			this.observer.Unsubcribe2Event(EventType.GroupDataChanged, GroupDataChanged);
 			this.observer.Unsubcribe2Event(EventType.GroupPeerJoined, GroupPeerJoined);
-			this.observer.Unsubcribe2Event(EventType.GroupLeaved, GroupLeaved);
+			this.observer.Unsubcribe2Event(EventType.GroupPeerLeaved, GroupLeaved);
 			this.observer.Unsubcribe2Event(EventType.GroupPeerRevoked, GroupPeerRevoked);
 			this.observer.Unsubcribe2Event(EventType.GroupPeerUnrevoked, GroupPeerUnrevoked);
 			this.observer.Unsubcribe2Event(EventType.GroupDelegationChanged, GroupDelegationChanged);
@@ -1840,7 +1840,7 @@ namespace ZalreTix.Client.PM
 			this.Observer.Unsubcribe2Event(EventType.DocumentCheckedIn, DocumentCheckedIn);
 			this.Observer.Unsubcribe2Event(EventType.DocumentCheckedOutCancelled, DocumentCheckedOutCancelled);
 			this.Observer.Unsubcribe2Event(EventType.DocumentCheckedOut, DocumentCheckedOut);
-			this.Observer.Unsubcribe2Event(EventType.FileFragmentReceived, FileFragmentReceived);
+			this.Observer.Unsubcribe2Event(EventType.ProgressChanged, FileFragmentReceived);
 		}
 	}
 }

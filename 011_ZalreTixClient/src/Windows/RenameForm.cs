@@ -54,7 +54,7 @@ namespace ZalreTix.Client.Windows
 				fileName = fileInfo.Name;
 				parentPath = fileInfo.DirectoryName;
 
-				Icon icon = Com.EltaNex.UI.ImageHelper.GetIconOfFileExt((Path.GetExtension(fileName)), Com.EltaNex.UI.ImageHelper.IconSize.small);
+				Icon icon = Com.EltaNex.UI.ImageHelper.GetIconOfFileExt((Path.GetExtension(fileName)), Com.EltaNex.UI.ImageHelper.IconSize.Small);
 				pictureBox1.Image = icon.ToBitmap();
 
 				this.lblFileFolder.Text = LocalizedString.Get("File.label", "");

@@ -1,3 +1,4 @@
+using Com.EltaNex.Common.UI;
 using System.Windows.Forms;
 using ZalreTix.Client.Windows;
 
@@ -13,7 +14,7 @@ namespace ZalreTix.Client.Commands.WinForms
         /// </summary>
         public override int ShowDialog(object state)
         {
-            PasswordDialogBox pdb = new PasswordDialogBox(Prompt);
+            PasswordDialogBox pdb = new PasswordDialogBox();
             pdb.Message = this.Message;
             pdb.HashedPassword = this.Password;
             // A stored hash switches the dialog into checking mode; with none, any entered
@@ -24,13 +25,13 @@ namespace ZalreTix.Client.Commands.WinForms
             {
                 if (pdb.PasswordFound)
                 {
-                    this.Password = pdb.GetPass();
+                    this.Password = pdb.getPass();
                     return 0;
                 }
                 else
                     if (!pdb.VerifyPassword)
                     {
-                        this.Password = pdb.GetPass();
+                        this.Password = pdb.getPass();
                         return 0;
                     }
             }
@@ -42,13 +43,13 @@ namespace ZalreTix.Client.Commands.WinForms
         /// </summary>
         public override int ShowNewPasswordDialog(object state)
         {
-            PasswordDialogBox pdb = new PasswordDialogBox(Prompt);
+            PasswordDialogBox pdb = new PasswordDialogBox();
             pdb.Message = this.Message;
             pdb.VerifyPassword = false;
 
             if (pdb.ShowDialog(state as Control) == DialogResult.OK)
             {
-                this.Password = pdb.GetPass();
+                this.Password = pdb.getPass();
                 return 0;
             }
             return 1;

@@ -25,7 +25,7 @@ namespace ZalreTix.Client.Remoting.Observer
         /// </summary>
         private readonly EventType[] events = new[]
         {
-            EventType.ProgressEvent, EventType.DocumentCheckedIn, EventType.DocumentConflictsFound,
+            EventType.ProgressChanged, EventType.DocumentCheckedIn, EventType.DocumentConflictsFound,
             EventType.DocumentCreatedOrModified, EventType.DocumentDataChanged, EventType.DocumentDeleted,
             EventType.ReleaseChanged, EventType.ReleaseDeleted, EventType.ReleaseReused, EventType.DocumentIndexed,
             EventType.DocumentUndeleted, EventType.DocumentCheckedOut, EventType.DocumentMoved, EventType.DocumentDestroyed,
@@ -164,7 +164,7 @@ namespace ZalreTix.Client.Remoting.Observer
                         }
                     }
                     break;
-                case EventType.ProgressEvent:
+                case EventType.ProgressChanged:
                     EventArgument.XProgressEventArgs actProArgs = args as EventArgument.XProgressEventArgs;
                     // A progress notice that is not XProgressEventArgs raises no event, unlike the
                     // other cases, which raise theirs whatever the argument type.
@@ -304,7 +304,7 @@ namespace ZalreTix.Client.Remoting.Observer
                 case EventType.DocumentDataChanged:
                     DocumentDataChanged += evh;
                     break;
-                case EventType.ProgressEvent:
+                case EventType.ProgressChanged:
                     ProgressEvent += evh;
                     break;
                 default:
@@ -361,7 +361,7 @@ namespace ZalreTix.Client.Remoting.Observer
                 case EventType.DocumentDataChanged:
                     DocumentDataChanged -= evh;
                     break;
-                case EventType.ProgressEvent:
+                case EventType.ProgressChanged:
                     ProgressEvent -= evh;
                     break;
                 default:

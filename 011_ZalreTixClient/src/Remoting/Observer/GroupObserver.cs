@@ -26,18 +26,18 @@ namespace ZalreTix.Client.Remoting.Observer
         /// those calls throw NotSupportedException.
         /// </summary>
         private readonly EventType[] events =
-                new[] {EventType.MessageReceived
-                            , EventType.GroupDiscoverComplete
-                            , EventType.Created
-                            , EventType.Deleted
-                            , EventType.StateChanged
-                            , EventType.Joined
-                            , EventType.Leaved
-                            , EventType.PeerJoinAsked
-                            , EventType.PeerRevoked
-                            , EventType.PeerRevokeAnnuled
-                            , EventType.DelegationChanged
-                            , EventType.NameChanged
+                new[] {EventType.GroupMessageReceived
+                            , EventType.GroupDiscovered
+                            , EventType.GroupCreated
+                            , EventType.GroupDeleted
+                            , EventType.GroupStateChanged
+                            , EventType.GroupPeerJoined
+                            , EventType.GroupPeerLeaved
+                            , EventType.GroupPeerJoinAsked
+                            , EventType.GroupPeerRevoked
+                            , EventType.GroupPeerUnrevoked
+                            , EventType.GroupDelegationChanged
+                            , EventType.GroupDataChanged
                             };
         #endregion
 
@@ -184,7 +184,7 @@ namespace ZalreTix.Client.Remoting.Observer
                 #region Membership Change Handling & Notification
                 // Subscribers are raised first, then the notice is shown. Args that are not
                 // XGroupPeerRevokedArgs still raise the event but show no notice.
-                case EventType.PeerRevokeAnnuled:
+                case EventType.GroupPeerUnrevoked:
                     OnGroupPeerUnrevoked(args);
                     {
                         var xargs2 = args as XGroupPeerRevokedArgs;
@@ -200,7 +200,7 @@ namespace ZalreTix.Client.Remoting.Observer
                             xargs2.Message);
                     }
                     break;
-                case EventType.PeerRevoked:
+                case EventType.GroupPeerRevoked:
                     OnGroupPeerRevoked(args);
                     {
                         var xargs2 = args as XGroupPeerRevokedArgs;
@@ -213,10 +213,10 @@ namespace ZalreTix.Client.Remoting.Observer
                             xargs2.Message);
                     }
                     break;
-                case EventType.PeerJoinAsked:
+                case EventType.GroupPeerJoinAsked:
                     OnGroupPeerJoinAsked(args);
                     break;
-                case EventType.Leaved:
+                case EventType.GroupPeerLeaved:
                     OnGroupLeaved(args);
                     // This reuses the XGroupEventArgs cast from the preamble. With any other args
                     // type, no notice is shown.
@@ -227,7 +227,7 @@ namespace ZalreTix.Client.Remoting.Observer
                             , xargs.Group.Name
                             , xargs.Message);
                     break;
-                case EventType.Joined:
+                case EventType.GroupPeerJoined:
                     OnGroupPeerJoined(args);
                     if (notifier != null && xargs != null)
                         notifier.Notify("se_info",
@@ -236,7 +236,7 @@ namespace ZalreTix.Client.Remoting.Observer
                             , xargs.Group.Name
                             , xargs.Message);
                     break;
-                case EventType.StateChanged:
+                case EventType.GroupStateChanged:
                     OnGroupStateChanged(args);
                     // Only a change to Active shows a notice, and it uses the "group_created" key.
                     // The Created event itself shows nothing.
@@ -246,29 +246,29 @@ namespace ZalreTix.Client.Remoting.Observer
                             xargs.Group.Name);
                     break;
                 // A name change is surfaced to subscribers as GroupDataChanged.
-                case EventType.NameChanged:
+                case EventType.GroupDataChanged:
                     OnGroupDataChanged(args);
                     break;
-                case EventType.Deleted:
+                case EventType.GroupDeleted:
                     OnGroupDeleted(args);
                     if (notifier != null && xargs != null)
                         notifier.Notify("se_info",
                             "group_del",
                             xargs.Group.Name);
                     break;
-                case EventType.Created:
+                case EventType.GroupCreated:
                     OnGroupCreated(args);
                     break;
                 #endregion
 
                 #region Discovers & Notification
-                case EventType.GroupDiscoverComplete:
+                case EventType.GroupDiscovered:
                     OnGroupDiscover(args);
                     break;
                 #endregion
 
                 #region Message Handling & Notifications
-                case EventType.MessageReceived:
+                case EventType.GroupMessageReceived:
                     OnGroupMessageReceived(args);
                     break;
                 #endregion
@@ -276,7 +276,7 @@ namespace ZalreTix.Client.Remoting.Observer
                 #region Rights
                 // The event is raised before any notice logic, so subscribers receive it even when
                 // the branches below show nothing or return early.
-                case EventType.DelegationChanged:
+                case EventType.GroupDelegationChanged:
                     OnGroupDelegationChanged(args);
 
                     var dlArgs = args as XDelegationChangedArgs;
@@ -340,40 +340,40 @@ namespace ZalreTix.Client.Remoting.Observer
         {
             switch (eventType)
             {
-                case EventType.PeerRevokeAnnuled:
+                case EventType.GroupPeerUnrevoked:
                     GroupPeerUnrevoked += evh;
                     break;
-                case EventType.PeerRevoked:
+                case EventType.GroupPeerRevoked:
                     GroupPeerRevoked += evh;
                     break;
-                case EventType.PeerJoinAsked:
+                case EventType.GroupPeerJoinAsked:
                     GroupPeerJoinAsked += evh;
                     break;
-                case EventType.Leaved:
+                case EventType.GroupPeerLeaved:
                     GroupPeerLeaved += evh;
                     break;
-                case EventType.Joined:
+                case EventType.GroupPeerJoined:
                     GroupPeerJoined += evh;
                     break;
-                case EventType.StateChanged:
+                case EventType.GroupStateChanged:
                     GroupStateChanged += evh;
                     break;
-                case EventType.NameChanged:
+                case EventType.GroupDataChanged:
                     GroupDataChanged += evh;
                     break;
-                case EventType.Deleted:
+                case EventType.GroupDeleted:
                     GroupDeleted += evh;
                     break;
-                case EventType.Created:
+                case EventType.GroupCreated:
                     GroupCreated += evh;
                     break;
-                case EventType.GroupDiscoverComplete:
+                case EventType.GroupDiscovered:
                     GroupDiscovered += evh;
                     break;
-                case EventType.MessageReceived:
+                case EventType.GroupMessageReceived:
                     GroupMessageReceived += evh;
                     break;
-                case EventType.DelegationChanged:
+                case EventType.GroupDelegationChanged:
                     GroupDelegationChanged += evh;
                     break;
                 default:
@@ -389,40 +389,40 @@ namespace ZalreTix.Client.Remoting.Observer
         {
             switch (eventType)
             {
-                case EventType.PeerRevokeAnnuled:
+                case EventType.GroupPeerUnrevoked:
                     GroupPeerUnrevoked -= evh;
                     break;
-                case EventType.PeerRevoked:
+                case EventType.GroupPeerRevoked:
                     GroupPeerRevoked -= evh;
                     break;
-                case EventType.PeerJoinAsked:
+                case EventType.GroupPeerJoinAsked:
                     GroupPeerJoinAsked -= evh;
                     break;
-                case EventType.Leaved:
+                case EventType.GroupPeerLeaved:
                     GroupPeerLeaved -= evh;
                     break;
-                case EventType.Joined:
+                case EventType.GroupPeerJoined:
                     GroupPeerJoined -= evh;
                     break;
-                case EventType.StateChanged:
+                case EventType.GroupStateChanged:
                     GroupStateChanged -= evh;
                     break;
-                case EventType.NameChanged:
+                case EventType.GroupDataChanged:
                     GroupDataChanged -= evh;
                     break;
-                case EventType.Deleted:
+                case EventType.GroupDeleted:
                     GroupDeleted -= evh;
                     break;
-                case EventType.Created:
+                case EventType.GroupCreated:
                     GroupCreated -= evh;
                     break;
-                case EventType.GroupDiscoverComplete:
+                case EventType.GroupDiscovered:
                     GroupDiscovered -= evh;
                     break;
-                case EventType.MessageReceived:
+                case EventType.GroupMessageReceived:
                     GroupMessageReceived -= evh;
                     break;
-                case EventType.DelegationChanged:
+                case EventType.GroupDelegationChanged:
                     GroupDelegationChanged -= evh;
                     break;
                 default:

@@ -26,18 +26,18 @@ namespace ZalreTix.Client.Remoting.Observer
 		/// </summary>
 		private readonly EventType[] events = 
 		{
-			EventType.UserModified,
-			EventType.UserStateChanged,
-			EventType.UserDataChanged,
-			EventType.XConfMessageReceived,
+			EventType.PeerModified,
+			EventType.PeerOnlineStatusChanged,
+			EventType.PeerDataChanged,
+			EventType.PeerConfMessageReceived,
 			EventType.PeerMessageReceived,
 			EventType.PeerMessageDeleted,
 			EventType.PeerMessageSent,
-			EventType.UserDeleted,
+			EventType.PeerDeleted,
 			EventType.PeerDiscovered,
-			EventType.UserAcceptedRemote,
-			EventType.UserAcceptationRequest,
-			EventType.XPeerCreationOrbitaryModification,
+			EventType.PeerAcceptRemote,
+			EventType.PeerAcceptationRequest,
+			EventType.PeerCreatedOrModified,
 		};
 
 		/// <summary>
@@ -190,7 +190,7 @@ namespace ZalreTix.Client.Remoting.Observer
 			switch (eventType)
 			{
 				#region XPeerCreationOrbitaryModification
-				case EventType.XPeerCreationOrbitaryModification:
+				case EventType.PeerCreatedOrModified:
 					{
 						if (e != null)
 						{
@@ -205,7 +205,7 @@ namespace ZalreTix.Client.Remoting.Observer
 				#endregion
 
 				#region UserAcceptationRequest
-				case EventType.UserAcceptationRequest:
+				case EventType.PeerAcceptationRequest:
 				{
 					// faire event with 'args'
 					OnPeerAcceptationRequest(args);
@@ -225,7 +225,7 @@ namespace ZalreTix.Client.Remoting.Observer
 				#endregion
 
 				#region UserAcceptedRemote
-				case EventType.UserAcceptedRemote:
+				case EventType.PeerAcceptRemote:
 				{
 					if (e != null)
 					{
@@ -240,7 +240,7 @@ namespace ZalreTix.Client.Remoting.Observer
 				#endregion
 
 				#region UserDeleted
-				case EventType.UserDeleted:
+				case EventType.PeerDeleted:
 				{
 					// set as deleted in cacheManager
 					if (e != null)
@@ -311,7 +311,7 @@ namespace ZalreTix.Client.Remoting.Observer
 				#endregion
 
 				#region XConfMessageReceived
-				case EventType.XConfMessageReceived:
+				case EventType.PeerConfMessageReceived:
 				{
 					OnPeerConfMessageReceived(args);
 					break;
@@ -327,7 +327,7 @@ namespace ZalreTix.Client.Remoting.Observer
 				#endregion
 
 				#region UserModified
-				case EventType.UserModified:
+				case EventType.PeerModified:
 				{
 					// set as modified in cacheManager
 					if (e != null)
@@ -348,7 +348,7 @@ namespace ZalreTix.Client.Remoting.Observer
 				#endregion
 
 				#region UserStateChanged
-				case EventType.UserStateChanged:
+				case EventType.PeerOnlineStatusChanged:
 				{
 					// changed date in cacheManage
 					var e1 = args as XPeerEventArgs;
@@ -365,7 +365,7 @@ namespace ZalreTix.Client.Remoting.Observer
 				#endregion
 
 				#region UserDataChanged
-				case EventType.UserDataChanged:
+				case EventType.PeerDataChanged:
 				{
 					var e1 = args as XPeerEventArgs;
 					if (e1 != null)
@@ -415,15 +415,15 @@ namespace ZalreTix.Client.Remoting.Observer
 			switch (eventType)
 			{
 				// XPeer的新增或者任意修改
-				case EventType.XPeerCreationOrbitaryModification:
+				case EventType.PeerCreatedOrModified:
 					this.PeerCreatedOrModified += evh;
 					break;
 
-				case EventType.UserAcceptationRequest:
+				case EventType.PeerAcceptationRequest:
 					this.PeerAcceptationRequest += evh;
 					break;
 
-				case EventType.UserAcceptedRemote:
+				case EventType.PeerAcceptRemote:
 					this.PeerAcceptRemote += evh;
 					break;
 
@@ -431,7 +431,7 @@ namespace ZalreTix.Client.Remoting.Observer
 					this.PeerDiscovered += evh;
 					break;
 
-				case EventType.UserDeleted:
+				case EventType.PeerDeleted:
 					this.PeerDeleted += evh;
 					break;
 
@@ -439,20 +439,20 @@ namespace ZalreTix.Client.Remoting.Observer
 					this.PeerMessageReceived += evh;
 					break;
 
-				case EventType.XConfMessageReceived:
+				case EventType.PeerConfMessageReceived:
 					this.PeerConfMessageReceived += evh;
 					break;
 
-				case EventType.UserModified:
+				case EventType.PeerModified:
 					this.PeerDataChanged += evh;
 					break;
 
-				case EventType.UserStateChanged:
+				case EventType.PeerOnlineStatusChanged:
 					this.PeerStateChanged += evh;
 					break;
 
 				// No event backs UserDataChanged, so subscribing to it silently does nothing.
-				case EventType.UserDataChanged:
+				case EventType.PeerDataChanged:
 					break;
 
 				case EventType.PeerMessageDeleted:
@@ -478,15 +478,15 @@ namespace ZalreTix.Client.Remoting.Observer
 			switch (eventType)
 			{
 				// XPeer的新增或者任意修改
-				case EventType.XPeerCreationOrbitaryModification:
+				case EventType.PeerCreatedOrModified:
 					this.PeerCreatedOrModified -= evh;
 					break;
 
-				case EventType.UserAcceptationRequest:
+				case EventType.PeerAcceptationRequest:
 					this.PeerAcceptationRequest -= evh;
 					break;
 
-				case EventType.UserAcceptedRemote:
+				case EventType.PeerAcceptRemote:
 					this.PeerAcceptRemote -= evh;
 					break;
 
@@ -494,7 +494,7 @@ namespace ZalreTix.Client.Remoting.Observer
 					this.PeerDiscovered -= evh;
 					break;
 
-				case EventType.UserDeleted:
+				case EventType.PeerDeleted:
 					this.PeerDeleted -= evh;
 					break;
 
@@ -502,19 +502,19 @@ namespace ZalreTix.Client.Remoting.Observer
 					this.PeerMessageReceived -= evh;
 					break;
 
-				case EventType.XConfMessageReceived:
+				case EventType.PeerConfMessageReceived:
 					this.PeerConfMessageReceived -= evh;
 					break;
 
-				case EventType.UserModified:
+				case EventType.PeerModified:
 					this.PeerDataChanged -= evh;
 					break;
 
-				case EventType.UserStateChanged:
+				case EventType.PeerOnlineStatusChanged:
 					this.PeerStateChanged -= evh;
 					break;
 
-				case EventType.UserDataChanged:
+				case EventType.PeerDataChanged:
 					break;
 
 				case EventType.PeerMessageDeleted:

@@ -4,17 +4,6 @@ using System.Windows.Forms;
 namespace ZalreTix.Client.UIAdapters.WinForms
 {
     /// <summary>
-    /// Carries the tree node that a list view asks to have selected.
-    /// </summary>
-    public class SelectTreeItemArgs : EventArgs
-    {
-        public SelectTreeItemArgs(ISEItemNode node)
-        {
-            Node = node;
-        }
-        public ISEItemNode Node;
-    }
-    /// <summary>
     /// List view bound to one tree item, whose contents it shows.
     /// </summary>
     public interface IListView

@@ -84,7 +84,7 @@ namespace ZalreTix.Client.UIAdapters.WinForms
 
                 ColumnHeader c = m_listView.ListView.Columns[e.Column];
                 SEColumnType type = (SEColumnType)c.Tag;
-                SortOrder defaultorder = SEColumn.GetDefaultSorting(type) == SortDirection.Ascending ? SortOrder.Ascending : SortOrder.Descending;
+                SortOrder defaultorder = SEColumn.GetDefaultSorting(type) == SEColumn.PreferredSorting.Ascending ? SortOrder.Ascending : SortOrder.Descending;
 
                 // The sorter is cleared first so that IsOrdered reads the rows in their current
                 // visible order, and so that assigning the new comparer below triggers a fresh
@@ -153,7 +153,7 @@ namespace ZalreTix.Client.UIAdapters.WinForms
                 if (AbortOnLocked()) return;
                 // An edit that ends up empty after Genuine() is cancelled, and the old label
                 // stays. A node that refuses the rename also cancels the edit.
-                String result = e.Label.Genuine();
+                String result = StringUtilities.Genuine(e.Label);
                 if (string.IsNullOrEmpty(result)) e.CancelEdit = true;
                 else
                 {
@@ -223,7 +223,7 @@ namespace ZalreTix.Client.UIAdapters.WinForms
                         m_listView_DoubleClick(sender, EventArgs.Empty);
                         break;
                     case Keys.F5:
-                        if (listViewNodeBag.Count == 0) m_listView.ItemNode.ExecuteVerb(PMMenuVerb.Rescan, new[] {m_listView.ItemNode});
+                        if (listViewNodeBag.Count == 0) m_listView.ItemNode.ExecuteVerb(PMMenuVerb.Refresh, new[] {m_listView.ItemNode}, null);
                         break;
                     case Keys.F2:
                         if (listViewNodeBag.Count == 1 && listViewNodeBag[0].ItemNode != null)
@@ -634,11 +634,11 @@ namespace ZalreTix.Client.UIAdapters.WinForms
             if (vpic.Argument != null && (vpic != m_picon || voverlay != m_poverlay))
             {
                 //---Add Icon
-                string key = Utility.SEImageListHelper.AddIcon(vpic, m_uiListView.SmallImageList);
-                string overlayKey = Utility.SEImageListHelper.AddIcon(voverlay, m_uiListView.SmallImageList);
+                string key = SEImageListHelper.AddIcon(vpic, m_uiListView.SmallImageList);
+                string overlayKey = SEImageListHelper.AddIcon(voverlay, m_uiListView.SmallImageList);
                 // When there is an overlay, the key becomes a combined image of the icon and the
                 // overlay.
-                if(!string.IsNullOrEmpty(overlayKey)) key = Utility.SEImageListHelper.SetOverlay(key, overlayKey, m_uiListView.SmallImageList);
+                if(!string.IsNullOrEmpty(overlayKey)) key = SEImageListHelper.SetOverlay(key, overlayKey, m_uiListView.SmallImageList);
 
                 if (!string.IsNullOrEmpty(key))
                 {

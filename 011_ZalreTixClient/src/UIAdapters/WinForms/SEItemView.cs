@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Localization;
 using ZalreTix.Client.Commands;
 using ZalreTix.Client.PM;
 

@@ -9,7 +9,6 @@ using System.IO;
 using System.Reflection;
 using System.Diagnostics;
 using ZalreTix.Client.UIAdapters;
-using Localization;
 using System.Collections;
 using ZalreTix.Common;
 
@@ -854,9 +853,9 @@ namespace ZalreTix.Client.UIAdapters.WinForms
                             result = "EXT_" + iconIndex;
                             if (!imgList.Images.ContainsKey(result))
                             {
-                                var iconSizeType = Com.EltaNex.UI.ImageHelper.IconSize.SMALL;
+                                var iconSizeType = Com.EltaNex.UI.ImageHelper.IconSize.Small;
                                 if (imgList.ImageSize.Width > 16)
-                                    iconSizeType = Com.EltaNex.UI.ImageHelper.IconSize.LARGE;
+                                    iconSizeType = Com.EltaNex.UI.ImageHelper.IconSize.Large;
                                 var icon = Com.EltaNex.UI.ImageHelper.GetIconOfFileExt(iconArgs.Argument.ToString(), iconSizeType);
                                 imgList.Images.Add(result, icon);
                             }
