@@ -1,4 +1,3 @@
-using Com.EltaNex.Common.Global;
 using System;
 using System.Collections.Generic;
 using ZalreTix.Common.Network;

@@ -1,0 +1,109 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+using ZalreTix.Client.Commands;
+using ZalreTix.Client.PM.BackGround;
+using ZalreTix.Client.PM.Task;
+
+namespace ZalreTix.Tests
+{
+    public class P011ClientTests
+    {
+        static string WithConsole(string input, Func<string> run)
+        {
+            TextReader oldIn = Console.In;
+            TextWriter oldOut = Console.Out;
+            try
+            {
+                Console.SetIn(new StringReader(input));
+                Console.SetOut(new StringWriter());
+                return run();
+            }
+            finally
+            {
+                Console.SetIn(oldIn);
+                Console.SetOut(oldOut);
+            }
+        }
+
+        [Fact]
+        public void TerminalPrompts_ReadTheAnswerFromStandardInput_UntilAButtonIndexIsTyped()
+        {
+            PromptFactory prompt = PromptFactory.Create(PromptFactoryType.Terminal, null, null);
+            // "yes" and 5 are no button of [Yes, No]: asked again until 1 (No)
+            Assert.Equal("1", WithConsole("yes\n5\n1\n", () => prompt.AskConfirm("doc_checkout_cancel", null, "a.txt").ToString()));
+            // a message prompt keeps the text typed before the button
+            Assert.Equal("0|hello", WithConsole("hello\n0\n", () =>
+            {
+                PromptMessage m = prompt.CreatePromptMessage("MessageBox_title", string.Empty, UIButton.ButtonOK, UIButton.ButtonCancel);
+                int code = m.ShowDialog(null);
+                return code + "|" + m.InputText;
+            }));
+            Assert.Null(PromptFactory.Create((PromptFactoryType)7, null, null));
+        }
+
+        [Fact]
+        public void BackGroundWorker_HandsEveryItemToTheCallback_OneBatchAfterTheOther()
+        {
+            var handled = new List<object>();
+            var done = new ManualResetEvent(false);
+            var worker = new PMBackGroundWorker((w, args) => new ArrayList(args), "a", "b", "c");
+            worker.PMBackGroundItemHandlerCallBack = (w, batch) =>
+            {
+                handled.AddRange((IEnumerable<object>)((ArrayList)batch).ToArray());
+                return ((ArrayList)batch).Count;
+            };
+            worker.AfterHandleItems += delegate { done.Set(); };
+            worker.Start();
+            Assert.True(done.WaitOne(10000));
+            Assert.Equal(new object[] { "a", "b", "c" }, handled.ToArray());
+            Assert.Equal(3, worker.ItemsProceeded);
+            Assert.Throws<Exception>(() => worker.Start());
+        }
+
+        static MultiStepTask Step(string name, TaskWorkingMethod work)
+        {
+            return new MultiStepTask { Name = name, WorkingMethod = work };
+        }
+
+        [Fact]
+        public void ContainerTask_FeedsOneStepsOutputToTheNext_AndAFailedItemStopsItsStep()
+        {
+            var seen = new List<string>();
+            MultiStepTask list = Step("LIST", a =>
+            {
+                seen.Add("list " + a.Parameter.Value);
+                // each item yields two for the next step
+                ((BaseTask)a.Originator).OutputParameters.Add(new TaskParameter { Value = a.Parameter.Value + "1", ParameterType = TaskParameterType.Item });
+                ((BaseTask)a.Originator).OutputParameters.Add(new TaskParameter { Value = a.Parameter.Value + "2", ParameterType = TaskParameterType.Item });
+            });
+            list.InputParameters.Add(new TaskParameter { Value = "x", ParameterType = TaskParameterType.Item });
+            list.InputParameters.Add(new TaskParameter { Name = "GROUP_ID", Value = "g", ParameterType = TaskParameterType.Config });
+            MultiStepTask delete = Step("DELETE", a =>
+            {
+                if ((string)a.Parameter.Value == "x2")
+                    throw new IOException("in use");
+                seen.Add("delete " + a.Parameter.Value);
+            });
+            var container = new ContainerTask(list, delete);
+            var done = new ManualResetEvent(false);
+            bool? lastStepClean = null;
+            container.TaskComplete += (s, e) =>
+            {
+                if (e.Originator == delete)
+                    lastStepClean = ((TaskParameterArgs)e).Continue;
+                if (e.Originator == container)
+                    done.Set();
+            };
+            container.Start();
+            Assert.True(done.WaitOne(10000));
+            // the config parameter is no item; the failing x2 ends the delete step, no handler asked to go on
+            Assert.Equal(new[] { "list x", "delete x1" }, seen.ToArray());
+            Assert.False(lastStepClean);
+        }
+    }
+}
