@@ -1,9 +1,12 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Windows.Forms;
+using GalleNia.EZNamespaceExtensions;
 using Microsoft.Win32;
 using Xunit;
 using ZalreTixWinExplorer;
+using ZalreTixWinExplorer.Helper.DragDrop;
 
 namespace ZalreTix.Tests
 {
@@ -47,6 +50,19 @@ namespace ZalreTix.Tests
             Assert.Contains("root: ZalreTix", r.Output);
             Assert.Contains("view: MessageView Message.ProVersionOnlyW", r.Output);
             Assert.DoesNotContain("\n  ", r.Output); // no child listed
+        }
+
+        // dragging onto a folder: Ctrl+Alt links, Alt moves, anything else copies
+        [Theory]
+        [InlineData(0x8 | 0x20, DragDropEffects.Link)]
+        [InlineData(0x20, DragDropEffects.Move)]
+        [InlineData(0x8, DragDropEffects.Copy)]
+        public void DragOver_TheKeysChooseTheEffect(int keyState, DragDropEffects effect)
+        {
+            DragDropHelper helper = DragDropHelper.CreateDragDropHelper(new SEBrowserRoot());
+            var e = new NSEDragEventArgs(new NSEDataObject(new NSEItem[0]), keyState, DragDropEffects.None, IntPtr.Zero);
+            helper.DragOver(e);
+            Assert.Equal(effect, e.Effect);
         }
     }
 }
