@@ -3,7 +3,7 @@ using System;
 using Com.DrareNor.Network;
 using Com.DrareNor.Network.Message;
 using Com.EltaNex.Common.FileTransfer.Message;
-using Com.EltaNex.Common.P2P;
+using UniCastTransferManager = Com.EltaNex.Common.P2P.UniCastTransferManager;
 using MonoTorrent.BEncoding;
 using System.Threading;
 
