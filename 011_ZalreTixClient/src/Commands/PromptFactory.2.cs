@@ -28,6 +28,10 @@ namespace ZalreTix.Client.Commands
         /// WinForms popup
         /// </summary>
         WinForms,
+        /// <summary>
+        /// WinForms popups shown by a host other than the client window (the Explorer extension)
+        /// </summary>
+        Local = WinForms,
     }
 }
 

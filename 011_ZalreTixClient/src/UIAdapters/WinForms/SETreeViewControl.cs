@@ -6,14 +6,14 @@ namespace ZalreTix.Client.UIAdapters.WinForms
     /// <summary>
     /// The navigation tree of the client window: a TreeView whose Tag is this control, so the
     /// node bags find it. The current node is the one whose view the right pane shows;
-    /// RightPaneRefresh asks the window to show a view for a node.
+    /// LoadView asks the window to show a view for a node.
     /// </summary>
     public class SETreeView : UserControl
     {
         private readonly TreeView treeView = new TreeView { Dock = DockStyle.Fill, HideSelection = false };
         private TreeNode currentNode;
 
-        public event EventHandler<LoadViewEventArgs> RightPaneRefresh;
+        public event EventHandler<LoadViewEventArgs> LoadView;
 
         public SETreeView()
         {
@@ -47,8 +47,8 @@ namespace ZalreTix.Client.UIAdapters.WinForms
 
         public void RefreshRightPane(TreeNodeBag bag, ViewType viewName, bool force)
         {
-            if (RightPaneRefresh != null)
-                RightPaneRefresh(bag, new LoadViewEventArgs(bag.ItemNode, viewName));
+            if (LoadView != null)
+                LoadView(bag, new LoadViewEventArgs(bag.ItemNode, viewName));
         }
     }
 }
