@@ -1,7 +1,7 @@
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace CustomUIControls
+namespace Com.EltaNex.Applications.Permissions
 {
     /// <summary>
     /// A check box column whose cells can be disabled (greyed, not editable).

@@ -54,6 +54,9 @@ namespace SEInterfaces
         IsPartialSearchIndex = PartialIndexed,
         UpdatesListCompleted = ReleaseLogOk,
         IsStream = 0x40,
-        RangesListCompleted = 0x80
+        RangesListCompleted = 0x80,
+        // analysed with stop-word recognition / stemming (043 re-indexes a document without them)
+        StopWordRecognitionAR = 0x100000,
+        StemmingAR = 0x200000
     }
 }

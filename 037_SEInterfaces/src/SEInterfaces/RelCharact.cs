@@ -50,6 +50,9 @@ namespace SEInterfaces
         Invalid = 0x400,
         IsLocal = 0x800,
         LastRelease = 0x1000,
-        ReceivedCompleted = 0x2000
+        ReceivedCompleted = 0x2000,
+        // analysed with stop-word recognition / stemming (043 re-indexes a release without them)
+        StopWordRecognitionAR = 0x100000,
+        StemmingAR = 0x200000
     }
 }

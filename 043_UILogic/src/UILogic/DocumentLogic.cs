@@ -1,6 +1,8 @@
 namespace UILogic
 {
     using System;
+    using DocumentCharacteristics = SEInterfaces.DocCharact;
+    using ReleaseCharacteristics = SEInterfaces.RelCharact;
     using Com.EltaNex.Common.DocumentService;
     using Com.EltaNex.Common.Global;
     using Com.EltaNex.Common.Localization;

@@ -8,8 +8,6 @@ using System.Windows.Forms;
 
 
 using Com.EltaNex.Common.DocumentService;
-using Com.EltaNex.Common.GlobalData;
-using Com.EltaNex.Common.IconService;
 using Com.EltaNex.Common.Localization;
 using Com.EltaNex.Common.CalneDex;
 using Com.EltaNex.Common.ToolBox;
@@ -21,6 +19,7 @@ using SEInterfaces.MsgBox;
 using System.Diagnostics;
 using Windows;
 using SEInterfaces;
+using MsgBox = SEInterfaces.MsgBox;
 using UILogic.Forms;
 using SEInterfaces.UILogic;
 using System.Threading;

@@ -10,6 +10,7 @@ namespace UILogic
         ReadOnly = 1,
         ReadWrite = 2,
         OpenWith = 4,
-        OpenLastComplete = 8
+        OpenLastComplete = 8,
+        SendInBackup = 16
     }
 }

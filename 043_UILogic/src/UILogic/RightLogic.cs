@@ -20,7 +20,6 @@ using Com.EltaNex.Common.Exceptions;
 using Com.EltaNex.Applications.SEProgressBar;
 using SEInterfaces.MsgBox;
 using static global::Windows.WindowsHelper;
-using GlobalData;
 using Com.EltaNex.Common.Localization;
 using Com.EltaNex.Common.UI;
 using UILogic.Forms;

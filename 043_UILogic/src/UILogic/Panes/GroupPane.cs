@@ -27,12 +27,9 @@ using SEInterfaces;
 using SEInterfaces.UILogic;
 using SEInterfaces.MsgBox;
 using Com.EltaNex.Common.VirtualSpaceService;
-using UILogic.Logic;
 using Com.EltaNex.UI;
 
 namespace UILogic.Panes {
-    public delegate void SERefreshEventHandler(object sender, SEActionEventArgs e);
-    public delegate void GotoPaneHandler(PageTab tab1, PageTab tab2);
 
     /// <summary>
     /// Pane displaying and editing the properties, members and access rights of a group.

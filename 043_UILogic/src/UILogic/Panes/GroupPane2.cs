@@ -14,7 +14,7 @@ using System.Diagnostics;
 using Com.EltaNex.Common.Localization;
 using Com.EltaNex.Common.CalneDex.Permissions;
 using Com.EltaNex.Common;
-using Com.EltaNex.Common.GroupService.QueryControl;
+using Global = Com.EltaNex.Common.Global;
 using Com.EltaNex.Common.VirtualSpaceService;
 using UILogic.Permissions;
 using SEInterfaces;

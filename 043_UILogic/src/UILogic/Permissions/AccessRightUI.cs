@@ -11,7 +11,6 @@ using Com.EltaNex.Common.PeerService;
 using Com.EltaNex.Common.DocumentService;
 using Com.EltaNex.Common.FolderService;
 using Com.EltaNex.Applications.Permissions;
-using Com.EltaNex.Common.ProgressBarService;
 using Com.EltaNex.Common.ToolBox;
 using Com.EltaNex.UI;
 using Com.EltaNex.Common.Global;

@@ -12,10 +12,8 @@ using Com.EltaNex.Common.DocumentService;
 using Com.EltaNex.Common.FolderService;
 using Com.EltaNex.Common.GroupService;
 using Com.EltaNex.Common.Configuration;
-using Com.EltaNex.Common.LocalConfigService;
 using Com.EltaNex.Common.PeerService;
 using Com.EltaNex.Common.CalneDex;
-using Com.EltaNex.Common.Security;
 using Com.EltaNex.Common.ToolBox;
 
 

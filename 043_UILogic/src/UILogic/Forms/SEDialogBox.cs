@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Com.EltaNex.Common.Localization;
 
-namespace CustomUIControls
+namespace UILogic.Forms
 {
     /// <summary>
     /// A message with buttons of the caller's choice; SEDialogResult is the result of the button
