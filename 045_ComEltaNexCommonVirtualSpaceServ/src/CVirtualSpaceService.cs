@@ -7,12 +7,9 @@ using System.Collections.Generic;
 using Com.EltaNex.Common.ToolBox;
 using Com.EltaNex.Common.Configuration;
 using Com.EltaNex.Common.MessageProcessor;
-using Com.EltaNex.Common.DbManager;
 using Com.EltaNex.Common.VirtualSpaceService;
 using Com.EltaNex.Common.FileTransfer;
 using Com.EltaNex.Common.Network;
-using Com.EltaNex.Common.Network.Clients;
-using Com.EltaNex.Common.Network.Message;
 #endregion
 
 namespace Com.EltaNex.Common.VirtualSpaceService

@@ -20,18 +20,10 @@ namespace Com.EltaNex.Common.VirtualSpaceService
 	using Com.EltaNex.Common;
 	using Com.EltaNex.Common.Db;
 	using Com.EltaNex.Common.Db.Access;
-	using Com.EltaNex.Common.Db.Schema;
 	using Com.EltaNex.Common.Exceptions;
 	using Com.EltaNex.Common.Global;
-	using Com.EltaNex.Common.Global.Message;
-	using Com.EltaNex.Common.Interface.Base;
-	using Com.EltaNex.Common.Messaging;
-	using Com.EltaNex.Common.Security;
-	using Com.EltaNex.Common.SpaceService;
 	using Com.EltaNex.Common.TimeService;
 	using Com.EltaNex.Common.ToolBox;
-	using Com.EltaNex.Common.Transport;
-	using Com.EltaNex.Common.SpaceService.Event;
 	using Com.EltaNex.Common.Localization;
 
 	#endregion

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Com.EltaNex.Common.BTManager;
 using System.Threading;
 using Com.EltaNex.Common.TimeService;
 

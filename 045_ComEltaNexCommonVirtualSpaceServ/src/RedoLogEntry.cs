@@ -188,6 +188,14 @@ namespace Com.EltaNex.Common.VirtualSpaceService
 			}
 		}
 		
+		/// <summary>
+		/// An entry received from another peer is replayed here; a local one was first executed here.
+		/// </summary>
+		public bool IsReplay
+		{
+			get { return !m_local; }
+		}
+
 		public bool Local
 		{
 			get

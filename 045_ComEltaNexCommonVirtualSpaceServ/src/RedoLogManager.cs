@@ -9,19 +9,19 @@ namespace Com.EltaNex.Common.VirtualSpaceService {
     using MonoTorrent.BEncoding;
 	using Db.Access;
 	using FileTransfer;
-	using FileTransfer.Torrent;
+
 	using Global;
     using GroupService;
     using Localization;
     using P2P;
-    using Reverberations;
+
     using SEInterfaces;
     using Serialization;
-    using Threads;
+
     using TimeService;
     using ToolBox;
     using ToolBox.Security.Cryptography;
-    using Trace;
+
 
     /// <summary>
     /// Aggregated commands

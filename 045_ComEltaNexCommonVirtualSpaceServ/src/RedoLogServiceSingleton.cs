@@ -9,7 +9,6 @@ using System.Runtime.Remoting.Proxies;
 using Com.EltaNex.Common.Global;
 using Com.EltaNex.Common.TimeService;
 using Com.EltaNex.Common.GroupService;
-using Com.EltaNex.Common.CausalityService;
 using Com.EltaNex.Common.ToolBox;
 using Com.EltaNex.Common.Network;
 

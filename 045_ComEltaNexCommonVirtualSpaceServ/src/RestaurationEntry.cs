@@ -2,7 +2,6 @@
 
 using System;
 using Com.EltaNex.Common.ToolBox;
-using Com.EltaNex.Common.Log;
 using Com.EltaNex.Common.Global;
 
 #endregion

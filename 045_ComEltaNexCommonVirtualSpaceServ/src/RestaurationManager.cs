@@ -7,9 +7,7 @@ using System.Runtime.CompilerServices;
 using Com.EltaNex.Common.Db;
 using Com.EltaNex.Common.Db.Access;
 using Com.EltaNex.Common.GroupService;
-using Com.EltaNex.Common.Log;
 using Com.EltaNex.Common.ToolBox;
-using Com.EltaNex.Common.TypeSynchronization.Group;
 
 #endregion
 

@@ -141,7 +141,7 @@ namespace Com.EltaNex.Common.VirtualSpaceService
         void DumpMarkedMessages();
         void DumpTransfert();
 
-        Com.EltaNex.Common.SEInterfaces.TransfertState GetTransfertInfos();
+        global::SEInterfaces.TransfertState GetTransfertInfos();
 	}
 
     /// <summary>

@@ -8,10 +8,8 @@ using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Threading;
 
-using Com.EltaNex.Common.CausalityService;
 using Com.EltaNex.Common.Global;
 using Com.EltaNex.Common.GroupService;
-using Com.EltaNex.Common.Log;
 using Com.EltaNex.Common.Network;
 using Com.EltaNex.Common.ToolBox;
 using Com.EltaNex.Common.TimeService;

@@ -241,6 +241,17 @@ namespace Com.EltaNex.Common.Global
             return IsConnected(pid, nt);
         }
 
+        /// <summary>"ip:port" where the peer was last seen on that network, or null.</summary>
+        public static string GetLocation(Guid pid, NetworkType nt)
+        {
+            lock (m_lock)
+            {
+                PeerInfo p = Get(pid, false);
+                string loc;
+                return p != null && p.Locations.TryGetValue(nt, out loc) ? loc : null;
+            }
+        }
+
         /// <summary>"ip:port" where the peer was last seen directly, or null.</summary>
         public static string GetLocation(Guid pid)
         {

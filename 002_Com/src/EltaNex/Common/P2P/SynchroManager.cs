@@ -299,7 +299,7 @@ namespace Com.EltaNex.Common.P2P
             if (pid != Guid.Empty && m_cm != null)
             {
                 m_cm.RegisterPossibleSKey(pid, PeerConnection.GetInfoHash(pid));
-                if (Data.State == Data.SEState.Relative) //register but connection will be asked when changing to relative
+                if (Data.State == Data.SEState.Started) //register but connection will be asked when changing to relative
                 {
                     //we have to be connected with the peer to be sure to use the same skey
                     SynchronizePeer(pid);

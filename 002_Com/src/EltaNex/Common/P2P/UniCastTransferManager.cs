@@ -16,6 +16,7 @@ using Com.EltaNex.Common.Exceptions;
 
 using Com.EltaNex.Common.FileTransfer;
 using SEInterfaces;
+using Com.EltaNex.Common.VirtualSpaceService;
 using Com.EltaNex.P2P;
 using Com.EltaNex.Common.P2P;
 
