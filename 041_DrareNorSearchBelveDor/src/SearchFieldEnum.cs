@@ -18,6 +18,17 @@ namespace DrareNor.Search.BelveDor
         Author = 7,
         CreationDate = 8,
         ObjectType = 9,
-        Comment = 10
+        Comment = 10,
+        // names 036's search client uses
+        ID = Id,
+        Object_Id = Id,
+        Name = DocumentName,
+        Document_Id = DocumentId,
+        Release_Id = ReleaseId,
+        GroupId = GroupdId,
+        Group_Id = GroupdId,
+        Creation_Date = CreationDate,
+        TYPE = ObjectType,
+        Object_Type = ObjectType
     }
 }

@@ -27,7 +27,6 @@ using Com.EltaNex.Common.Exceptions;
 using Com.EltaNex.Common.Localization;
 
 using SEInterfaces;
-using SEInterfaces.Conflicts;
 
 namespace Com.EltaNex.Common.DocumentService
 {

@@ -27,7 +27,6 @@ using Com.EltaNex.Common.ToolBox.Security.Cryptography;
 using Com.EltaNex.Common.CalneDex.Permissions;
 using Com.EltaNex.Common.CalneDex.SearchEngine;
 using SEInterfaces;
-using Com.EltaNex.Common.CalneDex.SearchEngine.SearchClientLib;
 
 /**
  * NO OPERATIONS ON GROUP FILES

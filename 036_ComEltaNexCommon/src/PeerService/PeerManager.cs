@@ -20,7 +20,6 @@ using Com.EltaNex.Common.Db.Access;
 using Com.EltaNex.Common.TimeService;
 using Com.EltaNex.Common.CalneDex;
 using Com.EltaNex.Common.Global;
-using Com.EltaNex.Common.CalneDex.DmFsService;
 using Com.EltaNex.Common.CalneDex.SEConference;
 using Com.EltaNex.Common.Configuration;
 using Com.EltaNex.Common.FileTransfer;

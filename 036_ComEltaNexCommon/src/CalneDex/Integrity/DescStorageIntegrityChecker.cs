@@ -5,12 +5,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 
 using Com.EltaNex.Common.ToolBox;
-using Com.EltaNex.Common.Db.Sql;
 using Com.EltaNex.Common.Db.Access;
 using Com.EltaNex.Common.VirtualSpaceService;
 using Com.EltaNex.Common.TimeService;
-using Com.EltaNex.Common.Users;
-using Com.EltaNex.Common.Connector;
 using Com.EltaNex.Common.XDelta;
 using Com.EltaNex.Common.DocumentService;
 using Com.EltaNex.Common.FileTransfer;

@@ -11,13 +11,11 @@ using Com.EltaNex.Common.PeerService;
 using Com.EltaNex.Common.DocumentService;
 using Com.EltaNex.Common.FolderService;
 using Com.EltaNex.Common.VirtualSpaceService;
-using Com.EltaNex.Common.Notify;
 using Com.EltaNex.Common.Localization;
 using Com.EltaNex.Common.Global;
 using Com.EltaNex.Common.GroupService;
 
 using Com.EltaNex.Common.Db.Access;
-using Com.EltaNex.Common.Db.Helper;
 
 namespace Com.EltaNex.Common.CalneDex.Permissions
 {

@@ -11,7 +11,6 @@ using Com.EltaNex.Common.PeerService;
 using Com.EltaNex.Common.GroupService;
 using Com.EltaNex.Common.Configuration;
 using Com.EltaNex.Common.ToolBox;
-using Com.EltaNex.Common.DbManager;
 using SEInterfaces.Remotable;
 
 namespace Com.EltaNex.Common.CalneDex.Remotable

@@ -9,7 +9,7 @@ using Com.EltaNex.Common.GroupService;
 using Com.EltaNex.Common.PeerService;
 using Com.EltaNex.Common.VirtualSpaceService;
 using Com.EltaNex.Common.ToolBox;
-using Com.EltaNex.Common.SEInterfaces.Remotable;
+using SEInterfaces.Remotable;
 
 #endregion
 

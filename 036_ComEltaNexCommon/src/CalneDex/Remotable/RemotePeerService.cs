@@ -3,7 +3,7 @@ using System;
 using Com.EltaNex.Common.Global;
 using Com.EltaNex.Common.PeerService;
 using Com.EltaNex.Common.VirtualSpaceService;
-using Com.EltaNex.Common.SEInterfaces.Remotable;
+using SEInterfaces.Remotable;
 
 namespace Com.EltaNex.Common.CalneDex.Remotable
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using Com.EltaNex.Common.Global;
 using Com.EltaNex.Common.CalneDex.Permissions;
-using Com.EltaNex.Common.SEInterfaces.Remotable;
+using SEInterfaces.Remotable;
 using Com.EltaNex.Common.PeerService;
 
 namespace Com.EltaNex.Common.CalneDex.Remotable

@@ -1,5 +1,5 @@
 using Com.EltaNex.Common.VirtualSpaceService;
-using Com.EltaNex.Common.SEInterfaces.SearchEngine;
+using SEInterfaces.SearchEngine;
 
 namespace Com.EltaNex.Common.CalneDex.SearchEngine
 {

@@ -3,6 +3,7 @@ using System;
 using DrareNor.Search.Index;
 using DrareNor.Search;
 using SEInterfaces.SearchEngine;
+using DrareNor.Search.BelveDor;
 
 namespace Com.EltaNex.Common.CalneDex.SearchEngine
 {

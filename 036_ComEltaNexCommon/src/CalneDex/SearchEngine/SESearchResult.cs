@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using DrareNor.Search.Index;
+using DrareNor.Search.BelveDor;
 
 using Document = Com.EltaNex.Common.DocumentService.Document;
 using Release = Com.EltaNex.Common.DocumentService.Release;
@@ -76,7 +77,7 @@ namespace Com.EltaNex.Common.CalneDex.SearchEngine
             {
                 if (!m_guid.HasValue)
                 {
-                    string strID = this[SearchClientFactory.GetFieldName(SEInterfaces.SearchEngine.SearchFieldEnum.ID)];
+                    string strID = this[SearchClientFactory.GetFieldName(SearchFieldEnum.ID)];
                     if (string.IsNullOrEmpty(strID))
                         m_guid = Guid.Empty;
                     else
@@ -106,7 +107,7 @@ namespace Com.EltaNex.Common.CalneDex.SearchEngine
             {
                 if (!m_type.HasValue)
                 {
-                    string strType = this[SearchClientFactory.GetFieldName(SEInterfaces.SearchEngine.SearchFieldEnum.TYPE)];
+                    string strType = this[SearchClientFactory.GetFieldName(SearchFieldEnum.TYPE)];
                     // An empty or non-numeric TYPE field makes ObjectType null, and SEObject then
                     // never tries to load.
                     if (!string.IsNullOrEmpty(strType))

@@ -7,6 +7,7 @@ using System.Drawing;
 using Com.EltaNex.Common.CalneDex;
 using SEInterfaces;
 using SEInterfaces.SearchEngine;
+using DrareNor.Search.BelveDor;
 
 using Com.EltaNex.Common.Configuration;
 
@@ -25,7 +26,6 @@ using System.Threading;
 using Com.EltaNex.Common.ToolBox;
 using Com.EltaNex.Common.CalneDex.SearchEngine;
 using v2src = Com.EltaNex.Common.CalneDex.SearchEngine.v2;
-using Com.EltaNex.Common.GlobalData;
 
 namespace Com.EltaNex.Common.CalneDex.SearchEngine
 {

@@ -60,6 +60,17 @@ namespace SEInterfaces.Remotable
         ROOT_FOLDER_MOVE_LIST = FolderMoveList,
         ROOT_FOLDER_DESTROYED = FolderDestroyed,
         ROOT_FOLDER_UPDATE = FolderDataChanged,
+        // names 036's RemoteGroupService uses
+        EMPTY_BIN_GROUP = GroupEmptyBin,
+        REFRESH_GROUP = GroupRefresh,
+        PEER_LEFT_GROUP = GroupPeerLeaved,
+        WELCOME_NEW_PEER = GroupWelcomePeer,
+        DELETED_GROUP = GroupDeleted,
+        UPDATED_GROUP = GroupStateChanged,
+        NEW_PEER_JOIN = GroupPeerJoined,
+        GROUP_CHANGED = GroupDataChanged,
+        UNREVOKE_PEER_IN_GROUP = GroupPeerUnrevoked,
+        REVOKE_PEER_IN_GROUP = GroupPeerRevoked,
         DebugInfo = 32,
         GroupSettingsApplied = 33,
         UrlUpdate = 34

@@ -11,6 +11,9 @@ namespace SEInterfaces.Remotable
         IsMemberOf = 1,
         IsRevoked = 2,
         // names the callers of the other generation use
-        ClientServerAndCheckOut = 3
+        ClientServerAndCheckOut = 3,
+        // flags 036's RemoteGroupService tests
+        PUBLIC = 4,
+        NOT_PUBLIC = 8
     }
 }

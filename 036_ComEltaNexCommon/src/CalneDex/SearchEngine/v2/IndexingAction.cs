@@ -1,6 +1,5 @@
 using Com.EltaNex.Common.Db.Access;
 using Com.EltaNex.Common.DocumentService;
-using Com.EltaNex.Common.CalneDex.SearchEngine.v2.Diagnostics;
 
 namespace Com.EltaNex.Common.CalneDex.SearchEngine.v2
 {

@@ -4,8 +4,6 @@ namespace Com.EltaNex.Common.CalneDex.SearchEngine.v2
     using System.Collections.Generic;
     using System.Data;
 
-    using Diagnostics;
-    using GlobalData;
     using Db.Access;
     using TimeService;
 

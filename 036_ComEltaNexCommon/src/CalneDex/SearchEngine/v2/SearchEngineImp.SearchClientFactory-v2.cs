@@ -6,10 +6,10 @@ using System.Linq;
 using System.Collections.Generic;
 using Com.EltaNex.Common.Configuration;
 using Com.EltaNex.Common.Db.Access;
-using Com.EltaNex.Common.DocumentService.Data;
 using DrareNor.Search;
 using DrareNor.Search.Index;
 using SEInterfaces.SearchEngine;
+using DrareNor.Search.BelveDor;
 
 namespace Com.EltaNex.Common.CalneDex.SearchEngine.v2
 {
