@@ -944,13 +944,13 @@ namespace Com.EltaNex.Common.VirtualSpaceService
         }
 
 		public void FindObjects(IList object_list, IDbTransaction tr, Type t, bool deleted_only, bool deleted, bool addToCache
-			, string[] where, object[] values)
+			, string[] where, params object[] values)
 		{
 			FindObjects(object_list, tr, t, null, deleted_only, deleted, addToCache, where, values);
 		}
 
 		public void FindObjects(IList object_list, IDbTransaction tr, Type t, string[] orderBy, bool deleted_only
-			, bool deleted, bool addToCache, string[] where, object[] values)
+			, bool deleted, bool addToCache, string[] where, params object[] values)
         {
             StringBuilder sb;
 			EntityMapping em;

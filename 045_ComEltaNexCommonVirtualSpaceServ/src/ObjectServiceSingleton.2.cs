@@ -75,13 +75,13 @@ namespace Com.EltaNex.Common.VirtualSpaceService
 		// and filtered by deleted_only if set to true
 		// or deleted if set to true. If deleted_only is true and deleted false
 		// only non deleted object will be returned
-        void FindObjects(IList object_list, IDbTransaction tr, Type t, bool deleted_only, bool deleted, bool addToCache, string[] where, object[] values);
+        void FindObjects(IList object_list, IDbTransaction tr, Type t, bool deleted_only, bool deleted, bool addToCache, string[] where, params object[] values);
         // Find an ArrayList of object that match the where criterias based on the type t
         // created with the Create method ordered by deleted fields and orderBy columns
         // and filtered by deleted_only if set to true
         // or deleted if set to true. If deleted_only is true and deleted false
         // only non deleted object will be returned
-        void FindObjects(IList object_list, IDbTransaction tr, Type t, string[] orderBy, bool deleted_only, bool deleted, bool addToCache, string[] where, object[] values);
+        void FindObjects(IList object_list, IDbTransaction tr, Type t, string[] orderBy, bool deleted_only, bool deleted, bool addToCache, string[] where, params object[] values);
 
         // Find an object based on the name attribute "Name" of the type t (where Name == name)
         // pointed by attribute who mut be named Name. The object isn't deleted if not the case

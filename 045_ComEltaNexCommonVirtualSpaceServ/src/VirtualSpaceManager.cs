@@ -1443,7 +1443,7 @@ namespace Com.EltaNex.Common.VirtualSpaceService
 			return re;
 		}
 
-		public void LogMethodInvocation(Guid mid, Guid gid, Guid fpid, Guid tpid, Type t, Guid key, int method, object[] args)
+		public void LogMethodInvocation(Guid mid, Guid gid, Guid fpid, Guid tpid, Type t, Guid key, int method, params object[] args)
 		{
 			Assert.Argument(args, "args");
 			AssertState();

@@ -89,7 +89,7 @@ namespace Com.EltaNex.Common.VirtualSpaceService
         Guid InvokeMethod(Guid mid, Guid gid, Guid fid, Guid tid, Type t, Guid key, int method, params object[] args);
         // me permet d'appeler des methodes bloquee, pour la synchronisation
         bool ReplayMethodInvoke(IRedoLogEntry rle, Guid fpid);
-		void LogMethodInvocation(Guid mid, Guid gid, Guid fpid, Guid tpid, Type t, Guid key, int method, object[] args);
+		void LogMethodInvocation(Guid mid, Guid gid, Guid fpid, Guid tpid, Type t, Guid key, int method, params object[] args);
 
 		bool AskForSynchronization();
 

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Text;
 
 using Com.EltaNex.Common.Db.Access;
+using DbDataReader = Com.EltaNex.Common.Db.Access.DbDataReader;
 using SEInterfaces;
 using Com.EltaNex.Common.PeerService;
 using Com.EltaNex.Common.CalneDex.Permissions;

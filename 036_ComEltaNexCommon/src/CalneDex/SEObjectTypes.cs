@@ -16,3 +16,16 @@ namespace Com.EltaNex.Common.CalneDex
         Release = 4,
     }
 }
+
+namespace Com.EltaNex.Common.CalneDex
+{
+    /// <summary>
+    /// The type codes the folder service keeps in its id lists ("Folder", "Docume": six
+    /// characters, as the UI and the permission manager write them).
+    /// </summary>
+    public static class SEObjectTypeNames
+    {
+        public const string Folder = "Folder";
+        public const string Document = "Docume";
+    }
+}

@@ -61,6 +61,7 @@ namespace Com.EltaNex.Common.DocumentService
         bool m_forced;
         Guid m_peer_checkout_id;
         Guid m_checkout_release_id;
+        Guid m_deletor_id;
 
         #region utilisation dans le transfer/synchro
 
@@ -748,6 +749,7 @@ namespace Com.EltaNex.Common.DocumentService
         private void InternalOnFSChanged(FSChangedArgs args)
         {
             GetEventHelper().OnFSChanged(this, args);
+            m_manager.DocumentChangedInvoke(this);
             RemoteDocumentService rds = CalneDex.Remotable.RemoteDocumentService.Get() as CalneDex.Remotable.RemoteDocumentService;
             // Remote listeners are notified only for documents that are no longer early and only
             // when listeners exist; the remote copy is built on this thread, while the broadcast
@@ -1149,6 +1151,54 @@ namespace Com.EltaNex.Common.DocumentService
         public IList<IRelease> FindReleases(int version)
         {
             return m_manager.FindReleases(this, version);
+        }
+
+        public Guid DeletorId
+        {
+            get { return m_deletor_id; }
+            set { m_deletor_id = value; }
+        }
+
+        /// <summary>
+        /// Where the document's file is kept on disk.
+        /// </summary>
+        public string StorageFullPath
+        {
+            get { return FullPath; }
+        }
+
+        /// <summary>
+        /// Active: the latest release is written to the disk copy; inactive: the disk copy is
+        /// removed when it holds nothing more than the latest release.
+        /// </summary>
+        public void SynchronizeDiskStorage(bool active)
+        {
+            if (active)
+                FileSystemManager.SaveLatestReleaseOnFS(this, true);
+            else if (File.Exists(FullPath) && IsDiskDocSync())
+            {
+                FileHelper.SetReadWrite(FullPath);
+                File.Delete(FullPath);
+            }
+        }
+
+        /// <summary>
+        /// null when there is no disk copy; true when the disk copy is the one to open (checked
+        /// out here, or the same as the latest release).
+        /// </summary>
+        public bool? ShouldOpenDiskVersion()
+        {
+            if (!File.Exists(FullPath))
+                return null;
+            return IsCheckOutByPeer(Data.PeerId) || IsDiskDocSync();
+        }
+
+        /// <summary>
+        /// A temporary copy is opened when the disk copy is not the one to open.
+        /// </summary>
+        public bool ShouldOpenTemporaryVersion()
+        {
+            return ShouldOpenDiskVersion() != true;
         }
 
         public bool SaveOnFS()

@@ -193,10 +193,10 @@ namespace Com.EltaNex.Common.DocumentService
 		/// </summary>
 		static void PermissionManager_PermissionChanged(object sender, PermissionManager.PermissionChangedArgs e)
 		{
-			if (!PermissionManager.GetPermission(e.Object.Id, Data.PeerId).hasPerm(RightEnum.CanRead) && ((FSObject)e.Object).FullPath != null)
+			if (!PermissionManager.GetPermission(e.Object.Id, Data.PeerId).hasPerm(RightEnum.CanRead) && ((IFSObject)e.Object).FullPath != null)
 			{
 				Trace.WriteLine(" > Remove because no Read Right for FSObject " + e.Object.Id);
-				FileSystemManager.DeleteFromFS((FSObject)e.Object);
+				FileSystemManager.DeleteFromFS((IFSObject)e.Object);
 			}
 		}
 
@@ -1322,6 +1322,14 @@ namespace Com.EltaNex.Common.DocumentService
 		/// Stores received content for release cid and applies it to the document. A release that
 		/// is already complete and already stored is a no-op, so duplicate deliveries are harmless.
 		/// </summary>
+		/// <summary>
+		/// The content is already in the content folder (received from a peer).
+		/// </summary>
+		public void AddContent(Guid did, String dsig, Guid brid, Guid cid, string csig, int csize)
+		{
+			AddContent(did, dsig, brid, cid, csig, csize, null);
+		}
+
 		public void AddContent(Guid did, String dsig, Guid brid, Guid cid, string csig, int csize, Stream c)
 		{
 			Document d = null;
@@ -1420,7 +1428,7 @@ namespace Com.EltaNex.Common.DocumentService
 		/// Replay of initial content. The message must carry 8 or 9 parameters, and the ninth is
 		/// the content type. Already-stored content is acknowledged without a download.
 		/// </summary>
-		internal void AddContentRemote(Guid mid, Guid gid, Guid did, object[] parameters)
+		internal void AddContentRemote(Guid mid, Guid gid, Guid did, params object[] parameters)
 		{
             Guid sid = ThreadMessageHeader.GetHeader().From;
 			AssertState();
@@ -1918,7 +1926,7 @@ namespace Com.EltaNex.Common.DocumentService
 		/// Replayed check-in carrying 11 or 12 parameters. Index 5 is the sequence, 6 the author, 2
 		/// the base and 8 the comment; the twelfth, when present, is the content type.
 		/// </summary>
-		internal void CheckInRemote(Guid mid, Guid gid, Guid did, Guid rid, object[] parameters)
+		internal void CheckInRemote(Guid mid, Guid gid, Guid did, Guid rid, params object[] parameters)
 		{
             Guid sid = ThreadMessageHeader.GetHeader().From;
 			AssertState();
@@ -2423,7 +2431,7 @@ namespace Com.EltaNex.Common.DocumentService
 					if (!((ISEObject)rel).IsEarly)
 						continue;
 					rel.Sequence = r.Sequence + 1;
-					((ISEObject)rel).IsEarly = false;
+					rel.IsEarly = false;
 					m_os.Save(tr, rel);
 					log += ((ISEObject)rel).Id + ",";
 					ret = true;
@@ -2865,6 +2873,26 @@ namespace Com.EltaNex.Common.DocumentService
 
 		public event EventHandler<RightsEventArgs> LackOfRights;
 
+		public event EventHandler DocumentChanged;
+		public event EventHandler ReleasedChanged;
+
+		/// <summary>
+		/// Raised when a document signals a change (Document.OnFSChanged); sender is the document.
+		/// </summary>
+		internal void DocumentChangedInvoke(IDocument d)
+		{
+			EventHandler h = DocumentChanged;
+			if (h != null)
+				h(d, EventArgs.Empty);
+		}
+
+		internal void ReleasedChangedInvoke(IRelease r)
+		{
+			EventHandler h = ReleasedChanged;
+			if (h != null)
+				h(r, EventArgs.Empty);
+		}
+
 		public void DocumentCreatedOrModifiedInvoke(Exception e, IGroup g, IFolder f, IPeer ac, IDocument d)
 		{
 			if (m_document_created_or_modified != null)
@@ -3038,6 +3066,19 @@ namespace Com.EltaNex.Common.DocumentService
 		/// All documents must belong to one group; a missing document or a second group stops the
 		/// loop without requesting synchronization.
 		/// </summary>
+		/// <summary>
+		/// With a level above 0, the whole group of the documents is asked again as well.
+		/// </summary>
+		public void AskForSynchronizationFor(List<Guid> dids, int level)
+		{
+			AskForSynchronizationFor(dids);
+			if (level <= 0 || dids == null || dids.Count == 0)
+				return;
+			IDocument doc = LoadDocumentById(dids[0]);
+			if (doc != null)
+				m_vss.AskForSynchronizationGroup(doc.GroupId, Data.PeerId);
+		}
+
 		public void AskForSynchronizationFor(List<Guid> dids)
 		{
 			if (dids == null)

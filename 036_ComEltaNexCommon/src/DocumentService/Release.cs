@@ -580,6 +580,7 @@ namespace Com.EltaNex.Common.DocumentService
 
             ((IFSChangable)this.Document).OnFSChanged(args);
             GetEventHelper().OnFSChanged(this, args);
+            m_manager.ReleasedChangedInvoke(this);
 
             // The cast assumes the service returned by RemoteDocumentService.Get is that concrete
             // class; it is null on a deserialized instance because the field is not serialized.
@@ -796,6 +797,19 @@ namespace Com.EltaNex.Common.DocumentService
                                     Global.Data.PeerId));
             m_manager.DeleteRelease(doc.GroupId, doc.Id, d);
 		}
+
+        public Guid DeletorId
+        {
+            get { return m_peer_delete_id; }
+        }
+
+        /// <summary>
+        /// A release is removed for good by its deletion (its content goes with it on every peer).
+        /// </summary>
+        public void Destroy()
+        {
+            Delete();
+        }
 
         /// <summary>
         /// Marque une release comme non supprimée :

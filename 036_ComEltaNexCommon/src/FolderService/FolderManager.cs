@@ -22,6 +22,7 @@ using System.Windows.Forms;
 using Com.EltaNex.Common.Localization;
 using SEInterfaces;
 using Com.EltaNex.Common.CalneDex;
+using SEObjectTypes = Com.EltaNex.Common.CalneDex.SEObjectTypeNames;
 
 namespace Com.EltaNex.Common.FolderService
 {
@@ -128,7 +129,7 @@ namespace Com.EltaNex.Common.FolderService
 
 			// Fetch the author of that change
 			IPeer peer;
-			Assert.IsValid(peer = m_ps.FindOrCreatePeer(tr, cid));
+			Assert.IsValid(peer = m_ps.FindOrCreatePeer(tr, cid, null));
             
 			AssertState();
 
@@ -326,7 +327,7 @@ namespace Com.EltaNex.Common.FolderService
 
 				m_os.Save(null, d);
 
-				IGroup g = Group.m_manager.LoadGroupById(f.GroupId);
+				IGroup g = GroupService.Group.m_manager.LoadGroupById(f.GroupId);
                 Document.m_manager.DocumentCreatedOrModifiedInvoke(null, g, f, Peer.m_manager.Local, d);
 			}
 
@@ -1191,7 +1192,7 @@ namespace Com.EltaNex.Common.FolderService
 
 				// Permissions are read before ParentId changes and written back after saving, for
 				// groups with a moderator only.
-				perm = PermissionManager.GetPermission(f.Id, SEObjectTypes.Folder, Guid.Empty);
+				perm = PermissionManager.GetPermission(f.Id, CalneDex.SEObjectTypes.Folder, Guid.Empty);
 				canSontPerm = PermissionManager.GetPermissionGroup(f);
 
 				if (f.IsEarly)
@@ -2034,6 +2035,47 @@ namespace Com.EltaNex.Common.FolderService
 		/// cancelled progress bar stops at the next check and refreshes the views with what has
 		/// been processed so far.
 		/// </summary>
+		/// <summary>
+		/// Destroys the listed folders and documents ("Folder"/"Docume") of group gid, with no
+		/// progress bar.
+		/// </summary>
+		public void DestroyList(Guid gid, Dictionary<Guid, string> lst)
+		{
+			DestroyList(gid, lst, null, UISource.Undefined);
+		}
+
+		/// <summary>
+		/// Destroys the given folders and documents, grouped by their group.
+		/// </summary>
+		public void DestroyList(IList<Guid> items)
+		{
+			Dictionary<Guid, Dictionary<Guid, string>> byGroup = new Dictionary<Guid, Dictionary<Guid, string>>();
+			foreach (Guid id in items)
+			{
+				Guid gid;
+				string type;
+				IFolder f = LoadFolderById(id);
+				if (f != null)
+				{
+					gid = f.GroupId;
+					type = SEObjectTypes.Folder;
+				}
+				else
+				{
+					IDocument d = Document.m_manager.LoadDocumentById(id);
+					if (d == null)
+						continue;
+					gid = d.GroupId;
+					type = SEObjectTypes.Document;
+				}
+				if (!byGroup.ContainsKey(gid))
+					byGroup[gid] = new Dictionary<Guid, string>();
+				byGroup[gid][id] = type;
+			}
+			foreach (KeyValuePair<Guid, Dictionary<Guid, string>> g in byGroup)
+				DestroyList(g.Key, g.Value);
+		}
+
 		public void DestroyList(Guid gid, Dictionary<Guid, string> lst, CreateProgressBarCallBack callBack, UISource uiSource)
 		{
 			if (lst == null || lst.Count == 0)

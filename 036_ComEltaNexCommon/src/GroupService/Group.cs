@@ -49,6 +49,12 @@ namespace Com.EltaNex.Common.GroupService
         [NonSerialized]
         byte[] m_credit;
         [NonSerialized]
+        bool m_am_registered_known;
+        [NonSerialized]
+        bool? m_am_registered;
+        [NonSerialized]
+        bool? m_am_revoked;
+        [NonSerialized]
         FSEventHelper m_fsEventHelper = null;
         [NonSerialized]
         internal static GroupManager m_manager;
@@ -141,6 +147,25 @@ namespace Com.EltaNex.Common.GroupService
             m_credit = null;
         }
 
+        /// <summary>
+        /// Takes the shared data of the same group received from another peer.
+        /// </summary>
+        internal void UpdateWith(IGroup g)
+        {
+            m_name = g.Name;
+            m_description = g.Description;
+            m_type = g.Type;
+            m_password = g.Password;
+            m_password_required = g.PasswordRequired;
+            m_key = g.Key;
+            m_iv = g.IV;
+            m_credit = null;
+            m_author_id = g.AuthorId;
+            m_date_create = g.DateCreate;
+            m_date_update = g.DateUpdate;
+            m_early = g.IsEarly;
+        }
+
         public IPeer Author { get { AssertState(); return PeerServiceSingleton.Get().FindOrCreatePeer(m_author_id); } }
         public IPeer Modifier { get { AssertState(); return PeerServiceSingleton.Get().FindOrCreatePeer(m_modifier_id); } }
         public IGroup MyGroup { get { return this; } }
@@ -156,8 +181,39 @@ namespace Com.EltaNex.Common.GroupService
         }
 
         public bool AmLeft { get { AssertState(); return m_manager.IsLeft(m_id, Data.PeerId); } }
-        public bool? AmRegistered { get { AssertState(); return m_manager.IsRegistered(m_id, Data.PeerId); } }
-        public bool AmRevoked { get { return IsRevoked(Data.PeerId); } }
+        /// <summary>
+        /// The local peer's registration, read once from the group service and then kept as the
+        /// group service sets it.
+        /// </summary>
+        public bool? AmRegistered
+        {
+            get
+            {
+                if (!m_am_registered_known)
+                {
+                    AssertState();
+                    m_am_registered = m_manager.IsRegistered(m_id, Data.PeerId);
+                    m_am_registered_known = true;
+                }
+                return m_am_registered;
+            }
+            set
+            {
+                m_am_registered = value;
+                m_am_registered_known = true;
+            }
+        }
+
+        public bool AmRevoked
+        {
+            get
+            {
+                if (m_am_revoked == null)
+                    m_am_revoked = IsRevoked(Data.PeerId);
+                return m_am_revoked.Value;
+            }
+            set { m_am_revoked = value; }
+        }
         public bool HasModerator { get { return GetModerator() != null; } }
 
         public string ToolTip

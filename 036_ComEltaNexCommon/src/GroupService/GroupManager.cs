@@ -2543,7 +2543,7 @@ namespace Com.EltaNex.Common.GroupService
 
     public IGroup LoadGroupByName(string n)
     {
-      IDataReader r = null;
+      DbDataReader r = null;
       IGroup g = null;
 
       Assert.Argument(n, "n");
@@ -2841,7 +2841,7 @@ namespace Com.EltaNex.Common.GroupService
         param.Add(DbManager.GetDbParameter("@min", TimeManager.MinInvalid));
       }
       q.Append(" order by t_group.name ");
-      using (IDataReader r = DbManager.ExecuteReader(null, q.ToString(), param.ToArray()))
+      using (DbDataReader r = DbManager.ExecuteReader(null, q.ToString(), param.ToArray()))
       {
         while (r.Read())
         {
@@ -2882,7 +2882,7 @@ namespace Com.EltaNex.Common.GroupService
         p[1]=DbManager.GetDbParameter("@invalid",TimeManager.MinInvalid); 
       }
 
-      using (IDataReader r = DbManager.ExecuteReader(tr, q.ToString(), p)) 
+      using (DbDataReader r = DbManager.ExecuteReader(tr, q.ToString(), p)) 
       {
         while (r.Read())
         {	
@@ -2899,7 +2899,7 @@ namespace Com.EltaNex.Common.GroupService
       Assert.Argument(g, "g");
       AssertState();
       IList pl = CollectionsFactory.CreateArrayList();
-      using (IDataReader r = DbManager.ExecuteReader(null, "SELECT pk_peer_id FROM t_peer INNER JOIN t_peer2group ON t_peer.pk_peer_id ="
+      using (DbDataReader r = DbManager.ExecuteReader(null, "SELECT pk_peer_id FROM t_peer INNER JOIN t_peer2group ON t_peer.pk_peer_id ="
               + "t_peer2group.fk_peer_id WHERE fk_group_id=@gid AND revoked<>0 AND date_delete="
               + "@deleted",DbManager.GetDbParameter("@gid",g.Id),DbManager.GetDbParameter("@deleted",TimeManager.MinInvalid)))
       {
@@ -2928,7 +2928,7 @@ namespace Com.EltaNex.Common.GroupService
       Assert.Argument(g, "g");
       AssertState();
       IList pl = CollectionsFactory.CreateArrayList();
-      using (IDataReader r = DbManager.ExecuteReader(null, "SELECT pk_peer_id FROM t_peer INNER JOIN t_peer2group ON t_peer.pk_peer_id ="
+      using (DbDataReader r = DbManager.ExecuteReader(null, "SELECT pk_peer_id FROM t_peer INNER JOIN t_peer2group ON t_peer.pk_peer_id ="
               + "t_peer2group.fk_peer_id WHERE fk_group_id=@gid AND leaved<>0",DbManager.GetDbParameter("@gid",g.Id)))
       {
         try
@@ -3239,6 +3239,25 @@ namespace Com.EltaNex.Common.GroupService
     {
       e.Accept = false;
       Trace.WriteLine("!> Don't Accept deletion of peer '" + e.PeerId + "' of group " + e.GroupId);
+    }
+
+    /// <summary>
+    /// Takes back the local peer's refusal of a group: the registration is undecided again.
+    /// </summary>
+    public void CancelRefuse(Guid gid)
+    {
+      AssertState();
+      DbManager.ExecuteNonQuerySimple(null, "UPDATE t_peer2group SET date_join=NULL WHERE fk_peer_id=@pid AND fk_group_id=@gid AND date_join=@d",
+        DbManager.GetDbParameter("@pid", Data.PeerId),
+        DbManager.GetDbParameter("@gid", gid),
+        DbManager.GetDbParameter("@d", TimeManager.MinInvalid));
+      Group grp = m_os.Load(null, typeof(Group), gid) as Group;
+      if (grp == null)
+        return;
+      grp.Characteristics &= ~GroupCharacteristic.NOT_JOINED;
+      grp.AmRegistered = null;
+      m_os.Save(null, grp);
+      GroupStateChangedInvoke(null, true, grp, GroupState.PEER_ACCEPTATION, Data.PeerId);
     }
 
     private void m_ps_PeerAcceptationRequest(object sender, PeerEventArgs pe)

@@ -20,6 +20,14 @@ namespace Com.EltaNex.Common.GroupService
     }
 
     /// <summary>
+    /// The welcome of a peer in a group, as PeerManager asks it (SecuredWelcomePeerRemote).
+    /// </summary>
+    public enum GroupServerIM
+    {
+        AddPeer = GroupManagerMethodIndex.WELCOME_PEER
+    }
+
+    /// <summary>
     /// Invocations the redo log reads to restore a peer's groups: the welcome of a peer in a group.
     /// </summary>
     public enum RootManagerMethodMapping

@@ -32,6 +32,8 @@ namespace Com.EltaNex.Common.PeerService
         DateTime m_date_create;
         DateTime m_date_update;
         DateTime m_date_delete;
+        bool m_has_picture;
+        [NonSerialized]
         byte[] m_picture;
         PeerCharacteristic m_characteristics;
 
@@ -75,16 +77,11 @@ namespace Com.EltaNex.Common.PeerService
         public PeerCharacteristic Characteristics { get { return m_characteristics; } set { m_characteristics = value; } }
         public bool IsOnline { get { return m_online; } set { m_online = value; } }
 
-        public byte[] Picture
-        {
-            get
-            {
-                if (m_picture == null && m_manager != null)
-                    m_manager.LoadPicture(this);
-                return m_picture;
-            }
-            set { m_picture = value; }
-        }
+        /// <summary>
+        /// The avatar, loaded by PeerManager.LoadPicture from the content store.
+        /// </summary>
+        public byte[] Picture { get { return m_picture; } set { m_picture = value; } }
+        public bool HasPicture { get { return m_has_picture; } set { m_has_picture = value; } }
 
         public bool IsCertified
         {
@@ -180,7 +177,7 @@ namespace Com.EltaNex.Common.PeerService
 
         public bool CheckCertification()
         {
-            PeerCertification pc = PeerCertification.LoadPeerCertif(m_id);
+            PeerCertification pc = PeerCertificationManager.LoadPeerCertif(m_id);
             return pc != null && pc.CompareEmailTo(m_id, m_email);
         }
 

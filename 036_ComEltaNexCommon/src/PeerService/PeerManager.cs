@@ -242,6 +242,29 @@ namespace Com.EltaNex.Common.PeerService
 		}
 		
 		/// <summary>
+		/// As CreatePeer(pid, n, d, pk), with the peer's e-mail.
+		/// </summary>
+		public IPeer CreatePeer(System.Guid pid, string n, string email, string d, string pk)
+		{
+			IPeer p = CreatePeer(pid, n, d, pk);
+			if (p != null)
+				p.Email = email;
+			return p;
+		}
+
+		/// <summary>
+		/// A step of the description exchange that came through the meeting point (a contact
+		/// request of fpid for pid): run as if fpid had sent it.
+		/// </summary>
+		public void ProcessAcceptationRequest(Guid fpid, Guid pid, int step, Dictionary<string, object> props)
+		{
+			if (pid != Data.PeerId)
+				return;
+			ThreadMessageHeader.SetHeader(Guid.NewGuid(), Guid.Empty, fpid, pid, TimeManager.Now);
+			DescribePeer(fpid, step, props);
+		}
+
+		/// <summary>
 		/// Find or create a peer.
 		/// </summary>
 		/// <param name="id">Peer identifier.</param>

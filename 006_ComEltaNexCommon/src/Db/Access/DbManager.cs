@@ -447,6 +447,14 @@ namespace Com.EltaNex.Common.Db.Access
 			}
 		}
 		
+		/// <summary>
+		/// A new content file; an existing one is refused.
+		/// </summary>
+		public static Stream GetNewContentStream(IDbTransaction tr, Guid cid)
+		{
+			return GetNewContentStream(tr, cid, false);
+		}
+
 		public static Stream GetNewContentStream(IDbTransaction tr, Guid cid, bool overwrite)
 		{
 			if (m_content_save_path == null)
@@ -587,6 +595,15 @@ namespace Com.EltaNex.Common.Db.Access
 					File.Delete(path);
 			}
 		}
+
+        /// <summary>
+        /// Records a content already written in the content folder (by GetNewContentStream or a
+        /// transfer).
+        /// </summary>
+        public static void AddContent(IDbTransaction t, Guid id, string signature, int csize)
+        {
+            AddContent(t, id, signature, csize, null);
+        }
 
         public static void AddContent(IDbTransaction t, Guid id, string signature, int csize, Stream data)
         {

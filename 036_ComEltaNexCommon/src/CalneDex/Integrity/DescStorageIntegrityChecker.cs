@@ -294,7 +294,7 @@ namespace Com.EltaNex.Common.CalneDex.Integrity {
 		private static Release GetReferenceRelease(Document d) {
 			// The first release in history with the Reference flag is taken, so history order
 			// decides which reference wins.
-			foreach (Release r in d.ReleaseHistory) if ( (r.Characteristics & Characteristics.Reference) == Characteristics.Reference) return r;
+			foreach (Release r in d.ReleaseHistory) if ( (r.Characteristics & SEInterfaces.RelCharact.Reference) == SEInterfaces.RelCharact.Reference) return r;
 			return null;
 		}
 	}

@@ -551,7 +551,7 @@ namespace Com.EltaNex.Common.CalneDex.SearchEngine
             try
             {
                 ISESearchQuery query = CreateQuery();
-                query.AddCriteria(SearchFieldEnum.Object_Id, GetId(id, objType), SearchType.Equals);
+                query.AddCriteria(SearchFieldEnum.Object_Id, GetId(id, objType), SearchType.Exact);
                 pager = ExecuteQuery(query);
                 count = pager.Count;
             }

@@ -44,6 +44,8 @@ namespace Com.EltaNex.Common.FolderService
     public delegate void FolderDeletedHandler(Exception e, bool local, IGroup g, IFolder f, IPeer ac);
     public delegate void FolderUndeletedHandler(Exception e, bool local, IGroup g, IFolder f, IPeer ac);
     public delegate void FolderFolderMovedToHandler(Exception e, bool local, IGroup g, IFolder from, IFolder to, IFolder child, IPeer ac);
+    public delegate void FolderFolderRemovedHandler(Exception e, bool local, IGroup g, IFolder parent, IFolder child, IPeer ac);
+    public delegate void FolderDocumentRemovedHandler(Exception e, bool local, IGroup g, IFolder parent, Com.EltaNex.Common.DocumentService.IDocument child, IPeer ac);
     public delegate void FolderDeleteListHandler(IGroup group, IFolder parentFolder);
     public delegate void FolderMoveListHandler(IGroup group, IFolder sourceFolder, IFolder destinationFolder, IList<IFSObject> movedObjects);
 }

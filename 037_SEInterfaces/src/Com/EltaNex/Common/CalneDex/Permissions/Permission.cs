@@ -6,6 +6,11 @@ namespace Com.EltaNex.Common.CalneDex.Permissions
     [Serializable]
     public class Permission
     {
+        /// <summary>
+        /// Stored value meaning the right is taken from the parent folder.
+        /// </summary>
+        public const int _INHERIT_RIGHT_FOLDER = -1;
+
         private Guid docOrFold;
         private readonly Guid peer;
         private int perm = 0;
