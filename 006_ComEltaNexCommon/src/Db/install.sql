@@ -22,6 +22,8 @@ CREATE TABLE t_peer (
   description ntext,
   public_key ntext,
   properties image,
+  has_picture bit DEFAULT 0,
+  early bit DEFAULT 0,
   date_create datetime,
   date_update datetime,
   date_delete datetime
@@ -31,6 +33,12 @@ CREATE TABLE t_group (
   name nvarchar(256),
   description ntext,
   grp_type int,
+  password nvarchar(64),
+  password_required bit DEFAULT 0,
+  access_granted bit DEFAULT 0,
+  locked bit DEFAULT 0,
+  grp_key image,
+  grp_iv image,
   early bit DEFAULT 0,
   fk_peer_create_id uniqueidentifier,
   date_create datetime,
@@ -59,6 +67,9 @@ CREATE TABLE t_folder (
   name nvarchar(256),
   description ntext,
   fk_author_id uniqueidentifier,
+  fk_modifier_id uniqueidentifier,
+  fk_deletor_id uniqueidentifier,
+  early bit DEFAULT 0,
   date_create datetime,
   date_update datetime,
   date_delete datetime
@@ -81,6 +92,7 @@ CREATE TABLE t_document (
   checkout bit DEFAULT 0,
   fk_peer_checkout_id uniqueidentifier,
   fk_checkout_release_id uniqueidentifier,
+  fk_deletor_id uniqueidentifier,
   signature nvarchar(64),
   real_path nvarchar(1024),
   date_create datetime,
@@ -133,7 +145,9 @@ CREATE TABLE t_delegation (
   fk_group_id uniqueidentifier,
   fk_peer_id uniqueidentifier,
   begin_date datetime,
-  end_date datetime
+  end_date datetime,
+  comment ntext,
+  date_delete datetime
 );
 CREATE TABLE t_redo_log (
   pk_message_id uniqueidentifier NOT NULL PRIMARY KEY,
