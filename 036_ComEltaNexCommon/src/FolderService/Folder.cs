@@ -163,33 +163,33 @@ namespace Com.EltaNex.Common.FolderService
         /// </summary>
         public bool Disposed { get { return m_disposed; } set { m_disposed = value; } }
 
+        /// <summary>
+        /// The folder on disk: the se:// path under the folders' root path.
+        /// </summary>
         public string FullPath
         {
-            get
-            {
-                IFolder p = Parent;
-                return p == null ? m_name : Path.Combine(p.FullPath, m_name);
-            }
+            get { return Document.m_manager.GetRealPath(SEFullPath); }
         }
 
         public string SEFullPath
         {
             get
             {
-                StringBuilder sb = new StringBuilder();
+                StringBuilder sb = new StringBuilder("se://");
                 BuildSEFullPath(sb);
                 return sb.ToString();
             }
         }
 
         /// <summary>
-        /// se://Group/Folder/.../ThisFolder: the root folder stands for the group.
+        /// Group/Folder/.../ThisFolder (after "se://"): the root folder, named as its group, stands
+        /// for the group.
         /// </summary>
         internal bool BuildSEFullPath(StringBuilder sb)
         {
             Folder p = Parent as Folder;
             if (p == null)
-                sb.Append("se://").Append(m_name);
+                sb.Append(m_name);
             else
             {
                 p.BuildSEFullPath(sb);
@@ -216,10 +216,17 @@ namespace Com.EltaNex.Common.FolderService
             return m_manager.CreateOrModifyFolderMode(m_group_id, Guid.NewGuid(), m_id, Data.PeerId, name, description, lstCustomPerm, newDefaultPerm);
         }
 
+        /// <summary>
+        /// A new document from the file at path, its content stored as the first release.
+        /// </summary>
         public IDocument AddDocument(string path, string description, string properties)
         {
             AssertState();
-            return m_manager.CreateDocument(this, path, description, new FileInfo(path).Length, MD5Signature.Process(path), properties);
+            string sign = MD5Signature.Process(path);
+            IDocument d = m_manager.CreateDocument(this, path, description, new FileInfo(path).Length, sign, properties);
+            using (FileStream c = File.OpenRead(path))
+                ((Document)d).AddContent(c, sign);
+            return d;
         }
 
         public void MoveTo(IFolder target)
