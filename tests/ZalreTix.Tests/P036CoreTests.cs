@@ -13,6 +13,7 @@ using Com.EltaNex.Common.Global;
 using Com.EltaNex.Common.GroupService;
 using Com.EltaNex.Common.PeerService;
 using Com.EltaNex.Common.VirtualSpaceService;
+using SEInterfaces;
 using Xunit;
 
 namespace ZalreTix.Tests
