@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using CeLib;
+using Com.EltaNex.Common.Configuration;
+using Com.EltaNex.Common.Db.Access;
+using Com.EltaNex.Common.DocumentService;
+using Com.EltaNex.Common.FolderService;
+using Com.EltaNex.Common.Global;
+using Com.EltaNex.Common.GroupService;
+using Com.EltaNex.Common.PeerService;
+using Com.EltaNex.Common.VirtualSpaceService;
+using SEInterfaces;
+
+namespace ZalreTix.Tests
+{
+    /// <summary>
+    /// CoreHost &lt;data folder&gt; &lt;scenario&gt;: the core started as the desktop's SESrv starts it
+    /// (InitPrimaryLayer, InitVss, InitSEComponents) on a new database in the data folder, then the
+    /// scenario; prints "RESULT " and what it saw, exits 0 (the services' threads are foreground).
+    /// </summary>
+    static class CoreHost
+    {
+        static IPeer me;
+        static string dir;
+
+        static void Main(string[] args)
+        {
+            dir = args[0];
+            Start();
+            List<string> seen = new List<string>();
+            if (args[1] == "documents")
+                Documents(seen);
+            else
+                Refusals(seen);
+            Console.WriteLine("RESULT " + string.Join("|", seen));
+            Console.Out.Flush();
+            Environment.Exit(0);
+        }
+
+        static void Start()
+        {
+            string sdf = Path.Combine(dir, "SEDB.sdf");
+            string exeDir = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+            CeHelper.InstallCeDatabase(sdf, Path.Combine(exeDir, "install.sql"), false, 256, 256);
+            DbManager.ChangeDBLayer("SqlServerCe", 5, string.Format("Data Source = \"{0}\"", sdf));
+            DbManager.CheckAndUpdate();
+            DbManager.ContentSavePath = Directory.CreateDirectory(Path.Combine(dir, "contents")).FullName;
+
+            ObjectServiceSingleton.Init(Assembly.Load("mapping"));
+            IVirtualSpaceService vss = VirtualSpaceServiceSingleton.Get();
+            vss.InitService();
+            AConfigStorage.Init(new string[] { "DB" });
+            Initializer.Init(AConfigStorage.Get());
+            Data.IncomingDirectoryPath = Directory.CreateDirectory(Path.Combine(dir, "incoming")).FullName;
+            Initializer.LoadState(vss as IInitializable);
+            vss.Init(Data.IncomingDirectoryPath);
+
+            IPeerService ps = PeerServiceSingleton.Get();
+            ps.Init();
+            me = ps.CreatePeer("alice", "peer A", new RSACryptoServiceProvider(1024));
+            me.CommitLocally();
+            ps.Local = me;
+
+            GroupServiceSingleton.Get();
+            IFolderService fs = FolderServiceSingleton.Get();
+            fs.RootPath = Directory.CreateDirectory(Path.Combine(dir, "SE")).FullName;
+            Data.SEPath = fs.RootPath;
+            DocumentServiceSingleton.Get();
+        }
+
+        static IGroup NewGroup(string name)
+        {
+            return GroupServiceSingleton.Get().CreateGroup(name, "", GroupType.NORMAL, new List<IPeer> { me }, null, "", false);
+        }
+
+        static IDocument NewDocument(IFolder f, string name, string text)
+        {
+            string file = Path.Combine(dir, name);
+            File.WriteAllText(file, text);
+            return f.AddDocument(file, "", null);
+        }
+
+        static void Documents(List<string> seen)
+        {
+            IGroup g = NewGroup("Team");
+            IFolder specs = g.RootFolder.AddFolder("Specs", "", null);
+            IDocument d = NewDocument(specs, "a.txt", "hello");
+            // the folder and document come back from the database through the mapping
+            seen.Add(g.AccessGranted.ToString());
+            seen.Add(FolderServiceSingleton.Get().LoadFolderById(specs.Id).Name);
+            seen.Add(specs.Documents.Count.ToString());
+
+            using (MemoryStream c = new MemoryStream())
+            {
+                d.CheckOut(c, null, "editing");
+                seen.Add(Encoding.UTF8.GetString(c.ToArray()));
+            }
+            seen.Add(d.IsCheckOutByPeer(me.Id).ToString());
+            IRelease v1 = d.CheckIn(new MemoryStream(Encoding.UTF8.GetBytes("hello v1")), "v1");
+            seen.Add(v1.Sequence.ToString());
+            seen.Add(d.IsCheckedOut.ToString());
+            seen.Add(DocumentServiceSingleton.Get().LoadDocumentById(d.Id).ReleaseHistory.Count.ToString());
+
+            d.Delete();
+            seen.Add(d.IsDeleted.ToString());
+            seen.Add(g.DeletedObject.Exists(o => o.Id == d.Id).ToString());
+            d.Undelete();
+            seen.Add(d.IsDeleted.ToString());
+            seen.Add(g.DeletedObject.Count.ToString());
+        }
+
+        static void Refusals(List<string> seen)
+        {
+            IGroup g = NewGroup("Names");
+            IDocument d = NewDocument(g.RootFolder, "b.txt", "b");
+            g.RootFolder.AddFolder("Docs", "", null);
+            // a check-in needs a check-out by this peer
+            try { d.CheckIn(new MemoryStream(new byte[] { 1 }), "no"); } catch (Exception e) { seen.Add(e.GetType().Name); }
+            seen.Add(d.ReleaseHistory.Count.ToString());
+            // a name stands once in a folder, a group name once
+            try { g.RootFolder.AddFolder("Docs", "", null); } catch (Exception e) { seen.Add(e.GetType().Name); }
+            try { NewDocument(g.RootFolder, "b.txt", "again"); } catch (Exception e) { seen.Add(e.GetType().Name); }
+            try { NewGroup("Names"); } catch (Exception e) { seen.Add(e.GetType().Name); }
+        }
+    }
+}
