@@ -1,0 +1,234 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Windows.Forms;
+using Com.EltaNex.Common.Localization;
+using ZalreTix.Client;
+using ZalreTix.Client.Commands;
+using ZalreTix.Client.PM;
+using ZalreTix.Client.Remoting;
+using ZalreTix.Commands.Static;
+using ZalreTix.Remote.Server;
+using ZalreTix.Remote.Server.TimeBomb;
+
+namespace ZalreTix
+{
+    /// <summary>
+    /// The newer client's host: a hidden form with a tray icon. It registers with the server
+    /// (ipc://SEIPCChannel/Server) through 011's Registration, and once registered builds the
+    /// presentation model (PMZalreTix.Root) with the WinForms prompts and opens the main window
+    /// (SEUIMain in ZalreTixForm). The services it hands out are the server's, through the proxy.
+    /// </summary>
+    public class SESrv : Form
+    {
+        private static SESrv instance;
+
+        private readonly Registration registration;
+        private readonly NotifyIcon trayIcon;
+        private readonly PromptFactory prompt;
+        private RemoteServerProxy proxy;
+        private Form zalreTixForm;
+        private bool notificationsEnabled = true;
+
+        public SESrv()
+        {
+            instance = this;
+            Text = "ZalreTix";
+            ShowInTaskbar = false;
+            WindowState = FormWindowState.Minimized;
+            FormBorderStyle = FormBorderStyle.FixedToolWindow;
+
+            prompt = PromptFactory.Create(PromptFactoryType.WinForms, null, this);
+
+            ContextMenuStrip menu = new ContextMenuStrip();
+            menu.Items.Add(LocalizedString.Get("Menu.Open"), null, delegate { new ShowMainWindowCmd(this).Execute(null); });
+            menu.Items.Add(LocalizedString.Get("Menu.Quit"), null, delegate { new QuitApplicationCmd().Execute(null); });
+            trayIcon = new NotifyIcon { Text = "ZalreTix", ContextMenuStrip = menu, Icon = Icon, Visible = true };
+            trayIcon.DoubleClick += delegate { ShowMainForm(); };
+
+            registration = new Registration(Guid.NewGuid(), "ZalreTix", null);
+            registration.Registered += Registration_Registered;
+            registration.RegistrationFailed += delegate(object sender, EventArgs e) { Stop(((RegistrationFailedArgs)e).Exception); };
+            registration.IsClosing += delegate { Stop(null); };
+        }
+
+        public static SESrv Instance
+        {
+            get { return instance; }
+        }
+
+        public PromptFactory Prompt
+        {
+            get { return prompt; }
+        }
+
+        /// <summary>
+        /// The settings kept by the server (IXAppConfigManager of the proxy).
+        /// </summary>
+        public IXAppConfigManager Proxy
+        {
+            get { return proxy; }
+        }
+
+        public ClientObserver ClientObserver
+        {
+            get { return registration.ClientObserver; }
+        }
+
+        public IXPeerService PeerService
+        {
+            get { return proxy.PeerService; }
+        }
+
+        public IXDocumentService DocumentService
+        {
+            get { return proxy.DocumentService; }
+        }
+
+        public IXFileTransfertService FileTransfertService
+        {
+            get { return proxy.FileTransfertService; }
+        }
+
+        public IXNetworkService NetworkService
+        {
+            get { return proxy.XNetworkService; }
+        }
+
+        public IXPeerMonitor PeerMonitor
+        {
+            get { return proxy.XPeerMonitor; }
+        }
+
+        public IXLicenseService LicenseService
+        {
+            get { return proxy.LicenseService; }
+        }
+
+        public IXTimeBombManager TimeBombManager
+        {
+            get { return proxy.TimeBombManager; }
+        }
+
+        public IXInitializer Initializer
+        {
+            get { return proxy; }
+        }
+
+        /// <summary>
+        /// Whether the tray shows the server's notifications.
+        /// </summary>
+        public bool NotificationsEnabled
+        {
+            get { return notificationsEnabled; }
+            set { notificationsEnabled = value; }
+        }
+
+        /// <summary>
+        /// The main window (holding SEUIMain), null until it is first shown.
+        /// </summary>
+        public Form ZalreTixForm
+        {
+            get { return zalreTixForm; }
+        }
+
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            Hide();
+            try
+            {
+                registration.Start2();
+            }
+            catch (Exception ex)
+            {
+                Stop(ex);
+            }
+        }
+
+        private void Registration_Registered(object sender, EventArgs e)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke((MethodInvoker)(() => Registration_Registered(sender, e)));
+                return;
+            }
+            proxy = registration.Proxy;
+            prompt.Container = this;
+            PMZalreTix.Root = new PMZalreTix(registration.ClientObserver, proxy, PromptFactory.Create(PromptFactoryType.WinForms, proxy.AppConfigManager, this));
+            ShowMainForm();
+        }
+
+        /// <summary>
+        /// Opens the main window (built on first call) or brings it back.
+        /// </summary>
+        public void ShowMainForm()
+        {
+            if (PMZalreTix.Root == null)
+                return;
+            if (zalreTixForm == null || zalreTixForm.IsDisposed)
+            {
+                zalreTixForm = new Form { Text = "ZalreTix", Icon = Icon, Width = 900, Height = 650 };
+                zalreTixForm.Controls.Add(new SEUIMain { Dock = DockStyle.Fill });
+            }
+            zalreTixForm.Show();
+            if (zalreTixForm.WindowState == FormWindowState.Minimized)
+                zalreTixForm.WindowState = FormWindowState.Normal;
+            zalreTixForm.Activate();
+        }
+
+        /// <summary>
+        /// Starts the updater beside the program on the update the server found.
+        /// </summary>
+        public void LaunchUpdate()
+        {
+            string url = proxy == null || proxy.UpdateService.LastUpdateInfo == null ? null : proxy.UpdateService.LastUpdateInfo.UpdateUrl;
+            StartUpdater(string.IsNullOrEmpty(url) ? string.Empty : string.Format("--update \"{0}\"", url.Replace("\"", string.Empty)));
+        }
+
+        /// <summary>
+        /// Starts the updater on the upgrade to the professional edition.
+        /// </summary>
+        public void Upgrade2Pro()
+        {
+            StartUpdater("--upgrade2pro");
+        }
+
+        private void StartUpdater(string arguments)
+        {
+            string directory = Path.GetDirectoryName(Application.ExecutablePath);
+            string updater = Path.Combine(directory, "TallaVik.exe");
+            if (!File.Exists(updater))
+            {
+                prompt.ShowAlert("Message.UpdaterNotFound");
+                return;
+            }
+            Process.Start(new ProcessStartInfo(updater, arguments) { WorkingDirectory = directory });
+        }
+
+        /// <summary>
+        /// Ends the client: an error is shown first (the server could not be reached or refused).
+        /// </summary>
+        private void Stop(Exception ex)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke((MethodInvoker)(() => Stop(ex)));
+                return;
+            }
+            if (ex != null)
+                prompt.ShowError(ex.Message, null);
+            Close();
+        }
+
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            prompt.IsClosing = true;
+            trayIcon.Visible = false;
+            if (zalreTixForm != null)
+                zalreTixForm.Dispose();
+            PMZalreTix.Root = null;
+            base.OnFormClosed(e);
+        }
+    }
+}
