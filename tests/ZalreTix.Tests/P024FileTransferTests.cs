@@ -4,7 +4,9 @@ using System.IO;
 using System.Net;
 using System.Security.Cryptography;
 using System.Threading;
+using Com.DrareNor.Network.Message;
 using Com.EltaNex.Common.FileTransfer;
+using Com.EltaNex.Common.FileTransfer.Handler;
 using Com.EltaNex.Common.Global;
 using Com.EltaNex.Common.MRemoting;
 using Com.EltaNex.Common.Network;
@@ -96,6 +98,30 @@ namespace ZalreTix.Tests
             string hash;
             using (MD5 md5 = MD5.Create()) hash = BitConverter.ToString(md5.ComputeHash(content));
             Assert.Equal(mid + ":" + hash, receiver.Received(30000));
+        }
+
+        /// <summary>
+        /// A peer asking for a file's information over a direct link (FTMsgHandler) gets the
+        /// transfer information the object space gives for that group and content.
+        /// </summary>
+        [Fact]
+        public void AskFileInfoRaisesTransferInfoRequired()
+        {
+            Guid cid = Guid.NewGuid(), gid = Guid.NewGuid(), pid = Guid.NewGuid();
+            FTMsgHandler h = new FTMsgHandler(null);
+            TransferInfo asked = null;
+            h.TransferInfoRequired += (s, ti) => asked = ti;
+
+            Com.EltaNex.Common.FileTransfer.Message.FileMessage fm = new Com.EltaNex.Common.FileTransfer.Message.FileMessage(cid, gid, 2, new byte[0]); // step AskFileInfo
+            byte[] b = new byte[64];
+            int n = fm.Encode(b, 0);
+            byte[] msg = new byte[n - 4]; // without the length prefix, as transports hand it on
+            Array.Copy(b, 4, msg, 0, msg.Length);
+
+            Assert.True(h.TryHandle(new ConnectionContext(pid), new AMessageHeader(Guid.NewGuid(), pid, Guid.Empty, gid), msg));
+            Assert.Equal(gid, asked.GroupId);
+            Assert.Equal(cid, asked.ContentId);
+            h.Dispose();
         }
     }
 }

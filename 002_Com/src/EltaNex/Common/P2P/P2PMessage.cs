@@ -3,6 +3,7 @@ using System.Net;
 using System.Text;
 using MonoTorrent.Client;
 using MonoTorrent.Client.PeerMessages;
+using Com.EltaNex.Common.FileTransfer.Message;
 
 namespace Com.EltaNex.Common.P2P
 {

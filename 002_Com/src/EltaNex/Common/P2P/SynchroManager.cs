@@ -16,6 +16,7 @@ using Com.EltaNex.Common.P2P;
 using Com.EltaNex.Common.ToolBox;
 using Com.EltaNex.Common.Configuration;
 using Com.EltaNex.Common.FileTransfer;
+using Com.EltaNex.Common.FileTransfer.Message;
 using Com.EltaNex.Common.VirtualSpaceService;
 using Com.EltaNex.Common.MessageProcessor;
 using Com.EltaNex.Common.Global;
