@@ -25,6 +25,7 @@ using SEInterfaces.UILogic;
 using System.Threading;
 using System.Drawing;
 using static global::Windows.WindowsHelper;
+using ZalreTix.Client.Windows;
 
 namespace UILogic
 {

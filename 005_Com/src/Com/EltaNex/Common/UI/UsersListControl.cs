@@ -147,10 +147,21 @@ namespace Com.EltaNex.Common.UI
 
         public void Sort()
         {
+            this.Sort(null);
+        }
+
+        /// <summary>
+        /// Sorts the rows by the comparer (of the shown rows), else by their second tag.
+        /// </summary>
+        public void Sort(IComparer comparer)
+        {
             List<KeyValuePair<ListViewItem, object>> rows = new List<KeyValuePair<ListViewItem, object>>();
             for (int i = 0; i < this.items.Count; i++)
                 rows.Add(new KeyValuePair<ListViewItem, object>(this.listView.Items[i], this.items[i]));
-            rows.Sort((a, b) => string.Compare(SortKey(a.Key), SortKey(b.Key), StringComparison.CurrentCultureIgnoreCase));
+            if (comparer != null)
+                rows.Sort((a, b) => comparer.Compare(a.Key, b.Key));
+            else
+                rows.Sort((a, b) => string.Compare(SortKey(a.Key), SortKey(b.Key), StringComparison.CurrentCultureIgnoreCase));
             this.settingState = true;
             try
             {
@@ -213,6 +224,30 @@ namespace Com.EltaNex.Common.UI
             if (this.enableChangesRaising && this.ItemCheck != null)
                 this.ItemCheck(this, new UserListItemCheckedArgs(entry.Checkable ? e.NewValue : e.CurrentValue, e.Index,
                     this.listView.Items[e.Index].ToolTipText, !entry.Checkable, this.items[e.Index] as IFSChangable));
+        }
+
+        /// <summary>
+        /// Orders rows by their image (column 1: the peer's role), then by their second tag.
+        /// </summary>
+        public class RowIconComparer : IComparer
+        {
+            private readonly SortOrder order;
+            private readonly int column;
+
+            public RowIconComparer(SortOrder order, int column)
+            {
+                this.order = order;
+                this.column = column;
+            }
+
+            public int Compare(object x, object y)
+            {
+                ListViewItem a = (ListViewItem)x, b = (ListViewItem)y;
+                int result = this.column == 1 ? string.CompareOrdinal(a.ImageKey, b.ImageKey) : 0;
+                if (result == 0)
+                    result = string.Compare(SortKey(a), SortKey(b), StringComparison.CurrentCultureIgnoreCase);
+                return this.order == SortOrder.Descending ? -result : result;
+            }
         }
 
         private class Entry
