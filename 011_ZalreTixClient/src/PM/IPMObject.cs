@@ -438,6 +438,16 @@ namespace ZalreTix.Client.PM
         User = UserNormal, UserOnline = UserNormal, UserOffline = UserNormalOffline,
         Moderator = UserModerator, ModeratorDisconnected = UserModeratorOffline, UserDelegateDisconnected = UserDelegateOffline,
         ValidatedRelease = ReleaseValidated, CheckedOutRelease = FileCheckout,
+        /// <summary>
+        /// The names the Explorer extension (015) uses: its group icons and document overlays.
+        /// No state of the client gives the file-sum overlay.
+        /// </summary>
+        GroupDeletedNormal = GroupNormalDeleted, GroupDeletedModerated = GroupModerateDeleted,
+        GroupDeletedConfidential = GroupConfidentialDeleted, GroupUnknown = Question, GroupLocked = Lock,
+        check_out = FileCheckout, synchro = FileSync, sync_deleted = FileDeleted, sync_del_definitifly = FileSyncAndDeleted,
+        conflict_synchro_open = FileInConflict, synchro_process = ConflictComming, synchro_conflict = ConflictCheckOut,
+        sync_updated = ReleaseValidated, sync_valideted_conflict = MergedInConflict, sync_deleted_quarantine = ReleaseQuarantine,
+        synchro_draft = ReleaseMerged, sync_update_file_sum,
     }
 
     /// <summary>
@@ -703,6 +713,14 @@ namespace ZalreTix.Client.PM
         /// to keep the value in memory, we need to destroy it
         /// </summary>
         RollbackJoinGroup,
+        /// <summary>
+        /// The Explorer extension's (015) own items: remove a history or check-out node from the view.
+        /// </summary>
+        DelCheckOut, HistoryRemove, EXTERNAL_DELETE,
+        /// <summary>
+        /// The names the Explorer extension (015) uses for destroying items of the recycle bin.
+        /// </summary>
+        PrivateDelete = Destroy, DeletePermamentlyMultivaluedVerb = Destroy,
     }
 
     /// <summary>
@@ -831,6 +849,12 @@ namespace ZalreTix.Client.PM
         /// Node that shows an information message.
         /// </summary>
         InfoMessage,
-        
+        /// <summary>
+        /// The names the Explorer extension (015) writes and reads its nodes under.
+        /// </summary>
+        FILE = Document, FolderType = Folder, GroupNode = Group, MessageNode = Message,
+        NotZalreTixDocument = NotSyncDocument, Proj2home = RecycleBin, TrashDocument = TrashFile,
+        TrashDocumentType = TrashFile, TrashFolderType = TrashDirectory, DocumentVersion = History,
+        CHECK_OUTS = CheckOutFiles, CheckOutsType = CheckOutFiles,
     }
 }

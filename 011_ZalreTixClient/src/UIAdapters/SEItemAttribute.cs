@@ -25,7 +25,9 @@ namespace ZalreTix.Client.UIAdapters
         CancelView,
         ItemLocked,
         IsGroupItem,
-        SyncTreeViewOnDoubleClick
+        SyncTreeViewOnDoubleClick,
+        // the names the Explorer extension (015) asks by; no client object is a virtual item
+        AllowWrite = DropTarget, AllowRead = CanCopy, AllowDelete = CanDelete, AllowRename = CanRename, AllowVirtualItem,
     }
 
 }

@@ -21,6 +21,8 @@ namespace ZalreTix.Client.UIAdapters
         FileProperty,
         FileHistory,
         FindDocument,
-        FindDocumentResult
+        FindDocumentResult,
+        // the names the Explorer extension (015) uses
+        HistoryView = FileHistory, CheckInCheckOutView = FileCheckOut,
     }
 }

@@ -170,7 +170,7 @@ namespace ZalreTix.NSExtension.Nodes {
     public override bool OnDelete(ExecuteMenuitemsEventArgs e) {
       try {
         List<IPMObject> groups = MenuHelper.Convert(e.Children);
-        pmFolder.ExecuteVerb(PMMenuVerb.Delete, groups);
+        pmFolder.ExecuteVerb(PMMenuVerb.Delete, groups, null);
         return true;
       }
       catch (Exception ex) {

@@ -20,6 +20,7 @@ namespace ZalreTix.Client.Remoting.Observer
         {
             EventType.WorkingDirectoryNotFound
             , EventType.PasswordRequired
+            , EventType.WrongPassword
             , EventType.FireWallBlock
             , EventType.StartUpComplete
             , EventType.ServerIsClosing
@@ -71,6 +72,9 @@ namespace ZalreTix.Client.Remoting.Observer
                 case EventType.PasswordRequired:
                     OnPasswordRequired(args);
                     break;
+                case EventType.WrongPassword:
+                    OnWrongPassword(args);
+                    break;
                 case EventType.FireWallBlock:
                     OnFireWallBlock(args);
                     break;
@@ -117,6 +121,9 @@ namespace ZalreTix.Client.Remoting.Observer
                 case EventType.PasswordRequired:
                     PasswordRequired += evh;
                     break;
+                case EventType.WrongPassword:
+                    WrongPassword += evh;
+                    break;
                 case EventType.FireWallBlock:
                     FireWallBlock += evh;
                     break;
@@ -162,6 +169,9 @@ namespace ZalreTix.Client.Remoting.Observer
                 case EventType.PasswordRequired:
                     PasswordRequired -= evh;
                     break;
+                case EventType.WrongPassword:
+                    WrongPassword -= evh;
+                    break;
                 case EventType.FireWallBlock:
                     FireWallBlock -= evh;
                     break;
@@ -189,6 +199,8 @@ namespace ZalreTix.Client.Remoting.Observer
         public event EventHandler WorkingDirectoryNotFound;
 
         public event EventHandler PasswordRequired;
+
+        public event EventHandler WrongPassword;
 
         public event EventHandler FireWallBlock;
 
@@ -255,6 +267,12 @@ namespace ZalreTix.Client.Remoting.Observer
         {
             if (PasswordRequired != null)
                 PasswordRequired(this, args);
+        }
+
+        protected virtual void OnWrongPassword(EventArgs args)
+        {
+            if (WrongPassword != null)
+                WrongPassword(this, args);
         }
 
         protected virtual void OnWorkingDirectoryNotFound(EventArgs args)

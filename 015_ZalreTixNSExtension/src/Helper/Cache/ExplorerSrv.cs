@@ -3,7 +3,6 @@ using System.Linq;
 using GalleNia.EZNamespaceExtensions;
 using ZalreTix.NSExtension.Nodes;
 using ZalreTix.Client;
-using ZalreTix.Client.ActionResults;
 using ZalreTix.Remote.Server;
 using ZalreTix.Client.UIAdapters;
 using ZalreTix.Client.Remoting;

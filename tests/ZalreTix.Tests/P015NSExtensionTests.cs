@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Microsoft.Win32;
+using Xunit;
+using ZalreTix.NSExtension;
+using ZalreTix.NSExtension.Helper;
+
+namespace ZalreTix.Tests
+{
+    public class P015NSExtensionTests
+    {
+        // 023 (or the installer) registers the DLL: the root's COM register function puts the root
+        // folder under HKCR\CLSID and in the desktop's namespace; unregistering takes both away
+        [Fact]
+        public void RegisterFunction_PutsTheRootInTheShellNamespace()
+        {
+            const string clsid = "{28016837-FFF6-4518-B4E9-DFE33611851D}";
+            const BindingFlags flags = BindingFlags.Static | BindingFlags.NonPublic;
+            typeof(ZalreTixRoot).GetMethod("Register", flags).Invoke(null, new object[] { typeof(ZalreTixRoot) });
+            using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(@"CLSID\" + clsid))
+                Assert.Equal("ZalreTix", key.GetValue(""));
+            Assert.NotNull(Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\Desktop\NameSpace\" + clsid));
+
+            typeof(ZalreTixRoot).GetMethod("Unregister", flags).Invoke(null, new object[] { typeof(ZalreTixRoot) });
+            Assert.Null(Registry.ClassesRoot.OpenSubKey(@"CLSID\" + clsid));
+        }
+
+        // the menus the client offers all show: the embedded exclusion list names none
+        [Fact]
+        public void ExcludedMenus_NameNone()
+        {
+            Assert.False(MenuHelper.IsExcluded("Menu.CheckOut"));
+        }
+
+        // Explorer (the host, named as Windows names it) opens the root while no server runs: the
+        // extension's connection fails and the root shows the not-connected message as its only child
+        [Fact]
+        public void NoServer_TheRootShowsTheNotConnectedMessage()
+        {
+            var r = ProgramRunner.Run("Explorer.exe", "ZalreTix.NSExtension.dll --wait 1");
+            Assert.Contains("root: ZalreTix", r.Output);
+            Assert.Contains("\n  Message.NotConnected_ZALRETIX | Column.Name=Message.NotConnected_ZALRETIX", r.Output.Replace("\r", ""));
+        }
+    }
+}
