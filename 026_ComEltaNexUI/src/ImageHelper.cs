@@ -296,7 +296,7 @@ namespace Com.EltaNex.UI {
       b.ImageIndex = -1;
     }
 
-    public static void SetImageToButton(Button b,ZalteVanImageIndex img, ContentAlignment align){
+    public static void SetImageToButton(Button b,ZalteVanImageIndex img, ContentAlignment align = ContentAlignment.MiddleCenter){
       if(b.ImageList == null)
         b.ImageList = GetCommonImageList();
       b.ImageIndex = (int)img;

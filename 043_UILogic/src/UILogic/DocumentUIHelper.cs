@@ -260,10 +260,10 @@ namespace UILogic
                 if (!checkOutDoc(document, OpeningOptions.Unknown, hwnd)) return;
 
                 // Try to use office merge service
-                OfficeDocumentService odcService = OfficeDocumentService.CreateMergeServiceFromFileName(document.FullPath);
+                OfficeDocumentService odcService = OfficeDocumentService.CreateMergeServiceFromFileName(document.FullPath, MergeConfigManager.Instance);
 
                 // Servies available and this kind of document can be merge. 
-                Boolean OfficeMergeSupported = odcService != null && odcService.IsFileMergeRecommended(document.FullPath);
+                Boolean OfficeMergeSupported = odcService != null && odcService.IsFileMergeRecommended(document.FullPath, MergeConfigManager.Instance);
 
                 // Office doc merge: put the release files at hand, save bases
                 List<String> releaseFiles = new List<string>(releases.Count);
@@ -585,7 +585,7 @@ namespace UILogic
                             LocalizedString.Get("Message.DoYouWant", latestDoc.Name),
                             LocalizedString.Get("se_confirm"),
                             buttons,
-                            MessageBoxIcon.Question))
+                            MessageBoxIcon.Question, null))
                         {
                             case 0:
                                 if (odi.IsMerge)
@@ -1092,7 +1092,7 @@ namespace UILogic
                                   LocalizedString.Get("Message.Open.Document", d.Name),
                                   LocalizedString.Get("se_confirm"),
                                   items,
-                                  MessageBoxIcon.Question);
+                                  MessageBoxIcon.Question, null);
             }
 
             switch (choice)
