@@ -5,6 +5,8 @@ using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using CeLib;
+using Com.EltaNex.Common.CalneDex;
+using Com.EltaNex.Common.CalneDex.Permissions;
 using Com.EltaNex.Common.Configuration;
 using Com.EltaNex.Common.Db.Access;
 using Com.EltaNex.Common.DocumentService;
@@ -34,6 +36,8 @@ namespace ZalreTix.Tests
             List<string> seen = new List<string>();
             if (args[1] == "documents")
                 Documents(seen);
+            else if (args[1] == "permissions")
+                Permissions(seen);
             else
                 Refusals(seen);
             Console.WriteLine("RESULT " + string.Join("|", seen));
@@ -111,6 +115,26 @@ namespace ZalreTix.Tests
             d.Undelete();
             seen.Add(d.IsDeleted.ToString());
             seen.Add(g.DeletedObject.Count.ToString());
+        }
+
+        /// <summary>
+        /// A right set for a peer on a folder holds for the documents in it that have none of their own;
+        /// the default right of the group (every peer) holds for the others. Rights: read, write, delete, change right.
+        /// </summary>
+        static void Permissions(List<string> seen)
+        {
+            IGroup g = NewGroup("Rights");
+            IFolder specs = g.RootFolder.AddFolder("Specs", "", null);
+            IDocument d = NewDocument(specs, "p.txt", "p");
+            Guid bob = Guid.NewGuid(), carol = Guid.NewGuid();
+            PermissionManager.AddOrUpdatePermission(new Permission(specs.Id, bob, 1 << (int)RightEnum.Read));
+            Permission pb = PermissionManager.GetPermission(d.Id, SEObjectTypes.Document, bob);
+            Permission pc = PermissionManager.GetPermission(d.Id, SEObjectTypes.Document, carol);
+            seen.Add(pb.hasPerm(RightEnum.Read) + "," + pb.hasPerm(RightEnum.Write) + "," + pb.hasPerm(RightEnum.Delete));
+            seen.Add(pc.Perm == PermissionManager.GetPermission(g.RootFolder.Id, SEObjectTypes.Folder, Guid.Empty).Perm ? "default" : pc.Perm.ToString());
+            // a right of the document's own wins over the folder's
+            PermissionManager.AddOrUpdatePermission(new Permission(d.Id, bob, (1 << (int)RightEnum.Read) | (1 << (int)RightEnum.Delete)));
+            seen.Add(PermissionManager.GetPermission(d.Id, SEObjectTypes.Document, bob).hasPerm(RightEnum.Delete).ToString());
         }
 
         static void Refusals(List<string> seen)

@@ -28,6 +28,12 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void Permissions_FolderRightHoldsForItsDocuments_DocumentRightWins()
+        {
+            Assert.Equal("True,False,False|default|True", Run("permissions"));
+        }
+
+        [Fact]
         public void WrongOperations_AreRefused()
         {
             Assert.Equal("NotCheckedOutException|1|NotUniqueException|NotUniqueException|DuplicateNameException", Run("refusals"));
