@@ -1,11 +1,18 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 using ZalreTix.Client.Commands;
+using ZalreTix.Client.PM;
+using ZalreTix.Client.Remoting;
+using ZalreTix.Client.Remoting.Observer;
+using ZalreTix.Remote.Dto;
+using ZalreTix.Remote.EventArgument;
+using ZalreTix.Remote.Server;
 using ZalreTix.Client.PM.BackGround;
 using ZalreTix.Client.PM.Task;
 
@@ -104,6 +111,28 @@ namespace ZalreTix.Tests
             // the config parameter is no item; the failing x2 ends the delete step, no handler asked to go on
             Assert.Equal(new[] { "list x", "delete x1" }, seen.ToArray());
             Assert.False(lastStepClean);
+        }
+
+        [Fact]
+        public void Observers_ClaimEveryEventThePresentationModelTakes_AndPassTheServersEventsOn()
+        {
+            // the observers as Registration sets them up once registered (the proxy is their cache)
+            var observer = new ClientObserver(Guid.NewGuid(), "P011");
+            RemoteServerProxy proxy = RemoteServerProxy.Instance;
+            foreach (IObserver o in new IObserver[] { new GlobalObserver(), new NetworkObserver(), new PeerObserver(proxy, null),
+                new GroupObserver(proxy, null), new DocumentObserver(proxy, null), new FolderObserver(proxy, null), new UpdateObserver() })
+                observer.RegisterObserver(o);
+            // the presentation model subscribes to the events the server sends: none is left unclaimed
+            new PMZalreTix(observer, proxy, PromptFactory.Create(PromptFactoryType.Terminal, null, null));
+
+            var got = new BlockingCollection<string>();
+            observer.Subcribe2Event(EventType.GroupDiscovered, (s, e) => got.Add(((GroupDiscoverEventArgs)e).Groups[0].Name));
+            var group = new XGroup(Guid.NewGuid()) { Name = "team" };
+            observer.Update(EventType.GroupDiscovered, new GroupDiscoverEventArgs(new List<XGroup> { group }, Guid.NewGuid(), Guid.NewGuid()));
+            string name;
+            Assert.True(got.TryTake(out name, 10000));
+            Assert.Equal("team", name);
+            Assert.Throws<NotSupportedException>(() => observer.Subcribe2Event(EventType.ServerStarted, delegate { }));
         }
     }
 }
