@@ -52,7 +52,7 @@ namespace ZalreTix.Explorer.Views
         public override void UpdateView(bool force)
         {
             // Subscribing on every UpdateView is paired with the unsubscribe in UnLoadView.
-            SESrv.Instance.ClientObserver.Subcribe2Event(EventType.DiscoverGroup, GroupDiscoveredHandler);
+            SESrv.Instance.ClientObserver.Subcribe2Event(EventType.GroupDiscovered, GroupDiscoveredHandler);
             // Any search still running from an earlier visit is stopped before the fields are
             // cleared.
             StopSearch();
@@ -67,7 +67,7 @@ namespace ZalreTix.Explorer.Views
 
         public override void UnLoadView()
         {
-            SESrv.Instance.ClientObserver.Unsubcribe2Event(EventType.DiscoverGroup, GroupDiscoveredHandler);
+            SESrv.Instance.ClientObserver.Unsubcribe2Event(EventType.GroupDiscovered, GroupDiscoveredHandler);
         }
 
         #endregion

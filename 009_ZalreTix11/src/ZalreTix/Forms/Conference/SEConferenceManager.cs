@@ -69,7 +69,7 @@ namespace ZalreTix.Forms.Conference
                 Directory.CreateDirectory(m_history_path);
             parentControl = parent;
             // The manager subscribes once, when it is created; Dispose removes the same handler.
-            SESrv.Instance.ClientObserver.Subcribe2Event(EventType.AfterConferenceMessageSentOrReceived, MessageSentOrReceivedHandle);
+            SESrv.Instance.ClientObserver.Subcribe2Event(EventType.PeerConfMessageReceived, MessageSentOrReceivedHandle);
             m_dicConfHistView = new Dictionary<Guid, SEConferenceHistoryView>();
         }
 
@@ -294,7 +294,7 @@ namespace ZalreTix.Forms.Conference
 
         public void Dispose()
         {
-            SESrv.Instance.ClientObserver.Unsubcribe2Event(EventType.AfterConferenceMessageSentOrReceived, MessageSentOrReceivedHandle);
+            SESrv.Instance.ClientObserver.Unsubcribe2Event(EventType.PeerConfMessageReceived, MessageSentOrReceivedHandle);
             // Clears the singleton so a later Initialize builds a new manager and subscribes
             // again.
             ConferenceManager = null;
