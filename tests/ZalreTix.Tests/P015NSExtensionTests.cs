@@ -34,13 +34,15 @@ namespace ZalreTix.Tests
         }
 
         // Explorer (the host, named as Windows names it) opens the root while no server runs: the
-        // extension's connection fails and the root shows the not-connected message as its only child
+        // extension's connection fails, the root shows the not-connected message as its only child
+        // and offers only to reconnect
         [Fact]
-        public void NoServer_TheRootShowsTheNotConnectedMessage()
+        public void NoServer_TheRootShowsTheNotConnectedMessageAndOffersToReconnect()
         {
             var r = ProgramRunner.Run("Explorer.exe", "ZalreTix.NSExtension.dll --wait 1");
             Assert.Contains("root: ZalreTix", r.Output);
             Assert.Contains("\n  Message.NotConnected_ZALRETIX | Column.Name=Message.NotConnected_ZALRETIX", r.Output.Replace("\r", ""));
+            Assert.Contains("menu of ZalreTix: Button.TryConnectZalreTix [reconnect]\n", r.Output.Replace("\r", ""));
         }
     }
 }
