@@ -1,12 +1,16 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
+using ZalreTix.Client.PM;
 
 namespace ZalreTix.Client.UIAdapters.WinForms
 {
     /// <summary>
     /// The navigation tree of the client window: a TreeView whose Tag is this control, so the
-    /// node bags find it. The current node is the one whose view the right pane shows;
-    /// LoadView asks the window to show a view for a node.
+    /// node bags find it. A node fills its children when expanded; the current node (selected)
+    /// is the one whose view the right pane shows: LoadView asks the window to show it. Nodes are
+    /// found by their object's key.
     /// </summary>
     public class SETreeView : UserControl
     {
@@ -18,7 +22,89 @@ namespace ZalreTix.Client.UIAdapters.WinForms
         public SETreeView()
         {
             treeView.Tag = this;
+            treeView.BeforeExpand += delegate(object sender, TreeViewCancelEventArgs e)
+            {
+                TreeNodeBag bag = e.Node.Tag as TreeNodeBag;
+                if (bag != null)
+                    bag.PopulateNode(false);
+            };
+            treeView.AfterSelect += delegate(object sender, TreeViewEventArgs e) { SetCurrentNode(e.Node, false, false); };
             Controls.Add(treeView);
+        }
+
+        public ImageList ImageList
+        {
+            get { return treeView.ImageList; }
+            set { treeView.ImageList = value; }
+        }
+
+        public TreeNode SelectedNode
+        {
+            get { return treeView.SelectedNode; }
+        }
+
+        public TreeNode AddRootNode(TreeNodeBag bag)
+        {
+            TreeNode node = treeView.Nodes.Add(bag.ItemNode.Key, bag.GetColumnValue(SEColumnType.Column_Name).ToString());
+            bag.TreeNode = node;
+            node.Tag = bag;
+            bag.UpdateData();
+            return node;
+        }
+
+        public List<TreeNodeBag> GetRootNodes()
+        {
+            return treeView.Nodes.Cast<TreeNode>().Select(node => node.Tag).OfType<TreeNodeBag>().ToList();
+        }
+
+        /// <summary>
+        /// The bag of the node shown for the object with this key, anywhere in the tree; null if none.
+        /// </summary>
+        public TreeNodeBag GetBag(string key)
+        {
+            TreeNode[] nodes = treeView.Nodes.Find(key, true);
+            return nodes.Length == 0 ? null : nodes[0].Tag as TreeNodeBag;
+        }
+
+        public TreeNodeBag GetFolderBag(PMFolder folder)
+        {
+            return GetBag(folder.Key);
+        }
+
+        public void SetCurrentNode(IPMObject pmObject)
+        {
+            TreeNodeBag bag = GetBag(pmObject.Key);
+            if (bag != null)
+                SetCurrentNode(bag.TreeNode, true, false);
+        }
+
+        public void Delete(IPMObject pmObject)
+        {
+            TreeNodeBag bag = GetBag(pmObject.Key);
+            if (bag != null)
+                bag.Delete();
+        }
+
+        /// <summary>
+        /// Removes the child's node under the parent's node (the same object may show under
+        /// several parents: group content, recycle bin).
+        /// </summary>
+        public void Delete(IPMObject parent, IPMObject child)
+        {
+            TreeNodeBag parentBag = GetBag(parent.Key);
+            if (parentBag == null)
+                return;
+            TreeNode[] nodes = parentBag.TreeNode.Nodes.Find(child.Key, false);
+            TreeNodeBag bag = nodes.Length == 0 ? null : nodes[0].Tag as TreeNodeBag;
+            if (bag != null)
+                bag.Delete();
+        }
+
+        public void BackToParentFolder()
+        {
+            TreeNode node = treeView.SelectedNode;
+            if (node != null && node.Parent != null)
+                SetCurrentNode(node.Parent, true, false);
         }
 
         public TreeView TreeView
