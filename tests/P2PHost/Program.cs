@@ -10,6 +10,7 @@ using System.Threading;
 using CeLib;
 using Com.EltaNex.Common.Configuration;
 using Com.EltaNex.Common.Db.Access;
+using Com.EltaNex.Common.DocumentService;
 using Com.EltaNex.Common.FolderService;
 using Com.EltaNex.Common.Global;
 using Com.EltaNex.Common.GroupService;
@@ -41,6 +42,8 @@ namespace ZalreTix.Tests
             Start(dir);
             if (scenario == "sync" && !isB)
                 GroupServiceSingleton.Get().CreateGroup("Team", "", GroupType.NORMAL, new List<IPeer> { PeerServiceSingleton.Get().Local }, null, "", false);
+            if (scenario == "download" && isB)
+                Share(root);
 
             int port = FreePort();
             FileShareEngine fse = BTServiceSingleton.Init(null);
@@ -68,7 +71,7 @@ namespace ZalreTix.Tests
 
             List<string> seen = new List<string>();
             if (scenario == "download")
-                Download(fse, isB, other, seen);
+                Download(root, isB, other, seen);
             else
                 Thread.Sleep(3000);
             StringWriter links = new StringWriter();
@@ -88,35 +91,53 @@ namespace ZalreTix.Tests
             Console.WriteLine("RESULT " + (isB ? "b " : "a ") + string.Join("|", seen));
             Console.Out.Flush();
             File.WriteAllText(Path.Combine(root, (isB ? "b" : "a") + ".done"), "");
-            for (int i = 0; i < 100 && !File.Exists(Path.Combine(root, (isB ? "a" : "b") + ".done")); i++)
+            for (int i = 0; i < 300 && !File.Exists(Path.Combine(root, (isB ? "a" : "b") + ".done")); i++)
                 Thread.Sleep(100);
             if (child != null)
                 child.WaitForExit(20000);
             Environment.Exit(0);
         }
 
-        /// <summary>B holds a 50 KB content of a group of A and B; A downloads it.</summary>
-        static void Download(FileShareEngine fse, bool isB, Guid other, List<string> seen)
+        /// <summary>B adds a 50 KB document to a group before its networking starts; A downloads the
+        /// release's content from B: A loads its share in the engine (as a peer knowing the release does),
+        /// the share is announced to the group, B's transfer manager finds the content in its
+        /// database and seeds it.</summary>
+        static void Share(string root)
         {
+            string share = Path.Combine(root, "content");
+            IGroup g = GroupServiceSingleton.Get().CreateGroup("Share", "", GroupType.NORMAL, new List<IPeer> { PeerServiceSingleton.Get().Local }, null, "", false);
+            byte[] bytes = new byte[50000];
+            new Random(5).NextBytes(bytes);
+            string file = Path.Combine(root, "plan.bin");
+            File.WriteAllBytes(file, bytes);
+            IRelease r = g.RootFolder.AddDocument(file, "", null).Release;
+            File.WriteAllText(share + ".tmp", g.Id + " " + r.DocumentId + " " + r.ReleaseContentId + " " + r.Size + " " + r.Signature);
+            File.Move(share + ".tmp", share);
+        }
+
+        static void Download(string root, bool isB, Guid other, List<string> seen)
+        {
+            if (isB)
+            {
+                Thread.Sleep(5000);
+                return;
+            }
             for (int i = 0; i < 50 && SEP2PConnectionManager.Instance.SynchroConnectionCount == 0; i++)
                 Thread.Sleep(100);
-            Guid gid = new Guid("11111111-1111-1111-1111-111111111111"), cid = new Guid("22222222-2222-2222-2222-222222222222");
+            string[] c = File.ReadAllText(Path.Combine(root, "content")).Split(' ');
+            // the content's share, as a peer of the group that knows the release loads it
+            Guid gid = new Guid(c[0]), cid = new Guid(c[2]);
             PeerMonitor.CreateGroupLinks(gid, new Guid[] { Data.PeerId, other });
-            byte[] content = new byte[50000];
-            new Random(5).NextBytes(content);
-            string file = Path.Combine(fse.Settings.SavePath, cid + ".ct");
-            if (isB)
-                File.WriteAllBytes(file, content);
+            FileShareEngine fse = BTServiceSingleton.Init(null);
             ManualResetEvent done = new ManualResetEvent(false);
             fse.DownloadComplete += delegate { done.Set(); };
-            Dictionary<string, object> props = new Dictionary<string, object> { { "rsize", 50000L }, { "rsign", "s" } };
-            FileShareManager man = fse.LoadFileShare(gid, Guid.Empty, cid, 16384, content.Length, MonoTorrent.Client.TorrentSettings.DefaultSettings(), props);
-            fse.Start(man);
-            if (isB)
-                return;
-            seen.Add(done.WaitOne(15000) ? "complete" : "incomplete");
+            Dictionary<string, object> props = new Dictionary<string, object> { { "brid", Guid.Empty.ToString() }, { "rsize", long.Parse(c[3]) }, { "rsign", c[4] } };
+            fse.Start(fse.LoadFileShare(gid, new Guid(c[1]), cid, 16384, long.Parse(c[3]), MonoTorrent.Client.TorrentSettings.DefaultSettings(), props));
+            seen.Add(done.WaitOne(20000) ? "complete" : "incomplete");
+            string got = Path.Combine(DbManager.ContentSavePath, cid + ".ct");
             using (SHA1 sha = SHA1.Create())
-                seen.Add(Convert.ToBase64String(sha.ComputeHash(File.ReadAllBytes(file))) == Convert.ToBase64String(sha.ComputeHash(content)) ? "same hash" : "other hash");
+                seen.Add(File.Exists(got) && Convert.ToBase64String(sha.ComputeHash(File.ReadAllBytes(got)))
+                    == Convert.ToBase64String(sha.ComputeHash(File.ReadAllBytes(Path.Combine(root, "plan.bin")))) ? "same hash" : "other hash");
         }
 
         static int FreePort()
@@ -156,6 +177,7 @@ namespace ZalreTix.Tests
             IFolderService fs = FolderServiceSingleton.Get();
             fs.RootPath = Directory.CreateDirectory(Path.Combine(dir, "SE")).FullName;
             Data.SEPath = fs.RootPath;
+            DocumentServiceSingleton.Get();
         }
     }
 }

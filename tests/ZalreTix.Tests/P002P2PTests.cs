@@ -39,6 +39,12 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void Download_ContentSharedByTheOtherPeer_SameHash()
+        {
+            Assert.Equal("linked|complete|same hash", Run("download")["a"]);
+        }
+
+        [Fact]
         public void PeerNotRegisteredForSync_WrongInfoHash_IsRefused()
         {
             var res = Run("wronghash");
