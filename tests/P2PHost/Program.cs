@@ -52,7 +52,7 @@ namespace ZalreTix.Tests
             File.WriteAllText(Path.Combine(root, (isB ? "b" : "a") + ".tmp"), Data.PeerId + " " + port);
             File.Move(Path.Combine(root, (isB ? "b" : "a") + ".tmp"), Path.Combine(root, (isB ? "b" : "a") + ".id"));
             string otherFile = Path.Combine(root, (isB ? "a" : "b") + ".id");
-            while (!File.Exists(otherFile))
+            for (int i = 0; i < 300 && !File.Exists(otherFile); i++)
                 Thread.Sleep(100);
             string[] o = File.ReadAllText(otherFile).Split(' ');
             Guid other = new Guid(o[0]);
