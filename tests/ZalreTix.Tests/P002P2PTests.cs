@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Com.EltaNex.Common.P2P;
+using MonoTorrent.Client;
 using Xunit;
 
 namespace ZalreTix.Tests
@@ -50,6 +52,47 @@ namespace ZalreTix.Tests
             var res = Run("wronghash");
             Assert.Equal("no link", res["a"]);
             Assert.Equal("no link", res["b"]);
+        }
+
+        /// <summary>A message as the peer reads it off the wire.</summary>
+        static IdentityCheckMessage Wire(IdentityCheckMessage m)
+        {
+            byte[] b = new byte[m.ByteLength + 4];
+            m.Encode(b, 0);
+            IdentityCheckMessage r = new IdentityCheckMessage();
+            r.Decode(b, 5, b.Length - 5);
+            return r;
+        }
+
+        [Fact]
+        public void IdentityCheck_OnlyTheAnswerToOurChallengeValidates()
+        {
+            PeerConnectionID link = new PeerConnectionID(new Peer("", "127.0.0.1:2000"));
+            IdentityCheckMessage mine = new IdentityCheckMessage("127.0.0.1:1000");
+            IdentityCheckMessage answer = Wire(Wire(mine).GetResponse(link));
+            IdentityCheckMessage otherAnswer = Wire(Wire(new IdentityCheckMessage("127.0.0.1:1000")).GetResponse(link));
+            Assert.False(mine.Validate(otherAnswer));
+            Assert.True(mine.Validate(answer));
+        }
+
+        [Fact]
+        public void LinkKey_GivesBackItsPeer_AnotherKeyIsRefused()
+        {
+            Guid pid = Guid.NewGuid();
+            Assert.Equal(pid, PeerConnection.GetPeerId(PeerConnection.GetInfoHash(pid)));
+            Assert.Throws<ArgumentException>(() => PeerConnection.GetPeerId(new byte[20]));
+        }
+
+        [Fact]
+        public void ContentInfoHash_SameOnBothPeers_OtherForAnotherSignature()
+        {
+            Guid g = Guid.NewGuid(), c = Guid.NewGuid();
+            // the holder's properties, and the same as the other peer reads them from an announce
+            var mine = new Dictionary<string, object> { { "brid", Guid.Empty }, { "rsize", 50000 }, { "rsign", "s1" } };
+            var announced = new Dictionary<string, object> { { "rsign", "s1" }, { "rsize", 50000L }, { "brid", Guid.Empty.ToString() } };
+            Assert.Equal(SETorrent.GetInfoHash(g, c, mine), SETorrent.GetInfoHash(g, c, announced));
+            announced["rsign"] = "s2";
+            Assert.NotEqual(SETorrent.GetInfoHash(g, c, mine), SETorrent.GetInfoHash(g, c, announced));
         }
     }
 }
