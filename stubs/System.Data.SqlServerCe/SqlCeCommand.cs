@@ -118,10 +118,12 @@ namespace System.Data.SqlServerCe
                 throw new InvalidOperationException("The connection is not open.");
             if (string.IsNullOrEmpty(CommandText))
                 throw new InvalidOperationException("The command text was not set.");
-            SqliteCommand c = connection.Inner.CreateCommand();
+            // a command of this thread joins the transaction it holds open on the file (SqlCeConnection)
+            SqlCeTransaction t = transaction ?? SqlCeConnection.OpenTransaction(connection);
+            SqliteCommand c = (t != null ? t.Connection : connection).Inner.CreateCommand();
             c.CommandText = SqlCeTranslator.Translate(CommandText);
-            if (transaction != null)
-                c.Transaction = transaction.Inner;
+            if (t != null)
+                c.Transaction = t.Inner;
             foreach (SqlCeParameter p in parameters)
             {
                 SqliteParameter sp = new SqliteParameter(p.ParameterName, p.Value ?? DBNull.Value);

@@ -2,6 +2,10 @@
 // database file is one SQLite file opened through Mono.Data.Sqlite. A database created with a
 // password keeps its hash in a table of its own; opening it with another password (or none) is
 // refused with SQL CE's native error 25028, as SQL CE does. The data itself is not encrypted.
+// SQL CE locks rows, SQLite the file: a thread holding a transaction open on one connection that
+// writes through another connection to the same file would wait on itself. So while a thread holds
+// a transaction open, its commands without a transaction on other connections to that file run in
+// that transaction (they see its rows and are rolled back with it, where SQL CE would keep them).
 using System.Collections.Generic;
 using System.Data.Common;
 using System.IO;
@@ -17,6 +21,10 @@ namespace System.Data.SqlServerCe
 
         private string connectionString;
         private SqliteConnection inner;
+
+        // per thread: the file (full path) -> the transaction this thread holds open on it
+        [ThreadStatic]
+        private static Dictionary<string, SqlCeTransaction> openTransactions;
 
         public SqlCeConnection() { }
 
@@ -102,7 +110,43 @@ namespace System.Data.SqlServerCe
             // SQLite knows only two levels; the stronger ones lock the whole file as SQLite does
             IsolationLevel il = (isolationLevel == IsolationLevel.Serializable || isolationLevel == IsolationLevel.RepeatableRead)
                 ? IsolationLevel.Serializable : IsolationLevel.ReadCommitted;
-            return new SqlCeTransaction(this, SqlCeException.Wrap(() => inner.BeginTransaction(il)));
+            SqlCeTransaction t = new SqlCeTransaction(this, SqlCeException.Wrap(() => inner.BeginTransaction(il)));
+            if (OpenTransaction(this) == null)
+                openTransactions[FileKey()] = t;
+            return t;
+        }
+
+        /// <summary>
+        /// The transaction this thread holds open on another connection to the same file, or null.
+        /// </summary>
+        internal static SqlCeTransaction OpenTransaction(SqlCeConnection c)
+        {
+            if (openTransactions == null)
+                openTransactions = new Dictionary<string, SqlCeTransaction>();
+            SqlCeTransaction t;
+            string key = c.FileKey();
+            if (!openTransactions.TryGetValue(key, out t))
+                return null;
+            if (t.Inner.Connection == null || t.Connection.State != ConnectionState.Open)
+            {
+                // committed, rolled back or closed meanwhile
+                openTransactions.Remove(key);
+                return null;
+            }
+            return t.Connection == c ? null : t;
+        }
+
+        internal static void TransactionEnded(SqlCeTransaction t)
+        {
+            SqlCeTransaction open;
+            string key = t.Connection.FileKey();
+            if (openTransactions != null && openTransactions.TryGetValue(key, out open) && open == t)
+                openTransactions.Remove(key);
+        }
+
+        private string FileKey()
+        {
+            return Path.GetFullPath(Settings(connectionString).Path);
         }
 
         public new SqlCeCommand CreateCommand()

@@ -28,6 +28,7 @@ namespace System.Data.SqlServerCe
 
         public override void Commit()
         {
+            SqlCeConnection.TransactionEnded(this);
             SqlCeException.Wrap(() => { inner.Commit(); return 0; });
         }
 
@@ -38,7 +39,19 @@ namespace System.Data.SqlServerCe
 
         public override void Rollback()
         {
+            SqlCeConnection.TransactionEnded(this);
             SqlCeException.Wrap(() => { inner.Rollback(); return 0; });
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            // a transaction left open is rolled back, as SQL CE does
+            if (disposing)
+            {
+                SqlCeConnection.TransactionEnded(this);
+                inner.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

@@ -36,6 +36,8 @@ namespace ZalreTix.Tests
             List<string> seen = new List<string>();
             if (args[1] == "documents")
                 Documents(seen);
+            else if (args[1] == "invite")
+                Invite(seen);
             else if (args[1] == "permissions")
                 Permissions(seen);
             else
@@ -135,6 +137,15 @@ namespace ZalreTix.Tests
             // a right of the document's own wins over the folder's
             PermissionManager.AddOrUpdatePermission(new Permission(d.Id, bob, (1 << (int)RightEnum.Read) | (1 << (int)RightEnum.Delete)));
             seen.Add(PermissionManager.GetPermission(d.Id, SEObjectTypes.Document, bob).hasPerm(RightEnum.Delete).ToString());
+        }
+
+        static void Invite(List<string> seen)
+        {
+            RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(1024);
+            IPeer bob = PeerServiceSingleton.Get().CreatePeer(Guid.NewGuid(), "bob", "", "peer B", rsa.ToXmlString(false));
+            bob.CommitLocally();
+            IGroup g = GroupServiceSingleton.Get().CreateGroup("Pair", "", GroupType.NORMAL, new List<IPeer> { me, bob }, null, "", false);
+            seen.Add(g.IsMember(bob).ToString());
         }
 
         static void Refusals(List<string> seen)

@@ -28,6 +28,12 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void GroupWithSecondMember_IsCreated()
+        {
+            Assert.Equal("True", Run("invite"));
+        }
+
+        [Fact]
         public void Permissions_FolderRightHoldsForItsDocuments_DocumentRightWins()
         {
             Assert.Equal("True,False,False|default|True", Run("permissions"));
