@@ -146,6 +146,22 @@ namespace ZalreTix.Tests
             bob.CommitLocally();
             IGroup g = GroupServiceSingleton.Get().CreateGroup("Pair", "", GroupType.NORMAL, new List<IPeer> { me, bob }, null, "", false);
             seen.Add(g.IsMember(bob).ToString());
+
+            // what A does to the group's folders and documents is logged for B (redo log), by method index
+            IFolder specs = g.RootFolder.AddFolder("Specs", "", null);
+            IDocument d = NewDocument(specs, "c.txt", "shared");
+            d.CheckOut(new MemoryStream(), null, "editing");
+            d.CheckIn(new MemoryStream(Encoding.UTF8.GetBytes("shared v1")), "v1");
+            d.Delete();
+            NewDocument(specs, "e.txt", "other").CheckOut(new MemoryStream(), null, "editing");
+            Guid folders = ObjectServiceSingleton.Get().FindEntityMapping(typeof(FolderManager)).TypeId;
+            Guid documents = ObjectServiceSingleton.Get().FindEntityMapping(typeof(DocumentManager)).TypeId;
+            List<string> logged = new List<string>();
+            using (DbDataReader r = DbManager.ExecuteReader(null, "SELECT type_id, method_id FROM t_redo_log WHERE fk_group_id=@gid AND (type_id=@f OR type_id=@d) ORDER BY invoke_date",
+                DbManager.GetDbParameter("@gid", g.Id), DbManager.GetDbParameter("@f", folders), DbManager.GetDbParameter("@d", documents)))
+                while (r.Read())
+                    logged.Add((r.GetGuid(0) == folders ? "F" : "D") + r.GetInt32(1));
+            seen.Add(string.Join(",", logged));
         }
 
         static void Refusals(List<string> seen)

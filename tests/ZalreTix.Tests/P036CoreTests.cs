@@ -28,9 +28,11 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
-        public void GroupWithSecondMember_IsCreated()
+        public void GroupWithSecondMember_FolderAndDocumentChangesAreLoggedForIt()
         {
-            Assert.Equal("True", Run("invite"));
+            // folder created (F1), document created (D2), its content (D10), checked out (D4, dropped by the
+            // check-in), checked in (D8), deleted (D5); a second document created and checked out
+            Assert.Equal("True|F1,D2,D10,D8,D5,D2,D10,D4", Run("invite"));
         }
 
         [Fact]
