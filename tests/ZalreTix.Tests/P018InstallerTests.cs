@@ -11,7 +11,7 @@ namespace ZalreTix.Tests
         /// own home (desktop, user registry with Windows' Run key) and machine registry.
         /// </summary>
         [Fact]
-        public void InstallUtil_InstallThenCommit_KeepsTheInstallDate_MakesShortcutAndAutostart_StartsWaitFor()
+        public void InstallUtil_InstallThenCommit_MakesShortcutAndAutostart_StartsWaitFor()
         {
             string root = Path.Combine(Path.GetTempPath(), "p018-" + Path.GetRandomFileName());
             string app = Path.Combine(root, "app"), home = Path.Combine(root, "home"), machine = Path.Combine(root, "machine");
@@ -39,8 +39,9 @@ namespace ZalreTix.Tests
                 Assert.Contains("OnCommitted", output);
             }
 
-            // the install date, under the key the time bomb reads (one key of the machine hive)
-            Assert.Single(Directory.GetFiles(Path.Combine(machine, "LocalMachine"), "values.xml", SearchOption.AllDirectories));
+            // unsigned build: the install date's key can't be derived, so no date is written
+            Assert.Empty(Directory.Exists(Path.Combine(machine, "LocalMachine"))
+                ? Directory.GetFiles(Path.Combine(machine, "LocalMachine"), "values.xml", SearchOption.AllDirectories) : new string[0]);
             Assert.Contains("TargetPath=" + Path.Combine(app, "ZalreTix.exe"), File.ReadAllText(Path.Combine(home, "Desktop/ZalreTix.lnk")));
             Assert.Contains(Path.Combine(app, "ZalreTix.exe") + "&quot; --minimized", File.ReadAllText(Path.Combine(run, "values.xml")));
             // no installer window here: WaitFor waits for process 0

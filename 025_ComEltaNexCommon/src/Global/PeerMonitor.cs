@@ -161,7 +161,7 @@ namespace Com.EltaNex.Common.Global
 
         /// <summary>
         /// The peer answered on a network: its location is kept and, if it was offline, it goes
-        /// online. A negative port keeps the port known before.
+        /// online. A negative port keeps the port known before; with none known, no location is kept.
         /// </summary>
         public static void PeerWasSeen(Guid pid, byte[] ip, int port, NetworkType nt)
         {
@@ -174,8 +174,9 @@ namespace Com.EltaNex.Common.Global
                 p.Locations.TryGetValue(nt, out old);
                 if (port < 0 && old != null)
                     port = int.Parse(old.Substring(old.LastIndexOf(':') + 1));
-                if (ip != null && ip.Length > 0)
-                    p.Locations[nt] = new IPAddress(ip) + ":" + Math.Max(port, 0);
+                // a sighting without a port (and none known before) gives no place to reach the peer
+                if (ip != null && ip.Length > 0 && port >= 0)
+                    p.Locations[nt] = new IPAddress(ip) + ":" + port;
                 p.LastSeen[nt] = DateTime.Now;
                 cameOnline = !p.Online;
                 p.Online = true;
