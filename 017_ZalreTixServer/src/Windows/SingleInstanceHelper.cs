@@ -4,7 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 
-namespace Com.EltaNex.Windows
+namespace Windows
 {
     /// <summary>
     /// Tells whether another process of this program already runs under a name. A named mutex

@@ -182,7 +182,7 @@ namespace ZalreTix.Server.State.Concrete
         public override void OnEvent(IServerStateContext context, Transition transition)
         {
             Trace("New instance");
-            bool alreadyRunning = Com.EltaNex.Windows.SingleInstanceHelper.IsAlreadyRunning("Srv");
+            bool alreadyRunning = Windows.SingleInstanceHelper.IsAlreadyRunning("Srv");
             context.AlreadyRunning = alreadyRunning;
             context.OnEvent(alreadyRunning ? new Transition(TransitionName.AlreadyRunning) : new Transition(TransitionName.OK));
         }
