@@ -151,6 +151,18 @@ namespace Com.EltaNex.Common.MRemoting
                 
                 // Restore the target object URI for dispatching
                 m.Properties["__Uri"] = m.Properties["SE_Uri"];
+                // Mono resolves a call's method on deserializing, on the sender's proxy type; the object
+                // at the URI is another type (VirtualSpaceServerSide for VirtualSpaceRemotingProxy): the
+                // call is resolved again on it, by name and signature
+                Type st = System.Runtime.Remoting.RemotingServices.GetServerTypeForUri((string)m.Properties["SE_Uri"]);
+                if (st != null && m.MethodBase != null && m.MethodBase.DeclaringType != st)
+                {
+                    MethodCall mc = new MethodCall(new Header[] { new Header("__Uri", m.Properties["SE_Uri"]),
+                        new Header("__TypeName", st.AssemblyQualifiedName), new Header("__MethodName", m.MethodName),
+                        new Header("__MethodSignature", m.MethodSignature), new Header("__Args", m.Args) });
+                    mc.Properties["local_time"] = m.Properties["local_time"];
+                    m = mc;
+                }
 
                 Console.Out.WriteLine(" [{0}] MChannel message process: {1} \n", mh.MessageID, m.MethodName);
 

@@ -49,6 +49,7 @@ namespace ZalreTix.Tests
             FileShareEngine fse = BTServiceSingleton.Init(null);
             fse.Settings.ListenPort = port;
             VirtualSpaceServiceSingleton.Get().StartNetworking();
+            File.WriteAllText(Path.Combine(root, (isB ? "b" : "a") + ".pk"), PeerServiceSingleton.Get().Local.PublicKey);
             File.WriteAllText(Path.Combine(root, (isB ? "b" : "a") + ".tmp"), Data.PeerId + " " + port);
             File.Move(Path.Combine(root, (isB ? "b" : "a") + ".tmp"), Path.Combine(root, (isB ? "b" : "a") + ".id"));
             string otherFile = Path.Combine(root, (isB ? "a" : "b") + ".id");
@@ -72,6 +73,8 @@ namespace ZalreTix.Tests
             List<string> seen = new List<string>();
             if (scenario == "download")
                 Download(root, isB, other, seen);
+            else if (scenario == "team")
+                Team(root, isB, other, seen);
             else
                 Thread.Sleep(3000);
             StringWriter links = new StringWriter();
@@ -138,6 +141,63 @@ namespace ZalreTix.Tests
             using (SHA1 sha = SHA1.Create())
                 seen.Add(File.Exists(got) && Convert.ToBase64String(sha.ComputeHash(File.ReadAllBytes(got)))
                     == Convert.ToBase64String(sha.ComputeHash(File.ReadAllBytes(Path.Combine(root, "plan.bin")))) ? "same hash" : "other hash");
+        }
+
+        /// <summary>
+        /// A creates a group with B as second member; B, which has accepted A, takes the invitation
+        /// (as its user does) and joins; A adds a folder and a document; B sees both after its sync and
+        /// checks the document out; A sees it, checks it out too (forced) and deletes it.
+        /// </summary>
+        static void Team(string root, bool isB, Guid other, List<string> seen)
+        {
+            for (int i = 0; i < 50 && SEP2PConnectionManager.Instance.SynchroConnectionCount == 0; i++)
+                Thread.Sleep(100);
+            IPeer o = PeerServiceSingleton.Get().CreatePeer(other, isB ? "a" : "b", "", "peer", File.ReadAllText(Path.Combine(root, (isB ? "a" : "b") + ".pk")));
+            o.Characteristics |= PeerCharacteristic.INSTALLED;
+            o.CommitLocally();
+            string joined = Path.Combine(root, "b.joined");
+            if (!isB)
+            {
+                IGroup g = GroupServiceSingleton.Get().CreateGroup("Team", "", GroupType.NORMAL, new List<IPeer> { PeerServiceSingleton.Get().Local, o }, null, "", false);
+                for (int i = 0; i < 100 && !File.Exists(joined); i++)
+                    Thread.Sleep(100);
+                string file = Path.Combine(root, "spec.txt");
+                File.WriteAllText(file, "shared");
+                IDocument d = g.RootFolder.AddFolder("Specs", "", null).AddDocument(file, "", null);
+                // B checks it out: A sees it; A deletes it: to the recycle bin on both
+                for (int i = 0; i < 150 && !d.IsCheckOutByPeer(other); i++)
+                    Thread.Sleep(100);
+                seen.Add(d.IsCheckOutByPeer(other).ToString());
+                // a second check-out is not refused: it is marked forced
+                d.CheckOut(new MemoryStream(), null, "mine too");
+                seen.Add(d.IsCheckOutForced.ToString());
+                d.Delete();
+                seen.Add(g.DeletedObject.Exists(x => x.Id == d.Id).ToString());
+                return;
+            }
+            IGroup t = null;
+            for (int i = 0; i < 100 && (t = GroupServiceSingleton.Get().LoadGroupByName("Team")) == null; i++)
+                Thread.Sleep(100);
+            if (t == null)
+                return;
+            GroupServiceSingleton.Get().SecuredWelcomePeerRemoteChecked(t);
+            File.WriteAllText(joined, "");
+            seen.Add(t.AccessGranted.ToString());
+            string folders = "";
+            for (int i = 0; i < 150 && !folders.Contains(":1"); i++)
+            {
+                Thread.Sleep(100);
+                folders = t.RootFolder == null ? "" : string.Join(",", t.RootFolder.Folders.ConvertAll(f => f.Name + ":" + f.Documents.Count));
+            }
+            seen.Add(folders);
+            if (!folders.Contains(":1"))
+                return;
+            IDocument b = t.RootFolder.Folders[0].Documents[0];
+            seen.Add(b.Name);
+            b.CheckOut(null, null, "editing");
+            for (int i = 0; i < 300 && !b.IsDeleted; i++)
+                Thread.Sleep(100);
+            seen.Add(b.IsDeleted + "," + t.DeletedObject.Exists(x => x.Id == b.Id));
         }
 
         static int FreePort()
