@@ -146,7 +146,7 @@ namespace ZalreTix.Tests
         /// <summary>
         /// A creates a group with B as second member; B, which has accepted A, takes the invitation
         /// (as its user does) and joins; A adds a folder and a document; B sees both after its sync and
-        /// checks the document out; A sees it, checks it out too (forced) and deletes it.
+        /// checks the document out with its content; A sees it, checks it out too (forced) and deletes it.
         /// </summary>
         static void Team(string root, bool isB, Guid other, List<string> seen)
         {
@@ -194,7 +194,14 @@ namespace ZalreTix.Tests
                 return;
             IDocument b = t.RootFolder.Folders[0].Documents[0];
             seen.Add(b.Name);
-            b.CheckOut(null, null, "editing");
+            // checked out with its content once that has come (a file transfer from A)
+            MemoryStream content = new MemoryStream();
+            for (int i = 0; i < 100 && content.Length == 0; i++)
+            {
+                try { b.CheckOut(content, null, "editing"); }
+                catch (Exception) { Thread.Sleep(100); }
+            }
+            seen.Add(System.Text.Encoding.UTF8.GetString(content.ToArray()));
             for (int i = 0; i < 300 && !b.IsDeleted; i++)
                 Thread.Sleep(100);
             seen.Add(b.IsDeleted + "," + t.DeletedObject.Exists(x => x.Id == b.Id));
