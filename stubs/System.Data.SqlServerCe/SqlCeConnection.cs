@@ -107,10 +107,11 @@ namespace System.Data.SqlServerCe
         {
             if (State != ConnectionState.Open)
                 throw new InvalidOperationException("The connection is not open.");
-            // SQLite knows only two levels; the stronger ones lock the whole file as SQLite does
-            IsolationLevel il = (isolationLevel == IsolationLevel.Serializable || isolationLevel == IsolationLevel.RepeatableRead)
-                ? IsolationLevel.Serializable : IsolationLevel.ReadCommitted;
-            SqlCeTransaction t = new SqlCeTransaction(this, SqlCeException.Wrap(() => inner.BeginTransaction(il)));
+            // every transaction takes the file's write lock as it begins (SQLite's Serializable, "BEGIN
+            // IMMEDIATE"), waiting for it as long as a writer does: in WAL mode a transaction that has read
+            // can no longer write once another connection has committed (its snapshot is stale, waiting
+            // does not help), where SQL CE's row locks let it through
+            SqlCeTransaction t = new SqlCeTransaction(this, SqlCeException.Wrap(() => inner.BeginTransaction(IsolationLevel.Serializable)));
             if (OpenTransaction(this) == null)
                 openTransactions[FileKey()] = t;
             return t;
