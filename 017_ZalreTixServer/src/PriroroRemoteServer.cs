@@ -5,6 +5,7 @@ namespace ZalreTix.Server
     using Com.EltaNex.Common.GroupService;
     using Com.EltaNex.Common.MessageProcessor;
     using Com.EltaNex.Common.PeerService;
+    using Characteristics = SEInterfaces.PeerCharacteristic;
     using Com.EltaNex.Common.ToolBox;
     using ZalreTix.Admin;
     using ZalreTix.Common.Network;
@@ -760,7 +761,7 @@ namespace ZalreTix.Server
                     {
                         // Only the local database peer is marked offline here, as explained in the
                         // note above.
-                        Com.EltaNex.Common.PeerService.IPeer localP = context.CoreServer.PeerService.LoadPeerById(Com.EltaNex.Common.PeerService.PeerService.LocalDbPeerId);
+                        Com.EltaNex.Common.PeerService.IPeer localP = context.CoreServer.PeerService.LoadPeerById(context.RemoteServer.PeerService.LocalDbPeerId);
                         if (localP != null)
                             localP.Offline();
                     }

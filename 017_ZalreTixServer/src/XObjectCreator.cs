@@ -14,6 +14,8 @@ using SEInterfaces.Permissions;
 using Com.EltaNex.Common.CalneDex.Permissions;
 using Com.EltaNex.Common.PeerService;
 using Com.EltaNex.Common.FolderService;
+using ReleaseCharacteristic = SEInterfaces.RelCharact;
+using DocumentCharacteristic = SEInterfaces.DocCharact;
 
 namespace ZalreTix.Server
 {

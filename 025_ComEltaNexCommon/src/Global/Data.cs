@@ -24,7 +24,7 @@ namespace Com.EltaNex.Common.Global
         /// <summary>
         /// Application state.
         /// </summary>
-        public enum SEState : int { Stopped, IsStarting , Started, IsStopping}
+        public enum SEState : int { Stopped, IsStarting , Started, IsStopping, InvalidDatabase}
         private static readonly Dictionary<string, object> extendedProperties = new Dictionary<string, object>();
 
         public static Dictionary<string, object> ExtendedProperties

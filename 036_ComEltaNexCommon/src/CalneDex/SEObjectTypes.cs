@@ -14,6 +14,10 @@ namespace Com.EltaNex.Common.CalneDex
 
         // Release VS Possession
         Release = 4,
+
+        // names the server uses
+        FOLDER = Folder,
+        DOCUMENT = Document,
     }
 }
 

@@ -229,6 +229,26 @@ namespace Com.EltaNex.Common.FolderService
             return d;
         }
 
+        public void CopyTo(IFolder target)
+        {
+            CopyToWithNewName(target, null);
+        }
+
+        /// <summary>
+        /// A copy of this folder in target (under name, or its own name when null): its documents
+        /// copied as Document.CopyToWithNewName copies them, its sub-folders in turn.
+        /// </summary>
+        public void CopyToWithNewName(IFolder target, string name)
+        {
+            Assert.Argument(target, "target");
+            AssertState();
+            IFolder copy = target.AddFolder(name ?? m_name, m_description, null);
+            foreach (IDocument d in Documents)
+                ((Document)d).CopyTo(copy);
+            foreach (IFolder f in Folders)
+                ((Folder)f).CopyTo(copy);
+        }
+
         public void MoveTo(IFolder target)
         {
             AssertState();

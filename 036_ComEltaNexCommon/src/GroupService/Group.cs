@@ -55,6 +55,8 @@ namespace Com.EltaNex.Common.GroupService
         [NonSerialized]
         bool? m_am_revoked;
         [NonSerialized]
+        bool? m_am_left;
+        [NonSerialized]
         FSEventHelper m_fsEventHelper = null;
         [NonSerialized]
         internal static GroupManager m_manager;
@@ -180,7 +182,21 @@ namespace Com.EltaNex.Common.GroupService
             }
         }
 
-        public bool AmLeft { get { AssertState(); return m_manager.IsLeft(m_id, Data.PeerId); } }
+        /// <summary>
+        /// Whether the local peer has left the group: as set (the server's copy of a client's group),
+        /// else read from the group service.
+        /// </summary>
+        public bool AmLeft
+        {
+            get
+            {
+                if (m_am_left != null)
+                    return m_am_left.Value;
+                AssertState();
+                return m_manager.IsLeft(m_id, Data.PeerId);
+            }
+            set { m_am_left = value; }
+        }
         /// <summary>
         /// The local peer's registration, read once from the group service and then kept as the
         /// group service sets it.

@@ -2536,6 +2536,54 @@ namespace Com.EltaNex.Common.GroupService
      * @param id L'identifiant du groupe.
      * @return Retourne le groupe souhaité sinon null.
      */
+    /// <summary>
+    /// The name g can be kept under locally: its own, or, when another group holds that name
+    /// already, followed by its author's name (g is renamed so).
+    /// </summary>
+    public string ResolveName(IGroup g, IPeer author)
+    {
+      IGroup other = LoadGroupByName(g.Name);
+      if (other != null && other.Id != g.Id && author != null)
+        ((Group)g).Name = String.Format("{0} ({1})", g.Name, author.Name);
+      return g.Name;
+    }
+
+    /// <summary>The group removed from the local database (Destroy).</summary>
+    public void Drop(IGroup g)
+    {
+      Destroy(g.Id);
+    }
+
+    /// <summary>The ids of the group's documents that are not deleted.</summary>
+    public List<Guid> GetAllDocuments(Guid gid)
+    {
+      return GetIdsInGroup("SELECT pk_document_id FROM t_document WHERE fk_group_id=@gid AND date_delete=@deleted", gid);
+    }
+
+    /// <summary>The ids of the group's folders that are not deleted.</summary>
+    public List<Guid> GetAllFolders(Guid gid)
+    {
+      return GetIdsInGroup("SELECT pk_folder_id FROM t_folder WHERE fk_group_id=@gid AND date_delete=@deleted", gid);
+    }
+
+    public int CountDocumentsAndFolders(Guid gid)
+    {
+      return GetAllDocuments(gid).Count + GetAllFolders(gid).Count;
+    }
+
+    private List<Guid> GetIdsInGroup(string sql, Guid gid)
+    {
+      AssertState();
+      List<Guid> ids = new List<Guid>();
+      using (DbDataReader r = DbManager.ExecuteReader(null, sql,
+        DbManager.GetDbParameter("@gid", gid), DbManager.GetDbParameter("@deleted", TimeManager.MinInvalid)))
+      {
+        while (r.Read())
+          ids.Add(r.GetGuid(0));
+      }
+      return ids;
+    }
+
     public IGroup LoadGroupById(Guid id)
     {
       return m_os.Load( typeof( Group ), id ) as IGroup;

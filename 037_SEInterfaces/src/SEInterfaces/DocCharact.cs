@@ -57,6 +57,16 @@ namespace SEInterfaces
         RangesListCompleted = 0x80,
         // analysed with stop-word recognition / stemming (043 re-indexes a document without them)
         StopWordRecognitionAR = 0x100000,
-        StemmingAR = 0x200000
+        StemmingAR = 0x200000,
+        // states the server maps to its clients (XDocumentCharacteristics) and the write awaited
+        // after a switch to temporary storage
+        Completed = 0x1000,
+        MergeError = 0x2000,
+        InConflict = 0x4000,
+        IsVirtual = 0x8000,
+        InQuarantine = 0x10000,
+        SignatureError = 0x20000,
+        Validated = 0x40000,
+        WaitWrite = 0x80000
     }
 }

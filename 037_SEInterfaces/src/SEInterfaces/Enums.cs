@@ -279,7 +279,11 @@ namespace SEInterfaces
         Shared = 0x100000,
         WaitForCommit = 0x200000,
         WaitingData = 0x400000,
-        WHATEVER = 0x800000
+        WHATEVER = 0x800000,
+        // names the server uses
+        BlackList = BANNED,
+        CertifyAsked = 0x1000000,
+        ModifyHimself = 0x2000000
     }
 
     /// <summary>

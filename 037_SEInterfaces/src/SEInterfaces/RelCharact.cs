@@ -53,6 +53,13 @@ namespace SEInterfaces
         ReceivedCompleted = 0x2000,
         // analysed with stop-word recognition / stemming (043 re-indexes a release without them)
         StopWordRecognitionAR = 0x100000,
-        StemmingAR = 0x200000
+        StemmingAR = 0x200000,
+        // states the server maps to its clients (XReleaseCharacteristics)
+        Completed = 0x4000,
+        InQuarantine = 0x8000,
+        IsVirtual = 0x10000,
+        MergeError = 0x20000,
+        SignatureError = 0x40000,
+        Validated = 0x80000
     }
 }

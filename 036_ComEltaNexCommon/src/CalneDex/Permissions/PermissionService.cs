@@ -604,6 +604,18 @@ namespace Com.EltaNex.Common.CalneDex.Permissions
             return dicPeers;
         }
 
+        /// <summary>The custom permissions of the object, by peer (GetCustomPermPeers without the names).</summary>
+        public static Dictionary<Guid, Permission> GetCustomPeersPermission(Guid oid, SEObjectTypes oType)
+        {
+            Dictionary<Guid, PeerName_Permission> dicPeers = GetCustomPermPeers(oid, oType);
+            if (dicPeers == null)
+                return null;
+            Dictionary<Guid, Permission> perms = new Dictionary<Guid, Permission>();
+            foreach (KeyValuePair<Guid, PeerName_Permission> p in dicPeers)
+                perms.Add(p.Key, p.Value.Perm);
+            return perms;
+        }
+
         public static List<PeerName_Permission> GetDefaultPermPeersGroup(Guid oid)
         {
             List<PeerName_Permission> lstPairPeerPerm = nonRecursivePermManager.GetDefaultPermPeersGroup(oid);
