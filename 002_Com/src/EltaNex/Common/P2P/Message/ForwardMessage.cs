@@ -1,75 +1,25 @@
-using System;
-using System.Text;
-using MonoTorrent.Client.PeerMessages;
-using MonoTorrent.Client;
-using System.Net;
 using Com.EltaNex.Common.VirtualSpaceService;
-using Com.EltaNex.Common.ToolBox;
 
 namespace Com.EltaNex.Common.P2P.Message
 {
     /// <summary>
-    /// A redo-log entry for another peer, sent through a neighbour (same layout as ReplayMessage).
+    /// A redo-log entry for another peer, sent through a neighbour: a ReplayMessage under its own type byte.
     /// </summary>
-    public class ForwardMessage : IPeerMessageInternal
+    public class ForwardMessage : ReplayMessage
     {
-        public const byte MessageId = 0x84;
-
-        private IRedoLogEntry m_msg;
+        public new const byte MessageId = 0x84;
 
         public ForwardMessage()
         {
-            m_msg = null;
         }
 
-        public ForwardMessage(IRedoLogEntry msg)
+        public ForwardMessage(IRedoLogEntry msg) : base(msg)
         {
-            Assert.IsValid(msg);
-            m_msg = msg;
         }
-        public IRedoLogEntry RedoLogEntry
+
+        protected override byte TypeByte
         {
-            get { return m_msg; }
+            get { return MessageId; }
         }
-
-        #region IPeerMessageInternal Membres
-
-        public int Encode(byte[] buffer, int offset)
-        {
-            if (m_msg.MessageId == Guid.Empty)
-                throw new ArgumentException("not_initialized");
-
-            int len = 1 + ReplayEntry.ByteLength(m_msg);
-                                   
-            Buffer.BlockCopy(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(len)), 0, buffer, offset, 4);
-            buffer[offset + 4] = MessageId;
-
-            Buffer.BlockCopy(ReplayEntry.GetBytes(m_msg), 0, buffer, offset + 5,  len - 1);
-
-            return len + 4;
-        }
-
-        public void Decode(byte[] buffer, int offset, int length)
-        {
-            m_msg = ReplayEntry.FromBytes(buffer, offset, length);
-        }
-
-        public void Handle(MonoTorrent.Client.PeerConnectionID id)
-        {
-            throw new NotSupportedException();
-        }
-
-        public int ByteLength
-        {
-            get
-            {
-                if (m_msg.MessageId == Guid.Empty)
-                    throw new ArgumentException("not_initialized");
-
-                return 5 + ReplayEntry.ByteLength(m_msg);
-            }
-        }
-
-        #endregion
     }
 }

@@ -29,6 +29,12 @@ namespace Com.EltaNex.Common.P2P.Message
             get { return m_msg; }
         }
 
+        /// <summary>The type byte the message is framed with.</summary>
+        protected virtual byte TypeByte
+        {
+            get { return MessageId; }
+        }
+
         #region IPeerMessageInternal Membres
 
         public int Encode(byte[] buffer, int offset)
@@ -39,7 +45,7 @@ namespace Com.EltaNex.Common.P2P.Message
             int len = 1 + ReplayEntry.ByteLength(m_msg);
                                    
             Buffer.BlockCopy(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(len)), 0, buffer, offset, 4);
-            buffer[offset + 4] = MessageId;
+            buffer[offset + 4] = TypeByte;
 
             Buffer.BlockCopy(ReplayEntry.GetBytes(m_msg), 0, buffer, offset + 5,  len - 1);
 
