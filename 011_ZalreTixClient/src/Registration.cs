@@ -304,7 +304,7 @@ namespace ZalreTix.Client
 		}
 	}
 
-	internal class RegistrationFailedArgs : EventArgs
+	public class RegistrationFailedArgs : EventArgs
 	{
 		// Fields
 		private readonly Exception exception;

@@ -30,7 +30,9 @@ namespace ZalreTix.Remote
         MergeError = 2048,
         Completed = 4096,
         FileDownloadForDocsBegun = 8192,
-        IAmBanned = 16384
+        IAmBanned = 16384,
+        // flags the newer client reads; nothing sets them yet
+        ForceRegistration = 32768, PublicGroup = 65536
     }
 
     /// <summary>
@@ -99,6 +101,8 @@ namespace ZalreTix.Remote
         /// The client's names of the acceptance flags.
         /// </summary>
         RegisterEvritra = Accepted, TempRequest = AcceptRequestPending,
+        // the names the newer client reads (NotMyC: a known peer that is not a contact; nothing sets it yet)
+        IsUp = Connected, PermRefuseAccept = AcceptRefusedRemote, TempRefuseAccept = AcceptRefused, BlackListed = Refused, NotMyC = 536870912,
         RefusedRegistery = AcceptRefused, RefusedRegisteryRemote = AcceptRefusedRemote
     }
 

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ZalreTix.Commands.Static;
 using ZalreTix.Menus;
+using PMUpdateStyle = ZalreTix.Client.PM.PMObjectUpdateStyle;
 
 
 namespace ZalreTix
@@ -18,7 +19,7 @@ namespace ZalreTix
         private System.Windows.Forms.Panel panel1;
         private System.Windows.Forms.SplitContainer splitContainer1;
         private HeaderPanel headerPanelEx1;
-        private PageTabControl pageTabControl2;
+        private CustomUIControls.MultiPageTabControl pageTabControl2;
         private Label label1;
         private Panel panel2;
         private SETreeView seTreeView1;
@@ -246,7 +247,7 @@ namespace ZalreTix
 
                 // The shared view loader is disposed along with this control, so it must not be
                 // used after this control is gone.
-                if (Explorer.ViewLoader.Loader != null) Explorer.ViewLoader.Loader.Dispose();
+                Explorer.ViewLoader.Loader.Dispose();
 
                 if (viewManager != null)
                 {
@@ -707,7 +708,7 @@ namespace ZalreTix
             this.panel2 = new System.Windows.Forms.Panel();
             this.seTreeView1 = new ZalreTix.Client.UIAdapters.WinForms.SETreeView();
             this.headerPanelEx1 = new ZalreTix.Client.UIAdapters.WinForms.HeaderPanel();
-            this.pageTabControl2 = new ZalreTix.Client.UIAdapters.WinForms.PageTabControl();
+            this.pageTabControl2 = new CustomUIControls.MultiPageTabControl();
             this.label1 = new System.Windows.Forms.Label();
             this.panel3 = new System.Windows.Forms.Panel();
             this.flowLayoutPanel1 = new System.Windows.Forms.FlowLayoutPanel();

@@ -740,7 +740,11 @@ namespace ZalreTix.Client.PM
         /// <summary>
         /// selectTreeNode
         /// </summary>
-        selectTreeNode = 0x0002
+        selectTreeNode = 0x0002,
+        /// <summary>
+        /// The names 009's window reads.
+        /// </summary>
+        UpdateChildren = populate, SetCurrent = selectTreeNode
     }
 
     /// <summary>
@@ -850,11 +854,20 @@ namespace ZalreTix.Client.PM
         /// </summary>
         InfoMessage,
         /// <summary>
+        /// A group's members offered for picking, and peers found by a search.
+        /// </summary>
+        PickingList, Peers,
+        /// <summary>
         /// The names the Explorer extension (015) writes and reads its nodes under.
         /// </summary>
         FILE = Document, FolderType = Folder, GroupNode = Group, MessageNode = Message,
         NotZalreTixDocument = NotSyncDocument, Proj2home = RecycleBin, TrashDocument = TrashFile,
         TrashDocumentType = TrashFile, TrashFolderType = TrashDirectory, DocumentVersion = History,
         CHECK_OUTS = CheckOutFiles, CheckOutsType = CheckOutFiles,
+        /// <summary>
+        /// The names 009's window uses.
+        /// </summary>
+        TrashBin = RecycleBin, WorkingGroupRoot = WorkingGroups, MessageRoot = Messages, ContactRoot = Contacts,
+        SentMessages = MessagesSent, ReceivedMessages = MessagesReceived, CheckOutDocument = CheckOutFiles, Working = Members,
     }
 }

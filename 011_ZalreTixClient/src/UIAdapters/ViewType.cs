@@ -24,5 +24,8 @@ namespace ZalreTix.Client.UIAdapters
         FindDocumentResult,
         // the names the Explorer extension (015) uses
         HistoryView = FileHistory, CheckInCheckOutView = FileCheckOut,
+        // the names 009's window uses
+        AboutView = About, ConferenceView = Conference, FindUsersView = FindGroupOrPeer, FindFileView = FindDocument,
+        ZalreTixWorkGroupView = CreateGroup, CheckoutView = FileCheckOut, CreateDirView = DirectoryCreateView,
     }
 }

@@ -16,6 +16,10 @@ namespace ZalreTix.Remote.Dto
         /// </summary>
         XAJT_NA = Normal,
         XAJT_JOIN = JoinAsked,
-        XAJT_LEAVE = LeaveAsked
+        XAJT_LEAVE = LeaveAsked,
+        /// <summary>
+        /// The kinds of group conversation window 009's window opens (Group4ActionManager).
+        /// </summary>
+        Bulletin = 3, Conference = 4
     }
 }

@@ -36,7 +36,7 @@ namespace ZalreTix.Remote.Dto
         /// </summary>
         Message = 5,
         FOLDER = Folder,
-        DOCUMENT = Document
+        DOCUMENT = Document, Contact = Peer
     }
 
     /// <summary>

@@ -4,7 +4,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using ZalreTix.Client.PM.PMZalreTix.Root;
+using ZalreTix.Client.PM;
+using Com.EltaNex.Common.Global;
 using Com.EltaNex.UI;
 using ZalreTix.Client.Remoting;
 using Com.EltaNex.Common.Localization;
@@ -431,7 +432,7 @@ namespace ZalreTix.Panes
 			}
 			catch (Exception exc)
 			{
-				PromptFactory.ShowError(exc, false);
+				PMZalreTix.Root.PromptFactory.ShowError(exc, false);
 			}
 			finally
 			{

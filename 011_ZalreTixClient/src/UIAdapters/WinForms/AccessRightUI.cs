@@ -9,13 +9,14 @@ namespace ZalreTix.Client.UIAdapters.WinForms {
     using ZalreTix.Remote.EventArgument;
     using ZalreTix.Remote.Server;
     using Com.EltaNex.UI;
+    using Com.EltaNex.Applications.Permissions;
 
     /// <summary>
     /// Access rights UI
     /// </summary>
     public class AccessRightUI : UserControl {
         
-        public enum ContextData { Document, Directory, Group }
+        public enum ContextData { Document, Directory, Group, Folder = Directory }
         
         XFolder m_folder        = null;
         XDocument m_doc         = null;

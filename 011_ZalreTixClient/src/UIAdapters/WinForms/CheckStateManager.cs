@@ -1,5 +1,7 @@
 using ZalreTix.Remote.Dto;
 using ZalreTix.Remote.Server;
+using PeerCharacteristics = ZalreTix.Remote.XPeerCharacteristics;
+using GroupCharacteristics = ZalreTix.Remote.XGroupCharacteristics;
 
 namespace ZalreTix.Client.UIAdapters.WinForms
 {

@@ -1,6 +1,5 @@
 using ZalreTix.Client.Commands;
 using ZalreTix.Client.UIAdapters;
-using ZalreTix.Explorer.Drives;
 using ZalreTix.Explorer.ViewLoader;
 using ZalreTix.Explorer.Views;
 using ZalreTix.Remote;

@@ -1,7 +1,6 @@
 using System.Drawing;
 using ZalreTix.Client.Commands;
 using ZalreTix.Client.UIAdapters;
-using ZalreTix.Explorer.Help;
 using ZalreTix.Explorer.ViewLoader;
 using ZalreTix.Explorer.Views;
 using Com.EltaNex.Common.Localization;

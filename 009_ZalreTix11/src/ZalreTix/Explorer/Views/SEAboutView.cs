@@ -5,7 +5,6 @@ using Com.EltaNex.Common.Localization;
 using Com.EltaNex.Common.ToolBox;
 using ZalreTix.Client.PM;
 using ZalreTix.Remote.Dto;
-using Com.EltaNex.Common.ImageHelper;
 using System.Reflection;
 
 namespace ZalreTix.Explorer.Views

@@ -70,7 +70,7 @@ namespace ZalreTix.Explorer.Views
                 // Only peers other than the local one that carry the IsUp flag are offered for
                 // choice.
                 if (peer.Id != _localPeer.Id
-                    && (peer.Characteristics & Remote.Dto.XPeerCharacteristics.IsUp) == Remote.Dto.XPeerCharacteristics.IsUp)
+                    && (peer.Characteristics & Remote.XPeerCharacteristics.IsUp) == Remote.XPeerCharacteristics.IsUp)
                     _lbxChoice.Add(peer);
             }
             SetButtonsVisiblity();

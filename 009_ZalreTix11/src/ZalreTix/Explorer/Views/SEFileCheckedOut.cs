@@ -7,7 +7,6 @@ using Com.EltaNex.Common.Localization;
 using Com.EltaNex.UI;
 using ZalreTix.Client.PM;
 using ZalreTix.Client.UIAdapters.WinForms;
-using ZalreTix.Client.Forms;
 using System.Windows.Forms;
 using System.Linq;
 

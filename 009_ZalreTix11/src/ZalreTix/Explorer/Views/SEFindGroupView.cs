@@ -258,7 +258,7 @@ namespace ZalreTix.Explorer.Views
                     switch (group.Group.AmRegistered)
                     {
                         case null:
-                            if ((group.Group.Characteristics & XGroup.Characteristic.ForceRegistration) == XGroup.Characteristic.ForceRegistration)
+                            if ((group.Group.Characteristics & Remote.XGroupCharacteristics.ForceRegistration) == Remote.XGroupCharacteristics.ForceRegistration)
                                 SESrv.Instance.Prompt.ShowAlert("Message.AskJoinRefused", this);
                             else if (group.Group.AmRevoked)
                                 SESrv.Instance.Prompt.ShowAlert("Message.Group.Revoked", this);

@@ -16,6 +16,8 @@ using Com.EltaNex.Common.ToolBox;
 using Com.EltaNex.UI;
 using SEImageIndex = Com.EltaNex.UI.ZalteVanImageIndex;
 using System.Linq;
+using DeviceCharacteristics = ZalreTix.Remote.XPeerCharacteristics;
+
 namespace ZalreTix.Explorer.Views
 {
     public partial class SEFindPeerView : SEItemView

@@ -1,13 +1,11 @@
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using Com.EltaNex.Common.Proxy;
 using ZalreTix.Client;
 using ZalreTix.Client.PM;
 using Com.EltaNex.Common.Localization;
 using Com.EltaNex.UI;
 using ZalreTix.Common;
-using ZalreTix.Client.Adapters;
 using ZalreTix.Client.UIAdapters.WinForms;
 
 namespace ZalreTix.Explorer.Views

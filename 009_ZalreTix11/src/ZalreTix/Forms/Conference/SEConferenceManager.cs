@@ -4,7 +4,6 @@ using System.IO;
 using System.Windows.Forms;
 using Com.EltaNex.Common.ToolBox;
 using ZalreTix.Client.PM;
-using ZalreTix.Client.Framework;
 using ZalreTix.Common.Network;
 using ZalreTix.Remote.EventArgument;
 using ZalreTix.Remote.Server;
