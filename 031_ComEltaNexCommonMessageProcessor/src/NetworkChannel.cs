@@ -92,7 +92,7 @@ namespace Com.EltaNex.Common.Network
 
         public string Name
         {
-            get { return "MulticastNet"; }
+            get { return "Network"; }
         }
 
         public List<string> GetPropertyKeys()

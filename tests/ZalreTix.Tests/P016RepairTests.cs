@@ -92,9 +92,9 @@ namespace ZalreTix.Tests
             foreach (object step in steps)
                 ctx.GetType().GetMethod("Add").Invoke(ctx, new[] { step });
 
-            // Execute starts with the free-space check over WMI, which Mono lacks: nothing is touched
+            // Execute starts with the free-space check over WMI, which finds no disk here: nothing is touched
             var e1 = Assert.Throws<TargetInvocationException>(() => Call(ctx, "Execute"));
-            Assert.IsType<NotImplementedException>(e1.InnerException);
+            Assert.IsType<InvalidOperationException>(e1.InnerException);
             Assert.False(File.Exists(sdf + ".old"));
 
             // the rest of Execute, step by step: connect (password from SEDB.mdp), the steps, the swap

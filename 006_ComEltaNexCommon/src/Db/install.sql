@@ -21,7 +21,7 @@ CREATE TABLE t_peer (
   name nvarchar(256),
   description ntext,
   public_key ntext,
-  properties image,
+  properties ntext,
   has_picture bit DEFAULT 0,
   early bit DEFAULT 0,
   date_create datetime,

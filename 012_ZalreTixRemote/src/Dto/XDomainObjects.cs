@@ -28,7 +28,8 @@ namespace ZalreTix.Remote.Dto
 
         public override XObjectType ObjectType { get { return XObjectType.Group; } }
         public override Guid GroupId { get { return Id; } set { } }
-        public Guid RootFolderId { get; set; }
+        /// <summary>A group's root folder has the group's id (036 FolderManager.CreateGroupRootFolder).</summary>
+        public Guid RootFolderId { get { return Id; } }
         public XGroupType GroupType { get; set; }
         public XGroupCharacteristics Characteristics { get; set; }
         public bool HasModerator { get; set; }
