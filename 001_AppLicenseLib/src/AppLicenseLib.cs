@@ -27,7 +27,14 @@ namespace AppLicenseLib
 		DeferredLicense,
 		DeferredDemo,
 		NotLicensed, 
-		LicenseDisabled
+		LicenseDisabled,
+		NoLicenseServer,
+		ServerError,
+		// names of the desktop program
+		Registered = Licensed,
+		Evaluation = Demo,
+		EvalLicense = Demo,
+		NoLicense = NotLicensed
 	}
 
 	public class PostInstallOrVerifyArgs : EventArgs

@@ -12,7 +12,7 @@ namespace Com.EltaNex.Common.ToolBox
         /// <summary>
         /// True for a string holding more than white space.
         /// </summary>
-        public static bool IsValid(String s)
+        public static bool IsValid(this String s)
         {
             return s != null && s.Trim().Length > 0;
         }

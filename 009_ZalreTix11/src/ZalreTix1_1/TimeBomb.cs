@@ -7,8 +7,6 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using System.Runtime.CompilerServices;
-using SEInterfaces.Logic;
-using ZalreTix1_1.UILogic;
 using SEInterfaces.MsgBox;
 using Microsoft.Win32;
 using System.Security.Cryptography;
@@ -25,6 +23,7 @@ using Desaware.MachineLicense20;
 using ZalreTix1_1.ServerForms;
 
 using Com.EltaNex.Common.ToolBox;
+using Global = Com.EltaNex.Common.Global;
 namespace ZalreTix1_1
 {
 	public abstract class TimeBombManager

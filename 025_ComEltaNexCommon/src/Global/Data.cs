@@ -24,7 +24,7 @@ namespace Com.EltaNex.Common.Global
         /// <summary>
         /// Application state.
         /// </summary>
-        public enum SEState : int { Stopped, IsStarting , Started, IsStopping, InvalidDatabase}
+        public enum SEState : int { Stopped, IsStarting , Started, IsStopping, InvalidDatabase, Ready = Started, Quitting = IsStopping }
         private static readonly Dictionary<string, object> extendedProperties = new Dictionary<string, object>();
 
         public static Dictionary<string, object> ExtendedProperties

@@ -18,6 +18,10 @@ namespace Com.EltaNex.Common.CalneDex
         // names the server uses
         FOLDER = Folder,
         DOCUMENT = Document,
+        // names 043's permission forms use
+        Directory = Folder,
+        AFFolder = Folder,
+        AFDocument = Document,
     }
 }
 

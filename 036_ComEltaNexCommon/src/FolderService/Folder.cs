@@ -229,24 +229,30 @@ namespace Com.EltaNex.Common.FolderService
             return d;
         }
 
-        public void CopyTo(IFolder target)
+        public List<KeyValuePair<ISEObject, Exception>> CopyTo(IFolder target)
         {
-            CopyToWithNewName(target, null);
+            return CopyToWithNewName(target, null);
         }
 
         /// <summary>
         /// A copy of this folder in target (under name, or its own name when null): its documents
-        /// copied as Document.CopyToWithNewName copies them, its sub-folders in turn.
+        /// copied as Document.CopyToWithNewName copies them, its sub-folders in turn. A document
+        /// that cannot be copied does not stop the copy: it is returned with its error.
         /// </summary>
-        public void CopyToWithNewName(IFolder target, string name)
+        public List<KeyValuePair<ISEObject, Exception>> CopyToWithNewName(IFolder target, string name)
         {
             Assert.Argument(target, "target");
             AssertState();
+            List<KeyValuePair<ISEObject, Exception>> errors = new List<KeyValuePair<ISEObject, Exception>>();
             IFolder copy = target.AddFolder(name ?? m_name, m_description, null);
             foreach (IDocument d in Documents)
-                ((Document)d).CopyTo(copy);
+            {
+                try { ((Document)d).CopyTo(copy); }
+                catch (Exception ex) { errors.Add(new KeyValuePair<ISEObject, Exception>(d, ex)); }
+            }
             foreach (IFolder f in Folders)
-                ((Folder)f).CopyTo(copy);
+                errors.AddRange(((Folder)f).CopyTo(copy));
+            return errors;
         }
 
         public void MoveTo(IFolder target)

@@ -82,6 +82,10 @@ namespace Com.EltaNex.Common.PeerService
         /// </summary>
         public byte[] Picture { get { return m_picture; } set { m_picture = value; } }
         public bool HasPicture { get { return m_has_picture; } set { m_has_picture = value; } }
+        /// <summary>
+        /// Set on a peer read back from a saved profile file (043 UserLogic.RestoreProfile).
+        /// </summary>
+        internal bool IsRestoring { get; set; }
 
         public bool IsCertified
         {

@@ -209,7 +209,8 @@ namespace SEInterfaces
         Ready = 0x100000,
         ResendRequest = 0x200000,
         UNREGISTERED = 0x400000,
-        WaitingData = 0x800000
+        WaitingData = 0x800000,
+        NORMAL = 0x1000000
     }
 
     /// <summary>
@@ -283,7 +284,23 @@ namespace SEInterfaces
         // names the server uses
         BlackList = BANNED,
         CertifyAsked = 0x1000000,
-        ModifyHimself = 0x2000000
+        ModifyHimself = 0x2000000,
+        // names of the older desktop generation
+        FRIEND = Accepted,
+        IsContact = Accepted,
+        IsUser = Accepted,
+        WAITING = AcceptRequestPending,
+        AskForAcceptation = AcceptRequestPending,
+        REFUSED = AcceptRefused,
+        RefuseAccept = AcceptRefused,
+        RejectedByMe = AcceptRefused,
+        RejectedByRemoteUser = AcceptRefusedRemote,
+        InitializeFriend = FirstAcceptGroupRequest,
+        BlockedByMe = BANNED,
+        IsUserForbidden = BANNED,
+        IsLocal = LOCAL,
+        AcceptationSent = 0x4000000,
+        IsUserArchived = 0x8000000
     }
 
     /// <summary>

@@ -44,6 +44,8 @@ namespace SEInterfaces
         InConflict = ConflictVersion,
         PartialIndexing = PartialIndexed,
         Unread = NotRead,
+        OBJCHAR_INDEXED = Indexed,
+        OBJCHAR_PARTIAL_INDEXED = PartialIndexed,
         DSContained = 0x80,
         DSContainer = 0x100,
         Final = 0x200,

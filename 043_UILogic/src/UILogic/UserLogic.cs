@@ -122,7 +122,7 @@ namespace UILogic
                 Context cont = new DBCreateContext(frm.getPass(), mdpPath, sdfPath, sqlPath, "ZalreTix_container");
                 cont.Request(false);
 
-                IPeer p = Peer.CreatePeer(name, descr);
+                IPeer p = PeerServiceSingleton.Get().CreatePeer(name, descr, false);
                 return p;
             }
         }

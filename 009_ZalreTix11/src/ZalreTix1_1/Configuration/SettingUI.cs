@@ -11,6 +11,7 @@ using Com.EltaNex.Common.Localization;
 using Com.EltaNex.Common.ToolBox;
 using Com.EltaNex.UI;
 using SEInterfaces.MsgBox;
+using Exit = ZalreTix.Remote.Plugin.Exit;
 
 namespace ZalreTix1_1.Configuration
 {

@@ -22,6 +22,7 @@ using ZalreTix1_1.UI.TODO;
 using ZalreTix1_1.UI.Views;
 using ZalreTix1_1.Explorer.UpperMenu;
 
+using Characteristics = SEInterfaces.PeerCharacteristic;
 namespace ZalreTix1_1.Explorer
 {
     public class ExplorerManager : IDisposable

@@ -31,7 +31,6 @@ using Com.EltaNex.Common.UI;
 using Com.EltaNex.Common.Localization;
 using Com.EltaNex.UI;
 using UpdaterInterfaces;
-using Com.EltaNex.Common.ChatServer;
 using Com.EltaNex.Common.CalneDex;
 using Com.EltaNex.Common.CalneDex.Permissions;
 using Com.EltaNex.Common.CalneDex.SearchEngine;
@@ -39,6 +38,7 @@ using SEInterfaces.SearchEngine;
 
 using Windows;
 
+using Characteristics = SEInterfaces.PeerCharacteristic;
 namespace ZalreTix1_1.ServerForms
 {
     using Configuration;
@@ -49,8 +49,6 @@ namespace ZalreTix1_1.ServerForms
     using LicenseManager = AppLicenseLib.ILicenseManager;
     using SEInterfaces.MsgBox.NewUI;
     using Com.EltaNex.Logger;
-    using PInvoke;
-    using Windows.Forms;
 
     public class SESrv : Form, IFormCreator, IMessageBoxHelper
     {
@@ -106,7 +104,6 @@ namespace ZalreTix1_1.ServerForms
 
             //initialize TaskBar progression 
             UILogic.ProgressBar.TaskBarManager.Init(this);
-            UILogic.Forms.OpenWithManager.Init(this);
 
             //stocker dans UILogic l'objet pour la gestion des fenetres
             UILogic.FormCreatorProvider.Init(this);
@@ -1306,6 +1303,8 @@ namespace ZalreTix1_1.ServerForms
                 res = this.Handle;
             return res;
         }
+
+        public Control Surface { get { return this; } }
 
         /// <summary>
         /// Creates a Form (MDI, Dialog) and passes optional constructor parameters.
@@ -2522,7 +2521,7 @@ namespace ZalreTix1_1.ServerForms
                 string providerAssembly = AppConfigManager.GetSetting(UPDATER_ASSEMBLY);
                 string providerType = AppConfigManager.GetSetting(UPDATER_TYPE);
                 if (!string.IsNullOrEmpty(providerAssembly) && !string.IsNullOrEmpty(providerType))
-                    updateHelper.RegisterUpdaterClass(providerAssembly, providerType);
+                    updateHelper.RegisterUpdaterClass(Assembly.Load(providerAssembly).GetType(providerType, true));
 
                 // launch an event when finding a new version.
                 updateHelper.UpdateAvailable += UpdateAvailable;
@@ -3498,7 +3497,7 @@ namespace ZalreTix1_1.ServerForms
                     // The current notification is added to its own sub-list so that the list form
                     // shows it together with those grouped under it.
                     taskbar_notifier.CurrentNotification.SubNotifications.Add(taskbar_notifier.CurrentNotification);
-                    NotificationsListForm nlf = new NotificationsListForm();
+                    global::ZalreTix.Forms.NotificationsListForm nlf = new global::ZalreTix.Forms.NotificationsListForm();
                     nlf.Fill(taskbar_notifier.CurrentNotification.SubNotifications);
                     nlf.Show();
                     nlf.StartFlash();
@@ -3617,7 +3616,7 @@ namespace ZalreTix1_1.ServerForms
             // Init.
             Com.EltaNex.Common.Configuration.Initializer.LoadState(m_vss as Com.EltaNex.Common.Configuration.IInitializable);
             Com.EltaNex.Common.Configuration.Initializer.LoadState(new IInitializableNotif());
-            Com.EltaNex.Common.Configuration.Initializer.LoadState(SearchClientFactory.Intance);
+            Com.EltaNex.Common.Configuration.Initializer.LoadState(SearchClientFactory.Intance as Com.EltaNex.Common.Configuration.IInitializable);
             m_vss.Init(Global.Data.IncomingDirectoryPath);
             m_ps = PeerServiceSingleton.Get();
             m_ps.Init();

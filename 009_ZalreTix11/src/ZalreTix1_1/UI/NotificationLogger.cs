@@ -74,6 +74,11 @@ namespace ZalreTix1_1.UI
 			return GetLogger(DateTime.Now);
 		}
 
+		public INotificationService GetService(DateTime dt)
+		{
+			return GetLogger(dt);
+		}
+
 		private NotificationLogger()
 		{
 			if(path == null)

@@ -8,12 +8,6 @@ using Com.EltaNex.UI;
 using SEInterfaces.MsgBox;
 using Com.EltaNex.Common.Localization;
 using Com.EltaNex.Common.ToolBox;
-using Com.EltaNex.UI.WaitFor.Type;
-using Com.EltaNex.UI.WaitFor.Widget.Actions;
-using Com.EltaNex.Database;
-using Com.EltaNex.Common.Events;
-using Com.EltaNex.Common.Constant;
-using Com.EltaNex.UI.MsgBox.NewUI;
 using Com.EltaNex.Common.Configuration;
 using Com.EltaNex.Common.Network;
 

@@ -10,10 +10,7 @@ using Com.EltaNex.Applications.Forms;
 using Com.EltaNex.Common.Configuration;
 using Com.EltaNex.Common.FolderService;
 using Com.EltaNex.Common.GroupService;
-using Com.EltaNex.Common.MergerLib;
-using Com.EltaNex.Common.MessageProcessor.Cmd;
 using Com.EltaNex.Common.Localization;
-using Com.EltaNex.Common.NetworkLib;
 using Com.EltaNex.Common.PeerService;
 using Com.EltaNex.Common.ToolBox;
 using Com.EltaNex.Common.UI.NextUI;
@@ -591,7 +588,7 @@ namespace ZalreTix1_1.UI
                     	    break;
                         case UIMenuItemVerb.Create_Conference:
                             {
-                                KnownPeer[] knownPeers= ExplorerManager.PeerService.GetKnownPeers();
+                                List<IPeer> knownPeers= ExplorerManager.PeerService.GetKnownPeers();
                                 UIViewProperty viewProperty = new UIViewProperty(
                                     typeof(SEConferenceView),
                                     null,

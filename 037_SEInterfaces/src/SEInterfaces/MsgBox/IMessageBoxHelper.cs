@@ -105,7 +105,7 @@ namespace SEInterfaces.MsgBox
         /// This is the fullest overload, with custom keyed buttons, an icon and a detail list
         /// together.
         /// </summary>
-        object ShowMessageBox(IntPtr handle, String message, String title, Dictionary<String, object> buttons, MessageBoxIcon icon, IList<string> details);
+        object ShowMessageBox(IntPtr handle, String message, String title, Dictionary<String, object> buttons, MessageBoxIcon icon, IList<string> details = null);
         /// <summary>
         /// Returns nothing, so the caller cannot learn which button was pressed.
         /// </summary>

@@ -28,6 +28,7 @@ namespace UILogic.Forms
             this.parentFolder = parentFolder;
             this.isDocument = isDocument;
             this.fileName = Path.GetFileName(path.TrimEnd(Path.DirectorySeparatorChar, '\\', '/'));
+            this.ParentPath = Path.GetDirectoryName(path.TrimEnd(Path.DirectorySeparatorChar, '\\', '/'));
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             this.StartPosition = FormStartPosition.CenterParent;
             this.MinimizeBox = this.MaximizeBox = false;
@@ -50,6 +51,11 @@ namespace UILogic.Forms
             this.AcceptButton = ok;
             this.CancelButton = cancel;
         }
+
+        /// <summary>
+        /// The folder the copy goes into (that of the path given).
+        /// </summary>
+        public string ParentPath { get; private set; }
 
         public string Message
         {

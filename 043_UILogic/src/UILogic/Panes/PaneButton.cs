@@ -7,6 +7,7 @@ namespace UILogic.Panes
     public enum PageTab
     {
         Unknown = -1,
+        None = Unknown,
 
         Nav,
         User,

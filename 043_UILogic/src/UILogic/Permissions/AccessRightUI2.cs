@@ -24,7 +24,7 @@ namespace UILogic.Permissions
     public partial class AccessRightUI2 : UserControl
     {
 
-        public enum ContextData { Document, Directory, Group};
+        public enum ContextData { Document, Directory, Group, Explorer = Directory };
         #region Events
         public event EventHandler<EventArgs> Modify;
         public event EventHandler<EventArgs> Back;

@@ -5,6 +5,6 @@ namespace Com.EltaNex.Applications
     /// </summary>
     public enum ConferenceType
     {
-        Normal, JoinAsked, LeaveAsked
+        Normal, JoinAsked, LeaveAsked, Broadcast
     }
 }

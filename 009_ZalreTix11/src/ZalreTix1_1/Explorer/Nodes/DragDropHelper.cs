@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using ZalreTix1_1.Explorer.Nodes.Grp;
 using Com.EltaNex.Common.FolderService;
 using Com.EltaNex.Common.Localization;
-using Com.EltaNex.Common.MessageService;
 using Com.EltaNex.Common.DocumentService;
 using Com.EltaNex.Common.Global;
 using Com.EltaNex.Common.GroupService;

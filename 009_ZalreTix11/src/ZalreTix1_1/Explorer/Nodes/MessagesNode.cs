@@ -3,7 +3,6 @@ using Com.EltaNex.Common.UI.NextUI;
 using Com.EltaNex.Common.Localization;
 using Com.EltaNex.Common.Global;
 using Com.EltaNex.UI;
-using Com.EltaNex.Common.ThesaurusService;
 using ZalreTix1_1.UI.Views;
 using Com.EltaNex.Common.PeerService;
 

@@ -10,7 +10,6 @@ using Com.EltaNex.Common.UI.NextUI;
 using Com.EltaNex.Common.VirtualSpaceService;
 using ZalreTix1_1.Explorer.Nodes.Grp;
 using SEInterfaces.SearchEngine;
-using SEInterfaces.UI;
 
 namespace ZalreTix1_1.Explorer.Nodes
 {

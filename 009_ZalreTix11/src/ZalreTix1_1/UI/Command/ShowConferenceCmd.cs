@@ -1,6 +1,5 @@
 using Com.EltaNex.Common.Localization;
 using Com.EltaNex.Common.UI.NextUI;
-using SEInterfaces.Object;
 using ZalreTix1_1.UI.Views;
 using ZalreTix1_1.Explorer;
 

@@ -17,11 +17,12 @@ using Com.EltaNex.Common.UI;
 using Com.EltaNex.Common.VirtualSpaceService;
 using Com.EltaNex.Common.Localization;
 using System.Reflection;
-using Com.EltaNex.Common.Exchange.Message;
-using Com.EltaNex.Common.Exchange.DiscoverResult;
 using System.Runtime.InteropServices;
 using Com.EltaNex.Common.CalneDex;
 
+using Characteristics = SEInterfaces.PeerCharacteristic;
+using Global = Com.EltaNex.Common.Global;
+using ToolBox = Com.EltaNex.Common.ToolBox;
 namespace ZalreTix1_1.UI.Panes
 {
     /// <summary>
@@ -598,7 +599,7 @@ namespace ZalreTix1_1.UI.Panes
                                 // missing key or an id that is not a valid Guid throws, which ends
                                 // the search through the catch below.
                                 Guid uuid = new Guid(peer["id"]);
-                                peers.Add(m_ps.CreatePeer(uuid, peer["name"], peer["description"], peer["pk"]));
+                                peers.Add(m_ps.CreatePeer(uuid, peer["name"], null, peer["description"], peer["pk"]));
                             }
                             AddResults(Guid.Empty, peers);
                         }

@@ -8,7 +8,6 @@ using Com.EltaNex.Common.FolderService;
 using Com.EltaNex.Common.DocumentService;
 using Com.EltaNex.Common.ToolBox;
 using Com.EltaNex.UI;
-using Com.EltaNex.UI.Explorer;
 using Com.EltaNex.Common.UI.NextUI;
 using Com.EltaNex.Common.GroupService;
 using Com.EltaNex.Common.VirtualSpaceService;
@@ -16,12 +15,9 @@ using Com.EltaNex.Common.Localization;
 using Com.EltaNex.Common.Exceptions;
 using Com.EltaNex.Common.CalneDex;
 using Com.EltaNex.Common.CalneDex.Permissions;
-using SEInterfaces.View;
 using SEInterfaces.UILogic;
-using SEInterfaces.PersistenceLayer;
 using UILogic;
 using UILogic.Permissions;
-using ZalreTix1_1.UI.Controls;
 using ZalreTix1_1.Explorer;
 namespace ZalreTix1_1.UI.Views
 {

@@ -5,32 +5,24 @@ using System.IO;
 using CustomUIControls;
 using Com.EltaNex.Common.Global;
 using Com.EltaNex.Common.Localization;
-using Com.EltaNex.UI.Controls.Standard;
 using Com.EltaNex.Common.VirtualSpaceService;
 using Com.EltaNex.Common.ToolBox;
 using Com.EltaNex.Common.GroupService;
 using Com.EltaNex.Common.PeerService;
-using Com.EltaNex.Common.Message;
-using Com.EltaNex.Common.Net;
-using Com.EltaNex.Common.Profile;
 
 using Com.EltaNex.UI;
-using Com.EltaNex.UI.Controls.NextUI;
 using ZalreTix1_1.UI.Panes;
 using ZalreTix1_1.UI.TODO;
 using ZalreTix1_1.Explorer;
 using ZalreTix1_1.ServerForms;
 using Serialization = Com.EltaNex.Common.Serialization;
-using Instances = Com.EltaNex.Common.Instances;
 using Explorer = ZalreTix1_1.Explorer;
 using Nodes = ZalreTix1_1.Explorer.Nodes;
-using Action = Com.EltaNex.Common.Action;
 using Image = System.Drawing.Image;
-using TimeBombManager;
+using static ZalreTix1_1.TimeBombManager;
 using SEInterfaces;
 using SEInterfaces.UILogic;
 
-using Com.EltaNex.UI.Controls.VirtualSpace;
 using Com.EltaNex.Common.UI.NextUI;
 using SEInterfaces.MsgBox;
 

@@ -2,8 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using System.Drawing;
-using Com.EltaNex.Common.FileIO;
-using Com.EltaNex.Common.Tracer;
 using Com.EltaNex.Common.UI.NextUI;
 
 using ZalreTix1_1.Explorer.Nodes.Grp;

@@ -1,10 +1,27 @@
 using Com.EltaNex.Common.UI.NextUI;
+using System.Collections.Generic;
 using System.Windows.Forms;
 
 namespace ZalreTix1_1.Explorer.Nodes.Grp
 {
     public static class ColumnPropertiesHelper
     {
+        /// <summary>
+        /// The columns of the contacts and group members lists.
+        /// </summary>
+        public static IList<UIColumnType> GetUsersColumns()
+        {
+            return new List<UIColumnType> { UIColumnType.NAME, UIColumnType.DISPLAY_PATH };
+        }
+
+        /// <summary>
+        /// The columns of a folder's content: the ones its documents give a value to.
+        /// </summary>
+        public static IList<UIColumnType> GetFolderColumns()
+        {
+            return new List<UIColumnType> { UIColumnType.NAME, UIColumnType.FILE_SIZE, UIColumnType.FILE_VERSION, UIColumnType.UPDATER, UIColumnType.MODIFY_DATE, UIColumnType.FULL_PATH };
+        }
+
         /// <summary>
         /// NAME is 200 wide and left-aligned, DISPLAY_PATH is 300 wide and centred, and every other
         /// column gets width 0.

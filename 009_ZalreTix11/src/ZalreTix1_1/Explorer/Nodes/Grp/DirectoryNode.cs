@@ -11,7 +11,6 @@ using Com.EltaNex.UI;
 using SEInterfaces.MsgBox;
 using Com.EltaNex.Common.FolderService;
 using Com.EltaNex.Common.CalneDex.Permissions;
-using ZalreTix1_1.SEFileTransferUILogic;
 using ZalreTix1_1.UI.Views;
 using ZalreTix1_1.UI;
 

@@ -4,14 +4,12 @@ using Com.EltaNex.Common.UI.NextUI;
 using Com.EltaNex.Common.DocumentService;
 using System.Windows.Forms;
 using Com.EltaNex.Common.Localization;
-using ZalreTix1_1.Common;
 using Com.EltaNex.Common.Global;
 using Com.EltaNex.Common.VirtualSpaceService;
-using Com.EltaNex.Common.VirtualSpaceService.Filters;
-using Com.EltaNex.Common.VirtualSpaceService.F2F;
 using SEInterfaces;
 using SEInterfaces.Remotable;
 
+using DocumentCharacteristics = SEInterfaces.DocCharact;
 namespace ZalreTix1_1.Explorer.Nodes.Grp
 {
     /// <summary>

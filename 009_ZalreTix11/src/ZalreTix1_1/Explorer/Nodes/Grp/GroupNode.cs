@@ -14,10 +14,10 @@ using Com.EltaNex.Common.Global;
 using ZalreTix1_1.UI.Panes;
 using Com.EltaNex.Common.VirtualSpaceService;
 using System.Drawing;
-using ZalreTix1_1.Explorer.Nodes.Doc;
 using Com.EltaNex.Common.CalneDex;
 using Com.EltaNex.Common.ToolBox;
 
+using GroupCharacteristics = SEInterfaces.GroupCharacteristic;
 namespace ZalreTix1_1.Explorer.Nodes.Grp
 {
 	public class GroupNode : UIItemFolder

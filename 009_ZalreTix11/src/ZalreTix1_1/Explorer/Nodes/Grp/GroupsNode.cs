@@ -11,8 +11,7 @@ using ZalreTix1_1.UI;
 using ZalreTix1_1.UI.Views;
 using ZalreTix1_1.UI.Panes;
 using SEInterfaces.MsgBox;
-using Com.EltaNex.Common.BaseExceptions;
-using GlobalData;
+using SEInterfaces;
 
 namespace ZalreTix1_1.Explorer.Nodes.Grp
 {
@@ -81,7 +80,6 @@ namespace ZalreTix1_1.Explorer.Nodes.Grp
             switch (attribute)
             {
                 case UIItemAttribute.Selectable:
-                case UIItemAttribute.FocusSelectable:
                     return true;
                 default:
                     return base.SupportAttribute(attribute);
@@ -98,7 +96,7 @@ namespace ZalreTix1_1.Explorer.Nodes.Grp
         /// </summary>
         public override string GetInfoTip()
         {
-            string tip = Peer.ContextualToolTip(group);
+            string tip = group.GetPeerToolTips(Peer);
             if (!string.IsNullOrEmpty(tip))
             {
                 tip += "\n\n" + Peer.ToolTip;

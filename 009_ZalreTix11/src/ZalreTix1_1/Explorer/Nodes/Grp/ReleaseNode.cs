@@ -9,6 +9,7 @@ using Com.EltaNex.Common.DocumentService;
 using Com.EltaNex.Common.Global;
 using Com.EltaNex.UI;
 
+using ObjectCharacteristics = SEInterfaces.RelCharact;
 namespace ZalreTix1_1.Explorer.Nodes.Grp
 {
 	/// <summary>

@@ -1,14 +1,11 @@
 #region Using directives
 
-using Com.EltaNex.Common.Attributes;
-using Com.EltaNex.Common.Controller.Item;
 using Com.EltaNex.Common.FolderService;
 using Com.EltaNex.Common.Global;
 using Com.EltaNex.Common.GroupService;
 using Com.EltaNex.Common.Localization;
 using Com.EltaNex.Common.UI.NextUI;
 using Com.EltaNex.Common.VirtualSpaceService;
-using Com.EltaNex.CalneDex.Logic.ChildrenLoader;
 using Com.EltaNex.UI;
 using ZalreTix1_1.Helpers.Logic;
 using SEInterfaces.MsgBox;

@@ -5,7 +5,8 @@ using System.Xml.Serialization;
 
 using Com.EltaNex.Common.Localization;
 using SEInterfaces.SearchEngine;
-using SEInterfaces.SearchEngine.Nodes;
+using DrareNor.Search.BelveDor;
+using ZalreTix.Client.Windows.Search;
 using SEInterfaces.MsgBox;
 using SEInterfaces;
 

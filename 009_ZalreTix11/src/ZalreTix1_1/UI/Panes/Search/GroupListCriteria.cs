@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 using SEInterfaces.SearchEngine;
+using DrareNor.Search.BelveDor;
 
 namespace ZalreTix1_1.UI.Panes.Search
 {
@@ -158,7 +159,7 @@ namespace ZalreTix1_1.UI.Panes.Search
                 {
                     // An empty selection matches any value with "*" and Contains, whatever search
                     // type is chosen.
-                    query.AddCriteria(SelectedField.Type, "*", SEInterfaces.SearchEngine.SearchType.Contains);
+                    query.AddCriteria(SelectedField.Type, "*", SearchType.Contains);
                     return;
                 }
                 // IsEmpty being false guarantees SelectedIndex >= 1, so index - 1 is within the

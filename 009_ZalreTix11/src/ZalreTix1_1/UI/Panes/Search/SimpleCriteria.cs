@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Text;
 using System.Windows.Forms;
 using SEInterfaces.SearchEngine;
+using DrareNor.Search.BelveDor;
 using Com.EltaNex.Common.Localization;
 
 namespace ZalreTix1_1.UI.Panes.Search
@@ -159,7 +160,7 @@ namespace ZalreTix1_1.UI.Panes.Search
                 // Integer fields always search with Equals, whatever search type is selected.
                 if (field.DataType == typeof(int) && CriteriaValues[0] is int)
                 {
-                    query.AddCriteria(field.Type, (int)CriteriaValues[0], SearchType.Equals);
+                    query.AddCriteria(field.Type, CriteriaValues[0].ToString(), SearchType.Exact);
                 }
                 else
                 {

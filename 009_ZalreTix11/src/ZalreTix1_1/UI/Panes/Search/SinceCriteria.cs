@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Text;
 using System.Windows.Forms;
 using SEInterfaces.SearchEngine;
+using DrareNor.Search.BelveDor;
 using Com.EltaNex.Common.Localization;
 
 namespace ZalreTix1_1.UI.Panes.Search

@@ -54,6 +54,7 @@ namespace Com.EltaNex.Common.PeerService
         /// be set together.
         /// </summary>
         PeerCharacteristic Characteristics { get; set; }
+        string ToolTip { get; }
 
         /// <summary>
         /// Marks the peer reachable; pairs with the PeerOnline event of the peer service.

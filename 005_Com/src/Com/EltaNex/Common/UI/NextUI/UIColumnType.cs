@@ -61,7 +61,7 @@ namespace Com.EltaNex.Common.UI.NextUI
         COLTYPE_RELEASE_SEQ = Column_Version,
         COLTYPE_RELEASE_OWNER = Column_Author,
         PUBLISHER = Column_Author,
-        UPDATER = Column_Author,
+        UPDATER = Column_From,
         OriginPeer = Column_Peer_Name,
         COL_GROUP = Column_Group,
         COL_EVERYTHING = Column_Details,

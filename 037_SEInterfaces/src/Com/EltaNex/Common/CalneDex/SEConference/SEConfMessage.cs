@@ -30,6 +30,17 @@ namespace Com.EltaNex.Common.CalneDex.SEConference
             creationTime = DateTime.Now;
         }
 
+        /// <summary>
+        /// Appends the message to a conversation box: sender, time and content on one line, the
+        /// local peer's own messages in blue.
+        /// </summary>
+        public virtual void Show(System.Windows.Forms.RichTextBox box, IPeer localPeer)
+        {
+            box.SelectionStart = box.TextLength;
+            box.SelectionColor = localPeer != null && FromPeer.Id == localPeer.Id ? System.Drawing.Color.Blue : System.Drawing.Color.Black;
+            box.AppendText(String.Format("{0} ({1:t}): {2}\n", FromPeer.Name, CreationTime, MessageContent));
+        }
+
         public override string ToString()
         {
             // Throws if FromPeer is null.

@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using Com.EltaNex.Common.Configuration;
+using Com.EltaNex.Common.Localization;
+using Com.EltaNex.UI;
+using CustomUIControls;
+
+namespace ZalreTix1_1.Configuration
+{
+    /// <summary>
+    /// The configuration window (tray menu and main menu): the settings pages of SettingUI, one
+    /// window at a time.
+    /// </summary>
+    public class SEConfiguration : FlashForm
+    {
+        private static SEConfiguration seConfiguration;
+        private readonly SettingUI settingUI1 = new SettingUI();
+        private string selectedTab;
+
+        /// <summary>
+        /// d: the program's settings state objects by name (each settings page saves its own).
+        /// </summary>
+        public SEConfiguration(Dictionary<string, IInitializable> d)
+        {
+            this.Text = LocalizedString.Get("Menu.Configuration");
+            this.Icon = ImageHelper.GetIcon("image.LogoSE");
+            this.FormBorderStyle = FormBorderStyle.FixedSingle;
+            this.MaximizeBox = false;
+            this.StartPosition = FormStartPosition.CenterScreen;
+            this.ClientSize = new Size(400, 500);
+            this.settingUI1.Dock = DockStyle.Fill;
+            this.Controls.Add(this.settingUI1);
+        }
+
+        public string SelectedTab
+        {
+            get { return this.selectedTab; }
+            set
+            {
+                this.selectedTab = value;
+                this.settingUI1.SelectTab(value);
+            }
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+            this.settingUI1.UnRegisterAllPlugins();
+        }
+
+        /// <summary>
+        /// One shared window; the dictionary is taken when a new one is made.
+        /// </summary>
+        public static SEConfiguration GetSEConfiguration(Dictionary<string, IInitializable> dic)
+        {
+            if (seConfiguration == null)
+            {
+                seConfiguration = new SEConfiguration(dic);
+                seConfiguration.Disposed += delegate { seConfiguration = null; };
+            }
+            return seConfiguration;
+        }
+    }
+}
