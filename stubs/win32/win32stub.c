@@ -80,3 +80,12 @@ int32_t DeviceIoControl(void *device, uint32_t code, void *in, int32_t inSize, v
         *returned = 0;
     return 0;
 }
+
+/* ZalreTix.Common, Windows.Multimedia: flashing a window's caption and taskbar button */
+
+/* BOOL FlashWindowEx(PFLASHWINFO pfwi): the state before the call; no window of Windows' is drawn
+ * active here, so FALSE */
+int32_t FlashWindowEx(void *pfwi)
+{
+    return 0;
+}

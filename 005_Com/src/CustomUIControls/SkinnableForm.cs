@@ -9,7 +9,7 @@ namespace CustomUIControls
     /// caption buttons that may be hidden, minimizing to the tray, and the user's close reported
     /// (cancellable) through CloseClick.
     /// </summary>
-    public class SkinnableForm : FlashForm
+    public class SkinnableForm : FlashForm, ISupportInitialize
     {
         public event EventHandler<FormClosingEventArgs> CloseClick;
         public event CancelEventHandler HelpMenuOpening;
@@ -82,13 +82,24 @@ namespace CustomUIControls
         protected virtual void CustomEndInit()
         { }
 
-        protected override void OnLoad(EventArgs e)
+        public void BeginInit()
+        { }
+
+        /// <summary>
+        /// The designer's initialization is over: the window's own part runs (once).
+        /// </summary>
+        public void EndInit()
         {
             if (!this.initialized)
             {
                 this.initialized = true;
                 this.CustomEndInit();
             }
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            this.EndInit();
             base.OnLoad(e);
         }
 

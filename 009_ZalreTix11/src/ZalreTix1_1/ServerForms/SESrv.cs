@@ -99,6 +99,7 @@ namespace ZalreTix1_1.ServerForms
 
 
             //initialize DialogBox Me global var
+            MessageBoxHelper.Init(this);
             UILogic.Forms.DialogBox.Init(this);
             UILogic.Printer.PrinterManager.Init(this);
 
