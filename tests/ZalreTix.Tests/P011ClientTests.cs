@@ -132,7 +132,7 @@ namespace ZalreTix.Tests
             string name;
             Assert.True(got.TryTake(out name, 10000));
             Assert.Equal("team", name);
-            Assert.Throws<NotSupportedException>(() => observer.Subcribe2Event(EventType.ServerStarted, delegate { }));
+            Assert.Throws<NotSupportedException>(() => observer.Subcribe2Event(EventType.ProgressEvent, delegate { }));
         }
     }
 }

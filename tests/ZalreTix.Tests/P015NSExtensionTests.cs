@@ -1,10 +1,14 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using Microsoft.Win32;
 using Xunit;
 using ZalreTix.NSExtension;
+using ZalreTix.Client;
 using ZalreTix.NSExtension.Helper;
+using ZalreTix.Remote;
+using ZalreTix.Remote.Server;
 
 namespace ZalreTix.Tests
 {
@@ -43,6 +47,20 @@ namespace ZalreTix.Tests
             Assert.Contains("root: ZalreTix", r.Output);
             Assert.Contains("\n  Message.NotConnected_ZALRETIX | Column.Name=Message.NotConnected_ZALRETIX", r.Output.Replace("\r", ""));
             Assert.Contains("menu of ZalreTix: Button.TryConnectZalreTix [reconnect]\n", r.Output.Replace("\r", ""));
+        }
+
+        // the extension's registration (ExplorerSrv) completes on the event the server sends
+        // when it has started; the server's other events do not complete it
+        [Fact]
+        public void ServerStartedEvent_CompletesTheRegistration()
+        {
+            var registration = new Registration(Guid.NewGuid(), "P015", null);
+            var registered = new ManualResetEvent(false);
+            registration.Registered += delegate { registered.Set(); };
+            registration.ClientObserver.Update(EventType.EVT_USER_TRIAL_NERROR_INSTALL, new UserActionRequiredArgs(Guid.Empty, EventType.EVT_USER_TRIAL_NERROR_INSTALL));
+            Assert.False(registered.WaitOne(500));
+            registration.ClientObserver.Update(EventType.ServerStarted, new UserActionRequiredArgs(Guid.Empty, EventType.ServerStarted));
+            Assert.True(registered.WaitOne(5000));
         }
     }
 }

@@ -3487,7 +3487,7 @@ namespace ZalreTix.Client.Remoting
         /// </summary>
         public IXPeerService PeerService
         {
-            get { return (IXPeerService)this.RealRemoteServer; }
+            get { return this; }
         }
 
         int IXPeerService.BelongsToGroups(Guid peerId)

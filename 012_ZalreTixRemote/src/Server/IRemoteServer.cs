@@ -119,10 +119,6 @@ namespace ZalreTix.Remote.Server
         RelayLicenseRejected,
 
         ChangedLicenseValidationStatus,
-        ClientStopping,
-        ServerStarted,
-        VersionExpired,
-        VersionExpiresSoon,
         TimeBombExpired,
         TimeBombInvalidState,
         PersonalLicenseExpired,
@@ -173,7 +169,8 @@ namespace ZalreTix.Remote.Server
 
         /// <summary>
         /// Names the server (017), the clients (011, 015) and the plug-ins (014) use beside the
-        /// ones above; these seven are other spellings of events above.
+        /// ones above; these eleven are other spellings of events above (the server tells its
+        /// start, a trial ending soon or ended, its closing by the last four).
         /// </summary>
         WrongPassWord = WrongPassword,
         FireWallBlocked = FireWallBlock,
@@ -182,6 +179,10 @@ namespace ZalreTix.Remote.Server
         Document_Indexed = DocumentIndexed,
         Document_Moved = DocumentMoved,
         DocumentCheckOutCancelled = DocumentCheckedOutCancelled,
+        ServerStarted = StartUpComplete,
+        VersionExpiresSoon = StartUpCompleteExpiresIn,
+        VersionExpired = HasExpired,
+        ClientStopping = ServerIsClosing,
     }
 
     /// <summary>
