@@ -87,14 +87,13 @@ namespace ZalreTix.Remote.EndPoint
             RemotingServices.Marshal(server, url);
         }
 
+        /// <summary>
+        /// The channel stays open until the process ends: UnPublish is called from a client's call
+        /// (Stop), and closing the channel under Mono closes that call's connection and ends it there.
+        /// </summary>
         public void UnPublish(RemoteServer server)
         {
             RemotingServices.Disconnect(server);
-            if (channel != null)
-            {
-                ChannelServices.UnregisterChannel(channel);
-                channel = null;
-            }
         }
     }
 

@@ -203,7 +203,7 @@ namespace ZalreTix.Server.State
                 previous = state;
                 state = next;
             }
-            if (previous != null)
+            if (previous != null && previous != next)
             {
                 previous.UserActionRequired -= state_UserActionRequired;
                 previous.WanRegisteredFailed -= state_WanRegisteredFailed;

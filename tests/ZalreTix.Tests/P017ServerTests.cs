@@ -1,0 +1,265 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.Remoting;
+using System.Text;
+using System.Threading;
+using Xunit;
+using ZalreTix.Remote;
+using ZalreTix.Remote.Dto;
+using ZalreTix.Remote.EndPoint;
+using ZalreTix.Remote.Server;
+
+namespace ZalreTix.Tests
+{
+    /// <summary>
+    /// The server program (out/Server/ZalreTix.exe) in a home of its own, its data folder named in the
+    /// registry Mono keeps there. The IPC port SEIPCChannel is fixed by the code: one server at a time.
+    /// </summary>
+    public sealed class ServerRun : IDisposable
+    {
+        public const string Url = "ipc://SEIPCChannel/Server";
+        private readonly Process process;
+        private readonly StringBuilder output = new StringBuilder();
+        public readonly string Home = Path.Combine(Path.GetTempPath(), "srv" + Guid.NewGuid().ToString("N"));
+
+        public ServerRun(string dataPath = null)
+        {
+            DataPath = dataPath ?? Path.Combine(Home, "data");
+            string registry = Path.Combine(Home, ".mono", "registry", "CurrentUser", "software", "drarenor");
+            Directory.CreateDirectory(registry);
+            Directory.CreateDirectory(DataPath);
+            File.WriteAllText(Path.Combine(registry, "values.xml"),
+                "<values>\n<value name=\"DATA\" type=\"string\">" + DataPath + "</value>\n</values>\n");
+            process = Start();
+        }
+
+        public string DataPath { get; private set; }
+
+        public string Output { get { lock (output) return output.ToString(); } }
+
+        public Process Start()
+        {
+            var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(ProgramRunner.OutDir, "Server", "ZalreTix.exe") + "\"")
+            {
+                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true,
+                WorkingDirectory = Path.Combine(ProgramRunner.OutDir, "Server")
+            };
+            psi.EnvironmentVariables["HOME"] = Home;
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            psi.EnvironmentVariables["MONO_TRACE_LISTENER"] = "Console.Out";
+            var p = new Process { StartInfo = psi };
+            DataReceivedEventHandler keep = (s, e) => { lock (output) output.AppendLine(e.Data); };
+            p.OutputDataReceived += keep;
+            p.ErrorDataReceived += keep;
+            p.Start();
+            p.BeginOutputReadLine();
+            p.BeginErrorReadLine();
+            return p;
+        }
+
+        /// <summary>Connects as the clients do (012's endpoint) and registers the observer.</summary>
+        public RemoteServer Connect(Observer observer)
+        {
+            RemoteServer server = EndPointFactory.CreateFactory(EndPointType.Ipc).CreateClientEndPoint().Connect(Url);
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    server.Register(observer);
+                    return server;
+                }
+                catch (RemotingException)
+                {
+                    if (i == 300 || process.HasExited) throw new Exception("server not reached:\n" + Output);
+                    Thread.Sleep(100);
+                }
+            }
+        }
+
+        /// <summary>Stops the server as ZalreTix.Admin.exe --server stop does, and gives its exit code.</summary>
+        public int Stop()
+        {
+            try
+            {
+                ((IDisposable)Activator.GetObject(typeof(MarshalByRefObject), Url)).Dispose();
+            }
+            catch (RemotingException)
+            {
+                // the connection may close as the server stops (as the Admin program expects)
+            }
+            Assert.True(process.WaitForExit(30000), Output);
+            return process.ExitCode;
+        }
+
+        public void Dispose()
+        {
+            if (!process.HasExited) { process.Kill(); process.WaitForExit(); }
+            try { Directory.Delete(Home, true); } catch (IOException) { }
+        }
+    }
+
+    /// <summary>A client's observer: keeps the events the server sends.</summary>
+    public class Observer : RemoteClientObserver
+    {
+        private readonly List<EventType> events = new List<EventType>();
+
+        public Observer() : base(Guid.NewGuid(), "test") { }
+
+        public override void Ping() { }
+
+        public override void PingClient(int eventType, object args) { }
+
+        public override void Update(EventType eventType, EventArgs args)
+        {
+            lock (events) { events.Add(eventType); Monitor.PulseAll(events); }
+        }
+
+        public void Clear()
+        {
+            lock (events) events.Clear();
+        }
+
+        /// <summary>Waits for one of the events and forgets what came before it.</summary>
+        public bool Wait(params EventType[] any)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(30);
+            lock (events)
+            {
+                int i;
+                while ((i = events.FindIndex(e => Array.IndexOf(any, e) >= 0)) < 0)
+                    if (!Monitor.Wait(events, Math.Max(0, (int)(end - DateTime.UtcNow).TotalMilliseconds))) return false;
+                events.RemoveRange(0, i + 1);
+                return true;
+            }
+        }
+    }
+
+    /// <summary>A server whose profile a client created; stopped after the class's tests.</summary>
+    public sealed class CreatedProfile : IDisposable
+    {
+        public readonly ServerRun Run = new ServerRun();
+        public readonly Observer Events = new Observer();
+        public readonly RemoteServer Server;
+
+        public CreatedProfile()
+        {
+            Server = Run.Connect(Events);
+            Assert.True(Events.Wait(EventType.WorkingDirectoryNotFound), Run.Output);
+            try
+            {
+                Server.CreateDatabase("alice", "alice@example.test", "at the office", Run.DataPath, "pw", false, false);
+            }
+            catch (RemotingException e)
+            {
+                throw new Exception(Run.Output, e);
+            }
+        }
+
+        public void Dispose()
+        {
+            Run.Stop();
+            Run.Dispose();
+        }
+    }
+
+    [CollectionDefinition("Server program")]
+    public class ServerProgramCollection { }
+
+    [Collection("Server program")]
+    public class P017ServerTests : IClassFixture<CreatedProfile>
+    {
+        private readonly CreatedProfile profile;
+
+        public P017ServerTests(CreatedProfile profile)
+        {
+            this.profile = profile;
+        }
+
+        [Fact]
+        public void CreatedProfile_GroupAndDocument_AreCreatedAndReadBackAsXObjects_WithTheirEvents()
+        {
+            RemoteServer s = profile.Server;
+            Assert.True(File.Exists(Path.Combine(profile.Run.DataPath, "SEDB.sdf")));
+            XPeer me = s.PeerService.GetLocalPeer();
+            Assert.Equal("alice", me.Name);
+
+            XGroup group = s.GroupService.CreateGroup("Team", "the team", XGroupType.Normal, new List<Guid> { me.Id }, me.Id, "", false, null, null);
+            Assert.True(profile.Events.Wait(EventType.GroupStateChanged));
+            string file = Path.Combine(profile.Run.Home, "Report.txt");
+            File.WriteAllText(file, "first words");
+            XDocument doc = s.FolderService.AddDocument(group.RootFolderId, file, "first", "");
+            Assert.True(profile.Events.Wait(EventType.DocumentCreatedOrModified));
+
+            Assert.Equal("Team", s.GroupService.LoadGroupById(group.Id).Name);
+            Assert.Equal(doc.Id, Assert.Single(s.FolderService.GetDocuments(group.RootFolderId)).Id);
+            Assert.Equal("Report.txt", s.DocumentService.LoadDocumentById(doc.Id).Name);
+        }
+
+        [Fact]
+        public void Licence_IsRefused_TheServerWaitsForOne_AndTheTrialClockIsInvalid()
+        {
+            RemoteServer s = profile.Server;
+            Assert.Equal(XValidationStatus.NoLicenseFile, s.LicenseService.Verify());
+            Assert.False(s.LicenseService.InstallationCodeIsValid("ABCD-EFGH"));
+            Assert.Equal("License.InvalidCode", Assert.ThrowsAny<Exception>(() => s.LicenseService.Install("ABCD-EFGH", null)).Message);
+
+            // the client confirms the code: the licence state runs again and asks again
+            profile.Events.Clear();
+            s.LicenseService.ConfirmInstallationCode();
+            Assert.True(profile.Events.Wait(EventType.EVT_USER_TRIAL_NERROR_INSTALL));
+            // no install date (the installer writes it; this unsigned build could not read one)
+            Assert.True(s.TimeBombManager.HasInvalidState);
+            Assert.False(s.TimeBombManager.HasExpired);
+
+            // a profile asked for out of turn changes nothing
+            Guid me = s.PeerService.GetLocalPeer().Id;
+            s.CreateDatabase("bob", "bob@example.test", "at home", profile.Run.DataPath, "pw2", false, false);
+            Assert.Equal(me, s.PeerService.GetLocalPeer().Id);
+        }
+    }
+
+    [Collection("Server program")]
+    public class P017ServerStartTests
+    {
+        [Fact]
+        public void SecondStart_WhileOneRuns_ExitsZero_AndTheFirstStopsAsTheAdminAsks()
+        {
+            using (var run = new ServerRun())
+            {
+                var events = new Observer();
+                run.Connect(events);
+                Assert.True(events.Wait(EventType.WorkingDirectoryNotFound));
+
+                ProgramRunner.Result second = ProgramRunner.Run(Path.Combine("Server", "ZalreTix.exe"), "");
+                Assert.Equal(0, second.ExitCode);
+
+                Assert.Equal(1, run.Stop());
+                Assert.True(events.Wait(EventType.ClientStopping));
+            }
+        }
+
+        [Fact]
+        public void Profile_WithoutItsStoredPassword_WaitsForIt_ThenWithoutALocalPeer_WaitsForAProfile()
+        {
+            string dir = P007DBProtectionTests.CreateDatabase("pw");
+            File.Delete(Path.Combine(dir, "SEDB.mdp"));
+            using (var run = new ServerRun(dir))
+            {
+                var events = new Observer();
+                RemoteServer s = run.Connect(events);
+                // a client registered before the state was reached is told the password was wrong
+                Assert.True(events.Wait(EventType.PasswordRequired, EventType.WrongPassword), run.Output);
+
+                s.ProposeStoragePassword("wrong");
+                Assert.True(events.Wait(EventType.WrongPassword), run.Output);
+                s.ProposeStoragePassword("pw");
+                Assert.True(events.Wait(EventType.WorkingDirectoryNotFound), run.Output);
+                Assert.True(File.Exists(Path.Combine(dir, "SEDB.mdp")));
+
+                Assert.Equal(1, run.Stop());
+            }
+        }
+    }
+}
