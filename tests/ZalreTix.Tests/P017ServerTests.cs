@@ -241,6 +241,22 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void AFailedCreation_AbortsTheStart_AndTheProgramEnds()
+        {
+            using (var run = new ServerRun())
+            {
+                var events = new Observer();
+                RemoteServer s = run.Connect(events);
+                Assert.True(events.Wait(EventType.WorkingDirectoryNotFound));
+
+                // a peer needs a description
+                Assert.ThrowsAny<Exception>(() => s.CreateDatabase("alice", "alice@example.test", "", run.DataPath, "pw", false, false));
+                Assert.Equal(1, run.Stop());
+                Assert.Contains("--Abort--> Stop", run.Output);
+            }
+        }
+
+        [Fact]
         public void Profile_WithoutItsStoredPassword_WaitsForIt_ThenWithoutALocalPeer_WaitsForAProfile()
         {
             string dir = P007DBProtectionTests.CreateDatabase("pw");
