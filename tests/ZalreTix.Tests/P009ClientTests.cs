@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -8,6 +9,9 @@ using ZalreTix.Client.UIAdapters;
 using ZalreTix.Client.UIAdapters.WinForms;
 using ZalreTix.Explorer;
 using ZalreTix.Explorer.Views;
+using ZalreTix.Wizard;
+using ZalreTix.Wizard.Steps;
+using ZalreTix.Client.Remoting;
 
 namespace ZalreTix.Tests
 {
@@ -60,6 +64,54 @@ namespace ZalreTix.Tests
             Assert.Equal(10, views.PreviousList.Count());
             Assert.Equal("t21", header.HeaderText);
             views.Dispose();
+        }
+    
+        [Fact]
+        public void ProfileWizard_GoesTheChosenWay_AndKeepsAPageWhoseRequiredFieldIsEmpty()
+        {
+            TextReader oldIn = Console.In;
+            TextWriter oldOut = Console.Out;
+            // each refusal is shown by the terminal prompt, answered OK
+            Console.SetIn(new StringReader("0\n0\n0\n"));
+            Console.SetOut(new StringWriter());
+            try
+            {
+            using (var wizard = new WizardForm(RemoteServerProxy.Instance, PromptFactory.Create(PromptFactoryType.Terminal, null, null)))
+            {
+                wizard.Show();
+                var tabs = (TabControl)wizard.Controls.Find("multiPageTabControl1", true)[0];
+                Func<WizardStepPage> page = () => (WizardStepPage)tabs.SelectedTab.Controls[0];
+                Action<string, string> type = (name, text) => page().Controls.Find(name, true)[0].Text = text;
+                Assert.Equal("first", page().StepName);
+
+                ((RadioButton)page().Controls.Find("restoreRB", true)[0]).Checked = true;
+                page().DoAction(WizardActions.GoNext);
+                Assert.Equal("restore", page().StepName);
+                page().DoAction(WizardActions.GoBack);
+                ((RadioButton)page().Controls.Find("createRB", true)[0]).Checked = true;
+                page().DoAction(WizardActions.GoNext);
+                Assert.Equal("directory", page().StepName);
+
+                type("folderTB", " ");
+                page().DoAction(WizardActions.GoNext);
+                Assert.Equal("directory", page().StepName);
+                type("folderTB", "/tmp/p009-profile");
+                page().DoAction(WizardActions.GoNext);
+                Assert.Equal("profil", page().StepName);
+                Assert.Equal("/tmp/p009-profile", wizard.SEFolderPath);
+
+                // no name: the server is not asked
+                type("descriptionTB", "first peer");
+                page().DoAction(WizardActions.GoNext);
+                Assert.Equal("profil", page().StepName);
+                Assert.NotEqual(string.Empty, wizard.ErrorProvider.GetError(page().Controls.Find("nameTB", true)[0]));
+            }
+            }
+            finally
+            {
+                Console.SetIn(oldIn);
+                Console.SetOut(oldOut);
+            }
         }
     }
 }

@@ -28,6 +28,7 @@ namespace ZalreTix
         private readonly PromptFactory prompt;
         private RemoteServerProxy proxy;
         private Form zalreTixForm;
+        private Wizard.WizardForm wizard;
         private bool notificationsEnabled = true;
 
         public SESrv()
@@ -50,6 +51,7 @@ namespace ZalreTix
             registration.Registered += Registration_Registered;
             registration.RegistrationFailed += delegate(object sender, EventArgs e) { Stop(((RegistrationFailedArgs)e).Exception); };
             registration.IsClosing += delegate { Stop(null); };
+            registration.WorkingDirectoryNotFound += Registration_WorkingDirectoryNotFound;
         }
 
         public static SESrv Instance
@@ -157,6 +159,27 @@ namespace ZalreTix
             prompt.Container = this;
             PMZalreTix.Root = new PMZalreTix(registration.ClientObserver, proxy, PromptFactory.Create(PromptFactoryType.WinForms, proxy.AppConfigManager, this));
             ShowMainForm();
+        }
+
+        /// <summary>
+        /// The server has no profile yet: the wizard creates or restores one (the server goes on and
+        /// the registration completes); closed without a profile, the client ends.
+        /// </summary>
+        private void Registration_WorkingDirectoryNotFound(object sender, EventArgs e)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke((MethodInvoker)(() => Registration_WorkingDirectoryNotFound(sender, e)));
+                return;
+            }
+            if (wizard != null)
+                return;
+            using (wizard = new Wizard.WizardForm(registration.Proxy, prompt))
+            {
+                if (wizard.ShowDialog() != DialogResult.OK)
+                    Stop(null);
+            }
+            wizard = null;
         }
 
         /// <summary>
