@@ -187,6 +187,8 @@ namespace ZalreTix.Tests
 
             XGroup group = s.GroupService.CreateGroup("Team", "the team", XGroupType.Normal, new List<Guid> { me.Id }, me.Id, "", false, null, null);
             Assert.True(profile.Events.Wait(EventType.GroupStateChanged));
+            // its folder stands in the data folder (the files' root)
+            Assert.True(Directory.Exists(Path.Combine(profile.Run.DataPath, "files_node", "Team")));
             string file = Path.Combine(profile.Run.Home, "Report.txt");
             File.WriteAllText(file, "first words");
             XDocument doc = s.FolderService.AddDocument(group.RootFolderId, file, "first", "");

@@ -222,6 +222,7 @@ namespace ZalreTix.Server.State
             {
                 CoreServer.GroupService = Com.EltaNex.Common.GroupService.GroupServiceSingleton.Get();
                 CoreServer.FolderService = Com.EltaNex.Common.FolderService.FolderServiceSingleton.Get();
+                CoreServer.FolderService.RootPath = WorkingDirectory;
                 CoreServer.DocumentService = Com.EltaNex.Common.DocumentService.DocumentServiceSingleton.Get();
                 state_CreateEventHandlers(this, EventArgs.Empty);
                 OnEvent(new Transition(TransitionName.Start));
