@@ -259,6 +259,35 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void SavedProfile_IsRestoredInAnotherDataFolder_WithItsPeer()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".profile");
+            XPeer saved;
+            using (var run = new ServerRun())
+            {
+                RemoteServer s = run.Connect(new Observer());
+                s.CreateDatabase("alice", "alice@example.test", "at the office", run.DataPath, "pw", false, false);
+                saved = s.PeerService.GetLocalPeer();
+                s.PeerService.SaveProfile(file, "secret");
+                Assert.Equal(1, run.Stop());
+            }
+            using (var run = new ServerRun())
+            {
+                var events = new Observer();
+                RemoteServer s = run.Connect(events);
+                Assert.ThrowsAny<Exception>(() => s.LoadProfileFromFile(file, "wrong"));
+                XPeer peer = s.LoadProfileFromFile(file, "secret");
+                Assert.Equal(saved.Id, peer.Id);
+
+                s.RestoreProfile(peer, run.DataPath, "pw");
+                Assert.True(events.Wait(EventType.EVT_USER_TRIAL_NERROR_INSTALL), run.Output);
+                Assert.Equal(saved.Id, s.PeerService.GetLocalPeer().Id);
+                Assert.Equal(1, run.Stop());
+            }
+            File.Delete(file);
+        }
+
+        [Fact]
         public void Profile_WithoutItsStoredPassword_WaitsForIt_ThenWithoutALocalPeer_WaitsForAProfile()
         {
             string dir = P007DBProtectionTests.CreateDatabase("pw");

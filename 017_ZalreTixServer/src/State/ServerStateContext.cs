@@ -262,7 +262,7 @@ namespace ZalreTix.Server.State
         public void RestoreProfile(XPeer peer, string sePath, string password)
         {
             Transition t = new Transition(TransitionName.RestoreProfile);
-            t.Parameters.Add(new TransitionParameter("peer", CoreServer.PeerService.CreatePeer(peer.Id, peer.Name, peer.Email, peer.Description, peer.PublicKey)));
+            t.Parameters.Add(new TransitionParameter("peer", new XObjectCreator().CreatePeer(peer)));
             t.Parameters.Add(new TransitionParameter("name", peer.Name));
             t.Parameters.Add(new TransitionParameter("data_path", sePath));
             t.Parameters.Add(new TransitionParameter("password", password));
