@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -50,6 +51,33 @@ namespace ZalreTix.Tests
             Assert.Contains("root: ZalreTix", r.Output);
             Assert.Contains("view: MessageView Message.ProVersionOnlyW", r.Output);
             Assert.DoesNotContain("\n  ", r.Output); // no child listed
+        }
+
+        // Explorer lists what the desktop program holds (its remote factory, here on a new profile behind
+        // the program's licence checks: WinExplorerHost): the group, its folder and documents with their
+        // columns; "check out" from a document's menu marks it checked out; an empty name is refused
+        [Fact]
+        public void WithTheDesktop_ListsTheGroup_ChecksOutADocument_RefusesAnEmptyName()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "p020" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(dir, "tmp"));
+            var psi = new ProcessStartInfo("mono", "WinExplorerHost.exe \"" + dir + "\" --item a.txt --verb openForModification --rename \"\"")
+                { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = ProgramRunner.OutDir };
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            psi.EnvironmentVariables["TMPDIR"] = Path.Combine(dir, "tmp"); // the IPC port SEIPCChannel is the run's own
+            string output;
+            using (Process host = Process.Start(psi))
+            {
+                output = host.StandardOutput.ReadToEnd().Replace("\r", "");
+                Assert.True(host.WaitForExit(120000));
+            }
+            Assert.Contains("\n  Team | Column.Name=Team | Column.Author=alice", output);
+            Assert.Contains("\n    Plans | Name=Plans", output);
+            Assert.Contains("\n      a.txt | Name=a.txt | Column.Version=0 | Column.Size=13 Size.Byte", output);
+            Assert.Contains("\n      b.txt | Name=b.txt", output);
+            Assert.Contains("Menu.ForceChkOut [openForModification]", output);
+            Assert.Contains("\nafter openForModification: *a.txt | Name=(*)a.txt", output);
+            Assert.Contains("\nrename to '': refused", output);
         }
 
         // dragging onto a folder: Ctrl+Alt links, Alt moves, anything else copies

@@ -140,6 +140,7 @@ CREATE TABLE t_peer_right (
   permission int
 );
 CREATE INDEX idx_t_peer_right ON t_peer_right (fk_DocOrFold_id);
+INSERT INTO t_peer_right VALUES (newid(), '00000000-0000-0000-0000-000000000000', '00000000-0000-0000-0000-000000000000', -1);
 CREATE TABLE t_delegation (
   pk_delegation_id uniqueidentifier NOT NULL PRIMARY KEY,
   fk_group_id uniqueidentifier,

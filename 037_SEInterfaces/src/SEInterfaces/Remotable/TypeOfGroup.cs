@@ -11,7 +11,7 @@ namespace SEInterfaces.Remotable
         IsMemberOf = 1,
         IsRevoked = 2,
         // names the callers of the other generation use
-        ClientServerAndCheckOut = 3,
+        ClientServerAndCheckOut = PUBLIC | NOT_PUBLIC,
         // flags 036's RemoteGroupService tests
         PUBLIC = 4,
         NOT_PUBLIC = 8
