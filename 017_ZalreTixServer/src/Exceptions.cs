@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 
 namespace ZalreTix.Server
 {
@@ -9,14 +10,19 @@ namespace ZalreTix.Server
     public class WrongPassword : Exception
     {
         public WrongPassword() : base("Wrong password") { }
+
+        protected WrongPassword(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 
     /// <summary>
-    /// A client called a service before the server reached a state that serves clients.
+    /// A client called a service before the server reached a state that serves clients (it reaches the
+    /// client: deserialized there).
     /// </summary>
     [Serializable]
     public class RemoteAccessNoReady : Exception
     {
         public RemoteAccessNoReady() : base("The server is not ready for remote access") { }
+
+        protected RemoteAccessNoReady(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 }

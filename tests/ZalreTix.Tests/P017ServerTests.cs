@@ -298,6 +298,8 @@ namespace ZalreTix.Tests
                 RemoteServer s = run.Connect(events);
                 // a client registered before the state was reached is told the password was wrong
                 Assert.True(events.Wait(EventType.PasswordRequired, EventType.WrongPassword), run.Output);
+                // the services wait as well
+                Assert.Throws<ZalreTix.Server.RemoteAccessNoReady>(() => s.PeerService.GetLocalPeer());
 
                 s.ProposeStoragePassword("wrong");
                 Assert.True(events.Wait(EventType.WrongPassword), run.Output);
