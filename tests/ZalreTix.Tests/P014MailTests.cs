@@ -75,7 +75,7 @@ namespace ZalreTix.Tests
             TcpListener sink = SmtpSink(m => { mail = m; done.Set(); });
 
             var server = new ServerProxy(typeof(RemoteServer));
-            Type type = Assembly.LoadFrom(Path.Combine(ProgramRunner.OutDir, "Plugins", "ZalreTix.Mail.dll")).GetType("ZalreTix.Mail.MailerPlugin");
+            Type type = Assembly.LoadFrom(Path.Combine(ProgramRunner.OutDir, "Server", "Plugins", "ZalreTix.Mail.dll")).GetType("ZalreTix.Mail.MailerPlugin");
             var plugin = (IPlugin)Activator.CreateInstance(type);
             var settings = (Com.EltaNex.Common.Configuration.IInitializable)plugin;
             plugin.Init((RemoteServer)server.GetTransparentProxy());
