@@ -13,6 +13,8 @@ dotnet build ZalreTix.sln -nologo -v q -clp:ErrorsOnly || exit 1
 [ "${1:-}" = test ] || exit 0
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 export MONO_IOMAP=all
+# the run's own temporary folder: the programs' IPC sockets (fixed port names) are made there
+export TMPDIR=$(mktemp -d); trap 'rm -rf "$TMPDIR"' EXIT
 log=$(mktemp)
 xvfb-run -a mono "$runner" tests/ZalreTix.Tests/bin/Debug/ZalreTix.Tests.dll -noshadow -parallel none | tee "$log"
 rc=${PIPESTATUS[0]}
