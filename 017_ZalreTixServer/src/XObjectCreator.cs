@@ -33,6 +33,8 @@ namespace ZalreTix.Server
         {
             switch(state)
             {
+                case GroupState.CREATED:
+                    return XGroupState.Add;
                 case GroupState.DbAlreadyExist:
                     return XGroupState.DbAlreadyExist;
                 case GroupState.DbNotFoundForSend:

@@ -89,7 +89,7 @@ namespace Com.EltaNex.Common.DocumentService
             Document.m_manager = this;
             Release.m_manager = this;
             
-            m_folders_path = System.IO.Path.Combine(m_fs.RootPath, LocalizedString.Get("files_node")) + "\\";
+            m_folders_path = System.IO.Path.Combine(m_fs.RootPath, LocalizedString.Get("files_node")) + System.IO.Path.DirectorySeparatorChar;
 
 			m_os.AddObjectToCache(GetType(), m_id, this);
 

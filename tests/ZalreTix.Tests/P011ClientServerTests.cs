@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xunit;
+using ZalreTix.Client;
+using ZalreTix.Client.Commands;
+using ZalreTix.Client.PM;
+using ZalreTix.Client.UIAdapters;
+using ZalreTix.Client.Remoting.Observer;
+using ZalreTix.Explorer;
+using ZalreTix.Remote;
+using ZalreTix.Remote.Dto;
+
+namespace ZalreTix.Tests
+{
+    /// <summary>
+    /// The newer client on the server (out/Server/ZalreTix.exe, a profile a client created): the window's
+    /// model, PMZalreTix, follows the server's changes through the client's observer.
+    /// </summary>
+    [Collection("Server program")]
+    public class P011ClientServerTests : IClassFixture<CreatedProfile>
+    {
+        private readonly CreatedProfile profile;
+        private readonly BlockingCollection<string> seen = new BlockingCollection<string>();
+        private readonly StringWriter console = new StringWriter();
+
+        public P011ClientServerTests(CreatedProfile profile)
+        {
+            this.profile = profile;
+        }
+
+        private void Expect(string what)
+        {
+            string got;
+            var others = new List<string>();
+            while (seen.TryTake(out got, 30000))
+            {
+                if (got == what) return;
+                others.Add(got);
+            }
+            throw new Exception("no " + what + " after " + string.Join(", ", others) + "\n" + console + "\n" + profile.Run.Output);
+        }
+
+        [Fact]
+        public void ClientModel_FollowsTheGroupDocumentRenameCheckOutAndCheckIn_ThroughTheObserver()
+        {
+            // the client as SESrv joins it: its registration publishes the observer and registers it;
+            // the server is in its licence state (no StartUpCompleted), so the observers the
+            // registration adds once started are added here
+            var registration = new Registration(Guid.NewGuid(), "P011", null);
+            registration.Start2();
+            var proxy = registration.Proxy;
+            foreach (IObserver o in new IObserver[] { new PeerObserver(proxy, null), new GroupObserver(proxy, null),
+                new DocumentObserver(proxy, null), new FolderObserver(proxy, null), new UpdateObserver() })
+                registration.ClientObserver.RegisterObserver(o);
+            TextReader oldIn = Console.In;
+            TextWriter oldOut = Console.Out;
+            PMZalreTix root = PMZalreTix.Root = new PMZalreTix(registration.ClientObserver, proxy, PromptFactory.Create(PromptFactoryType.Terminal, null, null));
+            try
+            {
+                root.PMGroupCreated += (s, e) => seen.Add("group " + e.Group.Name);
+                root.DocumentCreated += (s, e) => seen.Add("document " + e.Child.RealName);
+                root.DocumentCheckOut += (s, e) => seen.Add("checked out " + e.Child.RealName);
+                root.DocumentCheckIn += (s, e) => seen.Add("checked in " + e.Child.RealName);
+                root.PMObjectChanged += (s, e) => { if (e.PmObject is PMDocument) seen.Add("changed " + e.PmObject.RealName); };
+
+                // the window's tree: the groups under their root
+                var groups = new ZalreTix.Explorer.Root.WorkingGroupsNode();
+                Assert.Empty(groups.GetTreeChildren(true));
+                XPeer me = proxy.PeerService.GetLocalPeer();
+                XGroup group = proxy.GroupService.CreateGroup("Team", "the team", XGroupType.Normal, new List<Guid> { me.Id }, me.Id, "", false, null, null);
+                Expect("group Team");
+                ISEItemNode team = Assert.Single(groups.GetTreeChildren(false));
+                Assert.Equal("Team", team.Name);
+                // the group opened in the window: its content, members and recycle bin
+                IList<ISEItemNode> parts = team.GetListChildren(true);
+                Assert.Equal(new[] { SEItemNodeType.GroupContent, SEItemNodeType.Members, SEItemNodeType.RecycleBin }, parts.Select(n => n.NodeType).ToArray());
+                Assert.Empty(parts[0].GetListChildren(true));
+
+                string file = Path.Combine(profile.Run.Home, "Report.txt");
+                File.WriteAllText(file, "first words");
+                XDocument added = proxy.FolderService.AddDocument(group.RootFolderId, file, "first", "");
+                Expect("document Report.txt");
+                PMDocument doc = root.CreatePMDocument(added.Id);
+
+                // a rename to an empty name is refused before the server is asked
+                Assert.False(ZalreTixNodeFactory.Create(doc).Rename(""));
+                Assert.True(ZalreTixNodeFactory.Create(doc).Rename("Plan.txt"));
+                Expect("changed Plan.txt");
+
+                proxy.DocumentService.CheckOut(doc.Id, Guid.Empty, "edit");
+                Expect("checked out Plan.txt");
+                // the working copy as an editor saves it (the opener would have put it there)
+                string stored = proxy.DocumentService.GetStoragePath(doc.Id);
+                Directory.CreateDirectory(Path.GetDirectoryName(stored));
+                File.WriteAllText(stored, "first words, more words");
+                // the check-in comment is asked through the terminal prompt: typed text, then OK (0)
+                Console.SetIn(new StringReader("second words\n0\n"));
+                Console.SetOut(console);
+                PMDocument.CheckIn(new IPMObject[] { doc }, null);
+                Expect("checked in Plan.txt");
+                Assert.Equal("second words", proxy.DocumentService.GetRelease(doc.Id).Comment);
+            }
+            finally
+            {
+                Console.SetIn(oldIn);
+                Console.SetOut(oldOut);
+                PMZalreTix.Root = null;
+            }
+        }
+    }
+}
