@@ -44,7 +44,7 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
-        public void ClientModel_FollowsTheGroupDocumentRenameCheckOutAndCheckIn_ThroughTheObserver()
+        public void ClientModel_FollowsGroupDocumentRenameCheckOutInDeleteAndRestore_ThroughTheObserver()
         {
             // the client as SESrv joins it: its registration publishes the observer and registers it;
             // the server is in its licence state (no StartUpCompleted), so the observers the
@@ -61,7 +61,7 @@ namespace ZalreTix.Tests
             try
             {
                 root.PMGroupCreated += (s, e) => seen.Add("group " + e.Group.Name);
-                root.DocumentCreated += (s, e) => seen.Add("document " + e.Child.RealName);
+                root.DocumentCreated += (s, e) => seen.Add((e.Child is PMTrashDocument ? "binned " : "document ") + e.Child.RealName);
                 root.DocumentCheckOut += (s, e) => seen.Add("checked out " + e.Child.RealName);
                 root.DocumentCheckIn += (s, e) => seen.Add("checked in " + e.Child.RealName);
                 root.PMObjectChanged += (s, e) => { if (e.PmObject is PMDocument) seen.Add("changed " + e.PmObject.RealName); };
@@ -102,6 +102,15 @@ namespace ZalreTix.Tests
                 PMDocument.CheckIn(new IPMObject[] { doc }, null);
                 Expect("checked in Plan.txt");
                 Assert.Equal("second words", proxy.DocumentService.GetRelease(doc.Id).Comment);
+
+                // deleted from the window's menu (confirmed at the terminal: Yes, 0), the document goes
+                // to the recycle bin; restored from there, it is back in its folder
+                Console.SetIn(new StringReader(string.Concat(Enumerable.Repeat("0\n", 10))));
+                doc.ExecuteVerb(PMMenuVerb.Delete, new IPMObject[] { doc }, null);
+                Expect("binned Plan.txt");
+                PMTrashHelper.Undelete(group, new IPMObject[] { root.GetCachedPMTrashDocument(doc.Id) }, null);
+                Expect("document Plan.txt");
+                Assert.Equal("Plan.txt", Assert.Single(parts[0].GetListChildren(false)).Name);
             }
             finally
             {
