@@ -6,8 +6,8 @@ using ZalreTix1_1.ServerForms;
 namespace ZalreTix1_1
 {
     /// <summary>
-    /// ZalreTix.exe: the tray program. "--minimized" (the autostart) starts without the main
-    /// window, "--console" offers the console (log) menu.
+    /// ZalreTix.exe: the tray program, one a user. "--minimized" (the autostart) starts without
+    /// the main window, "--console" offers the console (log) menu.
     /// </summary>
     public static class Program
     {
@@ -45,6 +45,9 @@ namespace ZalreTix1_1
         [STAThread]
         public static void Main(string[] args)
         {
+            // One tray program a user: a second start leaves at once (as the server's).
+            if (global::Windows.SingleInstanceHelper.IsAlreadyRunning("UI"))
+                return;
             bool showUI = Array.IndexOf(args, "--minimized") < 0;
             bool showConsole = Array.IndexOf(args, "--console") >= 0;
             SystemSpecific.Instance.LogEnable = showConsole;

@@ -91,8 +91,14 @@ namespace Com.EltaNex.Common.Global
         {
             lock (m_lock)
             {
-                if (m_timer == null)
-                    m_timer = new Timer(Tick, null, TICK_PERIOD, TICK_PERIOD);
+                if (m_timer != null)
+                    return;
+                m_timer = new Timer(Tick, null, TICK_PERIOD, TICK_PERIOD);
+                // From now on the local peer is monitored: its services start on the monitor's
+                // thread (the desktop program's startup and the synchronization wait for it).
+                Guid local = m_local;
+                if (local != Guid.Empty)
+                    ThreadPool.QueueUserWorkItem(delegate { Raise(PeerMonitoringStateChanged, new MonitorStateEventArgs(local, true)); });
             }
         }
 
