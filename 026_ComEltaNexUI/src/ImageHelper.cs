@@ -384,7 +384,14 @@ namespace Com.EltaNex.UI {
 
 			SHFILEINFO info = new SHFILEINFO();
 
-			SHGetFileInfo(_ext, 0, ref info,(uint) Marshal.SizeOf(info), (uint)size);
+			try {
+				SHGetFileInfo(_ext, 0, ref info,(uint) Marshal.SizeOf(info), (uint)size);
+			} catch (DllNotFoundException) {
+				// No Windows shell (Mono): the type's icon is a blank placeholder of the size asked.
+				int side = iconSize == IconSize.Small ? 16 : 32;
+				using (Bitmap blank = new Bitmap(side, side))
+					return (Icon)Icon.FromHandle(blank.GetHicon()).Clone();
+			}
 
 			smallIcon = Icon.FromHandle(info.hIcon);
       // Icon.FromHandle does not take ownership, so a clone is kept before the shell handle is

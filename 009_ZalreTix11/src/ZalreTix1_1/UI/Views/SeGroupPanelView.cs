@@ -97,6 +97,7 @@ namespace ZalreTix1_1.UI.Views
                 // visible after loading.
                 groupPane21.SelectedIndex = Members ? 1 : 0;
                 groupPane21.LoadPane();
+                filled = true;
                 groupPane21.Visible = true;
                 groupPane21.Focus();
             }
@@ -174,10 +175,14 @@ namespace ZalreTix1_1.UI.Views
             }
         }
 
+        private bool filled;
+
         private void groupPane21_Load(object sender, EventArgs e)
         {
-            // Hides the pane again on load; UpdateView makes it visible once it is filled.
-            groupPane21.Visible = false;
+            // Hides the pane again on load; UpdateView makes it visible once it is filled (under
+            // Mono the pane loads when UpdateView shows it: a filled pane stays).
+            if (!filled)
+                groupPane21.Visible = false;
         }
     }
 }

@@ -1,0 +1,337 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Threading;
+using System.Windows.Forms;
+using CeLib;
+using Com.EltaNex.Common.Configuration;
+using Com.EltaNex.Common.Db.Access;
+using Com.EltaNex.Common.DocumentService;
+using Com.EltaNex.Common.FolderService;
+using Com.EltaNex.Common.Global;
+using Com.EltaNex.Common.GroupService;
+using Com.EltaNex.Common.PeerService;
+using Com.EltaNex.Common.UI.NextUI;
+using Com.EltaNex.Common.VirtualSpaceService;
+using SEInterfaces;
+using SEInterfaces.MsgBox.NewUI;
+using ZalreTix1_1;
+using ZalreTix1_1.ServerForms;
+using ZalreTix1_1.UI;
+
+namespace ZalreTix.Tests
+{
+    /// <summary>
+    /// DesktopHost &lt;data folder&gt; &lt;scenario&gt;: the desktop program behind its licence and
+    /// time-bomb checks: the core started as SESrv starts it on a new database, the tray form
+    /// (SESrv), the main window as SESrv.ShowHMI opens it (SkinnableBox holding SEUIMain), then the
+    /// scenario through the window's commands, views and nodes. The boxes the program shows are
+    /// answered (first button; a message editor gets a text) and their messages kept. Prints
+    /// "RESULT " and what it saw.
+    /// </summary>
+    static class DesktopHost
+    {
+        static readonly List<string> seen = new List<string>();
+        static string dir;
+        static IPeer me;
+        static SESrv srv;
+        static SEUIMain main;
+        static Form window;
+
+        [STAThread]
+        static void Main(string[] args)
+        {
+            dir = args[0];
+            StartCore();
+            srv = new SESrv(true, false);
+            IDynamicFormContainer container = UIManager.CreateUI();
+            window = container.Form;
+            main = (SEUIMain)container.Content;
+            main.Service = srv;
+            main.InitSECore(VirtualSpaceServiceSingleton.Get(), PeerServiceSingleton.Get(), GroupServiceSingleton.Get(),
+                DocumentServiceSingleton.Get(), FolderServiceSingleton.Get(), Directory.CreateDirectory(Path.Combine(dir, "history")).FullName,
+                Data.IncomingDirectoryPath, LicenseManager());
+            UILogic.FormCreatorProvider.MainWindow = window;
+
+            System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 200 };
+            answer.Tick += delegate { AnswerBoxes(); };
+            answer.Start();
+            window.Shown += delegate
+            {
+                try
+                {
+                    Run(args[1]);
+                }
+                catch (Exception ex)
+                {
+                    seen.Add("EXCEPTION " + ex);
+                }
+                Console.WriteLine("RESULT " + string.Join("|", seen.ToArray()));
+                Console.Out.Flush();
+                Environment.Exit(0);
+            };
+            Application.Run(window);
+        }
+
+        static void StartCore()
+        {
+            string sdf = Path.Combine(dir, "SEDB.sdf");
+            string exeDir = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+            CeHelper.InstallCeDatabase(sdf, Path.Combine(exeDir, "install.sql"), false, 256, 256);
+            DbManager.ChangeDBLayer("SqlServerCe", 5, string.Format("Data Source = \"{0}\"", sdf));
+            DbManager.CheckAndUpdate();
+            DbManager.ContentSavePath = Directory.CreateDirectory(Path.Combine(dir, "contents")).FullName;
+
+            ObjectServiceSingleton.Init(Assembly.Load("mapping"));
+            IVirtualSpaceService vss = VirtualSpaceServiceSingleton.Get();
+            vss.InitService();
+            AConfigStorage.Init(new string[] { "DB" });
+            Initializer.Init(AConfigStorage.Get());
+            Data.IncomingDirectoryPath = Directory.CreateDirectory(Path.Combine(dir, "incoming")).FullName;
+            Initializer.LoadState(vss as IInitializable);
+            vss.Init(Data.IncomingDirectoryPath);
+
+            IPeerService ps = PeerServiceSingleton.Get();
+            ps.Init();
+            me = ps.CreatePeer("alice", "peer A", new RSACryptoServiceProvider(1024));
+            me.CommitLocally();
+            ps.Local = me;
+
+            GroupServiceSingleton.Get();
+            IFolderService fs = FolderServiceSingleton.Get();
+            fs.RootPath = Directory.CreateDirectory(Path.Combine(dir, "SE")).FullName;
+            Data.SEPath = fs.RootPath;
+            DocumentServiceSingleton.Get();
+            ZalreTix1_1.UI.NotificationLogger.Init(dir);
+        }
+
+        /// <summary>
+        /// The program's licence manager, made as SESrv.LoadLicense makes it (the licence
+        /// stand-in refuses every licence).
+        /// </summary>
+        static AppLicenseLib.ILicenseManager LicenseManager()
+        {
+            Desaware.MachineLicense20.ClientLicense lic = new Desaware.MachineLicense20.ClientLicense();
+            lic.ResourceName = "ZalreTix";
+            lic.LicenseFilePath = Data.LicensePath = Path.Combine(dir, "ZalreTix.dlsc");
+            return AppLicenseLib.BaseLicenseManager.CreateLicenseManager(true, new CodeEntryCollector(), lic);
+        }
+
+        static void Run(string scenario)
+        {
+            if (scenario == "group")
+            {
+                // Groups > New group: an empty name, then "Team"
+                NewGroup("");
+                seen.Add("groups " + Groups().Count);
+                NewGroup("Team");
+                seen.Add("groups " + string.Join(",", Groups().ConvertAll(g => g.Name).ToArray()));
+                return;
+            }
+            if (scenario == "document")
+            {
+                NewGroup("Team");
+                IGroup team = Groups()[0];
+                // a folder and a document from disk, as the window's drop and "add" give them
+                string folder = Directory.CreateDirectory(Path.Combine(dir, "Specs")).FullName;
+                File.WriteAllText(Path.Combine(folder, "inner.txt"), "inner");
+                string file = Path.Combine(dir, "notes.txt");
+                File.WriteAllText(file, "hello");
+                ZalreTix1_1.Explorer.ExplorerManager.FolderUILogic.AddFilesAndFolders(window.Handle, new List<string> { folder, file }, team.RootFolder.Id);
+                Wait(() => team.RootFolder.Documents.Count == 1 && team.RootFolder.Folders.Count == 1);
+                IFolder specs = team.RootFolder.Folders[0];
+                IDocument doc = team.RootFolder.Documents[0];
+                seen.Add(specs.Name + " " + specs.Documents.Count + " " + doc.Name);
+                ZalreTix1_1.Explorer.Nodes.Grp.DocumentNode node = ZalreTix1_1.Explorer.Nodes.Grp.DocumentNode.CreateItem(doc);
+                List<UIItemNode> sel = new List<UIItemNode> { node };
+                main.LoadView(node.GetRightView(ZalreTix1_1.UI.Views.ViewNames.FILE_UPDATE_VIEW));
+                foreach (UIItemView view in FindAll<UIItemView>(window))
+                    seen.Add("view " + view.GetType().Name);
+                node.ExecuteVerb(UIMenuItemVerb.MAIN_MENU_EDIT_MODIFY, sel, window.Handle);
+                Wait(() => doc.IsCheckOutByPeer(me.Id));
+                seen.Add("out " + doc.IsCheckOutByPeer(me.Id));
+                File.AppendAllText(doc.FullPath, " v2");
+                node.ExecuteVerb(UIMenuItemVerb.MAIN_MENU_EDIT_CHECKIN, sel, window.Handle);
+                Wait(() => !doc.IsCheckedOut);
+                seen.Add("in " + !doc.IsCheckedOut + " " + doc.ReleaseHistory.Count);
+                return;
+            }
+            if (scenario == "message")
+            {
+                IPeer bob = PeerServiceSingleton.Get().CreatePeer(Guid.NewGuid(), "bob", "bob@example.org", "peer B", new RSACryptoServiceProvider(1024).ToXmlString(false));
+                PeerServiceSingleton.Get().PeerMessageSent += delegate(Exception e, bool local, IInstantMessage im)
+                {
+                    seen.Add("sent " + im.Content + " " + (im.To == bob.Id));
+                };
+                // Contacts: bob's "send a message"
+                ZalreTix1_1.Explorer.Nodes.ContactNode node = ZalreTix1_1.Explorer.Nodes.ContactNode.CreateItem(bob);
+                node.ExecuteVerb(UIMenuItemVerb.Open_Message, new List<UIItemNode> { node }, window.Handle);
+                Wait(() => seen.Exists(x => x.StartsWith("sent")));
+                return;
+            }
+            if (scenario == "settings")
+            {
+                // the main window, then the tray menu's configuration and notification log
+                seen.Add("window " + window.Visible + " " + main.Visible);
+                srv.ShowConfiguration();
+                srv.ShowNotifLogs();
+                foreach (Form f in Application.OpenForms.Cast())
+                    if (f.Visible && f != window)
+                        seen.Add("open " + f.GetType().Name);
+            }
+        }
+
+        /// <summary>
+        /// Groups > New group, the name, "Users" (the members tab), "Save".
+        /// </summary>
+        static void NewGroup(string text)
+        {
+            Menu("grp_new");
+            UILogic.Panes.GroupPane2 pane = null;
+            Wait(() => (pane = FindAll<UILogic.Panes.GroupPane2>(window).FirstOrDefault()) != null && pane.Visible);
+            Find<TextBox>(pane, "groupName").Text = text;
+            Find<Button>(pane, "propRightBtn").PerformClick();
+            Button save = Find<Button>(pane, "usersSaveBtn");
+            Wait(() => save.Visible);
+            save.PerformClick();
+        }
+
+        static List<IGroup> Groups()
+        {
+            List<IGroup> l = new List<IGroup>();
+            GroupServiceSingleton.Get().GetKnownGroups(l);
+            return l;
+        }
+
+        /// <summary>
+        /// Clicks the window's menu entry of that name (the menu of menus.xml).
+        /// </summary>
+        static void Menu(string name)
+        {
+            foreach (ToolStrip strip in FindAll<ToolStrip>(window))
+                foreach (ToolStripItem item in strip.Items)
+                {
+                    ToolStripMenuItem found = FindItem(item, name);
+                    if (found != null)
+                    {
+                        found.PerformClick();
+                        return;
+                    }
+                }
+            throw new InvalidOperationException("no menu " + name);
+        }
+
+        static ToolStripMenuItem FindItem(ToolStripItem item, string name)
+        {
+            ToolStripMenuItem mi = item as ToolStripMenuItem;
+            if (mi == null)
+                return null;
+            if (mi.Tag is MenuData && ((MenuData)mi.Tag).Name == name)
+                return mi;
+            foreach (ToolStripItem child in mi.DropDownItems)
+            {
+                ToolStripMenuItem found = FindItem(child, name);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        static T Find<T>(Control c, string name) where T : Control
+        {
+            foreach (T t in FindAll<T>(c))
+                if (name == null || t.Name == name)
+                    return t;
+            throw new InvalidOperationException("no " + typeof(T).Name + " " + name);
+        }
+
+        static IEnumerable<T> FindAll<T>(Control c) where T : Control
+        {
+            foreach (Control child in c.Controls)
+            {
+                if (child is T)
+                    yield return (T)child;
+                foreach (T t in FindAll<T>(child))
+                    yield return t;
+            }
+        }
+
+        /// <summary>
+        /// Lets the window's work (other threads, posted calls) run until the condition holds (30 s at most).
+        /// </summary>
+        static void Wait(Func<bool> done)
+        {
+            for (int i = 0; i < 300 && !done(); i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(100);
+            }
+        }
+
+        /// <summary>
+        /// The boxes open over the window: a message box's text is kept and its first button
+        /// clicked; a "do not ask again" dialog is confirmed; a message editor gets a text and is
+        /// sent.
+        /// </summary>
+        static void AnswerBoxes()
+        {
+            foreach (Form f in new List<Form>(Application.OpenForms.Cast()))
+            {
+                if (f == window || !f.Visible)
+                    continue;
+                IDynamicFormContainer box = f as IDynamicFormContainer;
+                MessageBoxContent content = box == null ? null : box.Content as MessageBoxContent;
+                if (content != null)
+                {
+                    seen.Add("box " + content.Message);
+                    FirstButton(content).PerformClick();
+                }
+                else if (f is ZalreTix1_1.UI.Panes.DialogBoxForm)
+                {
+                    seen.Add("dialog " + ((ZalreTix1_1.UI.Panes.DialogBoxForm)f).Message);
+                    f.DialogResult = DialogResult.OK;
+                }
+                else if (f is global::ZalreTix.Client.Windows.OpenWithForm)
+                {
+                    // no program for the type here: the document stays checked out, unopened
+                    seen.Add("open with");
+                    f.DialogResult = DialogResult.Cancel;
+                }
+                else if (f is CustomUIControls.MessageEditor)
+                {
+                    seen.Add("comment " + ((CustomUIControls.MessageEditor)f).Title);
+                    f.DialogResult = DialogResult.OK;
+                }
+                else
+                {
+                    foreach (ZalreTix1_1.UI.Panes.MessageEditorPane editor in FindAll<ZalreTix1_1.UI.Panes.MessageEditorPane>(f))
+                    {
+                        Find<TextBox>(editor, "msgText").Text = "hello bob";
+                        seen.Add("editor");
+                        Find<Button>(editor, "xpMsgValid").PerformClick();
+                    }
+                }
+            }
+        }
+
+        static IEnumerable<Form> Cast(this FormCollection forms)
+        {
+            foreach (Form f in forms)
+                yield return f;
+        }
+
+        static Button FirstButton(Control c)
+        {
+            foreach (Control child in c.Controls)
+            {
+                Button b = child as Button ?? FirstButton(child);
+                if (b != null)
+                    return b;
+            }
+            return null;
+        }
+    }
+}
