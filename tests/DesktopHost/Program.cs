@@ -45,6 +45,11 @@ namespace ZalreTix.Tests
         static void Main(string[] args)
         {
             dir = args[0];
+            if (args[1] == "wizard")
+            {
+                Wizard();
+                return;
+            }
             StartCore();
             srv = new SESrv(true, false);
             IDynamicFormContainer container = UIManager.CreateUI();
@@ -76,8 +81,69 @@ namespace ZalreTix.Tests
             Application.Run(window);
         }
 
+        /// <summary>
+        /// A new user's first start, as SESrv.InitPrimaryLayer makes it: the object space, then the
+        /// first-run wizard when the data folder holds no profile. Its pages are filled in and
+        /// moved through with their Next buttons (the profile's rules refuse an empty name, an empty
+        /// description and passwords that differ).
+        /// </summary>
+        static void Wizard()
+        {
+            ObjectServiceSingleton.Init(Assembly.Load("mapping"));
+            VirtualSpaceServiceSingleton.Get().InitService();
+            srv = new SESrv(true, false);
+            ZalreTix1_1.Wizard.WizardForm frm = new ZalreTix1_1.Wizard.WizardForm();
+            seen.Add("env " + frm.IsEnvOK());
+            System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 200 };
+            answer.Tick += delegate { AnswerBoxes(); };
+            answer.Start();
+            frm.Shown += delegate
+            {
+                Next(frm);
+                Fields(frm)[0].Text = Path.Combine(dir, "data");
+                Next(frm);
+                foreach (string[] profile in new string[][] { new[] { "", "Alice", "a", "a" }, new[] { "alice", "", "a", "a" },
+                    new[] { "alice", "Alice", "a", "b" }, new[] { "alice", "Alice", "a", "a" } })
+                {
+                    for (int i = 0; i < 4; i++)
+                        Fields(frm)[i].Text = profile[i];
+                    Next(frm);
+                }
+                Next(frm);
+                Find<ListBox>(Page(frm), null).SelectedIndex = 1;
+                Next(frm);
+            };
+            seen.Add(frm.ShowDialog() + " " + (frm.SEFolderPath == Path.Combine(dir, "data")) + " " + frm.NewProfile.Name
+                + " " + File.Exists(Path.Combine(dir, "data", "SEDB.sdf")) + " " + frm.ZalreTixStartOption);
+            Console.WriteLine("RESULT " + string.Join("|", seen.ToArray()));
+            Console.Out.Flush();
+            Environment.Exit(0);
+        }
+
+        /// <summary>
+        /// The wizard's page shown.
+        /// </summary>
+        static Control Page(Form wizard)
+        {
+            return FindAll<ZalreTix1_1.Wizard.Steps.StepTabPage>(wizard).First(p => p.Visible);
+        }
+
+        static List<TextBox> Fields(Form wizard)
+        {
+            return FindAll<TextBox>(Page(wizard)).ToList();
+        }
+
+        static void Next(Form wizard)
+        {
+            Control page = Page(wizard);
+            FindAll<Button>(page).First(b => b.Visible && (b.Text == "Button.Next" || b.Text == "Button.Finish")).PerformClick();
+            Application.DoEvents();
+        }
+
         static void StartCore()
         {
+            // the profile's data folder, as the wizard's CreateDatabase records it (its user settings there)
+            AppConfigManager.UserDataPath = dir;
             string sdf = Path.Combine(dir, "SEDB.sdf");
             string exeDir = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
             CeHelper.InstallCeDatabase(sdf, Path.Combine(exeDir, "install.sql"), false, 256, 256);

@@ -14,15 +14,30 @@ namespace ZalreTix.Tests
     /// </summary>
     public class P009DesktopTests
     {
+        /// <summary>
+        /// One scenario on a new data folder, the folder its working folder and HOME (the registry
+        /// Mono keeps there).
+        /// </summary>
         static string Run(string scenario)
         {
             string dir = Path.Combine(Path.GetTempPath(), "desk" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
-            var r = ProgramRunner.Run("DesktopHost.exe", "\"" + dir + "\" " + scenario, 120000);
-            foreach (string line in r.Output.Split('\n'))
-                if (line.StartsWith("RESULT "))
-                    return line.Substring(7).Trim();
-            return r.Output.Substring(Math.Max(0, r.Output.Length - 3000));
+            using (Process p = Start("DesktopHost.exe", "\"" + dir + "\" " + scenario, dir))
+            {
+                string output = p.StandardOutput.ReadToEnd();
+                p.WaitForExit(120000);
+                foreach (string line in output.Split('\n'))
+                    if (line.StartsWith("RESULT "))
+                        return line.Substring(7).Trim();
+                return output.Substring(Math.Max(0, output.Length - 3000));
+            }
+        }
+
+        [Fact]
+        public void FirstStart_Wizard_RefusesAnEmptyNameOrDescriptionAndDifferentPasswords_CreatesTheProfile()
+        {
+            Assert.Equal("env False|box Message.user_name_invalid|box Message.descr_required|box Message.PasswordsDiffer"
+                + "|OK True alice True grp_new", Run("wizard"));
         }
 
         [Fact]
@@ -57,16 +72,20 @@ namespace ZalreTix.Tests
         {
             string home = Path.Combine(Path.GetTempPath(), "deskhome" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(home);
-            using (Process first = Start(home))
+            using (Process first = Start("ZalreTix.exe", "", home))
             {
+                first.OutputDataReceived += delegate { };
+                first.BeginOutputReadLine();
                 try
                 {
                     // the first start waits at the first-run wizard
                     string pidFile = Path.Combine(Path.GetTempPath(), "InstanceMutex-UI-ZalreTix.pid");
                     for (int i = 0; i < 300 && !(File.Exists(pidFile) && File.ReadAllText(pidFile) == first.Id.ToString()); i++)
                         Thread.Sleep(100);
-                    using (Process second = Start(home))
+                    using (Process second = Start("ZalreTix.exe", "", home))
                     {
+                        second.OutputDataReceived += delegate { };
+                        second.BeginOutputReadLine();
                         Assert.True(second.WaitForExit(20000));
                         Assert.Equal(0, second.ExitCode);
                     }
@@ -80,18 +99,16 @@ namespace ZalreTix.Tests
             }
         }
 
-        static Process Start(string home)
+        static Process Start(string exe, string arguments, string home)
         {
-            var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(ProgramRunner.OutDir, "ZalreTix.exe") + "\"")
+            var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(ProgramRunner.OutDir, exe) + "\" " + arguments)
             {
                 UseShellExecute = false, WorkingDirectory = home, RedirectStandardOutput = true, RedirectStandardError = true
             };
             psi.EnvironmentVariables["HOME"] = home;
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             Process p = Process.Start(psi);
-            p.OutputDataReceived += delegate { };
             p.ErrorDataReceived += delegate { };
-            p.BeginOutputReadLine();
             p.BeginErrorReadLine();
             return p;
         }
