@@ -133,8 +133,7 @@ namespace ZalreTix.Tests
             Permission pb = PermissionManager.GetPermission(d.Id, SEObjectTypes.Document, bob);
             Permission pc = PermissionManager.GetPermission(d.Id, SEObjectTypes.Document, carol);
             seen.Add(pb.hasPerm(RightEnum.Read) + "," + pb.hasPerm(RightEnum.Write) + "," + pb.hasPerm(RightEnum.Delete));
-            Permission pr = PermissionManager.GetPermission(g.RootFolder.Id, SEObjectTypes.Folder, Guid.Empty);
-            seen.Add(Array.TrueForAll(new[] { RightEnum.Read, RightEnum.Write, RightEnum.Delete, RightEnum.ChangeRight }, r => pc.hasPerm(r) == pr.hasPerm(r)) ? "default" : pc.Perm.ToString());
+            seen.Add(pc.Perm == PermissionManager.GetPermission(g.RootFolder.Id, SEObjectTypes.Folder, Guid.Empty).Perm ? "default" : pc.Perm.ToString());
             // a right of the document's own wins over the folder's
             PermissionManager.AddOrUpdatePermission(new Permission(d.Id, bob, (1 << (int)RightEnum.Read) | (1 << (int)RightEnum.Delete)));
             seen.Add(PermissionManager.GetPermission(d.Id, SEObjectTypes.Document, bob).hasPerm(RightEnum.Delete).ToString());

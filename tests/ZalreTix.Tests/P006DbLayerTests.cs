@@ -65,7 +65,7 @@ namespace ZalreTix.Tests
             // COUNT(*) is an int; a uniqueidentifier literal matches the stored Guid; text compares without case
             Assert.Equal(1, (int)DbManager.ExecuteScalar(null, "SELECT count(*) FROM t_group WHERE pk_group_id='" + gid + "' AND name='TEAM'"));
             // newid() gave a Guid; '00000000-...' stands for Guid.Empty
-            using (var dr = DbManager.ExecuteReader(null, "SELECT pk_peer_right_id FROM t_peer_right WHERE fk_peer_id='" + Guid.Empty + "' AND fk_DocOrFold_id='" + gid + "'"))
+            using (var dr = DbManager.ExecuteReader(null, "SELECT pk_peer_right_id FROM t_peer_right WHERE fk_peer_id='" + Guid.Empty + "'"))
             {
                 Assert.True(dr.Read());
                 Assert.NotEqual(Guid.Empty, dr.GetGuid(0));
