@@ -26,6 +26,7 @@ namespace ZalreTix.Tests
             {
                 string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit(120000);
+                output += errors;
                 foreach (string line in output.Split('\n'))
                     if (line.StartsWith("RESULT "))
                         return line.Substring(7).Trim();
@@ -99,6 +100,8 @@ namespace ZalreTix.Tests
             }
         }
 
+        static string errors;
+
         static Process Start(string exe, string arguments, string home)
         {
             var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(ProgramRunner.OutDir, exe) + "\" " + arguments)
@@ -108,7 +111,8 @@ namespace ZalreTix.Tests
             psi.EnvironmentVariables["HOME"] = home;
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             Process p = Process.Start(psi);
-            p.ErrorDataReceived += delegate { };
+            errors = "";
+            p.ErrorDataReceived += delegate(object sender, DataReceivedEventArgs e) { errors += e.Data + "\n"; };
             p.BeginErrorReadLine();
             return p;
         }
