@@ -45,6 +45,13 @@ namespace ZalreTix.Tests
         static void Main(string[] args)
         {
             dir = args[0];
+            // a box nobody answers would hold the run: after 90 s what was seen is printed
+            new Thread(() =>
+            {
+                Thread.Sleep(90000);
+                Console.WriteLine("RESULT " + string.Join("|", seen.ToArray()) + "|timeout");
+                Leave();
+            }) { IsBackground = true }.Start();
             if (args[1] == "wizard")
             {
                 Wizard();
@@ -75,10 +82,19 @@ namespace ZalreTix.Tests
                     seen.Add("EXCEPTION " + ex);
                 }
                 Console.WriteLine("RESULT " + string.Join("|", seen.ToArray()));
-                Console.Out.Flush();
-                Environment.Exit(0);
+                Leave();
             };
             Application.Run(window);
+        }
+
+        /// <summary>
+        /// Ends the run once its result is out (under Mono, closing the forms and services at exit
+        /// may hang or fail after it).
+        /// </summary>
+        static void Leave()
+        {
+            Console.Out.Flush();
+            System.Diagnostics.Process.GetCurrentProcess().Kill();
         }
 
         /// <summary>
@@ -116,8 +132,7 @@ namespace ZalreTix.Tests
             seen.Add(frm.ShowDialog() + " " + (frm.SEFolderPath == Path.Combine(dir, "data")) + " " + frm.NewProfile.Name
                 + " " + File.Exists(Path.Combine(dir, "data", "SEDB.sdf")) + " " + frm.ZalreTixStartOption);
             Console.WriteLine("RESULT " + string.Join("|", seen.ToArray()));
-            Console.Out.Flush();
-            Environment.Exit(0);
+            Leave();
         }
 
         /// <summary>
