@@ -52,6 +52,7 @@ namespace ZalreTix
             registration.RegistrationFailed += delegate(object sender, EventArgs e) { Stop(((RegistrationFailedArgs)e).Exception); };
             registration.IsClosing += delegate { Stop(null); };
             registration.WorkingDirectoryNotFound += Registration_WorkingDirectoryNotFound;
+            registration.LicenseRequired += delegate { Stop(new Exception(LocalizedString.Get("License.must_register_application"))); };
         }
 
         public static SESrv Instance

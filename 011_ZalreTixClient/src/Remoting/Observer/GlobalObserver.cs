@@ -28,6 +28,7 @@ namespace ZalreTix.Client.Remoting.Observer
             , EventType.HasExpired
             , EventType.InvalidState
             , EventType.LicenseRequired
+            , EventType.EVT_USER_TRIAL_NERROR_INSTALL
             , EventType.ValidationSuccess
         };
 
@@ -55,6 +56,7 @@ namespace ZalreTix.Client.Remoting.Observer
                     OnValidationSuccess(args);
                     break;
                 case EventType.LicenseRequired:
+                case EventType.EVT_USER_TRIAL_NERROR_INSTALL:
                     OnLicenseRequired(args);
                     break;
                 case EventType.InvalidState:
@@ -104,6 +106,7 @@ namespace ZalreTix.Client.Remoting.Observer
                     ValidationSuccess += evh;
                     break;
                 case EventType.LicenseRequired:
+                case EventType.EVT_USER_TRIAL_NERROR_INSTALL:
                     LicenseRequired += evh;
                     break;
                 case EventType.InvalidState:
@@ -152,6 +155,7 @@ namespace ZalreTix.Client.Remoting.Observer
                     ValidationSuccess -= evh;
                     break;
                 case EventType.LicenseRequired:
+                case EventType.EVT_USER_TRIAL_NERROR_INSTALL:
                     LicenseRequired -= evh;
                     break;
                 case EventType.InvalidState:
