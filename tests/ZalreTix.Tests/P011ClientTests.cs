@@ -6,6 +6,7 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using ZalreTix.Client;
 using ZalreTix.Client.Commands;
 using ZalreTix.Client.PM;
 using ZalreTix.Client.Remoting;
@@ -133,6 +134,20 @@ namespace ZalreTix.Tests
             Assert.True(got.TryTake(out name, 10000));
             Assert.Equal("team", name);
             Assert.Throws<NotSupportedException>(() => observer.Subcribe2Event(EventType.ProgressEvent, delegate { }));
+        }
+
+        [Fact]
+        public void Registration_TheServersLicenceRequest_IsLicenseRequired_AndDoesNotRegister()
+        {
+            // the host's registration (SESrv): the server in its licence state asks for a licence or trial
+            var registration = new Registration(Guid.NewGuid(), "P011", null);
+            var required = new ManualResetEvent(false);
+            bool registered = false;
+            registration.LicenseRequired += delegate { required.Set(); };
+            registration.Registered += delegate { registered = true; };
+            registration.ClientObserver.Update(EventType.EVT_USER_TRIAL_NERROR_INSTALL, new ZalreTix.Remote.UserActionRequiredArgs(Guid.Empty, EventType.EVT_USER_TRIAL_NERROR_INSTALL));
+            Assert.True(required.WaitOne(5000));
+            Assert.False(registered);
         }
     }
 }
