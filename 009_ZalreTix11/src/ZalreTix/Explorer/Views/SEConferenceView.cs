@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
+using CustomUIControls;
 using Com.EltaNex.Common.Localization;
 using ZalreTix.Client.PM;
 using ZalreTix.Forms.Conference;

@@ -1,5 +1,6 @@
 using System;
 using ZalreTix.Client.PM;
+using CustomUIControls;
 
 namespace ZalreTix.Forms.Conference
 {
