@@ -57,6 +57,26 @@ namespace ZalreTix.Tests
                 Wizard();
                 return;
             }
+            if (args[1] == "cancel")
+            {
+                // the program's own start (SESrv's Load) on a new user: the wizard is cancelled
+                srv = new SESrv(true, false);
+                System.Windows.Forms.Timer cancel = new System.Windows.Forms.Timer { Interval = 200 };
+                cancel.Tick += delegate
+                {
+                    foreach (Form f in Application.OpenForms.Cast().ToList())
+                        if (f is ZalreTix1_1.Wizard.WizardForm && f.Visible)
+                        {
+                            seen.Add("wizard");
+                            f.DialogResult = DialogResult.Cancel;
+                        }
+                };
+                cancel.Start();
+                Application.Run(srv);
+                seen.Add("closed " + srv.IsDisposed);
+                Console.WriteLine("RESULT " + string.Join("|", seen.ToArray()));
+                Leave();
+            }
             StartCore();
             srv = new SESrv(true, false);
             IDynamicFormContainer container = UIManager.CreateUI();

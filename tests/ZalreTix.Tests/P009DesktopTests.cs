@@ -42,6 +42,12 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void FirstStart_WizardCancelled_TheProgramEnds()
+        {
+            Assert.Equal("wizard|closed True", Run("cancel"));
+        }
+
+        [Fact]
         public void NewGroup_AnEmptyNameIsRefused_ThenTheGroupIsCreated()
         {
             Assert.Equal("box Message.group_name_invalid|groups 0|dialog Message.GroupEmpty|groups Team", Run("group"));

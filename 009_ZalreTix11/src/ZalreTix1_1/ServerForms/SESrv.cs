@@ -990,6 +990,8 @@ namespace ZalreTix1_1.ServerForms
         /// </summary>
         private void SESrv_Load(object sender, EventArgs e)
         {
+            // A start that stops closes the form once its loading is over (under Mono a form closed
+            // during its Load is disposed before Application.Run shows it).
             try
             {
                 if (LoadLicense())
@@ -1011,12 +1013,12 @@ namespace ZalreTix1_1.ServerForms
                     }
                     else
                     {
-                        Close();
+                        BeginInvoke((MethodInvoker)Close);
                     }
                 }
                 else
                 {
-                    Close();
+                    BeginInvoke((MethodInvoker)Close);
                 }
             }
             catch (Exception ex)
@@ -1029,7 +1031,7 @@ namespace ZalreTix1_1.ServerForms
                 {
                     Trace.WriteLine(ex.ToString());
                 }
-                Close();
+                BeginInvoke((MethodInvoker)Close);
             }
         }
 
