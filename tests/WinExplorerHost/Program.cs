@@ -64,9 +64,12 @@ namespace ZalreTix.Tests
             {
                 var output = explorer.StandardOutput.ReadToEndAsync();
                 var error = explorer.StandardError.ReadToEndAsync();
-                // Explorer's calls run here on the tray form's thread: keep it pumping
+                // Explorer's calls run here on the tray form's thread: keep it pumping (90 s at most)
+                DateTime until = DateTime.Now.AddSeconds(90);
                 while (!explorer.WaitForExit(50))
                 {
+                    if (DateTime.Now > until)
+                        explorer.Kill();
                     Application.DoEvents();
                     foreach (Form box in Application.OpenForms)
                         if (box != srv && box.Modal && box.Visible)
@@ -81,7 +84,8 @@ namespace ZalreTix.Tests
             foreach (string box in boxes)
                 Console.WriteLine(box);
             Console.Out.Flush();
-            Environment.Exit(0);
+            // under Mono, closing the forms and services at exit may hang: the run ends here
+            Process.GetCurrentProcess().Kill();
         }
 
         static void StartCore()

@@ -68,8 +68,10 @@ namespace ZalreTix.Tests
             string output;
             using (Process host = Process.Start(psi))
             {
-                output = host.StandardOutput.ReadToEnd().Replace("\r", "");
-                Assert.True(host.WaitForExit(120000));
+                var read = host.StandardOutput.ReadToEndAsync();
+                if (!host.WaitForExit(120000))
+                    host.Kill();
+                output = read.Result.Replace("\r", "");
             }
             Assert.Contains("\n  Team | Column.Name=Team | Column.Author=alice", output);
             Assert.Contains("\n    Plans | Name=Plans", output);
