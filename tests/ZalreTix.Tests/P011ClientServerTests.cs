@@ -78,6 +78,7 @@ namespace ZalreTix.Tests
                 IList<ISEItemNode> parts = team.GetListChildren(true);
                 Assert.Equal(new[] { SEItemNodeType.GroupContent, SEItemNodeType.Members, SEItemNodeType.RecycleBin }, parts.Select(n => n.NodeType).ToArray());
                 Assert.Empty(parts[0].GetListChildren(true));
+                Assert.Empty(parts[2].GetListChildren(true));
 
                 string file = Path.Combine(profile.Run.Home, "Report.txt");
                 File.WriteAllText(file, "first words");
@@ -106,6 +107,9 @@ namespace ZalreTix.Tests
                 // deleted from the window's menu (confirmed at the terminal: Yes, 0), the document goes
                 // to the recycle bin; restored from there, it is back in its folder
                 Console.SetIn(new StringReader(string.Concat(Enumerable.Repeat("0\n", 10))));
+                // the group's menus act once the group is accepted (its registration reached the model)
+                for (int i = 0; i < 100 && !PMGroup.IsAccepted(group.Id); i++)
+                    System.Threading.Thread.Sleep(100);
                 doc.ExecuteVerb(PMMenuVerb.Delete, new IPMObject[] { doc }, null);
                 Expect("binned Plan.txt");
                 PMTrashHelper.Undelete(group, new IPMObject[] { root.GetCachedPMTrashDocument(doc.Id) }, null);
