@@ -230,6 +230,9 @@ namespace ZalreTix.Tests
                 seen.Add("groups " + Groups().Count);
                 NewGroup("Team");
                 seen.Add("groups " + string.Join(",", Groups().ConvertAll(g => g.Name).ToArray()));
+                // the group-empty notice, not to be asked again, is not shown for the next one
+                NewGroup("Team2");
+                seen.Add("groups " + Groups().Count);
                 return;
             }
             if (scenario == "document")
@@ -393,6 +396,9 @@ namespace ZalreTix.Tests
                 else if (f is ZalreTix1_1.UI.Panes.DialogBoxForm)
                 {
                     seen.Add("dialog " + ((ZalreTix1_1.UI.Panes.DialogBoxForm)f).Message);
+                    // "do not ask again"
+                    foreach (CheckBox again in FindAll<CheckBox>(f))
+                        again.Checked = true;
                     f.DialogResult = DialogResult.OK;
                 }
                 else if (f is global::ZalreTix.Client.Windows.OpenWithForm)

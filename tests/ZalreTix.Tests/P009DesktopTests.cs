@@ -27,9 +27,10 @@ namespace ZalreTix.Tests
                 string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit(120000);
                 output += errors;
+                // the services print without a line end now and then: the result may follow on its line
                 foreach (string line in output.Split('\n'))
-                    if (line.StartsWith("RESULT "))
-                        return line.Substring(7).Trim();
+                    if (line.Contains("RESULT "))
+                        return line.Substring(line.IndexOf("RESULT ") + 7).Trim();
                 return output.Substring(Math.Max(0, output.Length - 3000));
             }
         }
@@ -48,9 +49,9 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
-        public void NewGroup_AnEmptyNameIsRefused_ThenTheGroupIsCreated()
+        public void NewGroup_AnEmptyNameIsRefused_ThenTheGroupIsCreated_ANoticeNotToBeAskedAgainIsNot()
         {
-            Assert.Equal("box Message.group_name_invalid|groups 0|dialog Message.GroupEmpty|groups Team", Run("group"));
+            Assert.Equal("box Message.group_name_invalid|groups 0|dialog Message.GroupEmpty|groups Team|groups 2", Run("group"));
         }
 
         [Fact]
