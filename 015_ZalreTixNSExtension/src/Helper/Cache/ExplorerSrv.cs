@@ -250,7 +250,6 @@ namespace ZalreTix.NSExtension.Helper.Cache
                     // ignored, so handlers are never attached twice.
                     if (!started.HasValue)
                     {
-                        started = true;
                         this.proxy = (IRemoteServer)this.registration.Proxy;
                         ((RemoteServerProxy)this.proxy).RemoteConnectionFailed += new EventHandler(ExplorerSrv_RemoteConnectionFailed);
                         this.prompt = Client.Commands.PromptFactory.Create(Client.Commands.PromptFactoryType.Local, AppConfigManager, null);
@@ -296,6 +295,7 @@ namespace ZalreTix.NSExtension.Helper.Cache
                         Client.PM.PMZalreTix.Root.PMObjectChanged += new EventHandler<Client.PM.PMObjectChangedArgs>(Root_PMObjectChanged);
 
                         //ICI c'est bon on peut dessiner...
+                        started = true;
                         this.OnRegistered();
                     }
                 }
