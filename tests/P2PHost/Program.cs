@@ -144,8 +144,9 @@ namespace ZalreTix.Tests
         }
 
         /// <summary>
-        /// A creates a group with B as second member; B, which has accepted A, takes the invitation
-        /// (as its user does) and joins; A adds a folder and a document; B sees both after its sync and
+        /// A creates a group with B as second member and adds a folder; B, which has accepted A, takes the
+        /// invitation and confirms its registration (as its user does): the folder comes from A's redo
+        /// log; A adds a folder and a document; B sees them after its sync and
         /// checks the document out with its content; A sees it, checks it out too (forced) and deletes it.
         /// </summary>
         static void Team(string root, bool isB, Guid other, List<string> seen)
@@ -159,6 +160,8 @@ namespace ZalreTix.Tests
             if (!isB)
             {
                 IGroup g = GroupServiceSingleton.Get().CreateGroup("Team", "", GroupType.NORMAL, new List<IPeer> { PeerServiceSingleton.Get().Local, o }, null, "", false);
+                g.RootFolder.AddFolder("Early", "", null);
+                File.WriteAllText(Path.Combine(root, "a.added"), "");
                 for (int i = 0; i < 100 && !File.Exists(joined); i++)
                     Thread.Sleep(100);
                 string file = Path.Combine(root, "spec.txt");
@@ -176,23 +179,26 @@ namespace ZalreTix.Tests
                 return;
             }
             IGroup t = null;
-            for (int i = 0; i < 100 && (t = GroupServiceSingleton.Get().LoadGroupByName("Team")) == null; i++)
+            for (int i = 0; i < 100 && ((t = GroupServiceSingleton.Get().LoadGroupByName("Team")) == null || !File.Exists(Path.Combine(root, "a.added"))); i++)
                 Thread.Sleep(100);
             if (t == null)
                 return;
             GroupServiceSingleton.Get().SecuredWelcomePeerRemoteChecked(t);
+            t.ConfirmRegistration(true);
             File.WriteAllText(joined, "");
             seen.Add(t.AccessGranted.ToString());
             string folders = "";
-            for (int i = 0; i < 150 && !folders.Contains(":1"); i++)
+            for (int i = 0; i < 150 && !folders.Contains("Early:0,Specs:1"); i++)
             {
                 Thread.Sleep(100);
-                folders = t.RootFolder == null ? "" : string.Join(",", t.RootFolder.Folders.ConvertAll(f => f.Name + ":" + f.Documents.Count));
+                List<string> names = t.RootFolder == null ? new List<string>() : t.RootFolder.Folders.ConvertAll(f => f.Name + ":" + f.Documents.Count);
+                names.Sort();
+                folders = string.Join(",", names);
             }
             seen.Add(folders);
             if (!folders.Contains(":1"))
                 return;
-            IDocument b = t.RootFolder.Folders[0].Documents[0];
+            IDocument b = t.RootFolder.Folders.Find(f => f.Name == "Specs").Documents[0];
             seen.Add(b.Name);
             // checked out with its content once that has come (a file transfer from A)
             MemoryStream content = new MemoryStream();

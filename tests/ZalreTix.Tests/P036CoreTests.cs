@@ -36,9 +36,10 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
-        public void TwoPeers_BJoins_SeesFolderAndDocument_ChecksOut_SeesTheDeletion()
+        public void TwoPeers_BJoinsLate_GetsTheEarlierFolder_SeesFolderAndDocument_ChecksOut_SeesTheDeletion()
         {
-            // out/P2PHost.exe (002's two-peer helper): A and B in two processes, linked on 127.0.0.1.
+            // out/P2PHost.exe (002's two-peer helper): A and B in two processes, linked on 127.0.0.1;
+            // B joins after A added a first folder: it comes from A's redo log (a late joiner gets the changes).
             // A: B's check-out seen, its own second check-out forced, the deleted document in its recycle bin;
             // B: access, the folder with one document, its name, its content checked out, the document deleted
             // and in B's recycle bin
@@ -46,7 +47,7 @@ namespace ZalreTix.Tests
             Directory.CreateDirectory(dir);
             var r = ProgramRunner.Run("P2PHost.exe", "\"" + dir + "\" team");
             Assert.Contains("RESULT a linked|True|True|True", r.Output);
-            Assert.Contains("RESULT b linked|True|Specs:1|spec.txt|shared|True,True", r.Output);
+            Assert.Contains("RESULT b linked|True|Early:0,Specs:1|spec.txt|shared|True,True", r.Output);
         }
 
         [Fact]

@@ -372,10 +372,11 @@ namespace Com.EltaNex.Common.Global
 
         #region Groups
 
-        /// <summary>Links the group to these members; the group becomes monitored when it is new.</summary>
+        /// <summary>Links the group to these members; the group becomes monitored when it is new or
+        /// this peer is linked to it (again: it joined, its registration was accepted).</summary>
         public static void CreateGroupLinks(Guid gid, IEnumerable<Guid> members)
         {
-            bool isNew;
+            bool isNew, local = false;
             lock (m_lock)
             {
                 List<Guid> l;
@@ -385,9 +386,10 @@ namespace Com.EltaNex.Common.Global
                 {
                     if (!l.Contains(pid)) l.Add(pid);
                     if (pid != m_local) Get(pid, true);
+                    else local = true;
                 }
             }
-            if (isNew) Raise(GroupMonitoringStateChanged, new MonitorStateEventArgs(gid, true));
+            if (isNew || local) Raise(GroupMonitoringStateChanged, new MonitorStateEventArgs(gid, true));
         }
 
         /// <summary>The peer left the group; when it is this peer, the group is no more monitored.</summary>
