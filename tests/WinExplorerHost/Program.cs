@@ -90,33 +90,7 @@ namespace ZalreTix.Tests
 
         static void StartCore()
         {
-            string sdf = Path.Combine(dir, "SEDB.sdf");
-            string exeDir = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
-            CeHelper.InstallCeDatabase(sdf, Path.Combine(exeDir, "install.sql"), false, 256, 256);
-            DbManager.ChangeDBLayer("SqlServerCe", 5, string.Format("Data Source = \"{0}\"", sdf));
-            DbManager.CheckAndUpdate();
-            DbManager.ContentSavePath = Directory.CreateDirectory(Path.Combine(dir, "contents")).FullName;
-
-            ObjectServiceSingleton.Init(Assembly.Load("mapping"));
-            IVirtualSpaceService vss = VirtualSpaceServiceSingleton.Get();
-            vss.InitService();
-            AConfigStorage.Init(new string[] { "DB" });
-            Initializer.Init(AConfigStorage.Get());
-            Data.IncomingDirectoryPath = Directory.CreateDirectory(Path.Combine(dir, "incoming")).FullName;
-            Initializer.LoadState(vss as IInitializable);
-            vss.Init(Data.IncomingDirectoryPath);
-
-            IPeerService ps = PeerServiceSingleton.Get();
-            ps.Init();
-            me = ps.CreatePeer("alice", "peer A", new RSACryptoServiceProvider(1024));
-            me.CommitLocally();
-            ps.Local = me;
-
-            GroupServiceSingleton.Get();
-            IFolderService fs = FolderServiceSingleton.Get();
-            fs.RootPath = Directory.CreateDirectory(Path.Combine(dir, "SE")).FullName;
-            Data.SEPath = fs.RootPath;
-            DocumentServiceSingleton.Get();
+            me = CoreStart.Start(dir);
         }
     }
 }

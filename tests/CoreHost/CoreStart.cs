@@ -1,0 +1,55 @@
+using System.IO;
+using System.Reflection;
+using System.Security.Cryptography;
+using CeLib;
+using Com.EltaNex.Common.Configuration;
+using Com.EltaNex.Common.Db.Access;
+using Com.EltaNex.Common.DocumentService;
+using Com.EltaNex.Common.FolderService;
+using Com.EltaNex.Common.Global;
+using Com.EltaNex.Common.GroupService;
+using Com.EltaNex.Common.PeerService;
+using Com.EltaNex.Common.VirtualSpaceService;
+using SEInterfaces;
+
+namespace ZalreTix.Tests
+{
+    /// <summary>
+    /// The core's start as the programs make it on a new data folder: the database, the object space,
+    /// the local peer "alice", the group, folder and document services. Shared by the test hosts.
+    /// </summary>
+    static class CoreStart
+    {
+        public static IPeer Start(string dir)
+        {
+            string sdf = Path.Combine(dir, "SEDB.sdf");
+            string exeDir = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+            CeHelper.InstallCeDatabase(sdf, Path.Combine(exeDir, "install.sql"), false, 256, 256);
+            DbManager.ChangeDBLayer("SqlServerCe", 5, string.Format("Data Source = \"{0}\"", sdf));
+            DbManager.CheckAndUpdate();
+            DbManager.ContentSavePath = Directory.CreateDirectory(Path.Combine(dir, "contents")).FullName;
+
+            ObjectServiceSingleton.Init(Assembly.Load("mapping"));
+            IVirtualSpaceService vss = VirtualSpaceServiceSingleton.Get();
+            vss.InitService();
+            AConfigStorage.Init(new string[] { "DB" });
+            Initializer.Init(AConfigStorage.Get());
+            Data.IncomingDirectoryPath = Directory.CreateDirectory(Path.Combine(dir, "incoming")).FullName;
+            Initializer.LoadState(vss as IInitializable);
+            vss.Init(Data.IncomingDirectoryPath);
+
+            IPeerService ps = PeerServiceSingleton.Get();
+            ps.Init();
+            IPeer me = ps.CreatePeer("alice", "peer A", new RSACryptoServiceProvider(1024));
+            me.CommitLocally();
+            ps.Local = me;
+
+            GroupServiceSingleton.Get();
+            IFolderService fs = FolderServiceSingleton.Get();
+            fs.RootPath = Directory.CreateDirectory(Path.Combine(dir, "SE")).FullName;
+            Data.SEPath = fs.RootPath;
+            DocumentServiceSingleton.Get();
+            return me;
+        }
+    }
+}
