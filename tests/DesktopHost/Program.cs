@@ -219,7 +219,8 @@ namespace ZalreTix.Tests
                 string file = Path.Combine(dir, "notes.txt");
                 File.WriteAllText(file, "hello");
                 ZalreTix1_1.Explorer.ExplorerManager.FolderUILogic.AddFilesAndFolders(window.Handle, new List<string> { folder, file }, team.RootFolder.Id);
-                Wait(() => team.RootFolder.Documents.Count == 1 && team.RootFolder.Folders.Count == 1);
+                // the add ends with its confirmation
+                Wait(() => seen.Contains("dialog Message.CheckInConfirm"));
                 IFolder specs = team.RootFolder.Folders[0];
                 IDocument doc = team.RootFolder.Documents[0];
                 seen.Add(specs.Name + " " + specs.Documents.Count + " " + doc.Name);

@@ -59,7 +59,7 @@ namespace ZalreTix.Tests
         {
             // added: the folder with its file, the document; its properties view; checked out (no
             // program opens a .txt here), changed, checked in with a comment: a second version
-            Assert.Equal("dialog Message.GroupEmpty|Specs 1 notes.txt|view SEFileView|dialog Message.CheckInConfirm|open with|out True"
+            Assert.Equal("dialog Message.GroupEmpty|dialog Message.CheckInConfirm|Specs 1 notes.txt|view SEFileView|open with|out True"
                 + "|comment Title.MessageBox.CheckIn|in True 2", Run("document"));
         }
 
