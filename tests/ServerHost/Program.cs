@@ -19,7 +19,8 @@ namespace ZalreTix.Tests
     /// licence checks still run and refuse (no licence; the unsigned build's time bomb is invalid): behind
     /// them, each client told to install a licence is told what the Started state tells it once they pass,
     /// that the server started. Then Explorer.exe on ZalreTix.NSExtension.dll with the options; prints
-    /// what Explorer printed.
+    /// what Explorer printed. ServerHost &lt;data folder&gt; --client [seconds]: the newer client's window
+    /// (Client/ZalreTix.exe) instead, left open the given seconds (default 30), then ended.
     /// </summary>
     static class ServerHost
     {
@@ -50,13 +51,14 @@ namespace ZalreTix.Tests
 
             string outDir = Path.GetDirectoryName(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location));
             string options = string.Concat(Array.ConvertAll(args, a => " \"" + a + "\"")).Substring(args[0].Length + 3);
-            var psi = new ProcessStartInfo("mono", "Explorer.exe ZalreTix.NSExtension.dll" + options)
+            bool client = args.Length > 1 && args[1] == "--client";
+            var psi = new ProcessStartInfo("mono", client ? Path.Combine("Client", "ZalreTix.exe") : "Explorer.exe ZalreTix.NSExtension.dll" + options)
                 { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = outDir };
             using (Process explorer = Process.Start(psi))
             {
                 var output = explorer.StandardOutput.ReadToEndAsync();
                 var error = explorer.StandardError.ReadToEndAsync();
-                if (!explorer.WaitForExit(60000))
+                if (!explorer.WaitForExit(client ? 1000 * (args.Length > 2 ? int.Parse(args[2]) : 30) : 60000))
                     explorer.Kill();
                 Console.WriteLine(output.Result + error.Result);
             }
