@@ -21,7 +21,9 @@ namespace ZalreTix.Tests
             Directory.CreateDirectory(dir);
             foreach (string f in new[] { "ZalreTix.Admin.exe", "ZalreTix.Admin.exe.config", "libwin32stub.so" })
                 File.Copy(Path.Combine(ProgramRunner.OutDir, f), Path.Combine(dir, f));
-            File.WriteAllText(Path.Combine(dir, "ZalreTix.exe"), "#!/bin/sh\necho started >> \"$(dirname \"$0\")/zalretix.ran\"\n");
+            // exec: the started process leaves the name ZalreTix at once (Mono names an ended process not yet
+            // reaped by its file name, which the commands' "already running" checks would then see)
+            File.WriteAllText(Path.Combine(dir, "ZalreTix.exe"), "#!/bin/sh\nexec /bin/sh -c 'echo started >> \"$1\"' sh \"$(dirname \"$0\")/zalretix.ran\"\n");
             Process.Start("chmod", "+x " + Path.Combine(dir, "ZalreTix.exe")).WaitForExit();
             return dir;
         }
