@@ -265,7 +265,9 @@ namespace ZalreTix.Tests
             XPeer saved;
             using (var run = new ServerRun())
             {
-                RemoteServer s = run.Connect(new Observer());
+                var created = new Observer();
+                RemoteServer s = run.Connect(created);
+                Assert.True(created.Wait(EventType.WorkingDirectoryNotFound), run.Output);
                 s.CreateDatabase("alice", "alice@example.test", "at the office", run.DataPath, "pw", false, false);
                 saved = s.PeerService.GetLocalPeer();
                 s.PeerService.SaveProfile(file, "secret");
