@@ -6,6 +6,7 @@ using Com.EltaNex.UI;
 using Com.EltaNex.Common;
 using Com.EltaNex.Common.Localization;
 using Com.EltaNex.Common.ToolBox;
+using CustomUIControls;
 
 using ZalreTix.Client.UIAdapters.WinForms;
 using ZalreTix.Client.UIAdapters;
@@ -24,7 +25,7 @@ namespace ZalreTix.Client.Windows
 		private System.Windows.Forms.TextBox myDiag;
 		private System.Windows.Forms.Panel panelTop;
 		private System.Windows.Forms.Button sendBtn;
-		private ZalreTix.Client.UIAdapters.WinForms.ExRichTextBox diagHistory;
+		private CustomUIControls.ExRichTextBox diagHistory;
 		private System.ComponentModel.IContainer components = null;
 
         private readonly System.Drawing.Font m_prompt_font = null;
@@ -113,15 +114,15 @@ namespace ZalreTix.Client.Windows
             // list is expected to hold only the group.
             m_guests = CollectionsFactory.CreateArrayList();
 
-            this.LocalizeComponents();
+            LocalizedString.LocalizeComponents(this);
 
             // XAJT_NA means a plain conversation with no request pending. In that case Accept and
             // Refuse are hidden and typing is enabled; for a join or leave request it is the other
             // way round.
             acceptBtn.Visible = type != XAskJoinType.XAJT_NA;
-            acceptBtn.SetImageToButton(ZalteVanImageIndex.ON, System.Drawing.ContentAlignment.MiddleLeft);
+            ImageHelper.SetImageToButton(acceptBtn, ZalteVanImageIndex.ON, System.Drawing.ContentAlignment.MiddleLeft);
             refuseBtn.Visible = type != XAskJoinType.XAJT_NA;
-            refuseBtn.SetImageToButton(ZalteVanImageIndex.OFF, System.Drawing.ContentAlignment.MiddleLeft);
+            ImageHelper.SetImageToButton(refuseBtn, ZalteVanImageIndex.OFF, System.Drawing.ContentAlignment.MiddleLeft);
             this.Icon = ImageHelper.GetIcon("image.LogoSE");
 
             myDiag.Enabled = m_type == XAskJoinType.XAJT_NA;
@@ -207,7 +208,7 @@ namespace ZalreTix.Client.Windows
 			this.refuseBtn = new System.Windows.Forms.Button();
 			this.myDiag = new System.Windows.Forms.TextBox();
 			this.panelTop = new System.Windows.Forms.Panel();
-			this.diagHistory = new ZalreTix.Client.UIAdapters.WinForms.ExRichTextBox();
+			this.diagHistory = new CustomUIControls.ExRichTextBox();
 			this.sendBtn = new System.Windows.Forms.Button();
 			this.panelBot.SuspendLayout();
 			this.panelTop.SuspendLayout();
@@ -273,13 +274,13 @@ namespace ZalreTix.Client.Windows
 			// 
 			this.diagHistory.Anchor = ((System.Windows.Forms.AnchorStyles.Right | System.Windows.Forms.AnchorStyles.Left) 
 				| System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom);
-			this.diagHistory.HiglightColor = ZalreTix.Client.UIAdapters.WinForms.RtfColor.White;
+			this.diagHistory.HiglightColor = RtfColor.White;
 			this.diagHistory.Location = new System.Drawing.Point(8, 3);
 			this.diagHistory.Name = "diagHistory";
 			this.diagHistory.Size = new System.Drawing.Size(384, 135);
 			this.diagHistory.TabIndex = 2;
 			this.diagHistory.Text = "";
-			this.diagHistory.TextColor = ZalreTix.Client.UIAdapters.WinForms.RtfColor.Black;
+			this.diagHistory.TextColor = RtfColor.Black;
 			// 
 			// sendBtn
 			// 
