@@ -7,7 +7,9 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Threading;
+using System.Windows.Forms;
 using CeLib;
+using Com.EltaNex.Common.CalneDex.SEConference;
 using Com.EltaNex.Common.Configuration;
 using Com.EltaNex.Common.Db.Access;
 using Com.EltaNex.Common.DocumentService;
@@ -18,6 +20,7 @@ using Com.EltaNex.Common.P2P;
 using Com.EltaNex.Common.PeerService;
 using Com.EltaNex.Common.VirtualSpaceService;
 using SEInterfaces;
+using ZalreTix1_1.SEConference;
 
 namespace ZalreTix.Tests
 {
@@ -75,6 +78,8 @@ namespace ZalreTix.Tests
                 Download(root, isB, other, seen);
             else if (scenario == "team")
                 Team(root, isB, other, seen);
+            else if (scenario == "message")
+                Messages(root, dir, isB, other, seen);
             else
                 Thread.Sleep(3000);
             StringWriter links = new StringWriter();
@@ -211,6 +216,84 @@ namespace ZalreTix.Tests
             for (int i = 0; i < 300 && !b.IsDeleted; i++)
                 Thread.Sleep(100);
             seen.Add(b.IsDeleted + "," + t.DeletedObject.Exists(x => x.Id == b.Id));
+        }
+
+        /// <summary>
+        /// A sends B a message (the contact's SendMessage, as its node sends it), then one to the group
+        /// "Team" B has joined (as in "team"), then opens a conference with B in the desktop's conference
+        /// manager (initialised as SESrv does, with its tray form) and says a line in it. Each peer gives the
+        /// messages it was told of, B what it stored, and each how often its conference window holds the line.
+        /// </summary>
+        static void Messages(string root, string dir, bool isB, Guid other, List<string> seen)
+        {
+            for (int i = 0; i < 50 && SEP2PConnectionManager.Instance.SynchroConnectionCount == 0; i++)
+                Thread.Sleep(100);
+            IPeerService ps = PeerServiceSingleton.Get();
+            IPeer o = ps.CreatePeer(other, isB ? "a" : "b", "", "peer", File.ReadAllText(Path.Combine(root, (isB ? "a" : "b") + ".pk")));
+            o.Characteristics |= PeerCharacteristic.INSTALLED;
+            o.CommitLocally();
+            List<string> told = new List<string>();
+            Guid confId = Guid.Empty;
+            ps.PeerMessageReceived += delegate(Exception e, bool local, IInstantMessage im) { lock (told) told.Add("peer:" + im.Content); };
+            GroupServiceSingleton.Get().GroupMessageReceived += delegate(Exception e, bool local, IInstantMessage im) { lock (told) told.Add("group:" + im.Content); };
+            ps.SEConfMessageReceived += delegate(object s, SEConfMessageArgs e) { lock (told) told.Add("conf:" + e.Message.MessageContent); confId = e.ConferenceId; };
+            Form tray = null;
+            ManualResetEvent up = new ManualResetEvent(false);
+            Thread ui = new Thread(delegate() { tray = new Form(); IntPtr h = tray.Handle; up.Set(); Application.Run(); }) { IsBackground = true };
+            ui.Start();
+            up.WaitOne();
+            SEConferenceManager.Initialize(ps, dir, tray);
+            string joined = Path.Combine(root, "b.joined"), got = Path.Combine(root, "b.got");
+            ConferenceView view = null;
+            if (!isB)
+            {
+                IGroup g = GroupServiceSingleton.Get().CreateGroup("Team", "", GroupType.NORMAL, new List<IPeer> { ps.Local, o }, null, "", false);
+                File.WriteAllText(Path.Combine(root, "a.added"), "");
+                for (int i = 0; i < 100 && !File.Exists(joined); i++)
+                    Thread.Sleep(100);
+                o.SendMessage("hello b");
+                g.SendMessage("hello team");
+                // the conference view's peers: the local peer first, then the chosen ones; its send box
+                tray.Invoke((MethodInvoker)delegate
+                {
+                    bool created;
+                    view = SEConferenceManager.Get().FindOrCreateConferenceView(new List<IPeer> { ps.Local, o }, out created);
+                    view.SafeShow();
+                    view.ConferenceData.SendMessage("hello conf");
+                });
+                for (int i = 0; i < 300 && !File.Exists(got); i++)
+                    Thread.Sleep(100);
+            }
+            else
+            {
+                IGroup t = null;
+                for (int i = 0; i < 100 && ((t = GroupServiceSingleton.Get().LoadGroupByName("Team")) == null || !File.Exists(Path.Combine(root, "a.added"))); i++)
+                    Thread.Sleep(100);
+                if (t == null)
+                    return;
+                GroupServiceSingleton.Get().SecuredWelcomePeerRemoteChecked(t);
+                t.ConfirmRegistration(true);
+                File.WriteAllText(joined, "");
+                for (int i = 0; i < 300 && told.Count < 3; i++)
+                    Thread.Sleep(100);
+                Thread.Sleep(1000);
+                List<IInstantMessage> stored = new List<IInstantMessage>();
+                ps.Local.FindReceivedMessages(stored);
+                seen.Add(string.Join(",", stored.ConvertAll(m => m.Content + "<" + (m.From == other))));
+                if (confId != Guid.Empty)
+                    tray.Invoke((MethodInvoker)delegate { bool created; view = SEConferenceManager.Get().FindOrCreateConferenceView(null, confId, out created); });
+                File.WriteAllText(got, "");
+            }
+            Thread.Sleep(1000);
+            lock (told)
+            {
+                told.Sort();
+                seen.Add(string.Join(",", told));
+            }
+            int shown = 0;
+            if (view != null)
+                tray.Invoke((MethodInvoker)delegate { shown = view.ConferenceData.MessagesReceived.FindAll(m => "hello conf".Equals(m.MessageContent)).Count; });
+            seen.Add("shown " + shown);
         }
 
         static int FreePort()

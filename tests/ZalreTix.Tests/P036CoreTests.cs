@@ -51,6 +51,20 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void TwoPeers_MessageToAContact_ToAGroup_AndAConferenceLine_ReachTheOtherOnce()
+        {
+            // out/P2PHost.exe "message": A sends B a message, then one to their group, then says a line in a
+            // conference with B (the desktop's conference manager on both). B: both messages stored as from
+            // A, told of each message once, the line once in its conference window; A: told of nothing,
+            // its own line once in its window
+            string dir = Path.Combine(Path.GetTempPath(), "im" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var r = ProgramRunner.Run("P2PHost.exe", "\"" + dir + "\" message");
+            Assert.Contains("RESULT b linked|hello b<True,hello team<True|conf:hello conf,group:hello team,peer:hello b|shown 1", r.Output);
+            Assert.Contains("RESULT a linked||shown 1", r.Output);
+        }
+
+        [Fact]
         public void Permissions_FolderRightHoldsForItsDocuments_DocumentRightWins()
         {
             Assert.Equal("True,False,False|default|True", Run("permissions"));

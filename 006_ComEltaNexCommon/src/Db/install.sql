@@ -126,10 +126,10 @@ CREATE TABLE t_im (
   fk_group_id uniqueidentifier,
   fk_peer_from_id uniqueidentifier,
   fk_peer_to_id uniqueidentifier,
-  fk_conference_id uniqueidentifier,
+  conf_id uniqueidentifier,
   content ntext,
   processed bit DEFAULT 0,
-  date_create datetime,
+  date_receive datetime,
   date_process datetime,
   date_delete datetime
 );

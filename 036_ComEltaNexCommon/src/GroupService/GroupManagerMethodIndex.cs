@@ -17,6 +17,8 @@ namespace Com.EltaNex.Common.GroupService
         public const int COMMIT_CHANGES = 10; // CommitChanges
         public const int DOIT_DISCOVERS = 11; // DiscoverGroupsRemote
         public const int FOUND_GROUPS = 12;   // SendDiscoveredGroupsRemote
+        public const int SEND_MESSAGE = 13;   // SendMessage
+        public const int SEND_CONF_MESSAGE = 14; // SendMessageForConf
     }
 
     /// <summary>

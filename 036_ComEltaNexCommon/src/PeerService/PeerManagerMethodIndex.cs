@@ -8,7 +8,8 @@ namespace Com.EltaNex.Common.PeerService
         DescribePeer = 1,        // DescribePeer
         SearchForPeers = 2,      // DiscoverPeersRemote
         SendDiscoverPeers = 3,   // SendDiscoveredPeersRemote
-        SendSEConfMessage = 4    // SEConfMessageReceivedInvoke
+        SendSEConfMessage = 4,   // SendMessage (a conference line to a peer)
+        SendMessage = 6          // SendMessage (an instant message to a peer)
     }
 
     public enum PeerOntologyIM
