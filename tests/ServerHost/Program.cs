@@ -3,9 +3,14 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Security.Cryptography;
+using Com.EltaNex.Common.DocumentService;
+using Com.EltaNex.Common.Global;
+using Com.EltaNex.Common.PeerService;
 using Com.EltaNex.Common.Configuration;
 using ZalreTix.Remote;
 using ZalreTix.Remote.Dto;
+using ZalreTix.Remote.Plugin;
 using ZalreTix.Remote.Server;
 using ZalreTix.Server;
 using ZalreTix.Server.State;
@@ -20,7 +25,8 @@ namespace ZalreTix.Tests
     /// them, each client told to install a licence is told what the Started state tells it once they pass,
     /// that the server started. Then Explorer.exe on ZalreTix.NSExtension.dll with the options; prints
     /// what Explorer printed. ServerHost &lt;data folder&gt; --client [seconds]: the newer client's window
-    /// (Client/ZalreTix.exe) instead, left open the given seconds (default 30), then ended.
+    /// (Client/ZalreTix.exe) instead, left open the given seconds (default 30), then ended. ServerHost
+    /// &lt;data folder&gt; --mail &lt;SMTP port&gt;: the mail plug-in's digest of another peer's changes (below).
     /// </summary>
     static class ServerHost
     {
@@ -47,6 +53,43 @@ namespace ZalreTix.Tests
                 string file = Path.Combine(args[0], name);
                 File.WriteAllText(file, "text of " + name);
                 server.FolderService.AddDocument(plans.Id, file, "", "");
+            }
+
+            // --mail <SMTP port>: the plug-ins loaded and started as the Started state does; the mail plug-in's
+            // settings (MailMgr) set through the server's Initializer, its SMTP server on 127.0.0.1; a new
+            // document and a check-in of the peer bob arrive as the object space hands a group message on
+            // (MulticastChannel's header, VirtualSpaceManager's invocation); the local user adds c.txt; the
+            // server stops (its stop unloads the plug-ins)
+            if (args.Length > 2 && args[1] == "--mail")
+            {
+                if (PluginsManager.InitAllPlugins())
+                    PluginsManager.LoadAllPlugins(server);
+                IXInitializable mailer = server.Initializer.GetIInitializable("MailMgr");
+                mailer.SetValue("Enable", "True");
+                mailer.SetValue("Email", "alice@x.test");
+                mailer.SetValue("Server", "127.0.0.1:" + args[2]);
+
+                ICoreServer core = context.CoreServer;
+                IPeer bob = core.PeerService.CreatePeer(Guid.NewGuid(), "bob", "b@x.test", "at home", new RSACryptoServiceProvider().ToXmlString(false));
+                var manager = (DocumentManager)core.DocumentService;
+                Guid did = Guid.NewGuid(), rid = Guid.NewGuid();
+                var creation = new Dictionary<string, object> { { "name", "report.txt" }, { "descr", "" }, { "dSign", "" },
+                    { "dSize", 12L }, { "cDate", DateTime.Now }, { "vStorage", SEInterfaces.DocCharact.Default } };
+                var calls = new[] { new { Method = 2, Args = new object[] { team.Id, did, plans.Id, bob.Id, creation } },
+                    new { Method = 8, Args = new object[] { rid, team.Id, did, rid, new object[] { "", 12L, did, "", 12L, 1, bob.Id, DateTime.Now, "second draft", null, 131072, 0 } } } };
+                foreach (var call in calls)
+                {
+                    ThreadMessageHeader.SetHeader(Guid.NewGuid(), team.Id, bob.Id, Guid.Empty, DateTime.Now).LocalCall = false;
+                    try { core.ObjectService.Invoke(ThreadMessageHeader.GetHeader(), manager.TypeId, manager.Id, false, true, call.Method, call.Args); }
+                    catch (Exception ex) { Console.WriteLine("bob's message " + call.Method + ": " + ex.GetBaseException().Message); }
+                    finally { ThreadMessageHeader.ResetHeader(); }
+                }
+                string own = Path.Combine(args[0], "c.txt");
+                File.WriteAllText(own, "text of c.txt");
+                server.FolderService.AddDocument(plans.Id, own, "", "");
+                server.Stop();
+                Console.Out.Flush();
+                Process.GetCurrentProcess().Kill();
             }
 
             string outDir = Path.GetDirectoryName(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location));
