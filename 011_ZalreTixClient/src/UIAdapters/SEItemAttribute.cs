@@ -26,10 +26,11 @@ namespace ZalreTix.Client.UIAdapters
         ItemLocked,
         IsGroupItem,
         SyncTreeViewOnDoubleClick,
-        // the names the Explorer extension (015) asks by; no client object is a virtual item
-        AllowWrite = DropTarget, AllowRead = CanCopy, AllowDelete = CanDelete, AllowRename = CanRename, AllowVirtualItem,
         // 009's window: a node that loads no view when clicked, a node that does not collapse
         NoClick, NoCollapsed,
+        // the names the Explorer extension (015) asks by; no client object is a virtual item
+        AllowVirtualItem,
+        AllowWrite = DropTarget, AllowRead = CanCopy, AllowDelete = CanDelete, AllowRename = CanRename,
     }
 
 }

@@ -8,7 +8,8 @@ namespace ZalreTix.Client.UIAdapters.WinForms
 {
     /// <summary>
     /// The navigation tree of the client window: a TreeView whose Tag is this control, so the
-    /// node bags find it. A node fills its children when expanded; the current node (selected)
+    /// node bags find it. A root is filled as it is added, a node's children as it is expanded (so
+    /// each shows whether it can be expanded in turn); the current node (selected)
     /// is the one whose view the right pane shows: LoadView asks the window to show it. Nodes are
     /// found by their object's key.
     /// </summary>
@@ -27,6 +28,14 @@ namespace ZalreTix.Client.UIAdapters.WinForms
                 TreeNodeBag bag = e.Node.Tag as TreeNodeBag;
                 if (bag != null)
                     bag.PopulateNode(false);
+                // WinForms expands only a node that has a child: the children are filled one level
+                // ahead, so each one whose object has children can be expanded in turn
+                foreach (TreeNode child in e.Node.Nodes)
+                {
+                    TreeNodeBag childBag = child.Tag as TreeNodeBag;
+                    if (childBag != null)
+                        childBag.PopulateNode(false);
+                }
             };
             treeView.AfterSelect += delegate(object sender, TreeViewEventArgs e) { SetCurrentNode(e.Node, false, false); };
             Controls.Add(treeView);
@@ -49,6 +58,7 @@ namespace ZalreTix.Client.UIAdapters.WinForms
             bag.TreeNode = node;
             node.Tag = bag;
             bag.UpdateData();
+            bag.PopulateNode(false);
             return node;
         }
 
@@ -127,6 +137,9 @@ namespace ZalreTix.Client.UIAdapters.WinForms
             if (select && node != null)
                 treeView.SelectedNode = node;
             TreeNodeBag bag = node == null ? null : node.Tag as TreeNodeBag;
+            // the node shown is filled first, so the objects its view lists have their nodes
+            if (bag != null && changed)
+                bag.PopulateNode(false);
             if (bag != null && (changed || reload))
                 RefreshRightPane(bag, ViewType.Default, reload);
         }
