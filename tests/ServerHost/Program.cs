@@ -40,7 +40,9 @@ namespace ZalreTix.Tests
 
             RemoteServer server = context.RemoteServer;
             XPeer me = server.PeerService.GetLocalPeer();
-            XGroup team = server.GroupService.CreateGroup("Team", "", XGroupType.Normal, new List<Guid> { me.Id }, me.Id, "", false, null, null);
+            // for the window a moderated group: its moderator (alice) is offered the recycle bin's restore
+            XGroupType type = args.Length > 1 && args[1] == "--client" ? XGroupType.Moderated : XGroupType.Normal;
+            XGroup team = server.GroupService.CreateGroup("Team", "", type, new List<Guid> { me.Id }, me.Id, "", false, null, null);
             XFolder plans = server.FolderService.AddFolder(team.RootFolderId, "Plans", "", "");
             foreach (string name in new[] { "a.txt", "b.txt" })
             {

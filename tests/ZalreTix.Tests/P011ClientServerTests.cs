@@ -3,11 +3,14 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
+using Com.EltaNex.UI;
 using Xunit;
 using ZalreTix.Client;
 using ZalreTix.Client.Commands;
 using ZalreTix.Client.PM;
 using ZalreTix.Client.UIAdapters;
+using ZalreTix.Client.UIAdapters.WinForms;
 using ZalreTix.Client.Remoting.Observer;
 using ZalreTix.Explorer;
 using ZalreTix.Remote;
@@ -72,12 +75,23 @@ namespace ZalreTix.Tests
                 XPeer me = proxy.PeerService.GetLocalPeer();
                 XGroup group = proxy.GroupService.CreateGroup("Team", "the team", XGroupType.Normal, new List<Guid> { me.Id }, me.Id, "", false, null, null);
                 Expect("group Team");
+                // the window's tree as SEUIMain fills it: the groups root lists Team, which expands
+                // to its content, members and recycle bin, each with its image
+                var tree = new SETreeView { ImageList = SEImageListHelper.ImageList };
+                tree.CreateControl();
+                TreeNode groupsNode = tree.AddRootNode(new TreeNodeBag(groups));
+                groupsNode.Expand();
+                TreeNode teamNode = Assert.Single(groupsNode.Nodes.Cast<TreeNode>());
+                Assert.Equal(3, teamNode.Nodes.Count);
+                Assert.All(teamNode.Nodes.Cast<TreeNode>(), n => Assert.NotEqual("", n.ImageKey));
                 ISEItemNode team = Assert.Single(groups.GetTreeChildren(false));
                 Assert.Equal("Team", team.Name);
                 // the group opened in the window: its content, members and recycle bin
                 IList<ISEItemNode> parts = team.GetListChildren(true);
                 Assert.Equal(new[] { SEItemNodeType.GroupContent, SEItemNodeType.Members, SEItemNodeType.RecycleBin }, parts.Select(n => n.NodeType).ToArray());
                 Assert.Empty(parts[0].GetListChildren(true));
+                // selected in the window, the (writable) content loads its view: it is no NoClick node
+                Assert.False(parts[0].SupportAttribute(SEItemAttribute.NoClick));
                 Assert.Empty(parts[2].GetListChildren(true));
 
                 string file = Path.Combine(profile.Run.Home, "Report.txt");
@@ -110,6 +124,11 @@ namespace ZalreTix.Tests
                 // the group's menus act once the group is accepted (its registration reached the model)
                 for (int i = 0; i < 100 && !PMGroup.IsAccepted(group.Id); i++)
                     System.Threading.Thread.Sleep(100);
+                // the menus of the group, its content and the document, with their images
+                foreach (ISEItemNode node in new[] { team, parts[0], ZalreTixNodeFactory.Create(doc) })
+                    foreach (PMMenu menu in node.GetContextMenus(new List<ISEItemNode> { node }))
+                        if (!string.IsNullOrEmpty(menu.ImageKey))
+                            Assert.NotNull(ImageHelper.GetBitmap(menu.ImageKey));
                 doc.ExecuteVerb(PMMenuVerb.Delete, new IPMObject[] { doc }, null);
                 Expect("binned Plan.txt");
                 PMTrashHelper.Undelete(group, new IPMObject[] { root.GetCachedPMTrashDocument(doc.Id) }, null);
