@@ -20,6 +20,11 @@ namespace UILogic.ProgressBar
             uiThread = ui;
         }
 
+        internal static ISynchronizeInvoke UIThread
+        {
+            get { return uiThread; }
+        }
+
         /// <summary>
         /// A task window titled by the task's name (a message key).
         /// </summary>
@@ -43,7 +48,8 @@ namespace UILogic.ProgressBar
 
     /// <summary>
     /// A small window with the task's title, its steps (Entries) and a marquee progress bar;
-    /// Close (from any thread) closes it and raises Closed once.
+    /// Close (from any thread) closes it and raises Closed once, on the window's (UI) thread as a
+    /// form's Closed comes.
     /// </summary>
     public class TaskBar : ITaskBar
     {
@@ -112,18 +118,23 @@ namespace UILogic.ProgressBar
         {
             if (this.closed) return;
             this.closed = true;
-            if (this.form != null)
+            MethodInvoker close = delegate
             {
-                this.Invoke(delegate
+                if (this.form != null)
                 {
                     this.insideClose = true;
                     if (this.CloseTransition != null) this.CloseTransition.Start();
                     this.form.Close();
                     this.insideClose = false;
-                });
-            }
-            if (this.Closed != null)
-                this.Closed(this, EventArgs.Empty);
+                }
+                if (this.Closed != null)
+                    this.Closed(this, EventArgs.Empty);
+            };
+            ISynchronizeInvoke ui = TaskBarManager.UIThread;
+            if (ui != null && ui.InvokeRequired)
+                ui.BeginInvoke(close, null);
+            else
+                close();
         }
 
         private void Invoke(MethodInvoker action)

@@ -96,7 +96,7 @@ namespace ZalreTix1_1.UI.Views
         {
             ISESearchQuery query = client.CreateQuery();
             query.Clause = "AND";
-            query.AddCriteria(field, this.searchBox.Text.Trim(), SearchType.Contains);
+            query.AddCriteria(field, this.searchBox.Text.Trim(), field == SearchFieldEnum.DocumentName ? SearchType.WildCard : SearchType.Contains);
             IGroup group = this.Properties.ObjectState as IGroup;
             if (group != null)
                 query.AddCriteria(SearchFieldEnum.GroupId, group.Id.ToString(), SearchType.Exact);
