@@ -2,22 +2,27 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Windows.Forms;
 using CeLib;
+using Com.EltaNex.Common.CalneDex.SearchEngine;
 using Com.EltaNex.Common.Configuration;
 using Com.EltaNex.Common.Db.Access;
 using Com.EltaNex.Common.DocumentService;
 using Com.EltaNex.Common.FolderService;
 using Com.EltaNex.Common.Global;
 using Com.EltaNex.Common.GroupService;
+using Com.EltaNex.Common.MRemoting;
 using Com.EltaNex.Common.PeerService;
+using Com.EltaNex.Common.ToolBox;
 using Com.EltaNex.Common.UI.NextUI;
 using Com.EltaNex.Common.VirtualSpaceService;
 using SEInterfaces;
 using SEInterfaces.MsgBox.NewUI;
+using SEInterfaces.SearchEngine;
 using ZalreTix1_1;
 using ZalreTix1_1.ServerForms;
 using ZalreTix1_1.UI;
@@ -31,10 +36,15 @@ namespace ZalreTix.Tests
     /// scenario through the window's commands, views and nodes. The boxes the program shows are
     /// answered (first button; a message editor gets a text) and their messages kept. Prints
     /// "RESULT " and what it saw.
+    /// DesktopHost &lt;folder&gt; window &lt;seconds&gt;: the program as the user has it past those
+    /// checks (see StartProgram), on the profile of &lt;folder&gt;/data; the tray form and the main
+    /// window stay open the given seconds for the user, boxes and all.
     /// </summary>
     static class DesktopHost
     {
         static readonly List<string> seen = new List<string>();
+        // the button a box is answered with, by the start of its message (else its first)
+        static readonly Dictionary<string, string> answers = new Dictionary<string, string>();
         static string dir;
         static IPeer me;
         static SESrv srv;
@@ -45,6 +55,11 @@ namespace ZalreTix.Tests
         static void Main(string[] args)
         {
             dir = args[0];
+            if (Array.IndexOf(new[] { "window", "search", "archive", "usersnode", "contact" }, args[1]) >= 0)
+            {
+                StartProgram(args[1], args.Length > 2 ? int.Parse(args[2]) : 0);
+                return;
+            }
             // a box nobody answers would hold the run: after 90 s what was seen is printed
             new Thread(() =>
             {
@@ -135,24 +150,159 @@ namespace ZalreTix.Tests
             answer.Start();
             frm.Shown += delegate
             {
-                Next(frm);
-                Fields(frm)[0].Text = Path.Combine(dir, "data");
-                Next(frm);
-                foreach (string[] profile in new string[][] { new[] { "", "Alice", "a", "a" }, new[] { "alice", "", "a", "a" },
-                    new[] { "alice", "Alice", "a", "b" }, new[] { "alice", "Alice", "a", "a" } })
-                {
-                    for (int i = 0; i < 4; i++)
-                        Fields(frm)[i].Text = profile[i];
-                    Next(frm);
-                }
-                Next(frm);
-                Find<ListBox>(Page(frm), null).SelectedIndex = 1;
-                Next(frm);
+                FillWizard(frm, 1, new[] { "", "Alice", "a", "a" }, new[] { "alice", "", "a", "a" },
+                    new[] { "alice", "Alice", "a", "b" }, new[] { "alice", "Alice", "a", "a" });
             };
             seen.Add(frm.ShowDialog() + " " + (frm.SEFolderPath == Path.Combine(dir, "data")) + " " + frm.NewProfile.Name
                 + " " + File.Exists(Path.Combine(dir, "data", "SEDB.sdf")) + " " + frm.ZalreTixStartOption);
             Console.WriteLine("RESULT " + string.Join("|", seen.ToArray()));
             Leave();
+        }
+
+        /// <summary>
+        /// The wizard's pages as a new user fills them: the data folder &lt;folder&gt;/data, the
+        /// profiles (name, description, password twice) tried in turn, the first action of that index.
+        /// </summary>
+        static void FillWizard(Form frm, int firstAction, params string[][] profiles)
+        {
+            Next(frm);
+            Fields(frm)[0].Text = Path.Combine(dir, "data");
+            Next(frm);
+            foreach (string[] profile in profiles)
+            {
+                for (int i = 0; i < 4; i++)
+                    Fields(frm)[i].Text = profile[i];
+                Next(frm);
+            }
+            Next(frm);
+            Find<ListBox>(Page(frm), null).SelectedIndex = firstAction;
+            Next(frm);
+        }
+
+        /// <summary>
+        /// The program's start as SESrv makes it (Application.Run of the tray form: its Load takes
+        /// the licence manager, the profile of the data folder &lt;folder&gt;/data — the first-run
+        /// wizard when there is none —, the remote server and InitSEComponents, which starts the
+        /// monitor). The licence and time-bomb checks are in SESrv's handler of the monitor's first
+        /// announcement of the local peer (PeerMonitor_MonitoringStateChanged, once): that
+        /// announcement is marked as taken for it, and the start goes on from the point after the
+        /// checks (AfterChecks). "window" leaves the program to the user for the seconds; a
+        /// scenario runs in the window, its boxes answered and the wizard filled in.
+        /// </summary>
+        static void StartProgram(string scenario, int seconds)
+        {
+            if (Directory.Exists(Path.Combine(dir, "data")))
+                AppConfigManager.UserDataPath = Path.Combine(dir, "data");
+            srv = new SESrv(true, false);
+            Member("m_srvLoaded").SetValue(srv, 1);
+            int started = 0;
+            Com.EltaNex.Common.Global.PeerMonitor.PeerMonitoringStateChanged += delegate(object sender, MonitorStateEventArgs e)
+            {
+                if (e.IsMonitored && e.Id == Data.PeerId && Interlocked.Exchange(ref started, 1) == 0)
+                    srv.BeginInvoke((MethodInvoker)delegate
+                    {
+                        AfterChecks();
+                        window = (Form)Member("m_hmi").GetValue(srv);
+                        main = FindAll<SEUIMain>(window).First();
+                        me = PeerServiceSingleton.Get().Local;
+                        Console.WriteLine("started: tray and window open");
+                        if (scenario == "window")
+                        {
+                            System.Windows.Forms.Timer end = new System.Windows.Forms.Timer { Interval = 1000 * seconds };
+                            end.Tick += delegate { Console.WriteLine("RESULT window closed after " + seconds + " s"); Leave(); };
+                            end.Start();
+                        }
+                        else
+                            srv.BeginInvoke((MethodInvoker)delegate
+                            {
+                                try
+                                {
+                                    Run(scenario);
+                                }
+                                catch (Exception ex)
+                                {
+                                    seen.Add("EXCEPTION " + ex);
+                                }
+                                Console.WriteLine("RESULT " + string.Join("|", seen.ToArray()));
+                                Leave();
+                            });
+                    });
+            };
+            if (scenario != "window")
+            {
+                new Thread(() =>
+                {
+                    Thread.Sleep(150000);
+                    Console.WriteLine("RESULT " + string.Join("|", seen.ToArray()) + "|timeout");
+                    Leave();
+                }) { IsBackground = true }.Start();
+                bool filled = false;
+                System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 200 };
+                answer.Tick += delegate
+                {
+                    foreach (Form f in Application.OpenForms.Cast().ToList())
+                        if (f is ZalreTix1_1.Wizard.WizardForm && f.Visible && !filled)
+                        {
+                            filled = true;
+                            FillWizard(f, 0, new[] { "alice", "Alice", "a", "a" });
+                        }
+                    AnswerBoxes();
+                };
+                answer.Start();
+            }
+            Application.Run(srv);
+            Console.WriteLine("RESULT " + string.Join("|", seen.ToArray()) + "|program closed");
+            Leave();
+        }
+
+        /// <summary>
+        /// What SESrv's PeerMonitor_MonitoringStateChanged does once the checks pass, in its order,
+        /// through SESrv's own members. The multicast channel is first set to this machine's
+        /// loopback interface (the run's network traffic stays on the machine).
+        /// </summary>
+        static void AfterChecks()
+        {
+            MRemotingManagement.Channel.NetworkInterface = NetworkInterface.GetAllNetworkInterfaces()
+                .First(n => n.NetworkInterfaceType == NetworkInterfaceType.Loopback);
+            WaitFormManager.Visible = true;
+            Call("StartNetworking");
+            IPeerService ps = (IPeerService)Member("m_ps").GetValue(srv);
+            IPeer local = ps.Local;
+            if (local != null && !local.IsOnline)
+            {
+                local.Online();
+                if (Data.Groups.Count > 0)
+                    ((IVirtualSpaceService)Member("m_vss").GetValue(srv)).AskForSynchronization();
+            }
+            ((ISearchInitializable)SearchClientFactory.Intance).Initialize(Path.Combine(SESrv.SEFolderPath, "index"));
+            Call("RegisterRemoteFactory");
+            Call("StartShell");
+            SearchClientFactory.Intance.Activate(ps, (IDocumentService)Member("m_ds").GetValue(srv));
+            ZalreTix1_1.UI.NotificationLogger.Init(SESrv.SEFolderPath);
+            Call("InitTaskbarNotifier");
+            Data.State = Data.SEState.Ready;
+            Member("lastClick").SetValue(srv, DateTime.Now.Ticks);
+            Call("menuShowHideNotif_Click", null, null);
+            ((NotifyIcon)Member("SESystrayIcon").GetValue(srv)).Icon = Com.EltaNex.UI.ImageHelper.GetIcon("image.LogoSE");
+            Member("isStartUp").SetValue(srv, true);
+            if (ps.Local == null || AppConfigManager.IsFirstStart)
+                ((ToolStripMenuItem)Member("menuShowConsole").GetValue(srv)).PerformClick();
+            else
+                WaitFormManager.SuspendVisibility();
+            Call("InitAutomaticUpdate");
+            Call("ShowHMI");
+            WaitFormManager.CloseWaitForm();
+        }
+
+        static FieldInfo Member(string name)
+        {
+            return typeof(SESrv).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static);
+        }
+
+        static void Call(string name, params object[] args)
+        {
+            MethodInfo m = typeof(SESrv).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static);
+            m.Invoke(m.IsStatic ? null : srv, args);
         }
 
         /// <summary>
@@ -251,6 +401,107 @@ namespace ZalreTix.Tests
                 Wait(() => seen.Exists(x => x.StartsWith("sent")));
                 return;
             }
+            if (scenario == "search")
+            {
+                // Team with two documents; the window's search box: nothing, part of a name, a word of a content
+                NewGroup("Team");
+                IGroup team = Groups()[0];
+                string notes = Path.Combine(dir, "notes.txt"), budget = Path.Combine(dir, "budget.ods");
+                File.WriteAllText(notes, "minutes");
+                // a spreadsheet (the contents indexed are OpenDocument spreadsheets')
+                using (System.IO.Compression.ZipArchive zip = System.IO.Compression.ZipFile.Open(budget, System.IO.Compression.ZipArchiveMode.Create))
+                using (StreamWriter w = new StreamWriter(zip.CreateEntry("content.xml").Open()))
+                    w.Write("<office:document-content xmlns:office=\"urn:oasis:names:tc:opendocument:xmlns:office:1.0\" xmlns:text=\"urn:oasis:names:tc:opendocument:xmlns:text:1.0\">"
+                        + "<office:body><office:spreadsheet><text:p>harbour forecast</text:p></office:spreadsheet></office:body></office:document-content>");
+                ZalreTix1_1.Explorer.ExplorerManager.FolderUILogic.AddFilesAndFolders(window.Handle, new List<string> { notes, budget }, team.RootFolder.Id);
+                Wait(() => seen.Contains("dialog Message.CheckInConfirm"));
+                foreach (string text in new[] { "", "budg", "harbour" })
+                {
+                    string hits = "";
+                    // the documents are indexed on the indexing queue's thread
+                    for (int i = 0; i < 20 && (hits.Length == 0 || hits.StartsWith("no_result")); i++)
+                    {
+                        Tool<ToolStripTextBox>("toolTxtSearch").Text = text;
+                        Tool<ToolStripButton>("toolBtnFind").PerformClick();
+                        Wait(() => false, 10);
+                        hits = text.Length == 0 ? "-" : string.Join(",", FindAll<ZalreTix1_1.UI.Views.SESearchView>(window).SelectMany(v => FindAll<TreeView>(v))
+                            .SelectMany(t => t.Nodes.Cast<TreeNode>()).Select(n => n.Text.Split('\t')[0]).OrderBy(n => n).ToArray());
+                    }
+                    seen.Add("found " + text + ": " + hits);
+                }
+                return;
+            }
+            if (scenario == "archive")
+            {
+                // Team with a document, archived from its menu, then deleted, archived first
+                NewGroup("Team");
+                IGroup team = Groups()[0];
+                string notes = Path.Combine(dir, "notes.txt");
+                File.WriteAllText(notes, "the harbour project");
+                ZalreTix1_1.Explorer.ExplorerManager.FolderUILogic.AddFilesAndFolders(window.Handle, new List<string> { notes }, team.RootFolder.Id);
+                Wait(() => seen.Contains("dialog Message.CheckInConfirm"));
+                answers["Message.Confirm"] = "Button.Yes";
+                ZalreTix1_1.Explorer.Nodes.Grp.GroupNode node = ZalreTix1_1.Explorer.Nodes.Grp.GroupNode.CreateItem(team);
+                node.ExecuteVerb(UIMenuItemVerb.Archive, new List<UIItemNode> { node }, window.Handle);
+                Wait(() => seen.Exists(x => x.StartsWith("box Message.ArchivegroupFinished")));
+                Zip(1);
+                node.ExecuteVerb(UIMenuItemVerb.Delete, new List<UIItemNode> { node }, window.Handle);
+                Wait(() => seen.FindAll(x => x.StartsWith("box Message.ArchivegroupFinished")).Count == 2);
+                Wait(() => Groups().Count == 0, 50);
+                Zip(2);
+                seen.Add("groups " + Groups().Count);
+                return;
+            }
+            if (scenario == "usersnode")
+            {
+                // Team selected in the tree, then its Users node, and the entries of its menu: the
+                // group's view, its deletion (not archived first)
+                answers["Message.Confirm.Destroy"] = "Button.Yes";
+                answers["Message.Confirm.ArchiveGrp"] = "Button.No";
+                NewGroup("Team");
+                TreeView tree = FindAll<TreeView>(window).First(t => t.Nodes.Count > 0);
+                TreeNode teamNode = tree.Nodes.Find(Groups()[0].Id.ToString(), true).FirstOrDefault()
+                    ?? Descendants(tree.Nodes).First(n => n.Text == "Team");
+                tree.SelectedNode = teamNode;
+                Application.DoEvents();
+                seen.Add("Team: " + string.Join(",", teamNode.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray()));
+                TreeNode users = teamNode.Nodes.Cast<TreeNode>().First(n => n.Text == "Title.Users");
+                foreach (string entry in new[] { "Menu.Modif.Group", "Menu.Del.Group" })
+                {
+                    tree.SelectedNode = users;
+                    Application.DoEvents();
+                    tree.ContextMenuStrip.Show(tree, 5, 5);
+                    ToolStripItem item = tree.ContextMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text == entry);
+                    tree.ContextMenuStrip.Close();
+                    item.PerformClick();
+                    Wait(() => false, 5);
+                    seen.Add(entry + " " + string.Join(",", FindAll<UIItemView>(window).Where(v => v.Visible).Select(v => v.GetType().Name).ToArray()));
+                }
+                Wait(() => Groups().Count == 0, 50);
+                seen.Add("groups " + Groups().Count);
+                return;
+            }
+            if (scenario == "contact")
+            {
+                // bob, an accepted contact: his menu and icon, and the members offered for a new group
+                IPeer bob = PeerServiceSingleton.Get().CreatePeer(Guid.NewGuid(), "bob", "bob@example.org", "peer B", new RSACryptoServiceProvider(1024).ToXmlString(false));
+                bob.Characteristics = PeerCharacteristic.Accepted;
+                bob.CommitLocally();
+                ZalreTix1_1.Explorer.Nodes.ContactNode node = ZalreTix1_1.Explorer.Nodes.ContactNode.CreateItem(bob);
+                UIMenuItem menu = new UIMenuItem();
+                node.GetContextMenu(menu, new List<UIItemNode> { node });
+                seen.Add("menu " + string.Join(",", menu.Items.Cast<UIMenuItem>().Where(i => i.Visible).Select(i => i.Text).ToArray()));
+                GetIconArgs icon = new GetIconArgs(), overlay = new GetIconArgs();
+                node.GetIcon(icon, overlay);
+                seen.Add("icon " + icon.Argument);
+                Menu("grp_new");
+                UILogic.Panes.GroupPane2 pane = null;
+                Wait(() => (pane = FindAll<UILogic.Panes.GroupPane2>(window).FirstOrDefault()) != null && pane.Visible);
+                Find<Button>(pane, "propRightBtn").PerformClick();
+                seen.Add("members " + string.Join(",", FindAll<Com.EltaNex.Common.UI.UsersListControl>(pane).SelectMany(l => l.Items.Cast<object>())
+                    .Select(o => o is IPeer ? ((IPeer)o).Name : o.ToString()).OrderBy(n => n).ToArray()));
+                return;
+            }
             if (scenario == "settings")
             {
                 // the main window, then the tray menu's configuration and notification log
@@ -276,6 +527,33 @@ namespace ZalreTix.Tests
             Button save = Find<Button>(pane, "usersSaveBtn");
             Wait(() => save.Visible);
             save.PerformClick();
+        }
+
+        static int archives;
+
+        static void Zip(int n)
+        {
+            using (System.IO.Compression.ZipArchive zip = System.IO.Compression.ZipFile.OpenRead(Path.Combine(dir, "archive" + n + ".zip")))
+                seen.Add("zip " + string.Join(",", zip.Entries.Select(e => e.FullName).ToArray()));
+        }
+
+        static T Tool<T>(string name) where T : ToolStripItem
+        {
+            foreach (ToolStrip strip in FindAll<ToolStrip>(window))
+                foreach (ToolStripItem item in strip.Items)
+                    if (item.Name == name)
+                        return (T)item;
+            throw new InvalidOperationException("no tool " + name);
+        }
+
+        static IEnumerable<TreeNode> Descendants(TreeNodeCollection nodes)
+        {
+            foreach (TreeNode n in nodes)
+            {
+                yield return n;
+                foreach (TreeNode c in Descendants(n.Nodes))
+                    yield return c;
+            }
         }
 
         static List<IGroup> Groups()
@@ -341,9 +619,9 @@ namespace ZalreTix.Tests
         /// <summary>
         /// Lets the window's work (other threads, posted calls) run until the condition holds (30 s at most).
         /// </summary>
-        static void Wait(Func<bool> done)
+        static void Wait(Func<bool> done, int tenths = 300)
         {
-            for (int i = 0; i < 300 && !done(); i++)
+            for (int i = 0; i < tenths && !done(); i++)
             {
                 Application.DoEvents();
                 Thread.Sleep(100);
@@ -366,7 +644,14 @@ namespace ZalreTix.Tests
                 if (content != null)
                 {
                     seen.Add("box " + content.Message);
-                    FirstButton(content).PerformClick();
+                    string answer = answers.Where(a => content.Message.StartsWith(a.Key)).Select(a => a.Value).FirstOrDefault();
+                    (FindAll<Button>(content).FirstOrDefault(b => b.Text == answer) ?? FirstButton(content)).PerformClick();
+                }
+                else if (f.Text == "Title.Archive")
+                {
+                    // the archive's file: its name typed in the save box's name field, then Save
+                    FindAll<ComboBox>(f).First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = Path.Combine(dir, "archive" + ++archives + ".zip");
+                    FindAll<Button>(f).First(b => b.Text.Replace("&", "") == "Save").PerformClick();
                 }
                 else if (f is ZalreTix1_1.UI.Panes.DialogBoxForm)
                 {

@@ -75,6 +75,37 @@ namespace ZalreTix.Tests
             Assert.Equal("window True True|open SEConfiguration|open NotificationLoggerForm", Run("settings"));
         }
 
+        // the scenarios below start as the program does behind its checks (SESrv's own start): the
+        // search index, the notifier and the tray's state are there
+
+        [Fact]
+        public void Search_AnEmptyTextIsRefused_PartOfANameAndAWordOfAContentFindTheDocument()
+        {
+            Assert.Equal("dialog Message.GroupEmpty|dialog Message.CheckInConfirm|box Search.FieldEmpty|found : -"
+                + "|found budg: budget.ods|found harbour: budget.ods", Run("search"));
+        }
+
+        [Fact]
+        public void Archive_TheZipIsWrittenAndItsEndShown_DeleteArchivesFirstThenDeletesTheGroup()
+        {
+            Assert.Equal("dialog Message.GroupEmpty|dialog Message.CheckInConfirm|box Message.Confirm.ArchiveGrp (Team)"
+                + "|box Message.ArchivegroupFinished (Team)|zip notes.txt|box Message.Confirm.Destroy (Team)|box Message.Confirm.ArchiveGrp"
+                + "|box Message.ArchivegroupFinished (Team)|zip notes.txt|groups 0", Run("archive"));
+        }
+
+        [Fact]
+        public void GroupSelectedInTheTree_ShowsItsNodes_TheUsersNodeMenuModifiesAndDeletesTheGroup()
+        {
+            Assert.Equal("dialog Message.GroupEmpty|Team: Label.Content,Title.Users|Menu.Modif.Group SEGroupPanelView"
+                + "|box Message.Confirm.Destroy (Team)|box Message.Confirm.ArchiveGrp|Menu.Del.Group SEGroupPanelView|groups 0", Run("usersnode"));
+        }
+
+        [Fact]
+        public void AcceptedContact_IsOfferedAMessageItsIconAndTheNewGroupsMembers()
+        {
+            Assert.Equal("menu Menu.SendMsg.User,Menu.Delete.User|icon image.User.Normal.Offline|members alice,bob", Run("contact"));
+        }
+
         [Fact]
         public void SecondStart_LeavesAtOnce()
         {

@@ -103,6 +103,14 @@ namespace ZalreTix1_1.Explorer.Nodes
 		}
 
 		/// <summary>
+		/// The columns the result viewer shows, one for each of PropertiesName.
+		/// </summary>
+		public override IList<UIColumnType> Columns
+		{
+			get { return new List<UIColumnType> { UIColumnType.NAME, UIColumnType.FILE_SIZE, UIColumnType.FILE_VERSION, UIColumnType.MODIFY_DATE, UIColumnType.UPDATER, UIColumnType.FULL_PATH }; }
+		}
+
+		/// <summary>
 		/// 属性名数组
 		/// </summary>
 		public string[] PropertiesName

@@ -7,7 +7,6 @@ namespace Com.EltaNex.Common.UI.NextUI
     public enum UIItemAttribute
     {
         None,
-        Browsable,
         AutoCollapse,
         CanRename,
         CanDelete,
@@ -44,6 +43,7 @@ namespace Com.EltaNex.Common.UI.NextUI
         Save,
         Tooltip,
         // the names callers use for the attributes above
+        Browsable = ValidLeftPaneElement,
         CAN_DELETE = CanDelete,
         Delete = CanDelete,
         ITEM_ATTRIBUT_DELETE = CanDelete,

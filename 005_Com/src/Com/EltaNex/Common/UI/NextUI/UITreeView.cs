@@ -7,8 +7,8 @@ using Com.EltaNex.UI;
 namespace Com.EltaNex.Common.UI.NextUI
 {
     /// <summary>
-    /// The navigation tree: a tree control of TreeViewNodeBag nodes. Expanding a node populates
-    /// it; selecting one asks for its view and menus; the context menu is built by the node.
+    /// The navigation tree: a tree control of TreeViewNodeBag nodes. Expanding or selecting a node
+    /// populates it; selecting one asks for its view and menus; the context menu is built by the node.
     /// </summary>
     public class UITreeView : IDisposable
     {
@@ -119,6 +119,9 @@ namespace Com.EltaNex.Common.UI.NextUI
         private void OnSelected(TreeViewNodeBag bag)
         {
             if (bag == null) return;
+            // its children are loaded as it is selected: a plain tree node shows no expander before
+            if (!bag.Populated)
+                bag.PopulateNode(false);
             this.RefreshDynamicMenus(bag, false);
             this.RefreshRightPane(bag, string.Empty, false);
         }
