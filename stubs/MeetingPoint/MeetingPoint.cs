@@ -1,7 +1,8 @@
 // Stand-in for the product's meeting point (not in the tree): an HTTP server that takes the POST
 // bodies PeerMonitor sends through 038 RalsaTix.AskToMeetingPoint (form-encoded cmd=register,
 // unregister, status, search, certify with their fields) and answers in bencoding: d6:status2:oke,
-// d10:registeredi1ee, d5:peersl..ee (the registered fields of each match) or d5:error..e.
+// d10:registeredi1ee, d5:peersl..ee (each match: id, name, email, description, pk, as its
+// callers read a found peer) or d5:error..e.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -85,9 +86,14 @@ namespace MeetingPoint
                             p.TryGetValue("email", out email);
                             if (pattern.Length == 0 || (name ?? "").ToLowerInvariant().Contains(pattern) || (email ?? "").ToLowerInvariant().Contains(pattern))
                             {
+                                SortedDictionary<string, string> found = new SortedDictionary<string, string>(StringComparer.Ordinal);
+                                found["id"] = p["pid"];
+                                foreach (string k in new[] { "name", "email", "description" })
+                                    found[k] = p.ContainsKey(k) ? p[k] : "";
+                                found["pk"] = p.ContainsKey("key") ? p["key"] : "";
                                 sb.Append('d');
-                                foreach (string k in new SortedSet<string>(p.Keys, StringComparer.Ordinal))
-                                    sb.Append(Str(k)).Append(Str(p[k]));
+                                foreach (KeyValuePair<string, string> f in found)
+                                    sb.Append(Str(f.Key)).Append(Str(f.Value));
                                 sb.Append('e');
                             }
                         }

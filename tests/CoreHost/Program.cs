@@ -4,6 +4,8 @@ using System.IO;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 using CeLib;
 using Com.EltaNex.Common.CalneDex;
 using Com.EltaNex.Common.CalneDex.Permissions;
@@ -13,6 +15,7 @@ using Com.EltaNex.Common.DocumentService;
 using Com.EltaNex.Common.FolderService;
 using Com.EltaNex.Common.Global;
 using Com.EltaNex.Common.GroupService;
+using Com.EltaNex.Common.P2P;
 using Com.EltaNex.Common.PeerService;
 using Com.EltaNex.Common.VirtualSpaceService;
 using SEInterfaces;
@@ -32,9 +35,13 @@ namespace ZalreTix.Tests
         static void Main(string[] args)
         {
             dir = args[0];
+            if (args[1] == "wan")
+                AppConfigManager.UserDataPath = dir; // the profile's settings (relay, meeting point), as the wizard names them
             me = CoreStart.Start(dir);
             List<string> seen = new List<string>();
-            if (args[1] == "documents")
+            if (args[1] == "wan")
+                Wan(seen, args[2], args[3]);
+            else if (args[1] == "documents")
                 Documents(seen);
             else if (args[1] == "invite")
                 Invite(seen);
@@ -132,6 +139,59 @@ namespace ZalreTix.Tests
                 while (r.Read())
                     logged.Add((r.GetGuid(0) == folders ? "F" : "D") + r.GetInt32(1));
             seen.Add(string.Join(",", logged));
+        }
+
+        /// <summary>
+        /// wan &lt;other's name&gt; &lt;shared folder&gt;: what SESrv does with a new profile: its WAN registration (the wizard's
+        /// RegisterOnWAN), the peer monitor's start, behind the checks the networking and the Ready state;
+        /// then, once on the relay, the registration's status, the Find pane's searches of the other's name
+        /// and of a name nobody has, the found peer (once the other has searched too: a known peer is no
+        /// longer listed) taken as a trusted contact and the link to it.
+        /// </summary>
+        static void Wan(List<string> seen, string other, string shared)
+        {
+            try { seen.Add(PeerMonitor.RegisterOnWAN(me.Name, me.Description, me.PublicKey) ? "registered" : "not registered"); }
+            catch (Exception e) { seen.Add("registration failed: " + e.Message); }
+            PeerMonitor.Start();
+            VirtualSpaceServiceSingleton.Get().StartNetworking();
+            Data.State = Data.SEState.Ready;
+            for (int i = 0; i < 300 && !Com.EltaNex.Relay.RalsaTix.IsConnectedToRelay; i++)
+                Thread.Sleep(100);
+            seen.Add("relay " + Com.EltaNex.Relay.RalsaTix.IsConnectedToRelay);
+            seen.Add("status " + PeerMonitor.IsRegisterOnWeb(Data.PeerId));
+            IPeer found = null;
+            for (int i = 0; i < 300 && found == null; i++, Thread.Sleep(100))
+                foreach (Dictionary<string, string> peer in PeerMonitor.SearchPeerOnWAN(other))
+                    found = PeerServiceSingleton.Get().CreatePeer(new Guid(peer["id"]), peer["name"], null, peer["description"], peer["pk"]);
+            seen.Add("found " + (found == null ? "none" : found.Name));
+            seen.Add("nobody " + PeerMonitor.SearchPeerOnWAN("nobody-has-this-name").Count);
+            File.WriteAllText(Path.Combine(shared, me.Name + ".searched"), "");
+            for (int i = 0; i < 600 && !File.Exists(Path.Combine(shared, other + ".searched")); i++)
+                Thread.Sleep(100);
+            if (found == null)
+                return;
+            // taken as a contact after the other has taken us (as an accepted request goes): two peers
+            // dialling each other at once through the relay fail each other's identity check
+            for (int i = 0; i < 300 && !File.Exists(Path.Combine(shared, other + ".trusted")); i++)
+                Thread.Sleep(100);
+            Thread.Sleep(2000);
+            found.Characteristics |= PeerCharacteristic.TRUSTED_PEER;
+            found.CommitLocally();
+            bool linked = false;
+            for (int i = 0; i < 300 && !linked; i++, Thread.Sleep(100))
+            {
+                StringWriter links = new StringWriter();
+                TextWriter stdout = Console.Out;
+                Console.SetOut(links);
+                SEP2PConnectionManager.Instance.Dump();
+                Console.SetOut(stdout);
+                linked = Regex.IsMatch(links.ToString(), "o " + found.Id + " (=>=>|<=<=) Relay");
+            }
+            seen.Add(linked ? "linked" : "no link");
+            // the link stays until the other has seen it too
+            File.WriteAllText(Path.Combine(shared, me.Name + ".done"), "");
+            for (int i = 0; i < 300 && !File.Exists(Path.Combine(shared, other + ".done")); i++)
+                Thread.Sleep(100);
         }
 
         static void Refusals(List<string> seen)

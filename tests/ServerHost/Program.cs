@@ -3,6 +3,10 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Com.EltaNex.Common.P2P;
+using Com.EltaNex.Common.PeerService;
 using Com.EltaNex.Common.Configuration;
 using ZalreTix.Remote;
 using ZalreTix.Remote.Dto;
@@ -36,7 +40,12 @@ namespace ZalreTix.Tests
                     context.RemoteServer.UpdateClients(EventType.ServerStarted, new UserActionRequiredArgs(e.ClientId, EventType.ServerStarted));
             };
             context.Start();
-            context.CreateDatabase("alice", "a@x.test", "at the office", data, "pw", false, false);
+            bool wan = args.Length > 3 && args[1] == "--wan";
+            string wanFailed = null;
+            context.WanRegisteringFailed += (s, e) => wanFailed = e.Message;
+            context.CreateDatabase(wan ? "bob" : "alice", "a@x.test", "at the office", data, "pw", wan, false);
+            if (wan)
+                Wan(context, args[2], args[3], wanFailed);
 
             RemoteServer server = context.RemoteServer;
             XPeer me = server.PeerService.GetLocalPeer();
@@ -65,6 +74,65 @@ namespace ZalreTix.Tests
             Console.Out.Flush();
             // the server's channels and threads would keep the process: the run ends here
             Process.GetCurrentProcess().Kill();
+        }
+
+        /// <summary>
+        /// ServerHost &lt;folder&gt; --wan &lt;other's name&gt; &lt;shared folder&gt;: the profile "bob" is created with its WAN
+        /// registration (the meeting point and relay named by the data folder's zalreTix.exe.user.config);
+        /// behind the checks the Started state's networking; then, once on the relay, the registration's
+        /// status, searches of the other's name and of a name nobody has (as the client's Find pane asks),
+        /// the found peer (once the other has searched too: a known peer is no longer listed) taken as a
+        /// trusted contact and the link to it. Prints "RESULT " and ends.
+        /// </summary>
+        static void Wan(ServerStateContext context, string other, string shared, string wanFailed)
+        {
+            List<string> seen = new List<string> { wanFailed == null ? "registered" : "registration failed: " + wanFailed };
+            ZalreTix.Server.State.Concrete.StartedState.StartNetworking(context);
+            for (int i = 0; i < 300 && !Com.EltaNex.Relay.RalsaTix.IsConnectedToRelay; i++)
+                Thread.Sleep(100);
+            seen.Add("relay " + Com.EltaNex.Relay.RalsaTix.IsConnectedToRelay);
+            RemoteServer server = context.RemoteServer;
+            seen.Add("status " + server.XPeerMonitor.IsRegisterOnWeb(server.PeerService.GetLocalPeer().Id));
+            XPeer found = null;
+            for (int i = 0; i < 300 && found == null; i++, Thread.Sleep(100))
+                foreach (XPeer p in server.PeerService.DiscoverPeersOnWan(Guid.NewGuid(), other))
+                    found = p;
+            seen.Add("found " + (found == null ? "none" : found.Name));
+            seen.Add("nobody " + server.PeerService.DiscoverPeersOnWan(Guid.NewGuid(), "nobody-has-this-name").Count);
+            File.WriteAllText(Path.Combine(shared, "bob.searched"), "");
+            for (int i = 0; i < 600 && !File.Exists(Path.Combine(shared, other + ".searched")); i++)
+                Thread.Sleep(100);
+            if (found != null)
+            {
+                IPeer contact = PeerServiceSingleton.Get().CreatePeer(found.Id, found.Name, found.Email, found.Description, found.PublicKey);
+                contact.Characteristics |= SEInterfaces.PeerCharacteristic.TRUSTED_PEER;
+                contact.CommitLocally();
+                File.WriteAllText(Path.Combine(shared, "bob.trusted"), "");
+                seen.Add(WaitRelayedLink(found.Id));
+                // the link stays until the other has seen it too
+                File.WriteAllText(Path.Combine(shared, "bob.done"), "");
+                for (int i = 0; i < 300 && !File.Exists(Path.Combine(shared, other + ".done")); i++)
+                    Thread.Sleep(100);
+            }
+            Console.WriteLine("RESULT " + string.Join("|", seen));
+            Console.Out.Flush();
+            Process.GetCurrentProcess().Kill();
+        }
+
+        /// <summary>"linked" once the synchronization holds a valid link to the peer through the relay.</summary>
+        static string WaitRelayedLink(Guid peer)
+        {
+            for (int i = 0; i < 300; i++, Thread.Sleep(100))
+            {
+                StringWriter links = new StringWriter();
+                TextWriter stdout = Console.Out;
+                Console.SetOut(links);
+                SEP2PConnectionManager.Instance.Dump();
+                Console.SetOut(stdout);
+                if (Regex.IsMatch(links.ToString(), "o " + peer + " (=>=>|<=<=) Relay"))
+                    return "linked";
+            }
+            return "no link";
         }
     }
 }

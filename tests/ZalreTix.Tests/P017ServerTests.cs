@@ -311,4 +311,64 @@ namespace ZalreTix.Tests
             }
         }
     }
+
+    /// <summary>
+    /// Relay and meeting point on free loopback ports; two peers named in their profile's settings to them:
+    /// "alice" started as the desktop starts it (CoreHost wan) and "bob", the server's core as 021 starts
+    /// it, behind its checks (ServerHost --wan).
+    /// </summary>
+    [Collection("Server program")]
+    public class P017ServerWanTests
+    {
+        static Process Start(string exe, string arguments, string home, string workDir)
+        {
+            var psi = new ProcessStartInfo("mono", exe + " " + arguments)
+                { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = workDir };
+            psi.EnvironmentVariables["HOME"] = home;
+            psi.EnvironmentVariables["TMPDIR"] = Directory.CreateDirectory(Path.Combine(home, "tmp")).FullName;
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            return Process.Start(psi);
+        }
+
+        static string Result(Process p, System.Threading.Tasks.Task<string> read)
+        {
+            if (!p.WaitForExit(120000))
+                p.Kill();
+            return read.Result.Replace("\r", "");
+        }
+
+        // each registers, each finds the other by name (a name nobody has finds none) and they link
+        // through the relay: the server's networking starts with its peer monitor
+        [Fact]
+        public void DesktopAndServerPeers_RegisterFindEachOther_AndLinkThroughTheRelay()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "p017wan" + Guid.NewGuid().ToString("N"));
+            int mpPort = P038Peer.FreePort();
+            RelayService.Relay relay = new RelayService.Relay(System.Net.IPAddress.Loopback, 0, RelayService.Relay.DefaultCertificate());
+            MeetingPoint.Server mp = new MeetingPoint.Server(mpPort);
+            relay.Start();
+            mp.Start();
+            try
+            {
+                string settings = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<configuration><appSettings><add key=\"Relay\" value=\"127.0.0.1:"
+                    + relay.Port + "\"/><add key=\"MeetingPoint\" value=\"http://127.0.0.1:" + mpPort + "/track/MP3.php\"/></appSettings></configuration>";
+                string alice = Directory.CreateDirectory(Path.Combine(dir, "alice", "data")).FullName;
+                string bob = Directory.CreateDirectory(Path.Combine(dir, "bob", "data")).FullName;
+                File.WriteAllText(Path.Combine(alice, "zalreTix.exe.user.config"), settings);
+                File.WriteAllText(Path.Combine(bob, "zalreTix.exe.user.config"), settings);
+                Process desktop = Start("CoreHost.exe", "\"" + alice + "\" wan bob \"" + dir + "\"", Path.Combine(dir, "alice"), ProgramRunner.OutDir);
+                Process server = Start("ServerHost.exe", "\"" + Path.Combine(dir, "bob") + "\" --wan alice \"" + dir + "\"", Path.Combine(dir, "bob"), Path.Combine(ProgramRunner.OutDir, "Server"));
+                var desktopOutput = desktop.StandardOutput.ReadToEndAsync();
+                var serverOutput = server.StandardOutput.ReadToEndAsync();
+                string desktopResult = Result(desktop, desktopOutput), serverResult = Result(server, serverOutput);
+                Assert.Contains("\nRESULT registered|relay True|status True|found bob|nobody 0|linked\n", desktopResult);
+                Assert.Contains("\nRESULT registered|relay True|status True|found alice|nobody 0|linked\n", serverResult);
+            }
+            finally
+            {
+                mp.Stop();
+                relay.Stop();
+            }
+        }
+    }
 }

@@ -110,6 +110,15 @@ namespace ZalreTix.Tests
             return PeerMonitor.RegisterOnWAN("Ann", "ann@example.org", "tester", "key") && PeerMonitor.IsRegisterOnWeb(Id) == true;
         }
 
+        /// <summary>A registration where no meeting point answers throws the error it keeps.</summary>
+        public bool RegistrationFailureIsReported()
+        {
+            RalsaTix.InitConnection(Data.PeerId);
+            try { PeerMonitor.RegisterOnWAN("Ann", "ann@example.org", "tester", "key"); }
+            catch (Exception e) { return e == PeerMonitor.LastError; }
+            return false;
+        }
+
         public void Stop()
         {
             RalsaTix.Stop();
@@ -206,6 +215,12 @@ namespace ZalreTix.Tests
                 Assert.True(Peer(1, port).RegisterAndCheck());
             }
             finally { mp.Stop(); }
+        }
+
+        [Fact]
+        public void UnreachableMeetingPoint_FailsTheRegistration()
+        {
+            Assert.True(Peer(1, P038Peer.FreePort()).RegistrationFailureIsReported());
         }
     }
 }

@@ -595,11 +595,16 @@ namespace Com.EltaNex.Common.Global
             return RegisterOnWAN(name, string.Empty, description, publicKey);
         }
 
-        /// <summary>Registers this peer at the meeting point, so peers on the Internet can find it.</summary>
+        /// <summary>
+        /// Registers this peer at the meeting point, so peers on the Internet can find it. A failed
+        /// registration throws (the error is kept in LastError).
+        /// </summary>
         public static bool RegisterOnWAN(string name, string email, string description, string publicKey)
         {
-            return AskMeetingPoint("register", "pid", m_local.ToString(), "name", name, "email", email,
-                "description", description, "key", publicKey) != null;
+            if (AskMeetingPoint("register", "pid", m_local.ToString(), "name", name, "email", email,
+                "description", description, "key", publicKey) == null)
+                throw m_last_error;
+            return true;
         }
 
         public static void UnregisterOnWAN(string publicKey)

@@ -415,11 +415,23 @@ namespace ZalreTix.Server.State.Concrete
             if (isValid)
             {
                 Trace("Start networking");
-                context.CoreServer.VirtualSpaceService.StartNetworking();
+                StartNetworking(context);
                 context.RemoteServer.TimeBombManager.StartBombing();
             }
 
             OnUserActionRequired(args);
+        }
+
+        /// <summary>
+        /// Starts the peer monitor and the networking as the desktop program does: the monitor
+        /// announces the local peer, on which the synchronization takes its relay and starts; once
+        /// started, a peer newly monitored is dialled.
+        /// </summary>
+        public static void StartNetworking(IServerStateContext context)
+        {
+            Com.EltaNex.Common.Global.PeerMonitor.Start();
+            context.CoreServer.VirtualSpaceService.StartNetworking();
+            Com.EltaNex.Common.Global.Data.State = Com.EltaNex.Common.Global.Data.SEState.Started;
         }
 
         void UpdateAction(IServerStateContext state, string currVersion)
