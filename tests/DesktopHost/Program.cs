@@ -181,6 +181,10 @@ namespace ZalreTix.Tests
             AppConfigManager.UserDataPath = dir;
             me = CoreStart.Start(dir);
             ZalreTix1_1.UI.NotificationLogger.Init(dir);
+            // the notification settings, as SESrv.InitVss loads them (017's class, internal to the library)
+            ZalreTix1_1.Configuration.NotificationConfigHelper.Initialize();
+            Initializer.LoadState((IInitializable)Activator.CreateInstance(
+                typeof(Initializer).Assembly.GetType("ZalreTix.Server.Configuration.IInitializableNotif"), true));
         }
 
         /// <summary>
@@ -249,6 +253,51 @@ namespace ZalreTix.Tests
                 ZalreTix1_1.Explorer.Nodes.ContactNode node = ZalreTix1_1.Explorer.Nodes.ContactNode.CreateItem(bob);
                 node.ExecuteVerb(UIMenuItemVerb.Open_Message, new List<UIItemNode> { node }, window.Handle);
                 Wait(() => seen.Exists(x => x.StartsWith("sent")));
+                return;
+            }
+            if (scenario == "notify")
+            {
+                // SESrv's handlers of the services' events and its notifier (its own, private methods)
+                object[] services = { PeerServiceSingleton.Get(), GroupServiceSingleton.Get(), FolderServiceSingleton.Get(), DocumentServiceSingleton.Get() };
+                string[] fields = { "m_ps", "m_gs", "m_fs", "m_ds" };
+                for (int i = 0; i < fields.Length; i++)
+                    typeof(SESrv).GetField(fields[i], BindingFlags.NonPublic | BindingFlags.Instance).SetValue(srv, services[i]);
+                typeof(SESrv).GetMethod("InitSEComponentsEventHandlers", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(srv, null);
+                typeof(SESrv).GetMethod("InitTaskbarNotifier", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(srv, null);
+                CustomUIControls.TaskbarNotifier notifier = (CustomUIControls.TaskbarNotifier)typeof(SESrv)
+                    .GetField("m_taskbar_notifier", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(srv);
+                Func<int> logged = () => ZalreTix1_1.UI.NotificationLogger.GetLogger().GetNotificationsAt(DateTime.Now, false).Count;
+                NewGroup("Team");
+                Wait(() => notifier.CurrentNotification != null && logged() == 1);
+                seen.Add("shown " + (notifier.Visible ? notifier.CurrentNotification.State : null) + " logged " + logged());
+                notifier.EmptyTaskBar();
+                // the settings' notification page: "group_created" unchecked and saved
+                srv.ShowNotificationConfiguration();
+                Form config = Application.OpenForms.Cast().First(f => f is ZalreTix1_1.Configuration.SEConfiguration);
+                TabControl tabs = Find<TabControl>(config, null);
+                seen.Add("page " + tabs.SelectedTab.Name);
+                TreeView tree = Find<TreeView>(tabs.SelectedTab, null);
+                tree.Nodes[0].Nodes.Cast<TreeNode>().SelectMany(g => g.Nodes.Cast<TreeNode>()).First(n => n.Text == "group_created").Checked = false;
+                Find<Button>(tabs.SelectedTab, "AcceptBtn").PerformClick();
+                seen.Add("saved " + Initializer.GetIInitializable("Notification").GetValue("notif_groups") + " " + config.IsDisposed);
+                NewGroup("Team2");
+                Wait(() => logged() == 2);
+                seen.Add("shown " + (notifier.CurrentNotification != null) + " logged " + logged());
+                return;
+            }
+            if (scenario == "help")
+            {
+                // Help > Tips, Help > Licence
+                Menu("help_tips");
+                Form tips = null;
+                Wait(() => (tips = Application.OpenForms.Cast().FirstOrDefault(f => f is ZalreTix1_1.UI.TODO.TipsForm && f.Visible)) != null);
+                // a subject picked at random, its text shown
+                Wait(() => Find<RichTextBox>(tips, null).Text.Length > 0);
+                seen.Add("tips " + Find<ListBox>(tips, null).Items.Count + " " + (Find<RichTextBox>(tips, null).Text.Length > 0));
+                Menu("help_license");
+                Form licence = null;
+                Wait(() => (licence = Application.OpenForms.Cast().FirstOrDefault(f => f is ZalreTix1_1.UI.TODO.LicenseFileForm)) != null);
+                seen.Add("licence " + Find<RichTextBox>(licence, null).Lines[0]);
                 return;
             }
             if (scenario == "settings")

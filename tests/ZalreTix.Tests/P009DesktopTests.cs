@@ -18,11 +18,11 @@ namespace ZalreTix.Tests
         /// One scenario on a new data folder, the folder its working folder and HOME (the registry
         /// Mono keeps there).
         /// </summary>
-        static string Run(string scenario)
+        static string Run(string scenario, string lang = null)
         {
             string dir = Path.Combine(Path.GetTempPath(), "desk" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
-            using (Process p = Start("DesktopHost.exe", "\"" + dir + "\" " + scenario, dir))
+            using (Process p = Start("DesktopHost.exe", "\"" + dir + "\" " + scenario, dir, lang))
             {
                 string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit(120000);
@@ -76,6 +76,21 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void NewGroup_IsNotifiedShownAndLogged_TheSettingsPageHidesItsNotification()
+        {
+            // the page unchecks group_created (bit 0 of the groups' mask): the next one is logged, not shown
+            Assert.Equal("dialog Message.GroupEmpty|shown group_created logged 1|page ConfigNotificationPlugin|saved 1022 True"
+                + "|shown False logged 2", Run("notify"));
+        }
+
+        [Fact]
+        public void Help_TipsAndLicence_AreShown()
+        {
+            // the tips of the user's language (English)
+            Assert.Equal("tips 3 True|licence ZalreTix - licence agreement", Run("help", "en_US.UTF-8"));
+        }
+
+        [Fact]
         public void SecondStart_LeavesAtOnce()
         {
             string home = Path.Combine(Path.GetTempPath(), "deskhome" + Guid.NewGuid().ToString("N"));
@@ -109,7 +124,7 @@ namespace ZalreTix.Tests
 
         static string errors;
 
-        static Process Start(string exe, string arguments, string home)
+        static Process Start(string exe, string arguments, string home, string lang = null)
         {
             var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(ProgramRunner.OutDir, exe) + "\" " + arguments)
             {
@@ -117,6 +132,8 @@ namespace ZalreTix.Tests
             };
             psi.EnvironmentVariables["HOME"] = home;
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            if (lang != null)
+                psi.EnvironmentVariables["LANG"] = lang;
             Process p = Process.Start(psi);
             errors = "";
             p.ErrorDataReceived += delegate(object sender, DataReceivedEventArgs e) { errors += e.Data + "\n"; };

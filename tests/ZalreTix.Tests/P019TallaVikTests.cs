@@ -10,6 +10,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Com.DrareNor.Updater;
 using Com.DrareNor.Updater.Model;
+using Com.DrareNor.Updater.Utils;
 using ICSharpCode.SharpZipLib.Zip;
 using UpdaterInterfaces;
 using Xunit;
@@ -61,6 +62,35 @@ namespace ZalreTix.Tests
             }
 
             public void Dispose() { listener.Close(); }
+
+            /// <summary>
+            /// A proxy on this machine answering every address from the same files; its address.
+            /// </summary>
+            public string Proxy()
+            {
+                var proxy = new TcpListener(IPAddress.Loopback, 0);
+                proxy.Start();
+                new Thread(() =>
+                {
+                    while (true)
+                        using (TcpClient client = proxy.AcceptTcpClient())
+                        using (NetworkStream stream = client.GetStream())
+                        {
+                            var reader = new StreamReader(stream);
+                            string path = new Uri(reader.ReadLine().Split(' ')[1]).AbsolutePath;
+                            while (reader.ReadLine().Length > 0) { }
+                            lock (Requested) Requested.Add(path);
+                            byte[] body;
+                            Files.TryGetValue(path, out body);
+                            body = body ?? new byte[0];
+                            byte[] head = Encoding.ASCII.GetBytes((body.Length > 0 ? "HTTP/1.0 200 OK" : "HTTP/1.0 404 Not Found")
+                                + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+                            stream.Write(head, 0, head.Length);
+                            stream.Write(body, 0, body.Length);
+                        }
+                }) { IsBackground = true }.Start();
+                return "http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port + "/";
+            }
         }
 
         readonly string dir = Path.Combine(Path.GetTempPath(), "tallavik" + Guid.NewGuid().ToString("N"));
@@ -137,24 +167,43 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
-        public void Upgrade2Pro_StaysBehindTheLicenceItCannotShow()
+        public void Upgrade2Pro_LicenceShownAndAccepted_TheProVersionIsFetchedAndAppliedAsAnUpdate()
         {
-            var main = new Thread(() => ProgramRunner.CallMain("TallaVik.exe", "--upgrade2pro"));
-            main.SetApartmentState(ApartmentState.STA);
-            main.Start();
-            Form upgrade = OpenForm("UpgradeForm");
-            Assert.NotNull(upgrade);
-            upgrade.BeginInvoke((MethodInvoker)delegate { Field<Button>(upgrade, "upgradeBtn").PerformClick(); });
-            Form licence = OpenForm("LicenseForm");
-            Assert.NotNull(licence);
-            // no licence text ships here: it cannot be accepted, so the upgrade never starts
-            bool acceptable = (bool)licence.Invoke((Func<bool>)(() => Field<CheckBox>(licence, "acceptCB").Enabled));
-            licence.Invoke((MethodInvoker)licence.Close);
-            WaitFor(() => (bool)upgrade.Invoke((Func<bool>)(() => Field<Button>(upgrade, "closeBtn").Enabled)), 5000);
-            upgrade.Invoke((MethodInvoker)delegate { Field<Button>(upgrade, "closeBtn").PerformClick(); });
-            Assert.True(main.Join(10000));
-            Assert.False(acceptable);
-            Assert.DoesNotContain(server.Requested, p => p.EndsWith(".update"));
+            // the upgrade's address is fixed: the updater's proxy setting points it at this machine
+            server.Version("updates/v2/upgrade2pro.php", "2.0", "professional");
+            ProxyHelper.SetProxyConfiguration(server.Proxy());
+            try
+            {
+                var main = new Thread(() => ProgramRunner.CallMain("TallaVik.exe", "--upgrade2pro"));
+                main.SetApartmentState(ApartmentState.STA);
+                main.Start();
+                Form upgrade = OpenForm("UpgradeForm");
+                Assert.NotNull(upgrade);
+                upgrade.BeginInvoke((MethodInvoker)delegate { Field<Button>(upgrade, "upgradeBtn").PerformClick(); });
+                Form licence = OpenForm("LicenseForm");
+                Assert.NotNull(licence);
+                string text = null;
+                WaitFor(() => (text = (string)licence.Invoke((Func<string>)(() => Field<RichTextBox>(licence, "licenseRtb").Text))).Length > 0, 5000);
+                licence.Invoke((MethodInvoker)delegate
+                {
+                    Field<CheckBox>(licence, "acceptCB").Checked = true;
+                    Field<Button>(licence, "nextBtn").PerformClick();
+                });
+                // as an update, it stops at its step stopping the service (not implemented under Mono)
+                string task = null;
+                bool done = WaitFor(() => (task = (string)upgrade.Invoke((Func<string>)(() => Field<Label>(upgrade, "lblCurrentTask").Text))).Contains("Message.UpgradeFailed"));
+                WaitFor(() => (bool)upgrade.Invoke((Func<bool>)(() => Field<Button>(upgrade, "closeBtn").Enabled)), 5000);
+                upgrade.Invoke((MethodInvoker)delegate { Field<Button>(upgrade, "closeBtn").PerformClick(); });
+                Assert.True(main.Join(10000));
+                Assert.Contains("licence agreement", text);
+                Assert.True(done, task);
+                Assert.Contains("/updates/v2/upgrade2pro.php", server.Requested);
+                Assert.Contains("/ZalreTix.update", server.Requested);
+            }
+            finally
+            {
+                ProxyHelper.SetProxyConfiguration("none");
+            }
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using Com.EltaNex.Common.Configuration;
 using Com.EltaNex.Common.Localization;
 using Com.EltaNex.UI;
 using CustomUIControls;
+using ZalreTix.Forms.Configuration;
 
 namespace ZalreTix1_1.Configuration
 {
@@ -17,6 +18,7 @@ namespace ZalreTix1_1.Configuration
     {
         private static SEConfiguration seConfiguration;
         private readonly SettingUI settingUI1 = new SettingUI();
+        private readonly Dictionary<string, IInitializable> initializables;
         private string selectedTab;
 
         /// <summary>
@@ -32,6 +34,20 @@ namespace ZalreTix1_1.Configuration
             this.ClientSize = new Size(400, 500);
             this.settingUI1.Dock = DockStyle.Fill;
             this.Controls.Add(this.settingUI1);
+            this.initializables = d;
+            this.Load += SEConfiguration_Load;
+        }
+
+        /// <summary>
+        /// The pages of the settings this program holds: the notifications.
+        /// </summary>
+        private void SEConfiguration_Load(object sender, EventArgs e)
+        {
+            this.settingUI1.RegisterPlugins(new ConfigNotificationPlugin(this.initializables["Notification"]));
+
+            // A tab set before the window loaded is applied once its page exists.
+            if (this.selectedTab != null)
+                this.settingUI1.SelectTab(this.selectedTab);
         }
 
         public string SelectedTab

@@ -779,6 +779,19 @@ namespace ZalreTix1_1.ServerForms
         }
 
         /// <summary>
+        /// Whether notifications are shown (the saved setting, applied to the notifier).
+        /// </summary>
+        public bool NotificationsEnabled
+        {
+            get { return NotificationConfigHelper.Get().NotifEnabled; }
+            set
+            {
+                NotificationConfigHelper.Get().NotifEnabled = value;
+                menuShowHideNotif_Click(null, null);
+            }
+        }
+
+        /// <summary>
         /// Only a real menu click (sender != null) flips the saved setting. Calls with a null
         /// sender just apply the current setting to the notifier.
         /// </summary>
@@ -3618,7 +3631,7 @@ namespace ZalreTix1_1.ServerForms
             // m_vss must already be set by InitPrimaryLayer. Settings are loaded into it before
             // Init.
             Com.EltaNex.Common.Configuration.Initializer.LoadState(m_vss as Com.EltaNex.Common.Configuration.IInitializable);
-            Com.EltaNex.Common.Configuration.Initializer.LoadState(new IInitializableNotif());
+            Com.EltaNex.Common.Configuration.Initializer.LoadState(new global::ZalreTix.Server.Configuration.IInitializableNotif());
             Com.EltaNex.Common.Configuration.Initializer.LoadState(SearchClientFactory.Intance as Com.EltaNex.Common.Configuration.IInitializable);
             m_vss.Init(Global.Data.IncomingDirectoryPath);
             m_ps = PeerServiceSingleton.Get();

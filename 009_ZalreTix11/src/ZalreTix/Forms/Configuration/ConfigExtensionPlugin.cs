@@ -7,9 +7,12 @@ using Com.EltaNex.Common.Localization;
 using Com.EltaNex.Common.ToolBox;
 using Com.EltaNex.UI;
 
+using Com.EltaNex.Common.Configuration;
 using ZalreTix.Client.PM;
 using ZalreTix.Remote.Plugin;
 using ZalreTix.Remote.Server;
+using IConfigurationPlugin = Com.EltaNex.Common.Configuration.IConfigurationPlugin;
+using StateChangedHandler = Com.EltaNex.Common.Configuration.StateChangedHandler;
 
 namespace ZalreTix.Forms.Configuration
 {
@@ -20,7 +23,7 @@ namespace ZalreTix.Forms.Configuration
         private const string KEY_MERGE_PROGRAM = "MERGE_PROGRAM";
         private const string KEY_MICROSOFT_OFFICE = "MicrosoftOffice";
         private const string KEY_OPENOFFICE = "OpenOffice";
-        private readonly IXInitializable initializable;
+        private readonly IInitializable initializable;
 
         public ConfigExtensionPlugin()
         {
@@ -42,7 +45,7 @@ namespace ZalreTix.Forms.Configuration
             }
         }
 
-        public ConfigExtensionPlugin(IXInitializable init) : this()
+        public ConfigExtensionPlugin(IInitializable init) : this()
         {
             // Every handler that reads or writes settings uses this initializable. The
             // parameterless constructor leaves it null, and FillUI then does nothing.
@@ -167,9 +170,9 @@ namespace ZalreTix.Forms.Configuration
         /// Exposes the single initializable passed to the constructor. When the parameterless
         /// constructor was used, the only element is null.
         /// </summary>
-        public IEnumerable<IXInitializable> Initializables
+        public IEnumerable<IInitializable> Initializables
         {
-            get { return new IXInitializable[] { initializable }; }
+            get { return new IInitializable[] { initializable }; }
         }
         #endregion
 
@@ -318,7 +321,7 @@ namespace ZalreTix.Forms.Configuration
 
         public event EventHandler<MessageEventArgs> MessageRaised;
 
-        string ZalreTix.Remote.Plugin.IConfigurationPlugin.Name
+        string IConfigurationPlugin.Name
         {
             get { return this.Name; }
         }

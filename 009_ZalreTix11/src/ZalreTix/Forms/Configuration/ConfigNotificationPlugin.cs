@@ -7,9 +7,14 @@ using Com.EltaNex.UI;
 using Com.EltaNex.Common.Localization;
 using Com.EltaNex.Common.ToolBox;
 
-using ZalreTix.Client.PM.PMZalreTix.Root;
+using Com.EltaNex.Common.Configuration;
+using SEInterfaces.MsgBox;
 using ZalreTix.Remote.Plugin;
 using ZalreTix.Remote.Server;
+using ZalreTix1_1.Configuration;
+using ZalreTix1_1.ServerForms;
+using IConfigurationPlugin = Com.EltaNex.Common.Configuration.IConfigurationPlugin;
+using StateChangedHandler = Com.EltaNex.Common.Configuration.StateChangedHandler;
 
 namespace ZalreTix.Forms.Configuration
 {
@@ -25,7 +30,7 @@ namespace ZalreTix.Forms.Configuration
         private PictureBox pictBuyIt;
         private PictureBox pictMoreInfo;
 
-        IXInitializable m_Initializable = null;
+        IInitializable m_Initializable = null;
 
         private System.ComponentModel.IContainer components = null;
 
@@ -39,7 +44,7 @@ namespace ZalreTix.Forms.Configuration
                 ImageHelper.SetImageToButton(AcceptBtn, ZalteVanImageIndex.Replace, ContentAlignment.MiddleLeft);
                 ImageHelper.SetImageToButton(CancelBtn, ZalteVanImageIndex.Cancel, ContentAlignment.MiddleLeft);
 
-                m_Initializable = SESrv.Instance.Initializer.GetIInitializable("Notification");
+                m_Initializable = Com.EltaNex.Common.Configuration.Initializer.GetIInitializable("Notification");
 
                 BuildNotificationTree();
                 disableAllCB.Checked = !SESrv.Instance.NotificationsEnabled;
@@ -50,7 +55,7 @@ namespace ZalreTix.Forms.Configuration
             }
             catch(Exception ex)
             {
-                PromptFactory.ShowError(ex, false);
+                MessageBoxHelper.Get().ShowError(ex);
             }
         }
 
@@ -131,7 +136,7 @@ namespace ZalreTix.Forms.Configuration
         /// this() runs first and builds the tree from the service's "Notification" initializable.
         /// Only after that is init stored for later reads and saves.
         /// </summary>
-        public ConfigNotificationPlugin(IXInitializable init)
+        public ConfigNotificationPlugin(IInitializable init)
             : this()
 		{
 			Assert.IsValid(init);
@@ -141,9 +146,9 @@ namespace ZalreTix.Forms.Configuration
         #endregion
 
         #region IConfigurationPlugin Members
-        public IEnumerable<IXInitializable> Initializables
+        public IEnumerable<IInitializable> Initializables
         {
-            get { return new IXInitializable[] { m_Initializable }; }
+            get { return new IInitializable[] { m_Initializable }; }
         }
 
         public event EventHandler<ErrorOccuredArgs> ErrorOccured;
@@ -307,7 +312,7 @@ namespace ZalreTix.Forms.Configuration
                         }
                         catch (System.Runtime.Remoting.RemotingException)
                         {
-                            m_Initializable = SESrv.Instance.Initializer.GetIInitializable("Notification");
+                            m_Initializable = Com.EltaNex.Common.Configuration.Initializer.GetIInitializable("Notification");
                             count--;
                             // In a do-while, continue jumps to the count check, not back to the
                             // top of the loop.
@@ -364,7 +369,7 @@ namespace ZalreTix.Forms.Configuration
             }
             catch (Exception ex)
             {
-                PromptFactory.ShowError(ex, false);
+                MessageBoxHelper.Get().ShowError(ex);
             }
 
         }
@@ -403,7 +408,7 @@ namespace ZalreTix.Forms.Configuration
             }
             catch (Exception ex)
             {
-                PromptFactory.ShowError(ex, false);
+                MessageBoxHelper.Get().ShowError(ex);
             }
             finally
             {
