@@ -60,10 +60,21 @@ namespace ZalreTix1_1.Configuration
             }
         }
 
+        /// <summary>
+        /// A failure to unregister the pages is only traced, so closing never throws from here (as
+        /// the newer window's).
+        /// </summary>
         protected override void OnClosed(EventArgs e)
         {
             base.OnClosed(e);
-            this.settingUI1.UnRegisterAllPlugins();
+            try
+            {
+                this.settingUI1.UnRegisterAllPlugins();
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.WriteLine("!> SEConf: " + ex);
+            }
         }
 
         /// <summary>
