@@ -167,10 +167,11 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
-        public void Upgrade2Pro_LicenceShownAndAccepted_TheProVersionIsFetchedAndAppliedAsAnUpdate()
+        public void Upgrade2Pro_LicenceShownAndAccepted_TheUpgradeAsksItsAddress()
         {
-            // the upgrade's address is fixed: the updater's proxy setting points it at this machine
-            server.Version("updates/v2/upgrade2pro.php", "2.0", "professional");
+            // the upgrade's address is fixed: the updater's proxy setting points it at this machine, which
+            // has no version there (with one, the upgrade applies the package as an update, whose first step
+            // stops the programs named ZalreTix of the machine)
             ProxyHelper.SetProxyConfiguration(server.Proxy());
             try
             {
@@ -189,16 +190,14 @@ namespace ZalreTix.Tests
                     Field<CheckBox>(licence, "acceptCB").Checked = true;
                     Field<Button>(licence, "nextBtn").PerformClick();
                 });
-                // as an update, it stops at its step stopping the service (not implemented under Mono)
                 string task = null;
-                bool done = WaitFor(() => (task = (string)upgrade.Invoke((Func<string>)(() => Field<Label>(upgrade, "lblCurrentTask").Text))).Contains("Message.UpgradeFailed"));
+                bool done = WaitFor(() => (task = (string)upgrade.Invoke((Func<string>)(() => Field<Label>(upgrade, "lblCurrentTask").Text))).Contains("Error.Look4Version"));
                 WaitFor(() => (bool)upgrade.Invoke((Func<bool>)(() => Field<Button>(upgrade, "closeBtn").Enabled)), 5000);
                 upgrade.Invoke((MethodInvoker)delegate { Field<Button>(upgrade, "closeBtn").PerformClick(); });
                 Assert.True(main.Join(10000));
                 Assert.Contains("licence agreement", text);
                 Assert.True(done, task);
                 Assert.Contains("/updates/v2/upgrade2pro.php", server.Requested);
-                Assert.Contains("/ZalreTix.update", server.Requested);
             }
             finally
             {
