@@ -55,7 +55,7 @@ namespace ZalreTix.Tests
         static void Main(string[] args)
         {
             dir = args[0];
-            if (Array.IndexOf(new[] { "window", "search", "archive", "usersnode", "contact" }, args[1]) >= 0)
+            if (Array.IndexOf(new[] { "window", "search", "archive", "usersnode", "contact", "bin", "validate" }, args[1]) >= 0)
             {
                 StartProgram(args[1], args.Length > 2 ? int.Parse(args[2]) : 0);
                 return;
@@ -452,6 +452,56 @@ namespace ZalreTix.Tests
                 seen.Add("groups " + Groups().Count);
                 return;
             }
+            if (scenario == "bin")
+            {
+                // Team with a document in its content's list, deleted from its menu, then
+                // restored from the group's bin: the list, the bin and the progress windows
+                IGroup team = TeamWithNotes();
+                IDocument doc = team.RootFolder.Documents[0];
+                TreeView tree = FindAll<TreeView>(window).First(t => t.Nodes.Count > 0);
+                tree.SelectedNode = Descendants(tree.Nodes).First(n => n.Text == "Team");
+                Application.DoEvents();
+                tree.SelectedNode.Expand();
+                tree.SelectedNode = Descendants(tree.Nodes).First(n => n.Text == "Label.Content");
+                Wait(() => false, 10);
+                tree.SelectedNode.Expand();
+                seen.Add("list " + ListNames());
+                answers["se_confirm"] = "Button.Yes";
+                ZalreTix1_1.Explorer.Nodes.Grp.DocumentNode node = ZalreTix1_1.Explorer.Nodes.Grp.DocumentNode.CreateItem(doc);
+                node.ExecuteVerb(UIMenuItemVerb.MAIN_MENU_DELETE, new List<UIItemNode> { node }, window.Handle);
+                Wait(() => team.RootFolder.DeletedObject.Count > 0, 100);
+                Wait(() => false, 20);
+                TreeNode bin = Descendants(tree.Nodes).First(n => n.Text == "deleted_node");
+                seen.Add("list " + ListNames() + " bin " + string.Join(",", bin.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray()) + " " + Progress());
+                ZalreTix1_1.Explorer.Nodes.Grp.TrashDocumentNode trash = ZalreTix1_1.Explorer.Nodes.Grp.TrashDocumentNode.LoadTrashItem(doc);
+                trash.ExecuteVerb(UIMenuItemVerb.ITEM_VERB_DOCUMENT_UNDELETE, new List<UIItemNode> { trash }, window.Handle);
+                Wait(() => team.RootFolder.DeletedObject.Count == 0, 100);
+                Wait(() => false, 20);
+                seen.Add("list " + ListNames() + " bin " + bin.Nodes.Count + " " + Progress());
+                return;
+            }
+            if (scenario == "validate")
+            {
+                // Team with a document checked out, changed and checked in: its first release validated
+                IGroup team = TeamWithNotes();
+                IDocument doc = team.RootFolder.Documents[0];
+                ZalreTix1_1.Explorer.Nodes.Grp.DocumentNode node = ZalreTix1_1.Explorer.Nodes.Grp.DocumentNode.CreateItem(doc);
+                List<UIItemNode> sel = new List<UIItemNode> { node };
+                node.ExecuteVerb(UIMenuItemVerb.MAIN_MENU_EDIT_MODIFY, sel, window.Handle);
+                Wait(() => doc.IsCheckOutByPeer(me.Id));
+                File.WriteAllText(doc.FullPath, "the harbour project, v2");
+                node.ExecuteVerb(UIMenuItemVerb.MAIN_MENU_EDIT_CHECKIN, sel, window.Handle);
+                Wait(() => !doc.IsCheckedOut && doc.ReleaseHistory.Count == 2);
+                IRelease first = doc.ReleaseHistory.Cast<IRelease>().OrderBy(r => r.Sequence).First();
+                ZalreTix1_1.Explorer.Nodes.Grp.ReleaseNode rel = ZalreTix1_1.Explorer.Nodes.Grp.ReleaseNode.CreateItem(first);
+                UIMenuItem menu = new UIMenuItem();
+                rel.GetContextMenu(menu, new List<UIItemNode> { rel });
+                seen.Add("validate " + menu.Items.Cast<UIMenuItem>().First(i => i.Text == "Menu.ValidRelease").Enabled);
+                rel.ExecuteVerb(UIMenuItemVerb.ITEM_VERB_RELEASE_VALIDATE, new List<UIItemNode> { rel }, window.Handle);
+                Wait(() => doc.ReleaseHistory.Count == 3);
+                seen.Add("releases " + doc.ReleaseHistory.Count + " version " + doc.Version + " " + doc.Release.Comment);
+                return;
+            }
             if (scenario == "usersnode")
             {
                 // Team selected in the tree, then its Users node, and the entries of its menu: the
@@ -527,6 +577,37 @@ namespace ZalreTix.Tests
             Button save = Find<Button>(pane, "usersSaveBtn");
             Wait(() => save.Visible);
             save.PerformClick();
+        }
+
+        /// <summary>
+        /// New group Team, notes.txt added from disk into it.
+        /// </summary>
+        static IGroup TeamWithNotes()
+        {
+            NewGroup("Team");
+            IGroup team = Groups()[0];
+            string notes = Path.Combine(dir, "notes.txt");
+            File.WriteAllText(notes, "the harbour project");
+            ZalreTix1_1.Explorer.ExplorerManager.FolderUILogic.AddFilesAndFolders(window.Handle, new List<string> { notes }, team.RootFolder.Id);
+            Wait(() => seen.Contains("dialog Message.CheckInConfirm"));
+            return team;
+        }
+
+        /// <summary>
+        /// The names in the window's list (the right pane).
+        /// </summary>
+        static string ListNames()
+        {
+            return string.Join(",", FindAll<ListView>(window).Where(l => l.Visible).SelectMany(l => l.Items.Cast<ListViewItem>())
+                .Select(i => i.Text.Substring(i.Text.LastIndexOf(' ') + 1)).ToArray());
+        }
+
+        /// <summary>
+        /// How many progress windows are open.
+        /// </summary>
+        static string Progress()
+        {
+            return "progress " + string.Join(",", Application.OpenForms.Cast().Where(f => f is Com.EltaNex.Applications.SEProgressBar.SEProgramBarForm && f.Visible).Select(f => f.Text).ToArray());
         }
 
         static int archives;

@@ -107,6 +107,20 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void DeleteToTheBin_LeavesTheListForTheBin_RestoreBringsItBack_NoProgressWindowStays()
+        {
+            Assert.Equal("dialog Message.GroupEmpty|dialog Message.CheckInConfirm|list notes.txt|box se_confirm_suppr_msg|list  bin notes.txt progress "
+                + "|box se_confirm_msg|list notes.txt bin 0 progress ", Run("bin"));
+        }
+
+        [Fact]
+        public void ValidateAnOlderRelease_AfterACheckIn_MakesTheNextVersionFromIt()
+        {
+            Assert.Equal("dialog Message.GroupEmpty|dialog Message.CheckInConfirm|open with|comment Title.MessageBox.CheckIn|validate True"
+                + "|releases 3 version 2 validation_of (0, alice)", Run("validate"));
+        }
+
+        [Fact]
         public void SecondStart_LeavesAtOnce()
         {
             string home = Path.Combine(Path.GetTempPath(), "deskhome" + Guid.NewGuid().ToString("N"));

@@ -8,22 +8,23 @@ namespace Com.EltaNex.Common.FolderService
 {
     /// <summary>
     /// Which user interface an operation came from: the main window or the Explorer extension.
+    /// The main window's events (SEUI, what the services' events carry by default) are
+    /// RightLogic's, which takes them as Undefined.
     /// </summary>
     public enum UISource
     {
         Undefined = 0,
-        SEUI = 1, Right = SEUI, SOURCE_LIST = SEUI, SendExplorer = SEUI,
+        SEUI = Undefined, Right = SEUI, SOURCE_LIST = SEUI, SendExplorer = SEUI,
         Explorer = 2, ExplorerShell = Explorer
     }
 
     /// <summary>
-    /// Where a view must refresh after a move or a delete.
+    /// Where a view must refresh after a move or a delete: the contents, or the bin.
     /// </summary>
     public enum EnumRefreshWhere
     {
-        SourceFromDelete = 0,
-        DestFromDelete = 1, CONTENTS_IN_BIN = DestFromDelete,
-        DestFromMove = 2, CONTENTS = DestFromMove
+        SourceFromDelete = 0, DestFromMove = SourceFromDelete, CONTENTS = SourceFromDelete,
+        DestFromDelete = 1, CONTENTS_IN_BIN = DestFromDelete
     }
 
     /// <summary>

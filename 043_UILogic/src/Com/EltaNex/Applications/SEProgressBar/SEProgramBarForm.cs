@@ -107,6 +107,9 @@ namespace Com.EltaNex.Applications.SEProgressBar
         {
             string text = args != null && args.Length > 0 && args[0] != null ? args[0].ToString() : (obj != null ? obj.Name : string.Empty);
             this.builder.Step(text);
+            // the add's window ends with its last item (FolderLogic closes it only on a failure)
+            if (this.type == ProgressBarType.AddFile && this.builder.Done)
+                this.form.Close();
         }
     }
 
@@ -141,6 +144,11 @@ namespace Com.EltaNex.Applications.SEProgressBar
         internal void SetMaximum(int count)
         {
             this.bar.Maximum = Math.Max(count, 1);
+        }
+
+        internal bool Done
+        {
+            get { return this.bar.Value >= this.bar.Maximum; }
         }
 
         internal void SetText(string text)

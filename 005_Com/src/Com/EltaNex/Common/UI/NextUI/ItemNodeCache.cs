@@ -13,9 +13,12 @@ namespace Com.EltaNex.Common.UI.NextUI
     {
         private static readonly Dictionary<string, UIItemNode> cache = new Dictionary<string, UIItemNode>();
 
+        /// <summary>
+        /// The numeric node type, an underscore and the id (ExplorerManager looks tree bags up so).
+        /// </summary>
         public static string CreateCommonKey(NodeType nodeType, Guid id)
         {
-            return nodeType + "_" + id;
+            return Convert.ToInt32(nodeType) + "_" + id;
         }
 
         /// <summary>
