@@ -607,7 +607,7 @@ namespace ZalreTix.Tests
         /// </summary>
         static string Progress()
         {
-            return "progress " + string.Join(",", Application.OpenForms.Cast().Where(f => f is Com.EltaNex.Applications.SEProgressBar.SEProgramBarForm && f.Visible).Select(f => f.Text).ToArray());
+            return "progress " + Application.OpenForms.Cast().Count(f => f is Com.EltaNex.Applications.SEProgressBar.SEProgramBarForm && f.Visible);
         }
 
         static int archives;

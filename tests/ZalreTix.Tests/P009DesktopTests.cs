@@ -109,8 +109,8 @@ namespace ZalreTix.Tests
         [Fact]
         public void DeleteToTheBin_LeavesTheListForTheBin_RestoreBringsItBack_NoProgressWindowStays()
         {
-            Assert.Equal("dialog Message.GroupEmpty|dialog Message.CheckInConfirm|list notes.txt|box se_confirm_suppr_msg|list  bin notes.txt progress "
-                + "|box se_confirm_msg|list notes.txt bin 0 progress ", Run("bin"));
+            Assert.Equal("dialog Message.GroupEmpty|dialog Message.CheckInConfirm|list notes.txt|box se_confirm_suppr_msg|list  bin notes.txt progress 0"
+                + "|box se_confirm_msg|list notes.txt bin 0 progress 0", Run("bin"));
         }
 
         [Fact]

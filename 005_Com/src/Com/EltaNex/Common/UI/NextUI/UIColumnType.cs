@@ -68,7 +68,7 @@ namespace Com.EltaNex.Common.UI.NextUI
         DISPLAY_PATH = Column_SEPath,
         FULL_PATH = Column_SEPath,
         SourcePath = Column_SEPath,
-        Media = Column_ItemType,
+        Media = Column_Name,
         MsgContent = Column_Msg,
         MessageSource = Column_From,
         MessageTarget = Column_To,
