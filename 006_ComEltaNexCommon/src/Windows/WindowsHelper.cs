@@ -55,9 +55,12 @@ namespace Windows
             {
             }
 
+            /// <summary>
+            /// No window (null) for a zero handle: a form shown over it has no owner.
+            /// </summary>
             public static InternalWin32Window FromHandle(IntPtr hWnd)
             {
-                return new InternalWin32Window(hWnd);
+                return hWnd == IntPtr.Zero ? null : new InternalWin32Window(hWnd);
             }
         }
     }
