@@ -438,12 +438,7 @@ namespace ZalreTix.Tests
             if (scenario == "archive")
             {
                 // Team with a document, archived from its menu, then deleted, archived first
-                NewGroup("Team");
-                IGroup team = Groups()[0];
-                string notes = Path.Combine(dir, "notes.txt");
-                File.WriteAllText(notes, "the harbour project");
-                ZalreTix1_1.Explorer.ExplorerManager.FolderUILogic.AddFilesAndFolders(window.Handle, new List<string> { notes }, team.RootFolder.Id);
-                Wait(() => seen.Contains("dialog Message.CheckInConfirm"));
+                IGroup team = TeamWithNotes();
                 answers["Message.Confirm"] = "Button.Yes";
                 ZalreTix1_1.Explorer.Nodes.Grp.GroupNode node = ZalreTix1_1.Explorer.Nodes.Grp.GroupNode.CreateItem(team);
                 node.ExecuteVerb(UIMenuItemVerb.Archive, new List<UIItemNode> { node }, window.Handle);

@@ -156,11 +156,7 @@ namespace ZalreTix.Tests
         /// </summary>
         static void Team(string root, bool isB, Guid other, List<string> seen)
         {
-            for (int i = 0; i < 50 && SEP2PConnectionManager.Instance.SynchroConnectionCount == 0; i++)
-                Thread.Sleep(100);
-            IPeer o = PeerServiceSingleton.Get().CreatePeer(other, isB ? "a" : "b", "", "peer", File.ReadAllText(Path.Combine(root, (isB ? "a" : "b") + ".pk")));
-            o.Characteristics |= PeerCharacteristic.INSTALLED;
-            o.CommitLocally();
+            IPeer o = Accepted(root, isB, other);
             string joined = Path.Combine(root, "b.joined");
             if (!isB)
             {
@@ -183,14 +179,9 @@ namespace ZalreTix.Tests
                 seen.Add(g.DeletedObject.Exists(x => x.Id == d.Id).ToString());
                 return;
             }
-            IGroup t = null;
-            for (int i = 0; i < 100 && ((t = GroupServiceSingleton.Get().LoadGroupByName("Team")) == null || !File.Exists(Path.Combine(root, "a.added"))); i++)
-                Thread.Sleep(100);
+            IGroup t = Join(root, joined);
             if (t == null)
                 return;
-            GroupServiceSingleton.Get().SecuredWelcomePeerRemoteChecked(t);
-            t.ConfirmRegistration(true);
-            File.WriteAllText(joined, "");
             seen.Add(t.AccessGranted.ToString());
             string folders = "";
             for (int i = 0; i < 150 && !folders.Contains("Early:0,Specs:1"); i++)
@@ -226,12 +217,8 @@ namespace ZalreTix.Tests
         /// </summary>
         static void Messages(string root, string dir, bool isB, Guid other, List<string> seen)
         {
-            for (int i = 0; i < 50 && SEP2PConnectionManager.Instance.SynchroConnectionCount == 0; i++)
-                Thread.Sleep(100);
             IPeerService ps = PeerServiceSingleton.Get();
-            IPeer o = ps.CreatePeer(other, isB ? "a" : "b", "", "peer", File.ReadAllText(Path.Combine(root, (isB ? "a" : "b") + ".pk")));
-            o.Characteristics |= PeerCharacteristic.INSTALLED;
-            o.CommitLocally();
+            IPeer o = Accepted(root, isB, other);
             List<string> told = new List<string>();
             Guid confId = Guid.Empty;
             ps.PeerMessageReceived += delegate(Exception e, bool local, IInstantMessage im) { lock (told) told.Add("peer:" + im.Content); };
@@ -266,14 +253,8 @@ namespace ZalreTix.Tests
             }
             else
             {
-                IGroup t = null;
-                for (int i = 0; i < 100 && ((t = GroupServiceSingleton.Get().LoadGroupByName("Team")) == null || !File.Exists(Path.Combine(root, "a.added"))); i++)
-                    Thread.Sleep(100);
-                if (t == null)
+                if (Join(root, joined) == null)
                     return;
-                GroupServiceSingleton.Get().SecuredWelcomePeerRemoteChecked(t);
-                t.ConfirmRegistration(true);
-                File.WriteAllText(joined, "");
                 for (int i = 0; i < 300 && told.Count < 3; i++)
                     Thread.Sleep(100);
                 Thread.Sleep(1000);
@@ -294,6 +275,35 @@ namespace ZalreTix.Tests
             if (view != null)
                 tray.Invoke((MethodInvoker)delegate { shown = view.ConferenceData.MessagesReceived.FindAll(m => "hello conf".Equals(m.MessageContent)).Count; });
             seen.Add("shown " + shown);
+        }
+
+        /// <summary>
+        /// The other peer, once linked, known and accepted (INSTALLED) by this one.
+        /// </summary>
+        static IPeer Accepted(string root, bool isB, Guid other)
+        {
+            for (int i = 0; i < 50 && SEP2PConnectionManager.Instance.SynchroConnectionCount == 0; i++)
+                Thread.Sleep(100);
+            IPeer o = PeerServiceSingleton.Get().CreatePeer(other, isB ? "a" : "b", "", "peer", File.ReadAllText(Path.Combine(root, (isB ? "a" : "b") + ".pk")));
+            o.Characteristics |= PeerCharacteristic.INSTALLED;
+            o.CommitLocally();
+            return o;
+        }
+
+        /// <summary>
+        /// B takes A's invitation to "Team" once A has added to it, and confirms its registration (as its user does).
+        /// </summary>
+        static IGroup Join(string root, string joined)
+        {
+            IGroup t = null;
+            for (int i = 0; i < 100 && ((t = GroupServiceSingleton.Get().LoadGroupByName("Team")) == null || !File.Exists(Path.Combine(root, "a.added"))); i++)
+                Thread.Sleep(100);
+            if (t == null)
+                return null;
+            GroupServiceSingleton.Get().SecuredWelcomePeerRemoteChecked(t);
+            t.ConfirmRegistration(true);
+            File.WriteAllText(joined, "");
+            return t;
         }
 
         static int FreePort()
