@@ -1,5 +1,5 @@
-// Writes ImageHelper.AllImages.resources: a blank 16x16 image under each key of AllImages.keys
-// (missing art, blank placeholders). Run from this folder:
+// Writes ImageHelper.AllImages.resources: a blank 16x16 image under each key of AllImages.keys, of the
+// size given after the key (WxH) where its reader needs one (missing art, blank placeholders). Run from this folder:
 //   mcs -r:System.Drawing MakeAllImages.cs && mono MakeAllImages.exe && rm MakeAllImages.exe
 using System;
 using System.Drawing;
@@ -17,6 +17,7 @@ class MakeAllImages
                 string[] p = line.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 if (p.Length == 0 || p[0].StartsWith("#")) continue;
                 if (p.Length > 1 && p[1] == "icon") w.AddResource(p[0], new Icon(new MemoryStream(BlankIco())));
+                else if (p.Length > 1 && p[1].Contains("x")) w.AddResource(p[0], new Bitmap(int.Parse(p[1].Split('x')[0]), int.Parse(p[1].Split('x')[1])));
                 else w.AddResource(p[0], new Bitmap(16, 16));
             }
         }
