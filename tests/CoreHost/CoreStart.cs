@@ -16,11 +16,12 @@ namespace ZalreTix.Tests
 {
     /// <summary>
     /// The core's start as the programs make it on a new data folder: the database, the object space,
-    /// the local peer "alice", the group, folder and document services. Shared by the test hosts.
+    /// the local peer ("alice" unless named), the group, folder and document services. Shared by the test
+    /// hosts; peerMade runs once the local peer is set (P2PHost starts the peer monitor there).
     /// </summary>
     static class CoreStart
     {
-        public static IPeer Start(string dir)
+        public static IPeer Start(string dir, string name = "alice", string description = "peer A", System.Action peerMade = null)
         {
             string sdf = Path.Combine(dir, "SEDB.sdf");
             string exeDir = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
@@ -40,9 +41,11 @@ namespace ZalreTix.Tests
 
             IPeerService ps = PeerServiceSingleton.Get();
             ps.Init();
-            IPeer me = ps.CreatePeer("alice", "peer A", new RSACryptoServiceProvider(1024));
+            IPeer me = ps.CreatePeer(name, description, new RSACryptoServiceProvider(1024));
             me.CommitLocally();
             ps.Local = me;
+            if (peerMade != null)
+                peerMade();
 
             GroupServiceSingleton.Get();
             IFolderService fs = FolderServiceSingleton.Get();

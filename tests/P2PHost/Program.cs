@@ -8,9 +8,7 @@ using System.Reflection;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Windows.Forms;
-using CeLib;
 using Com.EltaNex.Common.CalneDex.SEConference;
-using Com.EltaNex.Common.Configuration;
 using Com.EltaNex.Common.Db.Access;
 using Com.EltaNex.Common.DocumentService;
 using Com.EltaNex.Common.FolderService;
@@ -42,7 +40,7 @@ namespace ZalreTix.Tests
                 child = Process.Start(new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName,
                     "\"" + Assembly.GetEntryAssembly().Location + "\" \"" + root + "\" " + scenario + " b") { UseShellExecute = false });
             string dir = Directory.CreateDirectory(Path.Combine(root, isB ? "b" : "a")).FullName;
-            Start(dir);
+            CoreStart.Start(dir, Path.GetFileName(dir), "peer", () => PeerMonitor.Init(Data.PeerId));
             if (scenario == "sync" && !isB)
                 GroupServiceSingleton.Get().CreateGroup("Team", "", GroupType.NORMAL, new List<IPeer> { PeerServiceSingleton.Get().Local }, null, "", false);
             if (scenario == "download" && isB)
@@ -313,37 +311,6 @@ namespace ZalreTix.Tests
             int p = ((IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
             return p;
-        }
-
-        static void Start(string dir)
-        {
-            string sdf = Path.Combine(dir, "SEDB.sdf");
-            string exeDir = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
-            CeHelper.InstallCeDatabase(sdf, Path.Combine(exeDir, "install.sql"), false, 256, 256);
-            DbManager.ChangeDBLayer("SqlServerCe", 5, string.Format("Data Source = \"{0}\"", sdf));
-            DbManager.CheckAndUpdate();
-            DbManager.ContentSavePath = Directory.CreateDirectory(Path.Combine(dir, "contents")).FullName;
-
-            ObjectServiceSingleton.Init(Assembly.Load("mapping"));
-            IVirtualSpaceService vss = VirtualSpaceServiceSingleton.Get();
-            vss.InitService();
-            AConfigStorage.Init(new string[] { "DB" });
-            Initializer.Init(AConfigStorage.Get());
-            Data.IncomingDirectoryPath = Directory.CreateDirectory(Path.Combine(dir, "incoming")).FullName;
-            Initializer.LoadState(vss as IInitializable);
-            vss.Init(Data.IncomingDirectoryPath);
-
-            IPeerService ps = PeerServiceSingleton.Get();
-            ps.Init();
-            IPeer me = ps.CreatePeer(Path.GetFileName(dir), "peer", new RSACryptoServiceProvider(1024));
-            me.CommitLocally();
-            ps.Local = me;
-            PeerMonitor.Init(Data.PeerId);
-            GroupServiceSingleton.Get();
-            IFolderService fs = FolderServiceSingleton.Get();
-            fs.RootPath = Directory.CreateDirectory(Path.Combine(dir, "SE")).FullName;
-            Data.SEPath = fs.RootPath;
-            DocumentServiceSingleton.Get();
         }
     }
 }
