@@ -143,6 +143,10 @@ namespace ZalreTix.Explorer
                     return new SEViewProperty(typeof(SEDirView), this, null, Name, GetPanelImage, viewName);
                 case ViewType.FileCheckOut:
                     return new SEViewProperty(typeof(SEFileCheckedOut), new NotSyncDocumentNode(pmObject), null, LocalizedString.Get("Menu.ChkOutFiles"), GetPanelImage, viewName);
+                case ViewType.GroupPanel: return new SEViewProperty(typeof(SEGroupPanelView), this, null, Name, GetPanelImage, viewName);
+                case ViewType.Delegation: return new SEViewProperty(typeof(SEDelegationView), this, null, LocalizedString.Get("Menu.DelegateMod"), GetPanelImage, viewName);
+                case ViewType.FileProperty: return new SEViewProperty(typeof(SEFilePropertyView), this, null, Name, GetPanelImage, viewName);
+                case ViewType.FileHistory: return new SEViewProperty(typeof(SENavigationView), this, null, Name, GetPanelImage, viewName);
                 case ViewType.Default:
                     if (pmObject is PMMessage)
                         return new SEViewProperty(typeof(SEInstantMessageView), this, null, Name, GetPanelImage, viewName);
