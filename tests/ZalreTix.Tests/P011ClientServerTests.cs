@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Com.EltaNex.UI;
 using Xunit;
@@ -13,6 +14,7 @@ using ZalreTix.Client.UIAdapters;
 using ZalreTix.Client.UIAdapters.WinForms;
 using ZalreTix.Client.Remoting.Observer;
 using ZalreTix.Explorer;
+using ZalreTix.Explorer.Views;
 using ZalreTix.Remote;
 using ZalreTix.Remote.Dto;
 
@@ -141,6 +143,140 @@ namespace ZalreTix.Tests
                 Console.SetOut(oldOut);
                 PMZalreTix.Root = null;
             }
+        }
+
+        /// <summary>
+        /// The window's model over the server (no observer published: one client per process publishes
+        /// it, the first test's), its boxes answered at the terminal (OK, 0); the groups a test made are
+        /// dropped after it, the first test expecting a profile without groups.
+        /// </summary>
+        private void WithClient(Action<PMZalreTix> body)
+        {
+            TextReader oldIn = Console.In;
+            TextWriter oldOut = Console.Out;
+            var proxy = ZalreTix.Client.Remoting.RemoteServerProxy.Instance;
+            var observer = new Registration(Guid.NewGuid(), "P011", null).ClientObserver;
+            foreach (IObserver o in new IObserver[] { new PeerObserver(proxy, null), new GroupObserver(proxy, null),
+                new DocumentObserver(proxy, null), new FolderObserver(proxy, null), new UpdateObserver() })
+                observer.RegisterObserver(o);
+            PMZalreTix root = PMZalreTix.Root = new PMZalreTix(observer, proxy, PromptFactory.Create(PromptFactoryType.Terminal, null, null));
+            Console.SetIn(new StringReader(string.Concat(Enumerable.Repeat("0\n", 20))));
+            Console.SetOut(console);
+            try
+            {
+                body(root);
+            }
+            finally
+            {
+                foreach (XGroup g in root.GroupService.GetKnownGroups())
+                    root.GroupService.Drop(g.Id);
+                Console.SetIn(oldIn);
+                Console.SetOut(oldOut);
+                PMZalreTix.Root = null;
+            }
+        }
+
+        /// <summary>The view a node's entry loads (GetViewProperties), shown in a window with its data.</summary>
+        private static SEItemView Load(SEViewProperty properties)
+        {
+            var view = (SEItemView)Activator.CreateInstance(properties.ViewType);
+            view.Properties = properties;
+            new Form { Controls = { view } }.Show();
+            view.UpdateView(true);
+            return view;
+        }
+
+        private static T Field<T>(object view, string name)
+        {
+            return (T)view.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
+        }
+
+        /// <summary>A click on the view's enabled button of that text (the view is not on screen).</summary>
+        private static void Click(Control view, string text)
+        {
+            Button button = All(view).OfType<Button>().First(b => b.Text == text && b.Enabled);
+            typeof(Button).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(button, new object[] { EventArgs.Empty });
+        }
+
+        private static IEnumerable<Control> All(Control c)
+        {
+            return c.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(All(child)));
+        }
+
+        [Fact]
+        public void GroupPanelView_CreatesAGroupAfterRefusingAnEmptyName_AndModifiesItsDescription()
+        {
+            WithClient(root =>
+            {
+                // the view CreateWorkGroupCmd loads (no object: a new group's panel), the local peer checked
+                var view = Load(new SEViewProperty(typeof(SEGroupPanelView), null, null, "Title.CreateGroup", null, ViewType.ZalreTixWorkGroupView));
+                int known = root.GroupService.GetKnownGroups().Count;
+                Click(view, "Button.Save");
+                Assert.Contains("Message.group_name_invalid", console.ToString());
+                Assert.Equal(known, root.GroupService.GetKnownGroups().Count);
+                Field<TextBox>(view, "groupName").Text = "Crew";
+                Click(view, "Button.Save");
+                XGroup crew = Assert.Single(root.GroupService.GetKnownGroups(), g => g.Name == "Crew");
+                Assert.Equal(root.PeerService.GetLocalPeer().Id, Assert.Single(root.GroupService.GetPeers(crew.Id)).Id);
+
+                // Menu.Modif.Group on the group (GroupPanel): its panel saves the new description
+                view = Load(ZalreTixNodeFactory.Create(new PMGroup(crew)).GetViewProperties(ViewType.GroupPanel));
+                Assert.Equal("Crew", Field<TextBox>(view, "groupName").Text);
+                Field<TextBox>(view, "groupDescr").Text = "the crew of the boat";
+                Click(view, "Button.Save");
+                Assert.Equal("the crew of the boat", root.GroupService.LoadGroupById(crew.Id).Description);
+            });
+        }
+
+        [Fact]
+        public void DelegationView_GivesADelegationForAPeriodWithAComment_AndRemovesIt()
+        {
+            WithClient(root =>
+            {
+                Guid me = root.PeerService.GetLocalPeer().Id;
+                XGroup board = root.GroupService.CreateGroup("Board", "", XGroupType.Moderated, new List<Guid> { me }, me, "", false, null, null);
+                var view = Load(ZalreTixNodeFactory.Create(new PMGroup(board)).GetViewProperties(ViewType.Delegation));
+                Field<TextBox>(view, "comment").Text = "holiday cover";
+                Click(view, "Button.Delegate");
+                XDelegation given = Assert.Single(root.GroupService.FindDelegations(board.Id));
+                Assert.Equal("holiday cover", given.Comment);
+                Assert.Equal(me, given.PeerId);
+                Assert.True(given.End > given.Begin);
+                ListView list = Field<ListView>(view, "delegations");
+                Assert.Equal("holiday cover", Assert.Single(list.Items.Cast<ListViewItem>()).SubItems[3].Text);
+                list.Items[0].Selected = true;
+                Click(view, "Button.Delete");
+                Assert.Empty(root.GroupService.FindDelegations(board.Id));
+                Assert.Empty(list.Items);
+            });
+        }
+
+        [Fact]
+        public void DocumentViews_ShowItsPropertiesAndItsReleasesAfterACheckIn()
+        {
+            WithClient(root =>
+            {
+                Guid me = root.PeerService.GetLocalPeer().Id;
+                XGroup papers = root.GroupService.CreateGroup("Papers", "", XGroupType.Normal, new List<Guid> { me }, me, "", false, null, null);
+                string file = Path.Combine(profile.Run.Home, "Notes.txt");
+                File.WriteAllText(file, "first words");
+                XDocument added = root.FolderService.AddDocument(papers.RootFolderId, file, "my notes", "");
+                root.DocumentService.CheckOut(added.Id, Guid.Empty, "edit");
+                File.WriteAllText(root.DocumentService.GetStoragePath(added.Id), "first words, more words");
+                root.DocumentService.CheckIn(added.Id, root.DocumentService.GetStoragePath(added.Id), "more words", true);
+                ISEItemNode node = ZalreTixNodeFactory.Create(root.CreatePMDocument(added.Id));
+
+                // Menu.Modif.File (FileProperty): the document's panel
+                var properties = Load(node.GetViewProperties(ViewType.FileProperty));
+                var texts = All(properties).OfType<Label>().Select(l => l.Text).ToList();
+                Assert.Contains("my notes", texts);
+                Assert.Equal("2", texts[texts.IndexOf("Label.NbVersion") + 1]);
+
+                // Menu.FileHistory: the list of the document's releases
+                SEViewProperty history = node.GetViewProperties(ViewType.FileHistory);
+                Assert.Equal(typeof(SENavigationView), history.ViewType);
+                Assert.Equal(2, history.ItemNode.GetListChildren(true).Count(n => n.NodeType == SEItemNodeType.Release));
+            });
         }
     }
 }

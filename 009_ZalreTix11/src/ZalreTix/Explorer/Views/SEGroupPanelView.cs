@@ -86,7 +86,7 @@ namespace ZalreTix.Explorer.Views
             get
             {
                 IPMObject o = Properties.PMObject;
-                return o == null ? null : o as PMGroup ?? PMZalreTix.Root.PMGroups[o.GroupId];
+                return o is PMGroupContent ? ((PMGroupContent)o).PMGroup : o as PMGroup;
             }
         }
 
