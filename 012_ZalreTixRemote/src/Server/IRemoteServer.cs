@@ -158,7 +158,6 @@ namespace ZalreTix.Remote.Server
         UserModified,
         UserStateChanged,
         XConfMessageReceived,
-        XDelegationChanged,
         XDocumentChanged,
         XDocumentCheckedIn,
         XPeerCreationOrbitaryModification,
@@ -168,7 +167,7 @@ namespace ZalreTix.Remote.Server
 
         /// <summary>
         /// Names the server (017), the clients (011, 015) and the plug-ins (014) use beside the
-        /// ones above; these twelve are other spellings of events above (the server tells its
+        /// ones above; these thirteen are other spellings of events above (the server tells its
         /// start, a trial ending soon or ended, its closing by the last four).
         /// </summary>
         WrongPassWord = WrongPassword,
@@ -179,6 +178,7 @@ namespace ZalreTix.Remote.Server
         Document_Moved = DocumentMoved,
         DocumentCheckOutCancelled = DocumentCheckedOutCancelled,
         DocumentCreated = DocumentCreatedOrModified,
+        XDelegationChanged = GroupDelegationChanged,
         ServerStarted = StartUpComplete,
         VersionExpiresSoon = StartUpCompleteExpiresIn,
         VersionExpired = HasExpired,
