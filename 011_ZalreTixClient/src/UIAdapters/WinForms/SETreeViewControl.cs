@@ -76,8 +76,15 @@ namespace ZalreTix.Client.UIAdapters.WinForms
             return nodes.Length == 0 ? null : nodes[0].Tag as TreeNodeBag;
         }
 
+        /// <summary>
+        /// The bag of the folder's node; a group's root folder (its id the group's) shows as the
+        /// group's content node, in the bin as the group's recycle bin.
+        /// </summary>
         public TreeNodeBag GetFolderBag(PMFolder folder)
         {
+            PMGroup group = folder.Id == folder.GroupId ? PMZalreTix.Root.PMGroups[folder.GroupId] : null;
+            if (group != null)
+                return GetBag(folder is PMTrashFolder ? group.RecycleBin.Key : group.GroupContent.Key);
             return GetBag(folder.Key);
         }
 
