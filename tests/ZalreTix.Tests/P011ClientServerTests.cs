@@ -47,7 +47,7 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
-        public void ClientModel_FollowsGroupDocumentRenameCheckOutInDeleteAndRestore_ThroughTheObserver()
+        public void ClientModel_FollowsGroupRootFolderDelegationDocumentRenameCheckOutInDeleteAndRestore_ThroughTheObserver()
         {
             // the client as SESrv joins it: its registration publishes the observer and registers it;
             // the server is in its licence state (no StartUpCompleted), so the observers the
@@ -60,6 +60,7 @@ namespace ZalreTix.Tests
                 registration.ClientObserver.RegisterObserver(o);
             TextReader oldIn = Console.In;
             TextWriter oldOut = Console.Out;
+            SEUIMain ui = null;
             PMZalreTix root = PMZalreTix.Root = new PMZalreTix(registration.ClientObserver, proxy, PromptFactory.Create(PromptFactoryType.Terminal, null, null));
             try
             {
@@ -73,12 +74,13 @@ namespace ZalreTix.Tests
                 var groups = new ZalreTix.Explorer.Root.WorkingGroupsNode();
                 Assert.Empty(groups.GetTreeChildren(true));
                 XPeer me = proxy.PeerService.GetLocalPeer();
-                XGroup group = proxy.GroupService.CreateGroup("Team", "the team", XGroupType.Normal, new List<Guid> { me.Id }, me.Id, "", false, null, null);
+                XGroup group = proxy.GroupService.CreateGroup("Team", "the team", XGroupType.Moderated, new List<Guid> { me.Id }, me.Id, "", false, null, null);
                 Expect("group Team");
                 // the window's tree as SEUIMain fills it: the groups root lists Team, which expands
                 // to its content, members and recycle bin, each with its image
-                var tree = new SETreeView { ImageList = SEImageListHelper.ImageList };
-                tree.CreateControl();
+                ui = new SEUIMain();
+                ui.CreateControl();
+                var tree = (SETreeView)ui.Controls.Find("seTreeView1", true)[0];
                 TreeNode groupsNode = tree.AddRootNode(new TreeNodeBag(groups));
                 groupsNode.Expand();
                 TreeNode teamNode = Assert.Single(groupsNode.Nodes.Cast<TreeNode>());
@@ -93,6 +95,18 @@ namespace ZalreTix.Tests
                 // selected in the window, the (writable) content loads its view: it is no NoClick node
                 Assert.False(parts[0].SupportAttribute(SEItemAttribute.NoClick));
                 Assert.Empty(parts[2].GetListChildren(true));
+                // a new folder in the group's root shows under the group's content in the window's tree
+                proxy.FolderService.AddFolder(group.RootFolderId, "Specs", "specs", null);
+                TreeNode contentNode = teamNode.Nodes.Find(parts[0].Key, false)[0];
+                for (int i = 0; i < 300 && contentNode.Nodes.Count == 0; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(100); }
+                Assert.Equal("Specs", Assert.Single(contentNode.Nodes.Cast<TreeNode>()).Text);
+                // the window's access rights view takes the group's delegation changes
+                var delegations = new BlockingCollection<EventArgs>();
+                root.Observer.Subcribe2Event(ZalreTix.Remote.Server.EventType.XDelegationChanged, (s, e) => delegations.Add(e));
+                proxy.GroupService.SetDelegation(me.Id, group.Id, DateTime.UtcNow, DateTime.UtcNow.AddDays(1), "away");
+                EventArgs delegation;
+                Assert.True(delegations.TryTake(out delegation, 30000));
+                Assert.IsType<ZalreTix.Remote.EventArgument.XDelegationChangedArgs>(delegation);
 
                 string file = Path.Combine(profile.Run.Home, "Report.txt");
                 File.WriteAllText(file, "first words");
@@ -133,12 +147,13 @@ namespace ZalreTix.Tests
                 Expect("binned Plan.txt");
                 PMTrashHelper.Undelete(group, new IPMObject[] { root.GetCachedPMTrashDocument(doc.Id) }, null);
                 Expect("document Plan.txt");
-                Assert.Equal("Plan.txt", Assert.Single(parts[0].GetListChildren(false)).Name);
+                Assert.Equal("Plan.txt", Assert.Single(parts[0].GetListChildren(false), n => n.NodeType == SEItemNodeType.Document).Name);
             }
             finally
             {
                 Console.SetIn(oldIn);
                 Console.SetOut(oldOut);
+                if (ui != null) ui.Dispose();
                 PMZalreTix.Root = null;
             }
         }
