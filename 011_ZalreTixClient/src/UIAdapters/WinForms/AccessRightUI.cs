@@ -1082,6 +1082,9 @@ namespace ZalreTix.Client.UIAdapters.WinForms {
             // Unsubscribes the delegation handler registered in Load, so the observer does not
             // keep calling a disposed control.
             FreeResources();
+            // Mono's grids clear their rows as they are disposed: the member grid's removal must not
+            // refill the default-rights grid disposed before it.
+            this.DataGVDefault.RowsRemoved -= new System.Windows.Forms.DataGridViewRowsRemovedEventHandler(this.DataGVDefault_RowsRemoved);
             base.Dispose(disposing);
         }
 
