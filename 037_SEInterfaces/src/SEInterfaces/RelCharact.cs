@@ -50,7 +50,7 @@ namespace SEInterfaces
         DSContainer = 0x100,
         Final = 0x200,
         Invalid = 0x400,
-        IsLocal = 0x800,
+        IsLocal = Reference,
         LastRelease = 0x1000,
         ReceivedCompleted = 0x2000,
         // analysed with stop-word recognition / stemming (043 re-indexes a release without them)
