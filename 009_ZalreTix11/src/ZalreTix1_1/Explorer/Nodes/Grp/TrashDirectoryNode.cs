@@ -306,6 +306,8 @@ namespace ZalreTix1_1.Explorer.Nodes.Grp
                 case UIItemAttribute.CanCopy:
                 case UIItemAttribute.CanCut:
                     return false;
+                case UIItemAttribute.ValidLeftPaneElement:
+                    return true;
             }
             // Any attribute not listed is unsupported.
             return false;
