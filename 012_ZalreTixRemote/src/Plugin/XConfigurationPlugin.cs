@@ -10,7 +10,7 @@ namespace ZalreTix.Remote.Plugin
     /// <summary>
     /// Result of a configuration dialog; Applied keeps the changes and leaves the dialog open.
     /// </summary>
-    public enum Exit {Ok, Cancel, Applied, Modify, OK = Ok, Save = Applied, Accept = Applied, Close = Cancel}
+    public enum Exit {Ok, Cancel, Applied, Modify, OK = Ok, Save = Ok, Accept = Applied, Close = Cancel}
     /// <summary>
     /// Raised when a configuration plug-in changes state.
     /// </summary>
