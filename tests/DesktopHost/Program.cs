@@ -55,7 +55,7 @@ namespace ZalreTix.Tests
         static void Main(string[] args)
         {
             dir = args[0];
-            if (Array.IndexOf(new[] { "window", "search", "archive", "usersnode", "contact", "bin", "validate" }, args[1]) >= 0)
+            if (Array.IndexOf(new[] { "window", "search", "archive", "usersnode", "contact", "bin", "validate", "undo", "binfolder" }, args[1]) >= 0)
             {
                 StartProgram(args[1], args.Length > 2 ? int.Parse(args[2]) : 0);
                 return;
@@ -479,6 +479,40 @@ namespace ZalreTix.Tests
                 seen.Add("list " + ListNames() + " bin " + bin.Nodes.Count + " " + Progress());
                 return;
             }
+            if (scenario == "binfolder")
+            {
+                // Team with the folder Plans holding a document, deleted from its menu: the bin
+                // shows Plans holding it; restored from its menu there
+                NewGroup("Team");
+                IGroup team = Groups()[0];
+                string plans = Directory.CreateDirectory(Path.Combine(dir, "Plans")).FullName;
+                File.WriteAllText(Path.Combine(plans, "notes.txt"), "the harbour project");
+                ZalreTix1_1.Explorer.ExplorerManager.FolderUILogic.AddFilesAndFolders(window.Handle, new List<string> { plans }, team.RootFolder.Id);
+                Wait(() => seen.Contains("dialog Message.CheckInConfirm"));
+                IDocument doc = team.RootFolder.Folders[0].Documents[0];
+                TreeView tree = FindAll<TreeView>(window).First(t => t.Nodes.Count > 0);
+                tree.SelectedNode = Descendants(tree.Nodes).First(n => n.Text == "Team");
+                Application.DoEvents();
+                tree.SelectedNode.Expand();
+                answers["se_confirm"] = "Button.Yes";
+                ZalreTix1_1.Explorer.Nodes.Grp.DocumentNode node = ZalreTix1_1.Explorer.Nodes.Grp.DocumentNode.CreateItem(doc);
+                node.ExecuteVerb(UIMenuItemVerb.MAIN_MENU_DELETE, new List<UIItemNode> { node }, window.Handle);
+                Wait(() => doc.IsDeleted, 100);
+                Wait(() => false, 20);
+                TreeNode bin = Descendants(tree.Nodes).First(n => n.Text == "deleted_node");
+                bin.Expand();
+                Wait(() => false, 5);
+                seen.Add("bin " + string.Join(",", Descendants(bin.Nodes).Select(n => n.Text).ToArray()) + " " + Progress());
+                ZalreTix1_1.Explorer.Nodes.Grp.TrashDocumentNode trash = ZalreTix1_1.Explorer.Nodes.Grp.TrashDocumentNode.LoadTrashItem(doc);
+                UIMenuItem menu = new UIMenuItem();
+                trash.GetContextMenu(menu, new List<UIItemNode> { trash });
+                seen.Add("menu " + string.Join(",", menu.Items.Cast<UIMenuItem>().Where(i => i.Visible).Select(i => i.Text).ToArray()));
+                trash.ExecuteVerb(UIMenuItemVerb.ITEM_VERB_DOCUMENT_UNDELETE, new List<UIItemNode> { trash }, window.Handle);
+                Wait(() => !doc.IsDeleted, 100);
+                Wait(() => false, 20);
+                seen.Add("restored " + !doc.IsDeleted + " bin " + bin.Nodes.Count + " " + Progress());
+                return;
+            }
             if (scenario == "validate")
             {
                 // Team with a document checked out, changed and checked in: its first release validated
@@ -499,6 +533,28 @@ namespace ZalreTix.Tests
                 rel.ExecuteVerb(UIMenuItemVerb.ITEM_VERB_RELEASE_VALIDATE, new List<UIItemNode> { rel }, window.Handle);
                 Wait(() => doc.ReleaseHistory.Count == 3);
                 seen.Add("releases " + doc.ReleaseHistory.Count + " version " + doc.Version + " " + doc.Release.Comment);
+                return;
+            }
+            if (scenario == "undo")
+            {
+                // Team with a document checked out, changed and checked in, checked out again and
+                // the check-out undone from its menu: the file holds the checked-in content
+                IGroup team = TeamWithNotes();
+                IDocument doc = team.RootFolder.Documents[0];
+                ZalreTix1_1.Explorer.Nodes.Grp.DocumentNode node = ZalreTix1_1.Explorer.Nodes.Grp.DocumentNode.CreateItem(doc);
+                List<UIItemNode> sel = new List<UIItemNode> { node };
+                node.ExecuteVerb(UIMenuItemVerb.MAIN_MENU_EDIT_MODIFY, sel, window.Handle);
+                Wait(() => doc.IsCheckOutByPeer(me.Id));
+                File.WriteAllText(doc.FullPath, "the harbour project, v2");
+                node.ExecuteVerb(UIMenuItemVerb.MAIN_MENU_EDIT_CHECKIN, sel, window.Handle);
+                Wait(() => !doc.IsCheckedOut && doc.ReleaseHistory.Count == 2);
+                answers["doc_checkout_cancel"] = "Button.Yes";
+                node.ExecuteVerb(UIMenuItemVerb.MAIN_MENU_EDIT_MODIFY, sel, window.Handle);
+                Wait(() => doc.IsCheckOutByPeer(me.Id));
+                File.WriteAllText(doc.FullPath, "scratch");
+                node.ExecuteVerb(UIMenuItemVerb.MAIN_MENU_UNDO_CHECKOUT, sel, window.Handle);
+                Wait(() => !doc.IsCheckedOut);
+                seen.Add("undone " + !doc.IsCheckedOut + " " + File.ReadAllText(doc.FullPath));
                 return;
             }
             if (scenario == "usersnode")
@@ -605,6 +661,10 @@ namespace ZalreTix.Tests
                 foreach (Form f in Application.OpenForms.Cast())
                     if (f.Visible && f != window)
                         seen.Add("open " + f.GetType().Name);
+                // the settings' OK closes them
+                Form config = Application.OpenForms.Cast().First(f => f is ZalreTix1_1.Configuration.SEConfiguration);
+                Find<Button>(config, "OKBtn").PerformClick();
+                seen.Add("OK " + config.IsDisposed);
             }
         }
 

@@ -70,9 +70,9 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
-        public void MainWindow_ConfigurationAndNotificationLog_Open()
+        public void MainWindow_ConfigurationAndNotificationLog_Open_OKClosesTheSettings()
         {
-            Assert.Equal("window True True|open SEConfiguration|open NotificationLoggerForm", Run("settings"));
+            Assert.Equal("window True True|open SEConfiguration|open NotificationLoggerForm|OK True", Run("settings"));
         }
 
         // the scenarios below start as the program does behind its checks (SESrv's own start): the
@@ -126,6 +126,13 @@ namespace ZalreTix.Tests
         {
             Assert.Equal("dialog Message.GroupEmpty|dialog Message.CheckInConfirm|list notes.txt|box se_confirm_suppr_msg|list  bin notes.txt progress 0"
                 + "|box se_confirm_msg|list notes.txt bin 0 progress 0", Run("bin"));
+        }
+
+        [Fact]
+        public void DeleteInASubFolder_TheBinShowsTheFolderHoldingIt_ItsMenuRestoresIt_NoProgressWindowStays()
+        {
+            Assert.Equal("dialog Message.GroupEmpty|dialog Message.CheckInConfirm|box se_confirm_suppr_msg|bin Plans,notes.txt progress 0"
+                + "|menu Menu.Undelete,Menu.Destroy|box se_confirm_msg|restored True bin 0 progress 0", Run("binfolder"));
         }
 
         [Fact]
