@@ -510,7 +510,8 @@ namespace ZalreTix.Tests
                 trash.ExecuteVerb(UIMenuItemVerb.ITEM_VERB_DOCUMENT_UNDELETE, new List<UIItemNode> { trash }, window.Handle);
                 Wait(() => !doc.IsDeleted, 100);
                 Wait(() => false, 20);
-                seen.Add("restored " + !doc.IsDeleted + " bin " + bin.Nodes.Count + " " + Progress());
+                seen.Add("restored " + !doc.IsDeleted + " bin " + bin.Nodes.Count + " " + Progress() + " tree Plans " + Descendants(tree.Nodes)
+                    .First(n => n.Text == "Plans" && n.Parent.Text == "Label.Content").Nodes.Count);
                 return;
             }
             if (scenario == "validate")

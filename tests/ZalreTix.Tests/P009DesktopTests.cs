@@ -129,10 +129,10 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
-        public void DeleteInASubFolder_TheBinShowsTheFolderHoldingIt_ItsMenuRestoresIt_NoProgressWindowStays()
+        public void DeleteInASubFolder_TheBinShowsTheFolderHoldingIt_ItsMenuRestoresItAsAListItem_NoProgressWindowStays()
         {
             Assert.Equal("dialog Message.GroupEmpty|dialog Message.CheckInConfirm|box se_confirm_suppr_msg|bin Plans,notes.txt progress 0"
-                + "|menu Menu.Undelete,Menu.Destroy|box se_confirm_msg|restored True bin 0 progress 0", Run("binfolder"));
+                + "|menu Menu.Undelete,Menu.Destroy|box se_confirm_msg|restored True bin 0 progress 0 tree Plans 0", Run("binfolder"));
         }
 
         [Fact]

@@ -239,6 +239,9 @@ namespace ZalreTix1_1.Explorer.Nodes.Grp
                     // Nothing can be dropped onto a document through this check. External file
                     // drops are handled separately in DragOverEnter and ExternalDrop.
                     return false;
+                case UIItemAttribute.ValidLeftPaneElement:
+                    // a document is listed, not a tree node (the folders' tree children are folders)
+                    return false;
 
                 default:
                     return base.SupportAttribute(attribute);

@@ -66,6 +66,16 @@ namespace ZalreTix1_1.Explorer.Nodes.Grp
             }
 
             /// <summary>
+            /// A document in the bin is a node of the bin's tree (its folders count it there).
+            /// </summary>
+            public override bool SupportAttribute(UIItemAttribute attribute)
+            {
+                if (attribute == UIItemAttribute.ValidLeftPaneElement)
+                    return true;
+                return base.SupportAttribute(attribute);
+            }
+
+            /// <summary>
             /// Returns an empty menu, so no dynamic entries appear for items in the bin.
             /// </summary>
             public override UIMenuItem GetDynamicMenus(IList<UIItemNode> nodes)
