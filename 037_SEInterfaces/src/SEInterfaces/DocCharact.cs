@@ -55,7 +55,7 @@ namespace SEInterfaces
         IsIndexed = Indexed,
         IsIndexedPartially = PartialIndexed,
         IsUnread = NotRead,
-        UpdatesListCompleted = ReleaseLogOk,
+        UpdatesListCompleted = DescDeltaStorage,
         IsStream = 0x40,
         RangesListCompleted = 0x80,
         // analysed with stop-word recognition / stemming (043 re-indexes a document without them)
