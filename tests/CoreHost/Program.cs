@@ -87,6 +87,15 @@ namespace ZalreTix.Tests
             seen.Add(v1.Sequence.ToString());
             seen.Add(d.IsCheckedOut.ToString());
             seen.Add(DocumentServiceSingleton.Get().LoadDocumentById(d.Id).ReleaseHistory.Count.ToString());
+            // the checked-in release is the reference, also as read back from the database; the
+            // first release's content is rebuilt from it
+            IRelease stored = (IRelease)ObjectServiceSingleton.Get().ExtractTempObject(null, typeof(Release), v1.Id);
+            seen.Add(((stored.Characteristics & RelCharact.Reference) == RelCharact.Reference).ToString());
+            using (MemoryStream c = new MemoryStream())
+            {
+                d.GetRelease(c, d.ReleaseHistory.Find(r => r.Sequence == 0));
+                seen.Add(Encoding.UTF8.GetString(c.ToArray()));
+            }
 
             d.Delete();
             seen.Add(d.IsDeleted.ToString());

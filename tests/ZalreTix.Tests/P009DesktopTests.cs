@@ -136,6 +136,13 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void UndoCheckOut_AfterACheckIn_TheFileHoldsTheCheckedInContent()
+        {
+            Assert.Equal("dialog Message.GroupEmpty|dialog Message.CheckInConfirm|open with|comment Title.MessageBox.CheckIn|open with"
+                + "|box doc_checkout_cancel (notes.txt)|undone True the harbour project, v2", Run("undo"));
+        }
+
+        [Fact]
         public void ValidateAnOlderRelease_AfterACheckIn_MakesTheNextVersionFromIt()
         {
             Assert.Equal("dialog Message.GroupEmpty|dialog Message.CheckInConfirm|open with|comment Title.MessageBox.CheckIn|validate True"

@@ -22,9 +22,9 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
-        public void SinglePeer_GroupFolderDocument_CheckOutIn_RecycleBin()
+        public void SinglePeer_GroupFolderDocument_CheckOutIn_TheReferenceIsKeptAndTheFirstReleaseRead_RecycleBin()
         {
-            Assert.Equal("True|Specs|1|hello|True|1|False|2|True|True|False|0", Run("documents"));
+            Assert.Equal("True|Specs|1|hello|True|1|False|2|True|hello|True|True|False|0", Run("documents"));
         }
 
         [Fact]
