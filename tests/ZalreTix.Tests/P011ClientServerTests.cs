@@ -239,7 +239,7 @@ namespace ZalreTix.Tests
                 Assert.Equal("Crew", Field<TextBox>(view, "groupName").Text);
                 Field<TextBox>(view, "groupDescr").Text = "the crew of the boat";
                 Click(view, "Button.Save");
-                Assert.Equal("the crew of the boat", root.GroupService.LoadGroupById(crew.Id).Description);
+                Assert.Equal("the crew of the boat", Assert.Single(root.GroupService.GetKnownGroups(), g => g.Id == crew.Id).Description);
             });
         }
 
