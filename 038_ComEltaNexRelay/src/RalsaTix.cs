@@ -210,6 +210,22 @@ namespace Com.EltaNex.Relay
         }
 
         private RelayServer m_relay;
+
+        /// <summary>
+        /// The relay server with the state the peer monitor holds (as the server reports it to its clients).
+        /// </summary>
+        ZalreTix.Common.Network.RelayServer IRelayManager.RelayServer
+        {
+            get
+            {
+                RelayStateEventArgs s = Com.EltaNex.Common.Global.PeerMonitor.RelayState;
+                var r = m_relay != null ? new ZalreTix.Common.Network.RelayServer(m_relay.IP, m_relay.Port, m_relay.Name) : new ZalreTix.Common.Network.RelayServer();
+                r.State = s.State;
+                r.Message = s.Message;
+                r.NextTime = s.NextTime;
+                return r;
+            }
+        }
         
         public void ForceReconnect()
         {

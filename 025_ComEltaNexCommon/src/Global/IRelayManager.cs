@@ -25,6 +25,11 @@ namespace Com.EltaNex.Common.Global
         DateTime NextConnectionRetry { get; }
         bool IsConnected { get; }
         bool IsRunning { get; }
+        /// <summary>
+        /// The relay server with the relay's state, its message and the seconds before the next
+        /// try (the monitoring pane reads it).
+        /// </summary>
+        ZalreTix.Common.Network.RelayServer RelayServer { get; }
         X509Certificate2 Certificate { get; }
         void ForceReconnect();
         void UpdateRelayConnection(RelayServer relay);

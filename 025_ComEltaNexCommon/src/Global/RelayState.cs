@@ -36,7 +36,10 @@ namespace Com.EltaNex.Common.Global
         Error,
         InitCommunication,
         TryingConnect,
-        WaitForAcceptConnection
+        WaitForAcceptConnection,
+        // the newer monitoring pane's names of the same states
+        WaitForAccept = WaitForAcceptConnection,
+        WaitNextTry = ConnectionRetries
     }
 
     #endregion

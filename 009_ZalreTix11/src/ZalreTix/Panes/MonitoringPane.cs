@@ -14,6 +14,8 @@ using Com.EltaNex.Common.ToolBox;
 using ZalreTix.Remote.Dto;
 using ZalreTix.Remote.Server;
 using ZalreTix.Remote.EventArgument;
+using ConnectivityEventArgs = ZalreTix.Common.Network.ConnectivityEventArgs;
+using RelayStateEventArgs = ZalreTix.Common.Network.RelayStateEventArgs;
 
 namespace ZalreTix.Panes
 {
