@@ -3,7 +3,7 @@ namespace ZalreTix.Forms
     using System;
     using System.Diagnostics;
     using System.Windows.Forms;
-    using ZalreTix.Client.PM.PMZalreTix;
+    using static ZalreTix.Client.PM.PMZalreTix;
     using ZalreTix.Forms.Configuration;
     using ZalreTix.Remote.Plugin;
     using ZalreTix.Remote.Server;

@@ -6,6 +6,7 @@ using ZalreTix.Client.Commands;
 using ZalreTix.Forms;
 using ZalreTix.Remote.Server;
 using Com.EltaNex.Common.Localization;
+using SEConfiguration = ZalreTix.Forms.SEConfiguration;
 
 namespace ZalreTix.Commands.Static
 {

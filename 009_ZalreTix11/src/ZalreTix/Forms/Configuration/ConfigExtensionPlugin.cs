@@ -11,8 +11,14 @@ using Com.EltaNex.Common.Configuration;
 using ZalreTix.Client.PM;
 using ZalreTix.Remote.Plugin;
 using ZalreTix.Remote.Server;
+#if DESKTOP
 using IConfigurationPlugin = Com.EltaNex.Common.Configuration.IConfigurationPlugin;
 using StateChangedHandler = Com.EltaNex.Common.Configuration.StateChangedHandler;
+#else
+using IConfigurationPlugin = ZalreTix.Remote.Plugin.IConfigurationPlugin;
+using StateChangedHandler = ZalreTix.Remote.Plugin.StateChangedHandler;
+using IInitializable = ZalreTix.Remote.Server.IXInitializable;
+#endif
 
 namespace ZalreTix.Forms.Configuration
 {

@@ -8,13 +8,21 @@ using Com.EltaNex.Common.Localization;
 using Com.EltaNex.Common.ToolBox;
 
 using Com.EltaNex.Common.Configuration;
-using SEInterfaces.MsgBox;
 using ZalreTix.Remote.Plugin;
 using ZalreTix.Remote.Server;
+#if DESKTOP
+using SEInterfaces.MsgBox;
 using ZalreTix1_1.Configuration;
 using ZalreTix1_1.ServerForms;
 using IConfigurationPlugin = Com.EltaNex.Common.Configuration.IConfigurationPlugin;
 using StateChangedHandler = Com.EltaNex.Common.Configuration.StateChangedHandler;
+#else
+// the newer client's: the server's settings through the proxy, the presentation model's prompts
+using ZalreTix.Client.PM;
+using IConfigurationPlugin = ZalreTix.Remote.Plugin.IConfigurationPlugin;
+using StateChangedHandler = ZalreTix.Remote.Plugin.StateChangedHandler;
+using IInitializable = ZalreTix.Remote.Server.IXInitializable;
+#endif
 
 namespace ZalreTix.Forms.Configuration
 {
@@ -44,7 +52,11 @@ namespace ZalreTix.Forms.Configuration
                 ImageHelper.SetImageToButton(AcceptBtn, ZalteVanImageIndex.Replace, ContentAlignment.MiddleLeft);
                 ImageHelper.SetImageToButton(CancelBtn, ZalteVanImageIndex.Cancel, ContentAlignment.MiddleLeft);
 
+#if DESKTOP
                 m_Initializable = Com.EltaNex.Common.Configuration.Initializer.GetIInitializable("Notification");
+#else
+                m_Initializable = SESrv.Instance.Initializer.GetIInitializable("Notification");
+#endif
 
                 BuildNotificationTree();
                 disableAllCB.Checked = !SESrv.Instance.NotificationsEnabled;
@@ -55,7 +67,11 @@ namespace ZalreTix.Forms.Configuration
             }
             catch(Exception ex)
             {
+#if DESKTOP
                 MessageBoxHelper.Get().ShowError(ex);
+#else
+                PMZalreTix.Root.PromptFactory.ShowError(ex, false);
+#endif
             }
         }
 
@@ -312,7 +328,11 @@ namespace ZalreTix.Forms.Configuration
                         }
                         catch (System.Runtime.Remoting.RemotingException)
                         {
+#if DESKTOP
                             m_Initializable = Com.EltaNex.Common.Configuration.Initializer.GetIInitializable("Notification");
+#else
+                            m_Initializable = SESrv.Instance.Initializer.GetIInitializable("Notification");
+#endif
                             count--;
                             // In a do-while, continue jumps to the count check, not back to the
                             // top of the loop.
@@ -369,7 +389,11 @@ namespace ZalreTix.Forms.Configuration
             }
             catch (Exception ex)
             {
+#if DESKTOP
                 MessageBoxHelper.Get().ShowError(ex);
+#else
+                PMZalreTix.Root.PromptFactory.ShowError(ex, false);
+#endif
             }
 
         }
@@ -408,7 +432,11 @@ namespace ZalreTix.Forms.Configuration
             }
             catch (Exception ex)
             {
+#if DESKTOP
                 MessageBoxHelper.Get().ShowError(ex);
+#else
+                PMZalreTix.Root.PromptFactory.ShowError(ex, false);
+#endif
             }
             finally
             {
