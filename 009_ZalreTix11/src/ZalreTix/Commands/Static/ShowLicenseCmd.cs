@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using ZalreTix.Client;
 using ZalreTix.Client.Commands;
 using ZalreTix.Forms;
+using ZalreTix1_1.UI.TODO;
 using Com.EltaNex.Common.Localization;
 
 namespace ZalreTix.Commands.Static
@@ -31,7 +32,7 @@ namespace ZalreTix.Commands.Static
                     // next to the assembly.
                     string filePath = Path.Combine(path, LocalizedString.Get("License.File"));
 
-                    var license = new LicenseContractForm();
+                    var license = new LicenseFileForm();
                     // When the file is missing, the form is still shown, with no text.
                     if (File.Exists(filePath))
                         license.RtfText = File.ReadAllText(filePath);

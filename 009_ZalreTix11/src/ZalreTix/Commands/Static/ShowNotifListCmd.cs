@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using ZalreTix.Common;
 using Com.EltaNex.Logger;
+using ZalreTix1_1.UI;
 
 namespace ZalreTix.Commands.Static
 {

@@ -4,6 +4,7 @@ using System.IO;
 using System.Security.Cryptography;
 using ZalreTix.Client.Commands;
 using ZalreTix.Forms;
+using ZalreTix1_1.UI.TODO;
 using Com.EltaNex.Common.ToolBox;
 
 namespace ZalreTix.Commands.Static

@@ -1,9 +1,7 @@
 using System.Windows.Forms;
 using ZalreTix.Client.Commands;
 using ZalreTix.Forms.Transfert;
-using ZalreTix.Tools;
 using Com.EltaNex.Common.Localization;
-using Com.EltaNex.Transfert;
 
 namespace ZalreTix.Commands.Static
 {
