@@ -102,6 +102,10 @@ namespace ZalreTix.Tests
                 Process.GetCurrentProcess().Kill();
             }
 
+            // --client: the plug-ins started as the Started state does (the client's settings window shows their pages)
+            if (args.Length > 1 && args[1] == "--client" && PluginsManager.InitAllPlugins())
+                PluginsManager.LoadAllPlugins(server);
+
             string outDir = Path.GetDirectoryName(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location));
             string options = string.Concat(Array.ConvertAll(args, a => " \"" + a + "\"")).Substring(args[0].Length + 3);
             bool client = args.Length > 1 && args[1] == "--client";

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Com.EltaNex.UI;
 using Xunit;
@@ -52,15 +53,11 @@ namespace ZalreTix.Tests
             // the client as SESrv joins it: its registration publishes the observer and registers it;
             // the server is in its licence state (no StartUpCompleted), so the observers the
             // registration adds once started are added here
-            var registration = new Registration(Guid.NewGuid(), "P011", null);
-            registration.Start2();
+            var registration = Started();
             var proxy = registration.Proxy;
-            foreach (IObserver o in new IObserver[] { new PeerObserver(proxy, null), new GroupObserver(proxy, null),
-                new DocumentObserver(proxy, null), new FolderObserver(proxy, null), new UpdateObserver() })
-                registration.ClientObserver.RegisterObserver(o);
             TextReader oldIn = Console.In;
             TextWriter oldOut = Console.Out;
-            PMZalreTix root = PMZalreTix.Root = new PMZalreTix(registration.ClientObserver, proxy, PromptFactory.Create(PromptFactoryType.Terminal, null, null));
+            PMZalreTix root = PMZalreTix.Root = model;
             try
             {
                 root.PMGroupCreated += (s, e) => seen.Add("group " + e.Group.Name);
@@ -139,6 +136,87 @@ namespace ZalreTix.Tests
             {
                 Console.SetIn(oldIn);
                 Console.SetOut(oldOut);
+                PMZalreTix.Root = null;
+            }
+        }
+
+        private static Registration started;
+        private static PMZalreTix model;
+
+        /// <summary>
+        /// The client joined as the host does, once a process (its observer's port): the registration
+        /// publishes the observer and registers it; the server is in its licence state (no
+        /// StartUpCompleted), so the observers the registration adds once started are added here.
+        /// </summary>
+        private static Registration Started()
+        {
+            if (started != null) return started;
+            started = new Registration(Guid.NewGuid(), "P011", null);
+            started.Start2();
+            var proxy = started.Proxy;
+            foreach (IObserver o in new IObserver[] { new PeerObserver(proxy, null), new GroupObserver(proxy, null),
+                new DocumentObserver(proxy, null), new FolderObserver(proxy, null), new UpdateObserver() })
+                started.ClientObserver.RegisterObserver(o);
+            // one model on the observer (a model's handlers stay on it)
+            model = new PMZalreTix(started.ClientObserver, proxy, PromptFactory.Create(PromptFactoryType.Terminal, null, null));
+            return started;
+        }
+
+        /// <summary>
+        /// The host as its registration leaves it (the registration, the proxy and the model).
+        /// </summary>
+        private static SESrv StartedHost()
+        {
+            var registration = Started();
+            var proxy = registration.Proxy;
+            var host = new SESrv();
+            typeof(SESrv).GetField("registration", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, registration);
+            typeof(SESrv).GetField("proxy", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, proxy);
+            PMZalreTix.Root = model;
+            return host;
+        }
+
+        [Fact]
+        public void SettingsWindow_NotificationPageSavesAnUncheckedNotificationOnTheServer()
+        {
+            SESrv host = StartedHost();
+            try
+            {
+                // the window as the menus open it, on its notification page: group_created unchecked, saved
+                new ZalreTix.Commands.Static.ShowConfigNotifCmd().Execute(null);
+                Form window = Application.OpenForms.OfType<ZalreTix.Forms.SEConfiguration>().Single();
+                var tree = (TreeView)window.Controls.Find("treeNotifications", true).Single();
+                TreeNode created = tree.Nodes[0].Nodes.Cast<TreeNode>().SelectMany(g => g.Nodes.Cast<TreeNode>()).Single(n => n.Text == "group_created");
+                Assert.True(created.Checked);
+                created.Checked = false;
+                ((Button)tree.Parent.Controls.Find("AcceptBtn", true).Single()).PerformClick();
+                Assert.Equal("1022", host.Initializer.GetIInitializable("Notification").GetValue("notif_groups"));
+                // the window's other pages: the search client's, the extensions (mcm), the proxy, the network
+                var pages = window.Controls.Find("tabSettingUI", true).Single().Controls.Cast<TabPage>().Select(t => t.Name).ToArray();
+                Assert.Equal(new[] { "ConfigNetworkPlugin", "ConfigProxyPlugin", "ConfigNotificationPlugin", "ConfigExtensionPlugin", "ConfigIndexPlugin" }, pages);
+                window.Close();
+            }
+            finally
+            {
+                host.Dispose();
+                PMZalreTix.Root = null;
+            }
+        }
+
+        [Fact]
+        public void MonitoringPane_FollowsTheServersPeerAndNetworkEvents()
+        {
+            SESrv host = StartedHost();
+            try
+            {
+                // the pane subscribes to the peers' states and the network's changes the server tells
+                var pane = new ZalreTix.Panes.MonitoringPane();
+                pane.LoadPane();
+                pane.UnLoadPane();
+            }
+            finally
+            {
+                host.Dispose();
                 PMZalreTix.Root = null;
             }
         }

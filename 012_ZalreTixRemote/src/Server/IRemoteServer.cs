@@ -135,7 +135,6 @@ namespace ZalreTix.Remote.Server
         PeerConnectivityChanged,
         PeerMessageChanged,
         PeerModified,
-        PeerOnlineStatusChanged,
         GroupPeerLeaved,
         GroupDiscoverComplete,
         NewClientUpdateAvailable,
@@ -163,7 +162,6 @@ namespace ZalreTix.Remote.Server
         XDocumentCheckedIn,
         XPeerCreationOrbitaryModification,
         AfterConferenceMessageSentOrReceived,
-        ConnectivityError,
         DiscoverGroup,
 
         /// <summary>
@@ -183,6 +181,10 @@ namespace ZalreTix.Remote.Server
         VersionExpiresSoon = StartUpCompleteExpiresIn,
         VersionExpired = HasExpired,
         ClientStopping = ServerIsClosing,
+        // the newer monitoring pane's name of the network change the server tells (a relay state, a monitor error)
+        ConnectivityError = NetworkChanged,
+        // the server's name of a peer's change of state (online or not), the pane's PeerStateChanged
+        PeerOnlineStatusChanged = PeerStateChanged,
     }
 
     /// <summary>

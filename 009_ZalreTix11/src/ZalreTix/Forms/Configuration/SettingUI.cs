@@ -18,16 +18,25 @@ namespace ZalreTix.Forms.Configuration
     /// </summary>
     public class SettingUI : UserControl
     {
-        private readonly TabControl tabSettingUI = new TabControl { Dock = DockStyle.Fill };
+        private readonly TabControl tabSettingUI = new TabControl { Dock = DockStyle.Fill, Name = "tabSettingUI" };
         private readonly List<IConfigurationPlugin> plugins = new List<IConfigurationPlugin>();
 
         public SettingUI()
         {
             Controls.Add(tabSettingUI);
+            // a page that fails to fill is traced (as SEConfiguration traces the add-on pages' load), the
+            // window goes on
             tabSettingUI.SelectedIndexChanged += delegate
             {
-                if (tabSettingUI.SelectedIndex > -1 && tabSettingUI.SelectedIndex < plugins.Count)
-                    plugins[tabSettingUI.SelectedIndex].FillUI();
+                try
+                {
+                    if (tabSettingUI.SelectedIndex > -1 && tabSettingUI.SelectedIndex < plugins.Count)
+                        plugins[tabSettingUI.SelectedIndex].FillUI();
+                }
+                catch (Exception ex)
+                {
+                    Trace.WriteLine("!> SettingUI: " + ex);
+                }
             };
         }
 
