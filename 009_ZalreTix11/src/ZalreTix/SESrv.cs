@@ -2,12 +2,14 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
+using Com.EltaNex.Common.Configuration;
 using Com.EltaNex.Common.Localization;
 using ZalreTix.Client;
 using ZalreTix.Client.Commands;
 using ZalreTix.Client.PM;
 using ZalreTix.Client.Remoting;
 using ZalreTix.Commands.Static;
+using ZalreTix.Forms.Conference;
 using ZalreTix.Remote.Server;
 using ZalreTix.Remote.Server.TimeBomb;
 
@@ -159,6 +161,8 @@ namespace ZalreTix
             proxy = registration.Proxy;
             prompt.Container = this;
             PMZalreTix.Root = new PMZalreTix(registration.ClientObserver, proxy, PromptFactory.Create(PromptFactoryType.WinForms, proxy.AppConfigManager, this));
+            // the conferences' history in the profile's data folder, as the desktop keeps it
+            SEConferenceManager.Initialize(AppConfigManager.UserDataPath, this);
             ShowMainForm();
         }
 
