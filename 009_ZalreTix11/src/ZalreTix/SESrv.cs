@@ -10,6 +10,7 @@ using ZalreTix.Client.PM;
 using ZalreTix.Client.Remoting;
 using ZalreTix.Commands.Static;
 using ZalreTix.Forms.Conference;
+using ZalreTix.Menus;
 using ZalreTix.Remote.Server;
 using ZalreTix.Remote.Server.TimeBomb;
 
@@ -43,14 +44,22 @@ namespace ZalreTix
 
             prompt = PromptFactory.Create(PromptFactoryType.WinForms, null, this);
 
+            // the tray menu: one line an entry (name, text, command), as the desktop's tray menu
             ContextMenuStrip menu = new ContextMenuStrip();
-            menu.Items.Add(LocalizedString.Get("Menu.Open"), null, delegate { new ShowMainWindowCmd(this).Execute(null); });
-            menu.Items.Add(LocalizedString.Get("Menu.Quit"), null, delegate { new QuitApplicationCmd().Execute(null); });
+            WindowMenu.Add(menu.Items, "menuShowConsole", "Menu.ShowConsole", new ShowMainWindowCmd(this));
+            WindowMenu.Add(menu.Items, "menuReportBug", "Menu.BugReport", new ShowBugReportCmd());
+            WindowMenu.Add(menu.Items, "menuFindUpdate", "Menu.Update", new ShowUpdaterCmd());
+            ToolStripItem showHideNotif = WindowMenu.Add(menu.Items, "menuShowHideNotif", "Menu.Notifications.Hide", new ShowHideNotifCmd());
+            WindowMenu.Add(menu.Items, "menuShowLog", "Log", new ShowLogCmd());
+            menu.Items.Add(new ToolStripSeparator());
+            WindowMenu.Add(menu.Items, "menuQuit", "Menu.Quit", new QuitApplicationCmd());
+            menu.Opening += delegate { new RefreshShowHideNotifCmd().Execute(showHideNotif); };
             trayIcon = new NotifyIcon { Text = "ZalreTix", ContextMenuStrip = menu, Icon = Icon, Visible = true };
             trayIcon.DoubleClick += delegate { ShowMainForm(); };
 
             registration = new Registration(Guid.NewGuid(), "ZalreTix", null);
             registration.Registered += Registration_Registered;
+            registration.VersionExpired += Registration_VersionExpired;
             registration.RegistrationFailed += delegate(object sender, EventArgs e) { Stop(((RegistrationFailedArgs)e).Exception); };
             registration.IsClosing += delegate { Stop(null); };
             registration.WorkingDirectoryNotFound += Registration_WorkingDirectoryNotFound;
@@ -164,6 +173,23 @@ namespace ZalreTix
             // the conferences' history in the profile's data folder, as the desktop keeps it
             SEConferenceManager.Initialize(AppConfigManager.UserDataPath, this);
             ShowMainForm();
+            // started with the trial about to end: the days left are told
+            if (((RegistrationArgs)e).ExpiresIn)
+                new ProExpiresInCmd().Execute(prompt);
+        }
+
+        /// <summary>
+        /// The server did not start: the trial has ended. The user is asked to activate a licence or to quit.
+        /// </summary>
+        private void Registration_VersionExpired(object sender, EventArgs e)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke((MethodInvoker)(() => Registration_VersionExpired(sender, e)));
+                return;
+            }
+            proxy = registration.Proxy;
+            new ProExpiredCmd().Execute(null);
         }
 
         /// <summary>
@@ -197,7 +223,13 @@ namespace ZalreTix
             if (zalreTixForm == null || zalreTixForm.IsDisposed)
             {
                 zalreTixForm = new Form { Text = "ZalreTix", Icon = Icon, Width = 900, Height = 650 };
-                zalreTixForm.Controls.Add(new SEUIMain { Dock = DockStyle.Fill });
+                SEUIMain main = new SEUIMain { Dock = DockStyle.Fill };
+                zalreTixForm.Controls.Add(main);
+                WindowMenu windowMenu = new WindowMenu(this);
+                zalreTixForm.Controls.Add(windowMenu);
+                zalreTixForm.MainMenuStrip = windowMenu;
+                main.NavigationMenu = new MenuBuilder(windowMenu);
+                Explorer.ViewLoader.Loader.RefreshNavigationMenu();
             }
             zalreTixForm.Show();
             if (zalreTixForm.WindowState == FormWindowState.Minimized)
