@@ -52,7 +52,7 @@ namespace ZalreTix.Menus
                 }
                 catch (Exception ex)
                 {
-                    SESrv.Instance.Prompt.ShowError(ex);
+                    SESrv.Instance.Prompt.ShowError(ex, false);
                 }
             });
             item.Name = name;
