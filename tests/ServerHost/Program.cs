@@ -105,6 +105,9 @@ namespace ZalreTix.Tests
             string outDir = Path.GetDirectoryName(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location));
             string options = string.Concat(Array.ConvertAll(args, a => " \"" + a + "\"")).Substring(args[0].Length + 3);
             bool client = args.Length > 1 && args[1] == "--client";
+            // the window behind the checks: the Started state's networking and search engine
+            if (client)
+                ZalreTix.Server.State.Concrete.StartedState.StartNetworking(context);
             var psi = new ProcessStartInfo("mono", client ? Path.Combine("Client", "ZalreTix.exe") : "Explorer.exe ZalreTix.NSExtension.dll" + options)
                 { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = outDir };
             using (Process explorer = Process.Start(psi))

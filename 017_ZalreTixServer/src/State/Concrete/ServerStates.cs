@@ -425,12 +425,15 @@ namespace ZalreTix.Server.State.Concrete
         /// <summary>
         /// Starts the peer monitor and the networking as the desktop program does: the monitor
         /// announces the local peer, on which the synchronization takes its relay and starts; once
-        /// started, a peer newly monitored is dialled.
+        /// started, a peer newly monitored is dialled. Then the search engine.
         /// </summary>
         public static void StartNetworking(IServerStateContext context)
         {
             Com.EltaNex.Common.Global.PeerMonitor.Start();
             context.CoreServer.VirtualSpaceService.StartNetworking();
+            // then, as the desktop program does once networking runs, the search index in the working folder and its indexing queue
+            ((SEInterfaces.SearchEngine.ISearchInitializable)Com.EltaNex.Common.CalneDex.SearchEngine.SearchClientFactory.Intance).Initialize(Path.Combine(context.WorkingDirectory, "index"));
+            Com.EltaNex.Common.CalneDex.SearchEngine.SearchClientFactory.Intance.Activate(context.CoreServer.PeerService, context.CoreServer.DocumentService);
             Com.EltaNex.Common.Global.Data.State = Com.EltaNex.Common.Global.Data.SEState.Started;
         }
 
