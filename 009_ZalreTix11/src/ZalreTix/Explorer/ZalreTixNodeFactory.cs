@@ -143,6 +143,10 @@ namespace ZalreTix.Explorer
                     return new SEViewProperty(typeof(SEDirView), this, null, Name, GetPanelImage, viewName);
                 case ViewType.FileCheckOut:
                     return new SEViewProperty(typeof(SEFileCheckedOut), new NotSyncDocumentNode(pmObject), null, LocalizedString.Get("Menu.ChkOutFiles"), GetPanelImage, viewName);
+                case ViewType.Chat:
+                    // the conference view as ChatCmd builds it, its peers the group's members
+                    return new SEViewProperty(typeof(SEConferenceView), this, PMZalreTix.Root.GroupService.GetPeers(pmObject.Id),
+                        LocalizedString.Get("Menu.Conference"), ImageHelper.GetBitmap("Menu.Conference"), ViewType.ConferenceView);
                 case ViewType.Default:
                     if (pmObject is PMMessage)
                         return new SEViewProperty(typeof(SEInstantMessageView), this, null, Name, GetPanelImage, viewName);

@@ -1,7 +1,6 @@
 using ZalreTix.Client.Commands;
 using ZalreTix.Client.UIAdapters;
 using ZalreTix.Client.Windows;
-using ZalreTix.Explorer.Drives;
 using ZalreTix.Explorer.Grp;
 using ZalreTix.Explorer.ViewLoader;
 using ZalreTix.Explorer.Views;
