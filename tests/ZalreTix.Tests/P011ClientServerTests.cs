@@ -86,6 +86,12 @@ namespace ZalreTix.Tests
                 Assert.All(teamNode.Nodes.Cast<TreeNode>(), n => Assert.NotEqual("", n.ImageKey));
                 ISEItemNode team = Assert.Single(groups.GetTreeChildren(false));
                 Assert.Equal("Team", team.Name);
+                // the group's Menu.Conference: the window's conference view (as SEUIMain loads it) offers the members
+                SEViewProperty chat = null;
+                root.PMLoadView += (s, e) => chat = ((ISEItemNode)e.PMObject.ItemNode).GetViewProperties(e.ViewName);
+                team.PMObject.ExecuteVerb(PMMenuVerb.Conference, new[] { team.PMObject }, null);
+                Assert.Equal(typeof(ZalreTix.Explorer.Views.SEConferenceView), chat.ViewType);
+                Assert.Equal(me.Id, Assert.Single((IList<XPeer>)chat.ObjectState).Id);
                 // the group opened in the window: its content, members and recycle bin
                 IList<ISEItemNode> parts = team.GetListChildren(true);
                 Assert.Equal(new[] { SEItemNodeType.GroupContent, SEItemNodeType.Members, SEItemNodeType.RecycleBin }, parts.Select(n => n.NodeType).ToArray());
@@ -104,6 +110,21 @@ namespace ZalreTix.Tests
                 Assert.False(ZalreTixNodeFactory.Create(doc).Rename(""));
                 Assert.True(ZalreTixNodeFactory.Create(doc).Rename("Plan.txt"));
                 Expect("changed Plan.txt");
+
+                // the document search with FindDocumentResultCmd's data (a text, contents too), as the window's
+                // ViewManager loads it: an empty text is refused (OK typed at the terminal), a text is looked for
+                // through the server's search service (this server stays in its licence state, its index is not
+                // started: nothing is found)
+                Console.SetIn(new StringReader("0\n"));
+                Console.SetOut(console);
+                var find = new ZalreTix.Explorer.Views.SEFindDocument { Prompt = root.PromptFactory };
+                find.Properties = new SEViewProperty(find.GetType(), null, new ZalreTixPair<string, bool>("Plan", true), "", null, ViewType.FindFileView);
+                find.UpdateView(true);
+                Assert.Equal(new[] { "no_result" }, ((ListView)find.Controls.Find("hits", true)[0]).Items.Cast<ListViewItem>().Select(i => i.Text));
+                find.Properties = new SEViewProperty(find.GetType(), null, new ZalreTixPair<string, bool>("", true), "", null, ViewType.FindFileView);
+                find.UpdateView(true);
+                find.Search();
+                Assert.Contains("Search.FieldEmpty", console.ToString());
 
                 proxy.DocumentService.CheckOut(doc.Id, Guid.Empty, "edit");
                 Expect("checked out Plan.txt");
