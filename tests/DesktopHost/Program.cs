@@ -433,6 +433,11 @@ namespace ZalreTix.Tests
                     }
                     seen.Add("found " + text + ": " + hits);
                 }
+                // the documents and releases indexed are marked so in the database, where the queue takes the unmarked ones again
+                Func<object> unmarked = () => Com.EltaNex.Common.Db.Access.DbManager.ExecuteScalar(null,
+                    "select (select count(*) from t_document where flags & 8 <> 8) + (select count(*) from t_release where flags & 32 <> 32)");
+                Wait(() => Convert.ToInt32(unmarked()) == 0, 100);
+                seen.Add("unmarked " + unmarked());
                 return;
             }
             if (scenario == "archive")

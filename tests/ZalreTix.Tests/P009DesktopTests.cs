@@ -82,7 +82,7 @@ namespace ZalreTix.Tests
         public void Search_AnEmptyTextIsRefused_PartOfANameAndAWordOfAContentFindTheDocument()
         {
             Assert.Equal("dialog Message.GroupEmpty|dialog Message.CheckInConfirm|box Search.FieldEmpty|found : -"
-                + "|found budg: budget.ods|found harbour: budget.ods", Run("search"));
+                + "|found budg: budget.ods|found harbour: budget.ods|unmarked 0", Run("search"));
         }
 
         [Fact]
