@@ -147,6 +147,10 @@ namespace ZalreTix.Explorer
                 case ViewType.Delegation: return new SEViewProperty(typeof(SEDelegationView), this, null, LocalizedString.Get("Menu.DelegateMod"), GetPanelImage, viewName);
                 case ViewType.FileProperty: return new SEViewProperty(typeof(SEFilePropertyView), this, null, Name, GetPanelImage, viewName);
                 case ViewType.FileHistory: return new SEViewProperty(typeof(SENavigationView), this, null, Name, GetPanelImage, viewName);
+                case ViewType.Chat:
+                    // the conference view as ChatCmd builds it, its peers the group's members
+                    return new SEViewProperty(typeof(SEConferenceView), this, PMZalreTix.Root.GroupService.GetPeers(pmObject.Id),
+                        LocalizedString.Get("Menu.Conference"), ImageHelper.GetBitmap("Menu.Conference"), ViewType.ConferenceView);
                 case ViewType.Default:
                     if (pmObject is PMMessage)
                         return new SEViewProperty(typeof(SEInstantMessageView), this, null, Name, GetPanelImage, viewName);
