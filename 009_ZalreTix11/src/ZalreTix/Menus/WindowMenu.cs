@@ -16,6 +16,8 @@ namespace ZalreTix.Menus
         public WindowMenu(SESrv seSrv)
         {
             Name = "windowMenu";
+            // entries the window's width does not hold go to a next row (a menu strip hides them)
+            LayoutStyle = ToolStripLayoutStyle.Flow;
             Add(Items, "nav_back", "Menu.Back.Document", new BackCmd());
             Add(Items, "nav_next", "Button.Next", new NextCmd());
             Add(Items, "nav_parent", "Menu.ParentFolder", new ParentFolderCmd());
