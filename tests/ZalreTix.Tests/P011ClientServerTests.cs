@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Remoting;
 using System.Windows.Forms;
 using Com.EltaNex.UI;
 using Xunit;
@@ -15,6 +16,7 @@ using ZalreTix.Client.UIAdapters.WinForms;
 using ZalreTix.Client.Remoting.Observer;
 using ZalreTix.Explorer;
 using ZalreTix.Explorer.Views;
+using ZalreTix.Menus;
 using ZalreTix.Remote;
 using ZalreTix.Remote.Dto;
 
@@ -59,7 +61,7 @@ namespace ZalreTix.Tests
             TextReader oldIn = Console.In;
             TextWriter oldOut = Console.Out;
             SEUIMain ui = null;
-            PMZalreTix root = PMZalreTix.Root = model;
+            PMZalreTix root = PMZalreTix.Root = new PMZalreTix(registration.ClientObserver, proxy, PromptFactory.Create(PromptFactoryType.Terminal, null, null));
             try
             {
                 root.PMGroupCreated += (s, e) => seen.Add("group " + e.Group.Name);
@@ -174,6 +176,8 @@ namespace ZalreTix.Tests
                 Console.SetOut(oldOut);
                 if (ui != null) ui.Dispose();
                 PMZalreTix.Root = null;
+                // the observer's fixed URI is free for the next client of this process
+                RemotingServices.Disconnect(registration.ClientObserver);
             }
         }
 
@@ -208,25 +212,19 @@ namespace ZalreTix.Tests
             }
         }
 
-        private static Registration started;
-        private static PMZalreTix model;
-
         /// <summary>
-        /// The client joined as the host does, once a process (its observer's port): the registration
-        /// publishes the observer and registers it; the server is in its licence state (no
+        /// The client joined as the host does: the registration publishes the observer (at a fixed URI:
+        /// the test disconnects it after) and registers it; the server is in its licence state (no
         /// StartUpCompleted), so the observers the registration adds once started are added here.
         /// </summary>
         private static Registration Started()
         {
-            if (started != null) return started;
-            started = new Registration(Guid.NewGuid(), "P011", null);
+            var started = new Registration(Guid.NewGuid(), "P011", null);
             started.Start2();
             var proxy = started.Proxy;
             foreach (IObserver o in new IObserver[] { new PeerObserver(proxy, null), new GroupObserver(proxy, null),
                 new DocumentObserver(proxy, null), new FolderObserver(proxy, null), new UpdateObserver() })
                 started.ClientObserver.RegisterObserver(o);
-            // one model on the observer (a model's handlers stay on it)
-            model = new PMZalreTix(started.ClientObserver, proxy, PromptFactory.Create(PromptFactoryType.Terminal, null, null));
             return started;
         }
 
@@ -240,8 +238,17 @@ namespace ZalreTix.Tests
             var host = new SESrv();
             typeof(SESrv).GetField("registration", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, registration);
             typeof(SESrv).GetField("proxy", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, proxy);
-            PMZalreTix.Root = model;
+            PMZalreTix.Root = new PMZalreTix(registration.ClientObserver, proxy, PromptFactory.Create(PromptFactoryType.Terminal, null, null));
             return host;
+        }
+
+        /// <summary>The host gone: its observer's fixed URI free for the next client of this process, no SESrv.Instance.</summary>
+        private static void Release(SESrv host)
+        {
+            host.Dispose();
+            PMZalreTix.Root = null;
+            RemotingServices.Disconnect(host.ClientObserver);
+            typeof(SESrv).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         [Fact]
@@ -253,21 +260,21 @@ namespace ZalreTix.Tests
                 // the window as the menus open it, on its notification page: group_created unchecked, saved
                 new ZalreTix.Commands.Static.ShowConfigNotifCmd().Execute(null);
                 Form window = Application.OpenForms.OfType<ZalreTix.Forms.SEConfiguration>().Single();
+                // the window's pages: the network, the proxy, the notifications, the extensions (mcm), the search client's
+                var pages = window.Controls.Find("tabSettingUI", true).Single().Controls.Cast<TabPage>().Select(t => t.Name).ToArray();
+                Assert.Equal(new[] { "ConfigNetworkPlugin", "ConfigProxyPlugin", "ConfigNotificationPlugin", "ConfigExtensionPlugin", "ConfigIndexPlugin" }, pages);
                 var tree = (TreeView)window.Controls.Find("treeNotifications", true).Single();
                 TreeNode created = tree.Nodes[0].Nodes.Cast<TreeNode>().SelectMany(g => g.Nodes.Cast<TreeNode>()).Single(n => n.Text == "group_created");
                 Assert.True(created.Checked);
                 created.Checked = false;
+                // Save (Exit.Save, another name of OK) saves and closes the window
                 ((Button)tree.Parent.Controls.Find("AcceptBtn", true).Single()).PerformClick();
                 Assert.Equal("1022", host.Initializer.GetIInitializable("Notification").GetValue("notif_groups"));
-                // the window's other pages: the search client's, the extensions (mcm), the proxy, the network
-                var pages = window.Controls.Find("tabSettingUI", true).Single().Controls.Cast<TabPage>().Select(t => t.Name).ToArray();
-                Assert.Equal(new[] { "ConfigNetworkPlugin", "ConfigProxyPlugin", "ConfigNotificationPlugin", "ConfigExtensionPlugin", "ConfigIndexPlugin" }, pages);
-                window.Close();
+                Assert.True(window.IsDisposed);
             }
             finally
             {
-                host.Dispose();
-                PMZalreTix.Root = null;
+                Release(host);
             }
         }
 
@@ -387,8 +394,52 @@ namespace ZalreTix.Tests
             }
             finally
             {
-                host.Dispose();
-                PMZalreTix.Root = null;
+                Release(host);
+            }
+        }
+
+        [Fact]
+        public void WindowMenu_OpensTwoViews_ThenGoesBackAndNextThroughItsNavigationEntries()
+        {
+            using (var host = new SESrv())
+            {
+                try
+                {
+                    // the host registered as in the first test (its own registration, the observers added
+                    // here), then its window as SESrv builds it: the menu handed to SEUIMain through MenuBuilder
+                    var registration = (Registration)typeof(SESrv).GetField("registration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host);
+                    registration.Start2();
+                    foreach (IObserver o in new IObserver[] { new PeerObserver(registration.Proxy, null), new GroupObserver(registration.Proxy, null),
+                        new DocumentObserver(registration.Proxy, null), new FolderObserver(registration.Proxy, null), new UpdateObserver() })
+                        registration.ClientObserver.RegisterObserver(o);
+                    typeof(SESrv).GetField("proxy", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, registration.Proxy);
+                    PMZalreTix.Root = new PMZalreTix(registration.ClientObserver, registration.Proxy, PromptFactory.Create(PromptFactoryType.Terminal, null, null));
+                    host.ShowMainForm();
+                    // hidden (no message loop runs here): Mono's TabControl, painted while ViewManager moves a
+                    // tab during its DoEvents, asks for a removed page
+                    host.ZalreTixForm.Hide();
+                    SEUIMain main = host.ZalreTixForm.Controls.OfType<SEUIMain>().Single();
+                    MenuBuilder menu = main.NavigationMenu;
+                    ToolStripItem back = menu.GetMenu("nav_back"), next = menu.GetMenu("nav_next");
+                    ((ToolStripMenuItem)menu.GetMenu("grp")).DropDownItems["grp_find"].PerformClick();
+                    ((ToolStripMenuItem)menu.GetMenu("contact")).DropDownItems["contact_find"].PerformClick();
+                    Assert.Equal("Menu.Find.User", main.ViewManager.CurrentView.Properties.Title);
+                    Assert.True(back.Enabled);
+                    Assert.False(next.Enabled);
+
+                    back.PerformClick();
+                    Assert.Equal("Menu.Find.Group", main.ViewManager.CurrentView.Properties.Title);
+                    Assert.True(next.Enabled);
+                    next.PerformClick();
+                    Assert.Equal("Menu.Find.User", main.ViewManager.CurrentView.Properties.Title);
+                    Assert.False(next.Enabled);
+                }
+                finally
+                {
+                    if (host.ZalreTixForm != null)
+                        host.ZalreTixForm.Dispose();
+                    Release(host);
+                }
             }
         }
     }

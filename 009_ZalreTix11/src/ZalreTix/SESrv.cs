@@ -47,10 +47,12 @@ namespace ZalreTix
             // the tray menu: one line an entry (name, text, command), as the desktop's tray menu
             ContextMenuStrip menu = new ContextMenuStrip();
             WindowMenu.Add(menu.Items, "menuShowConsole", "Menu.ShowConsole", new ShowMainWindowCmd(this));
+            WindowMenu.Add(menu.Items, "menuShowMonitoring", "Menu.Monitoring", new ShowMonitoringCmd());
             WindowMenu.Add(menu.Items, "menuReportBug", "Menu.BugReport", new ShowBugReportCmd());
             WindowMenu.Add(menu.Items, "menuFindUpdate", "Menu.Update", new ShowUpdaterCmd());
             ToolStripItem showHideNotif = WindowMenu.Add(menu.Items, "menuShowHideNotif", "Menu.Notifications.Hide", new ShowHideNotifCmd());
             WindowMenu.Add(menu.Items, "menuShowLog", "Log", new ShowLogCmd());
+            WindowMenu.Add(menu.Items, "menuShowConfiguration", "Menu.Configuration", new ShowConfigCmd("ShowConfigCmd"));
             menu.Items.Add(new ToolStripSeparator());
             WindowMenu.Add(menu.Items, "menuQuit", "Menu.Quit", new QuitApplicationCmd());
             menu.Opening += delegate { new RefreshShowHideNotifCmd().Execute(showHideNotif); };

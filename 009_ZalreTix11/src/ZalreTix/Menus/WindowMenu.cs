@@ -16,12 +16,16 @@ namespace ZalreTix.Menus
         public WindowMenu(SESrv seSrv)
         {
             Name = "windowMenu";
+            // entries the window's width does not hold go to a next row (a menu strip hides them)
+            LayoutStyle = ToolStripLayoutStyle.Flow;
             Add(Items, "nav_back", "Menu.Back.Document", new BackCmd());
             Add(Items, "nav_next", "Button.Next", new NextCmd());
             Add(Items, "nav_parent", "Menu.ParentFolder", new ParentFolderCmd());
 
             ToolStripItemCollection grp = AddMenu("grp", "Menu.Groups");
+            Add(grp, "grp_new", "Menu.New.Group", new CreateWorkGroupCmd());
             Add(grp, "grp_find", "Menu.Find.Group", new FindWorkGroupCmd());
+            Add(grp, "grp_find_file", "Menu.Find.File", new FindDocumentCmd());
             Add(grp, "grp_chk_out_file", "Menu.ChkOutFiles", new FileCheckedOutCmd());
 
             ToolStripItemCollection contact = AddMenu("contact", "Menu.Contacts");
@@ -29,12 +33,20 @@ namespace ZalreTix.Menus
             Add(contact, "contact_conference", "Menu.Conference", new ChatCmd());
 
             ToolStripItemCollection tools = AddMenu("tools", "Menu.Tools");
+            Add(tools, "tools_configuration", "Menu.Configuration", new ShowConfigCmd("ShowConfigCmd"));
+            Add(tools, "tools_configuration_notif", "Menu.Notifications", new ShowConfigNotifCmd());
+            Add(tools, "tools_log_notif", "Menu.NotificationsLog", new ShowNotifListCmd());
+            Add(tools, "tools_transfer", "Menu.Transfert", new ShowTransfertCmd(seSrv));
+            Add(tools, "tools_monitor", "Menu.Monitoring", new ShowMonitoringCmd());
             Add(tools, "tools_report", "Menu.BugReport", new ShowBugReportCmd());
 
             ToolStripItemCollection help = AddMenu("help", "Menu.Help");
+            Add(help, "help_user_guide", "Menu.UserGuide", new ShowPdfCmd(seSrv.ZalreTixForm, "UserGuide.pdf", "getSHA.php", "getUserGuide.php"));
+            Add(help, "help_quick_start", "Menu.QuickStart", new ShowPdfCmd(seSrv.ZalreTixForm, "Quick_Guide.pdf", "getQSSHA.php", "getQS.php"));
             Add(help, "help_tips", "Menu.Tips", new ShowTipsCmd(seSrv));
             Add(help, "help_find_update", "Menu.Update", new ShowUpdaterCmd());
             Add(help, "help_upgrade", "Menu.Upgrade", new ShowUpgrade2ProCmd());
+            Add(help, "help_license", "Menu.License", new ShowLicenseCmd(seSrv.ZalreTixForm));
             Add(help, "help_about", "Menu.About", new ShowAboutCmd());
         }
 
