@@ -401,45 +401,35 @@ namespace ZalreTix.Tests
         [Fact]
         public void WindowMenu_OpensTwoViews_ThenGoesBackAndNextThroughItsNavigationEntries()
         {
-            using (var host = new SESrv())
+            SESrv host = StartedHost();
+            try
             {
-                try
-                {
-                    // the host registered as in the first test (its own registration, the observers added
-                    // here), then its window as SESrv builds it: the menu handed to SEUIMain through MenuBuilder
-                    var registration = (Registration)typeof(SESrv).GetField("registration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host);
-                    registration.Start2();
-                    foreach (IObserver o in new IObserver[] { new PeerObserver(registration.Proxy, null), new GroupObserver(registration.Proxy, null),
-                        new DocumentObserver(registration.Proxy, null), new FolderObserver(registration.Proxy, null), new UpdateObserver() })
-                        registration.ClientObserver.RegisterObserver(o);
-                    typeof(SESrv).GetField("proxy", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, registration.Proxy);
-                    PMZalreTix.Root = new PMZalreTix(registration.ClientObserver, registration.Proxy, PromptFactory.Create(PromptFactoryType.Terminal, null, null));
-                    host.ShowMainForm();
-                    // hidden (no message loop runs here): Mono's TabControl, painted while ViewManager moves a
-                    // tab during its DoEvents, asks for a removed page
-                    host.ZalreTixForm.Hide();
-                    SEUIMain main = host.ZalreTixForm.Controls.OfType<SEUIMain>().Single();
-                    MenuBuilder menu = main.NavigationMenu;
-                    ToolStripItem back = menu.GetMenu("nav_back"), next = menu.GetMenu("nav_next");
-                    ((ToolStripMenuItem)menu.GetMenu("grp")).DropDownItems["grp_find"].PerformClick();
-                    ((ToolStripMenuItem)menu.GetMenu("contact")).DropDownItems["contact_find"].PerformClick();
-                    Assert.Equal("Menu.Find.User", main.ViewManager.CurrentView.Properties.Title);
-                    Assert.True(back.Enabled);
-                    Assert.False(next.Enabled);
+                // the window as SESrv builds it: the menu handed to SEUIMain through MenuBuilder
+                host.ShowMainForm();
+                // hidden (no message loop runs here): Mono's TabControl, painted while ViewManager moves a
+                // tab during its DoEvents, asks for a removed page
+                host.ZalreTixForm.Hide();
+                SEUIMain main = host.ZalreTixForm.Controls.OfType<SEUIMain>().Single();
+                MenuBuilder menu = main.NavigationMenu;
+                ToolStripItem back = menu.GetMenu("nav_back"), next = menu.GetMenu("nav_next");
+                ((ToolStripMenuItem)menu.GetMenu("grp")).DropDownItems["grp_find"].PerformClick();
+                ((ToolStripMenuItem)menu.GetMenu("contact")).DropDownItems["contact_find"].PerformClick();
+                Assert.Equal("Menu.Find.User", main.ViewManager.CurrentView.Properties.Title);
+                Assert.True(back.Enabled);
+                Assert.False(next.Enabled);
 
-                    back.PerformClick();
-                    Assert.Equal("Menu.Find.Group", main.ViewManager.CurrentView.Properties.Title);
-                    Assert.True(next.Enabled);
-                    next.PerformClick();
-                    Assert.Equal("Menu.Find.User", main.ViewManager.CurrentView.Properties.Title);
-                    Assert.False(next.Enabled);
-                }
-                finally
-                {
-                    if (host.ZalreTixForm != null)
-                        host.ZalreTixForm.Dispose();
-                    Release(host);
-                }
+                back.PerformClick();
+                Assert.Equal("Menu.Find.Group", main.ViewManager.CurrentView.Properties.Title);
+                Assert.True(next.Enabled);
+                next.PerformClick();
+                Assert.Equal("Menu.Find.User", main.ViewManager.CurrentView.Properties.Title);
+                Assert.False(next.Enabled);
+            }
+            finally
+            {
+                if (host.ZalreTixForm != null)
+                    host.ZalreTixForm.Dispose();
+                Release(host);
             }
         }
     }

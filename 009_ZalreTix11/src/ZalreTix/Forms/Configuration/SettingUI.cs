@@ -14,7 +14,7 @@ namespace ZalreTix.Forms.Configuration
     /// <summary>
     /// The settings window's pages of the newer client: one tab a page (as the desktop's SettingUI,
     /// without its archive page). A page's settings are saved on the server, through the proxy's
-    /// initializer, when the page reports OK or Apply; OK and Cancel close the window.
+    /// initializer, when the page reports OK or Save (012's other name of OK); both and Cancel close the window.
     /// </summary>
     public class SettingUI : UserControl
     {
@@ -24,19 +24,10 @@ namespace ZalreTix.Forms.Configuration
         public SettingUI()
         {
             Controls.Add(tabSettingUI);
-            // a page that fails to fill is traced (as SEConfiguration traces the add-on pages' load), the
-            // window goes on
             tabSettingUI.SelectedIndexChanged += delegate
             {
-                try
-                {
-                    if (tabSettingUI.SelectedIndex > -1 && tabSettingUI.SelectedIndex < plugins.Count)
-                        plugins[tabSettingUI.SelectedIndex].FillUI();
-                }
-                catch (Exception ex)
-                {
-                    Trace.WriteLine("!> SettingUI: " + ex);
-                }
+                if (tabSettingUI.SelectedIndex > -1 && tabSettingUI.SelectedIndex < plugins.Count)
+                    plugins[tabSettingUI.SelectedIndex].FillUI();
             };
         }
 
