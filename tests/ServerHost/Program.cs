@@ -112,6 +112,9 @@ namespace ZalreTix.Tests
             // the window behind the checks: the Started state's networking and search engine
             if (client)
                 ZalreTix.Server.State.Concrete.StartedState.StartNetworking(context);
+            // the profile's folder the server recorded (HKCU DATA) written out now for the program started next
+            // (Mono writes a changed key some seconds later; a process reading it before finds none)
+            Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\DrareNor").Flush();
             var psi = new ProcessStartInfo("mono", client ? Path.Combine("Client", "ZalreTix.exe") : "Explorer.exe ZalreTix.NSExtension.dll" + options)
                 { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = outDir };
             using (Process explorer = Process.Start(psi))
