@@ -8,6 +8,7 @@ using ZalreTix.Client;
 using ZalreTix.Client.Commands;
 using ZalreTix.Client.PM;
 using ZalreTix.Client.Remoting;
+using ZalreTix.Client.UIAdapters;
 using ZalreTix.Commands.Static;
 using ZalreTix.Forms.Conference;
 using ZalreTix.Menus;
@@ -22,7 +23,7 @@ namespace ZalreTix
     /// presentation model (PMZalreTix.Root) with the WinForms prompts and opens the main window
     /// (SEUIMain in ZalreTixForm). The services it hands out are the server's, through the proxy.
     /// </summary>
-    public class SESrv : Form
+    public class SESrv : Form, INotifier
     {
         private static SESrv instance;
 
@@ -59,7 +60,7 @@ namespace ZalreTix
             trayIcon = new NotifyIcon { Text = "ZalreTix", ContextMenuStrip = menu, Icon = Icon, Visible = true };
             trayIcon.DoubleClick += delegate { ShowMainForm(); };
 
-            registration = new Registration(Guid.NewGuid(), "ZalreTix", null);
+            registration = new Registration(Guid.NewGuid(), "ZalreTix", this);
             registration.Registered += Registration_Registered;
             registration.VersionExpired += Registration_VersionExpired;
             registration.RegistrationFailed += delegate(object sender, EventArgs e) { Stop(((RegistrationFailedArgs)e).Exception); };
@@ -141,6 +142,23 @@ namespace ZalreTix
         }
 
         /// <summary>
+        /// A notification of the server (011's observers): logged, as the desktop logs it, and shown by the
+        /// tray while the notifications are on.
+        /// </summary>
+        public void Notify(string _title, string _content, params object[] _contentArgs)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke((MethodInvoker)(() => Notify(_title, _content, _contentArgs)));
+                return;
+            }
+            string content = LocalizedString.Get(_content, _contentArgs);
+            ZalreTix1_1.UI.NotificationLogger.GetLogger().Log(new Com.DrareNor.Logger.Notification(DateTime.Now, content, Guid.Empty, Guid.Empty));
+            if (notificationsEnabled)
+                trayIcon.ShowBalloonTip(4000, LocalizedString.Get(_title), content, ToolTipIcon.Info);
+        }
+
+        /// <summary>
         /// The main window (holding SEUIMain), null until it is first shown.
         /// </summary>
         public Form ZalreTixForm
@@ -174,6 +192,8 @@ namespace ZalreTix
             PMZalreTix.Root = new PMZalreTix(registration.ClientObserver, proxy, PromptFactory.Create(PromptFactoryType.WinForms, proxy.AppConfigManager, this));
             // the conferences' history in the profile's data folder, as the desktop keeps it
             SEConferenceManager.Initialize(AppConfigManager.UserDataPath, this);
+            // the notification log there too (ShowNotifListCmd), as the desktop keeps it
+            ZalreTix1_1.UI.NotificationLogger.Init(AppConfigManager.UserDataPath);
             ShowMainForm();
             // started with the trial about to end: the days left are told
             if (((RegistrationArgs)e).ExpiresIn)
