@@ -442,5 +442,53 @@ namespace ZalreTix.Tests
                 }
             }
         }
+
+        [Fact]
+        public void Host_OnceStarted_LogsTheServersNotification_AndItsNotificationLogListsIt()
+        {
+            using (var host = new SESrv())
+            {
+                try
+                {
+                    // the start the server sends once its checks pass (StartUpCompleted; this server stays in its
+                    // licence state): the registration adds its observers, the host their notifier. The host's
+                    // Registered (the client's settings, which this process has not) is done here: its model, the
+                    // notification log's folder, its window
+                    var registration = (Registration)typeof(SESrv).GetField("registration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host);
+                    typeof(Registration).GetField("Registered", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(registration, null);
+                    registration.Start2();
+                    typeof(Registration).GetMethod("RegisterEventsBeforeStart", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(registration, new object[] { false });
+                    typeof(SESrv).GetField("proxy", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, registration.Proxy);
+                    PMZalreTix.Root = new PMZalreTix(registration.ClientObserver, registration.Proxy, PromptFactory.Create(PromptFactoryType.Terminal, null, null));
+                    ZalreTix1_1.UI.NotificationLogger.Init(profile.Run.Home);
+                    host.ShowMainForm();
+                    host.ZalreTixForm.Hide();
+                    // the tray's notifications hidden (no tray here): still logged
+                    host.NotificationsEnabled = false;
+                    XPeer me = registration.Proxy.PeerService.GetLocalPeer();
+                    XGroup group = registration.Proxy.GroupService.CreateGroup("Logged", "", XGroupType.Normal, new List<Guid> { me.Id }, me.Id, "", false, null, null);
+                    string file = Path.Combine(profile.Run.Home, "Logged.txt");
+                    File.WriteAllText(file, "logged");
+                    registration.Proxy.FolderService.AddDocument(group.RootFolderId, file, "", "");
+                    // the document observer's doc_created, logged by the host; the menu's tools_log_notif lists it
+                    var log = ZalreTix1_1.UI.NotificationLogger.GetLogger();
+                    for (int i = 0; i < 300 && !log.GetNotificationsAt(DateTime.Now, false).Any(n => n.Text.Contains("Logged.txt")); i++)
+                        System.Threading.Thread.Sleep(100);
+                    MenuBuilder menu = host.ZalreTixForm.Controls.OfType<SEUIMain>().Single().NavigationMenu;
+                    ((ToolStripMenuItem)menu.GetMenu("tools")).DropDownItems["tools_log_notif"].PerformClick();
+                    var window = Application.OpenForms.OfType<Com.EltaNex.Logger.NotificationLoggerForm>().Single();
+                    var list = (CheckedListBox)window.Controls.Find("notifList", true).Single();
+                    Assert.Contains(list.Items.Cast<Com.DrareNor.Logger.Notification>(), n => n.Text.Contains("Logged.txt"));
+                    window.Close();
+                    registration.Proxy.GroupService.Drop(group.Id);
+                }
+                finally
+                {
+                    if (host.ZalreTixForm != null)
+                        host.ZalreTixForm.Dispose();
+                    Release(host);
+                }
+            }
+        }
     }
 }
