@@ -461,6 +461,7 @@ namespace ZalreTix.Tests
                     typeof(SESrv).GetField("proxy", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, registration.Proxy);
                     PMZalreTix.Root = new PMZalreTix(registration.ClientObserver, registration.Proxy, PromptFactory.Create(PromptFactoryType.Terminal, null, null));
                     ZalreTix1_1.UI.NotificationLogger.Init(profile.Run.Home);
+                    var log = ZalreTix1_1.UI.NotificationLogger.GetLogger();
                     host.ShowMainForm();
                     host.ZalreTixForm.Hide();
                     // the tray's notifications hidden (no tray here): still logged
@@ -471,7 +472,6 @@ namespace ZalreTix.Tests
                     File.WriteAllText(file, "logged");
                     registration.Proxy.FolderService.AddDocument(group.RootFolderId, file, "", "");
                     // the document observer's doc_created, logged by the host; the menu's tools_log_notif lists it
-                    var log = ZalreTix1_1.UI.NotificationLogger.GetLogger();
                     for (int i = 0; i < 300 && !log.GetNotificationsAt(DateTime.Now, false).Any(n => n.Text.Contains("Logged.txt")); i++)
                         System.Threading.Thread.Sleep(100);
                     MenuBuilder menu = host.ZalreTixForm.Controls.OfType<SEUIMain>().Single().NavigationMenu;
