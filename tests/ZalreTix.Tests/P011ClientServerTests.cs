@@ -448,6 +448,7 @@ namespace ZalreTix.Tests
         {
             using (var host = new SESrv())
             {
+                XGroup group = null;
                 try
                 {
                     // the start the server sends once its checks pass (StartUpCompleted; this server stays in its
@@ -462,31 +463,33 @@ namespace ZalreTix.Tests
                     PMZalreTix.Root = new PMZalreTix(registration.ClientObserver, registration.Proxy, PromptFactory.Create(PromptFactoryType.Terminal, null, null));
                     ZalreTix1_1.UI.NotificationLogger.Init(profile.Run.Home);
                     var log = ZalreTix1_1.UI.NotificationLogger.GetLogger();
-                    host.ShowMainForm();
-                    host.ZalreTixForm.Hide();
                     // the tray's notifications hidden (no tray here): still logged
                     host.NotificationsEnabled = false;
                     XPeer me = registration.Proxy.PeerService.GetLocalPeer();
-                    XGroup group = registration.Proxy.GroupService.CreateGroup("Logged", "", XGroupType.Normal, new List<Guid> { me.Id }, me.Id, "", false, null, null);
+                    group = registration.Proxy.GroupService.CreateGroup("Logged", "", XGroupType.Normal, new List<Guid> { me.Id }, me.Id, "", false, null, null);
                     string file = Path.Combine(profile.Run.Home, "Logged.txt");
                     File.WriteAllText(file, "logged");
                     registration.Proxy.FolderService.AddDocument(group.RootFolderId, file, "", "");
-                    // the document observer's doc_created, logged by the host; the menu's tools_log_notif lists it
+                    // the document observer's doc_created, logged by the host; the window's tools_log_notif lists it
                     for (int i = 0; i < 300 && !log.GetNotificationsAt(DateTime.Now, false).Any(n => n.Text.Contains("Logged.txt")); i++)
                         System.Threading.Thread.Sleep(100);
+                    host.ShowMainForm();
+                    host.ZalreTixForm.Hide();
                     MenuBuilder menu = host.ZalreTixForm.Controls.OfType<SEUIMain>().Single().NavigationMenu;
                     ((ToolStripMenuItem)menu.GetMenu("tools")).DropDownItems["tools_log_notif"].PerformClick();
                     var window = Application.OpenForms.OfType<Com.EltaNex.Logger.NotificationLoggerForm>().Single();
                     var list = (CheckedListBox)window.Controls.Find("notifList", true).Single();
                     Assert.Contains(list.Items.Cast<Com.DrareNor.Logger.Notification>(), n => n.Text.Contains("Logged.txt"));
                     window.Close();
-                    registration.Proxy.GroupService.Drop(group.Id);
                 }
                 finally
                 {
                     if (host.ZalreTixForm != null)
                         host.ZalreTixForm.Dispose();
                     Release(host);
+                    // the window and the observer gone: the group dropped
+                    if (group != null)
+                        ZalreTix.Client.Remoting.RemoteServerProxy.Instance.GroupService.Drop(group.Id);
                 }
             }
         }
