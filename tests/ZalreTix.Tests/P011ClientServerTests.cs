@@ -447,6 +447,8 @@ namespace ZalreTix.Tests
                     // notification log's folder, its window
                     var registration = (Registration)typeof(SESrv).GetField("registration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host);
                     typeof(Registration).GetField("Registered", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(registration, null);
+                    // nor the host's answer to the licence request (its box would stay open on a remoting thread)
+                    typeof(Registration).GetField("LicenseRequired", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(registration, null);
                     registration.Start2();
                     typeof(Registration).GetMethod("RegisterEventsBeforeStart", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(registration, new object[] { false });
                     typeof(SESrv).GetField("proxy", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, registration.Proxy);
