@@ -522,15 +522,9 @@ namespace ZalreTix.Tests
             if (scenario == "validate")
             {
                 // Team with a document checked out, changed and checked in: its first release validated
-                IGroup team = TeamWithNotes();
-                IDocument doc = team.RootFolder.Documents[0];
+                IDocument doc = NotesCheckedIn();
                 ZalreTix1_1.Explorer.Nodes.Grp.DocumentNode node = ZalreTix1_1.Explorer.Nodes.Grp.DocumentNode.CreateItem(doc);
                 List<UIItemNode> sel = new List<UIItemNode> { node };
-                node.ExecuteVerb(UIMenuItemVerb.MAIN_MENU_EDIT_MODIFY, sel, window.Handle);
-                Wait(() => doc.IsCheckOutByPeer(me.Id));
-                File.WriteAllText(doc.FullPath, "the harbour project, v2");
-                node.ExecuteVerb(UIMenuItemVerb.MAIN_MENU_EDIT_CHECKIN, sel, window.Handle);
-                Wait(() => !doc.IsCheckedOut && doc.ReleaseHistory.Count == 2);
                 IRelease first = doc.ReleaseHistory.Cast<IRelease>().OrderBy(r => r.Sequence).First();
                 ZalreTix1_1.Explorer.Nodes.Grp.ReleaseNode rel = ZalreTix1_1.Explorer.Nodes.Grp.ReleaseNode.CreateItem(first);
                 UIMenuItem menu = new UIMenuItem();
@@ -545,15 +539,9 @@ namespace ZalreTix.Tests
             {
                 // Team with a document checked out, changed and checked in, checked out again and
                 // the check-out undone from its menu: the file holds the checked-in content
-                IGroup team = TeamWithNotes();
-                IDocument doc = team.RootFolder.Documents[0];
+                IDocument doc = NotesCheckedIn();
                 ZalreTix1_1.Explorer.Nodes.Grp.DocumentNode node = ZalreTix1_1.Explorer.Nodes.Grp.DocumentNode.CreateItem(doc);
                 List<UIItemNode> sel = new List<UIItemNode> { node };
-                node.ExecuteVerb(UIMenuItemVerb.MAIN_MENU_EDIT_MODIFY, sel, window.Handle);
-                Wait(() => doc.IsCheckOutByPeer(me.Id));
-                File.WriteAllText(doc.FullPath, "the harbour project, v2");
-                node.ExecuteVerb(UIMenuItemVerb.MAIN_MENU_EDIT_CHECKIN, sel, window.Handle);
-                Wait(() => !doc.IsCheckedOut && doc.ReleaseHistory.Count == 2);
                 answers["doc_checkout_cancel"] = "Button.Yes";
                 node.ExecuteVerb(UIMenuItemVerb.MAIN_MENU_EDIT_MODIFY, sel, window.Handle);
                 Wait(() => doc.IsCheckOutByPeer(me.Id));
@@ -701,6 +689,22 @@ namespace ZalreTix.Tests
             ZalreTix1_1.Explorer.ExplorerManager.FolderUILogic.AddFilesAndFolders(window.Handle, new List<string> { notes }, team.RootFolder.Id);
             Wait(() => seen.Contains("dialog Message.CheckInConfirm"));
             return team;
+        }
+
+        /// <summary>
+        /// Team's notes.txt checked out from its menu, changed and checked in (release 2).
+        /// </summary>
+        static IDocument NotesCheckedIn()
+        {
+            IDocument doc = TeamWithNotes().RootFolder.Documents[0];
+            ZalreTix1_1.Explorer.Nodes.Grp.DocumentNode node = ZalreTix1_1.Explorer.Nodes.Grp.DocumentNode.CreateItem(doc);
+            List<UIItemNode> sel = new List<UIItemNode> { node };
+            node.ExecuteVerb(UIMenuItemVerb.MAIN_MENU_EDIT_MODIFY, sel, window.Handle);
+            Wait(() => doc.IsCheckOutByPeer(me.Id));
+            File.WriteAllText(doc.FullPath, "the harbour project, v2");
+            node.ExecuteVerb(UIMenuItemVerb.MAIN_MENU_EDIT_CHECKIN, sel, window.Handle);
+            Wait(() => !doc.IsCheckedOut && doc.ReleaseHistory.Count == 2);
+            return doc;
         }
 
         /// <summary>
