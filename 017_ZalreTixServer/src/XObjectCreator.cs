@@ -371,7 +371,8 @@ namespace ZalreTix.Server
                                   PublicKey = peer.PublicKey,
                                   Properties = peer.Properties,
                                   IsOnline = peer.IsOnline,
-                                  Characteristics = CreateCharacteristics(peer.Characteristics),
+                                  // an online peer is a connected one (the flag the client reads)
+                                  Characteristics = CreateCharacteristics(peer.Characteristics | (peer.IsOnline ? PeerCharacteristic.Connected : 0)),
                                   IsDeleted = peer.IsDeleted,
                                   IsDbObject = isDbObject,
                                   TempCertif = peer.TempCertif

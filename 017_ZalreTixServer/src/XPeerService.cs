@@ -481,9 +481,11 @@ namespace ZalreTix.Server
             foreach (Guid pid in pids)
                 peers.Add(PeerService.LoadPeerById(pid));
 
-            // The conference message is created with the local peer as its author.
+            // The conference message is created with the local peer as its author, and sent to each
+            // peer of the conference (a line runs on the addressed peer only).
             Com.EltaNex.Common.CalneDex.SEConference.SEConfMessage msg = Com.EltaNex.Common.CalneDex.SEConference.SEConfFactory.CreateMessage(message, PeerService.Local);
-            PeerService.Local.SendMessage(cid, peers, msg);
+            foreach (IPeer p in peers)
+                p.SendMessage(cid, peers, msg);
         }
         #endregion
 

@@ -272,13 +272,17 @@ namespace Com.EltaNex.Common.VirtualSpaceService
         }
 
         // Singleton pattern implementation
-        private static IVirtualSpaceRemotingMethods m_instance = new VirtualSpaceRemotingProxy();
+        private static IVirtualSpaceRemotingMethods m_instance;
+        private static bool m_stub;
 
         /// <summary>
-        /// Returns the one instance created at type initialisation; it is never replaced.
+        /// Returns the one instance; made again once the stub is registered (VirtualSpaceManager.Init):
+        /// one made before (an object used before the space is initialised) is local and sends nothing.
         /// </summary>
         public static IVirtualSpaceRemotingMethods Get()
         {
+            if (m_instance == null || (!m_stub && (m_stub = System.Runtime.Remoting.RemotingConfiguration.IsWellKnownClientType(typeof(VirtualSpaceRemotingProxy)) != null)))
+                m_instance = new VirtualSpaceRemotingProxy();
             return m_instance;
         }
     }

@@ -55,7 +55,7 @@ namespace Com.EltaNex.Common.VirtualSpaceService
         /// implementing IVirtualSpaceRemotingMethods
         /// </summary>
         /// <see cref="IVirtualSpaceRemotingMethods"/>
-        private readonly IVirtualSpaceRemotingMethods m_proxy;
+        private IVirtualSpaceRemotingMethods m_proxy;
 
         /// <summary>
         /// The object that is intercepted by this sink
@@ -260,6 +260,8 @@ namespace Com.EltaNex.Common.VirtualSpaceService
 
             Guid group = Guid.Empty;
             Guid pid = Guid.Empty;
+            // the proxy as it is now (a sink made before the space was initialised holds a local one)
+            m_proxy = VirtualSpaceRemotingProxySingleton.Get();
 
             MessageHeader header = new MessageHeader(mid, (byte)PaquetKind.CausalPaquet, Data.PeerId, group, pid, CausalEventType.Remote|CausalEventType.Identified);
 

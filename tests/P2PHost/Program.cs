@@ -27,7 +27,7 @@ namespace ZalreTix.Tests
     /// database in folder/a (folder/b), networking started as the program starts it, listening on a
     /// free port of 127.0.0.1; each writes "id port" to folder/&lt;a|b&gt;.id and reads the other's.
     /// A then meets B through PeerMonitor (as the monitor does) and runs the scenario; each peer prints
-    /// its links (SEP2PConnectionManager.Dump) and "RESULT ".
+    /// its links (SEP2PConnectionManager.Dump) and "RESULT ". Scenario "conference": B alone, started by ServerHost --peer.
     /// </summary>
     static class P2PHost
     {
@@ -78,6 +78,8 @@ namespace ZalreTix.Tests
                 Team(root, isB, other, seen);
             else if (scenario == "message")
                 Messages(root, dir, isB, other, seen);
+            else if (scenario == "conference")
+                Conference(root, other, seen);
             else
                 Thread.Sleep(3000);
             StringWriter links = new StringWriter();
@@ -273,6 +275,22 @@ namespace ZalreTix.Tests
             if (view != null)
                 tray.Invoke((MethodInvoker)delegate { shown = view.ConferenceData.MessagesReceived.FindAll(m => "hello conf".Equals(m.MessageContent)).Count; });
             seen.Add("shown " + shown);
+        }
+
+        /// <summary>
+        /// B only, beside a server (ServerHost --peer): takes the server's peer as accepted, prints each conference
+        /// line it is told of, and ends with the first one (or once the server is done).
+        /// </summary>
+        static void Conference(string root, Guid other, List<string> seen)
+        {
+            Accepted(root, true, other);
+            PeerServiceSingleton.Get().SEConfMessageReceived += delegate(object s, SEConfMessageArgs e)
+            {
+                Console.WriteLine("conf:" + e.Message.MessageContent);
+                lock (seen) seen.Add("conf:" + e.Message.MessageContent + (e.Message.FromPeer.Id == other ? " from a" : ""));
+            };
+            for (int i = 0; i < 9000 && seen.Count == 0 && !File.Exists(Path.Combine(root, "a.done")); i++)
+                Thread.Sleep(100);
         }
 
         /// <summary>

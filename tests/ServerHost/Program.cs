@@ -30,6 +30,8 @@ namespace ZalreTix.Tests
     /// what Explorer printed. ServerHost &lt;data folder&gt; --client [seconds]: the newer client's window
     /// (Client/ZalreTix.exe) instead, left open the given seconds (default 30), then ended. ServerHost
     /// &lt;data folder&gt; --mail &lt;SMTP port&gt;: the mail plug-in's digest of another peer's changes (below).
+    /// A last "--peer" (--client seconds --peer) adds the peer "b" to Team (SecondPeer); ServerHost &lt;data folder&gt;
+    /// --peer &lt;line&gt;: the line said in a conference of Team's members, without a window.
     /// </summary>
     static class ServerHost
     {
@@ -51,12 +53,15 @@ namespace ZalreTix.Tests
             context.CreateDatabase(wan ? "bob" : "alice", "a@x.test", "at the office", data, "pw", wan, false);
             if (wan)
                 Wan(context, args[2], args[3], wanFailed);
+            // --peer: a second peer "b" (out/P2PHost.exe, another process), known and linked, member of Team
+            bool peer = Array.IndexOf(args, "--peer") > 0;
+            Guid b = peer ? SecondPeer(context, args[0]) : Guid.Empty;
 
             RemoteServer server = context.RemoteServer;
             XPeer me = server.PeerService.GetLocalPeer();
             // for the window a moderated group: its moderator (alice) is offered the recycle bin's restore
             XGroupType type = args.Length > 1 && args[1] == "--client" ? XGroupType.Moderated : XGroupType.Normal;
-            XGroup team = server.GroupService.CreateGroup("Team", "", type, new List<Guid> { me.Id }, me.Id, "", false, null, null);
+            XGroup team = server.GroupService.CreateGroup("Team", "", type, peer ? new List<Guid> { me.Id, b } : new List<Guid> { me.Id }, me.Id, "", false, null, null);
             XFolder plans = server.FolderService.AddFolder(team.RootFolderId, "Plans", "", "");
             foreach (string name in new[] { "a.txt", "b.txt" })
             {
@@ -102,6 +107,21 @@ namespace ZalreTix.Tests
                 Process.GetCurrentProcess().Kill();
             }
 
+            // --peer <line>: the line said in a conference of Team's members, as the client's conference sends it;
+            // b prints what it got
+            if (args.Length > 2 && args[1] == "--peer")
+            {
+                // b as the group's conference view reads it: online (offered) or not
+                XPeer online = new List<XPeer>(server.GroupService.GetPeers(team.Id)).Find(p => p.Id == b);
+                Console.WriteLine("RESULT a b up " + ((online.Characteristics & XPeerCharacteristics.IsUp) != 0));
+                server.PeerService.SendMessage(Guid.NewGuid(), new List<Guid> { me.Id, b }, args[2]);
+                for (int i = 0; i < 300 && !File.Exists(Path.Combine(args[0], "b.done")); i++)
+                    Thread.Sleep(100);
+                File.WriteAllText(Path.Combine(args[0], "a.done"), "");
+                Thread.Sleep(1000);
+                Process.GetCurrentProcess().Kill();
+            }
+
             // --client: the plug-ins started as the Started state does (the client's settings window shows their pages)
             if (args.Length > 1 && args[1] == "--client" && PluginsManager.InitAllPlugins())
                 PluginsManager.LoadAllPlugins(server);
@@ -110,7 +130,7 @@ namespace ZalreTix.Tests
             string options = string.Concat(Array.ConvertAll(args, a => " \"" + a + "\"")).Substring(args[0].Length + 3);
             bool client = args.Length > 1 && args[1] == "--client";
             // the window behind the checks: the Started state's networking and search engine
-            if (client)
+            if (client && !peer)
                 ZalreTix.Server.State.Concrete.StartedState.StartNetworking(context);
             // the profile's folder the server recorded (HKCU DATA) written out now for the program started next
             // (Mono writes a changed key some seconds later; a process reading it before finds none)
@@ -125,9 +145,36 @@ namespace ZalreTix.Tests
                     explorer.Kill();
                 Console.WriteLine(output.Result + error.Result);
             }
+            File.WriteAllText(Path.Combine(args[0], "a.done"), "");
             Console.Out.Flush();
             // the server's channels and threads would keep the process: the run ends here
             Process.GetCurrentProcess().Kill();
+        }
+
+        /// <summary>
+        /// The server's networking (the Started state's), then the peer "b" started in out/P2PHost.exe's "conference"
+        /// scenario in the folder: each writes "id port" and its public key there (as P2PHost's peers do), each
+        /// takes the other as an accepted peer seen on 127.0.0.1. Returns b's id once linked.
+        /// </summary>
+        static Guid SecondPeer(ServerStateContext context, string root)
+        {
+            ZalreTix.Server.State.Concrete.StartedState.StartNetworking(context);
+            File.WriteAllText(Path.Combine(root, "a.pk"), PeerServiceSingleton.Get().Local.PublicKey);
+            File.WriteAllText(Path.Combine(root, "a.id"), Data.PeerId + " " + BTServiceSingleton.Init(null).Settings.ListenPort);
+            string outDir = Path.GetDirectoryName(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location));
+            Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(outDir, "P2PHost.exe") + "\" \"" + root + "\" conference b") { UseShellExecute = false });
+            string bid = Path.Combine(root, "b.id");
+            for (int i = 0; i < 600 && !File.Exists(bid); i++)
+                Thread.Sleep(100);
+            string[] o = File.ReadAllText(bid).Split(' ');
+            IPeer b = PeerServiceSingleton.Get().CreatePeer(new Guid(o[0]), "b", "", "peer", File.ReadAllText(Path.Combine(root, "b.pk")));
+            b.Characteristics |= SEInterfaces.PeerCharacteristic.INSTALLED;
+            b.CommitLocally();
+            PeerMonitor.PeerWasSeen(b.Id, new byte[] { 127, 0, 0, 1 }, int.Parse(o[1]), NetworkType.LAN);
+            PeerMonitor.MonitorPeer(b.Id);
+            for (int i = 0; i < 100 && SEP2PConnectionManager.Instance.SynchroConnectionCount == 0; i++)
+                Thread.Sleep(100);
+            return b.Id;
         }
 
         /// <summary>

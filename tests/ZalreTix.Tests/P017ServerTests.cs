@@ -372,5 +372,18 @@ namespace ZalreTix.Tests
                 relay.Stop();
             }
         }
+
+        // ServerHost --peer: a second peer (P2PHost) linked on 127.0.0.1 and member of Team; the line said as the
+        // client's conference says it reaches it (sent to each peer of the conference, pushed by the server's core on
+        // the profile's first run), and the member online is offered, as the group's conference view reads it
+        [Fact]
+        public void ConferenceLine_ReachesTheOtherMember_OfferedOnline()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "p017conf" + Guid.NewGuid().ToString("N"))).FullName;
+            Process server = Start("ServerHost.exe", "\"" + dir + "\" --peer \"hello b\"", dir, Path.Combine(ProgramRunner.OutDir, "Server"));
+            string result = Result(server, server.StandardOutput.ReadToEndAsync());
+            Assert.Contains("RESULT a b up True\n", result);
+            Assert.Contains("\nRESULT b linked|conf:hello b from a\n", result);
+        }
     }
 }
