@@ -281,8 +281,15 @@ namespace Com.EltaNex.Common.VirtualSpaceService
         /// </summary>
         public static IVirtualSpaceRemotingMethods Get()
         {
-            if (m_instance == null || (!m_stub && (m_stub = System.Runtime.Remoting.RemotingConfiguration.IsWellKnownClientType(typeof(VirtualSpaceRemotingProxy)) != null)))
-                m_instance = new VirtualSpaceRemotingProxy();
+            if (!m_stub)
+            {
+                bool stub = System.Runtime.Remoting.RemotingConfiguration.IsWellKnownClientType(typeof(VirtualSpaceRemotingProxy)) != null;
+                if (m_instance == null || stub)
+                {
+                    m_instance = new VirtualSpaceRemotingProxy();
+                    m_stub = stub;
+                }
+            }
             return m_instance;
         }
     }
