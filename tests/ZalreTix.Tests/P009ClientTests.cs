@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using ZalreTix.Client.Commands;
@@ -9,6 +10,7 @@ using ZalreTix.Client.UIAdapters;
 using ZalreTix.Client.UIAdapters.WinForms;
 using ZalreTix.Explorer;
 using ZalreTix.Explorer.Views;
+using ZalreTix.Forms.Configuration;
 using ZalreTix.Wizard;
 using ZalreTix.Wizard.Steps;
 using ZalreTix.Client.Remoting;
@@ -64,6 +66,31 @@ namespace ZalreTix.Tests
             Assert.Equal(10, views.PreviousList.Count());
             Assert.Equal("t21", header.HeaderText);
             views.Dispose();
+        }
+
+        [Fact]
+        public void AboutView_ShowsTheShippedAboutTextWithTheVersion()
+        {
+            // the text as the view fills it (the licence fields need the server)
+            var view = new SEAboutView();
+            typeof(SEAboutView).GetMethod("FillAboutTextBox", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, null);
+            Assert.Contains(typeof(SEAboutView).Assembly.GetName().Version + " [", view.Controls.Find("txtAbout", true).Single().Text);
+        }
+
+        [Fact]
+        public void SettingsWindow_ShowsTheSelectedTabsOwnPage()
+        {
+            // pages registered as the open window does: the last one is selected, and its page is the one shown
+            var settings = new SettingUI();
+            using (var window = new Form { Controls = { settings } })
+            {
+                window.Show();
+                settings.RegisterPlugins(new ConfigExtensionPlugin());
+                settings.RegisterPlugins(new ConfigProxyPlugin());
+                var tabs = (TabControl)settings.Controls.Find("tabSettingUI", true).Single();
+                Assert.Equal(0, tabs.SelectedIndex);
+                Assert.Equal(new[] { true, false }, tabs.TabPages.Cast<TabPage>().Select(p => p.Visible));
+            }
         }
     
         [Fact]

@@ -44,6 +44,8 @@ namespace ZalreTix.Forms.Configuration
             tabPage.Controls.Add(plugin.UIControl);
             plugin.FillUI();
             plugin.StateChanged += ChangeState;
+            // Windows moves the selection to the page pushed to 1; Mono keeps 0 and its page shown, so it is left first
+            tabSettingUI.DeselectTab(0);
             tabSettingUI.SelectedIndex = 0;
         }
 
