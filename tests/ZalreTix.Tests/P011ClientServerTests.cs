@@ -382,6 +382,41 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void UndoCheckOut_AfterAForcedSynchronisation_PutsTheFileBackToItsText_AlsoOnceTheReferenceIsRebuilt()
+        {
+            WithClient(root =>
+            {
+                Guid me = root.PeerService.GetLocalPeer().Id;
+                XGroup team = root.GroupService.CreateGroup("Synced", "", XGroupType.Normal, new List<Guid> { me }, me, "", false, null, null);
+                string file = Path.Combine(profile.Run.Home, "c.txt");
+                File.WriteAllText(file, "first words");
+                var before = Directory.GetFiles(profile.Run.DataPath, "*.ct", SearchOption.AllDirectories);
+                XDocument added = root.FolderService.AddDocument(team.RootFolderId, file, "", "");
+                var ids = new List<Guid> { added.Id };
+                Func<string> editedAndUndone = () =>
+                {
+                    root.DocumentService.CheckOut(added.Id, Guid.Empty, "edit");
+                    File.WriteAllText(root.DocumentService.GetStoragePath(added.Id), "an edit");
+                    root.DocumentService.UndoCheckOut(added.Id);
+                    return File.ReadAllText(root.DocumentService.GetStoragePath(added.Id));
+                };
+                // Menu.ForceSynchro.File, Menu.ChkOut, an edit, Menu.UndoChkOut: the check keeps the first release's
+                // backward delta (moved aside when the document was added)
+                root.DocumentService.AskForSynchronizationFor(ids);
+                Assert.Equal("first words", editedAndUndone());
+
+                // the reference's content lost (the file beside the first release's own): the check rebuilds
+                // it from the first release, and the next forced synchronisation keeps it
+                foreach (string ct in Directory.GetFiles(profile.Run.DataPath, "*.ct", SearchOption.AllDirectories).Except(before))
+                    if (Path.GetFileNameWithoutExtension(ct) != added.Id.ToString())
+                        File.Delete(ct);
+                root.DocumentService.AskForSynchronizationFor(ids);
+                root.DocumentService.AskForSynchronizationFor(ids);
+                Assert.Equal("first words", editedAndUndone());
+            });
+        }
+
+        [Fact]
         public void MonitoringPane_FollowsTheServersPeerAndNetworkEvents()
         {
             SESrv host = StartedHost();

@@ -263,6 +263,7 @@ namespace Com.EltaNex.Common.CalneDex
 
 				// In the case where the first release is deleted, its content is destroyed too.
 				DbManager.Move(tr, r.Id, newDoc0, true);
+				DbManager.AddContent(tr, newDoc0, r.DocumentSignature, (int)r.DocumentSize);
 				rV0.BackwardDeltaId = newDoc0;
 				rV0.Characteristics |= RelCharact.Reference;
 				rV0.IsComplete = true;

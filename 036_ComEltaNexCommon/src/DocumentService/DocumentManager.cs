@@ -3359,6 +3359,7 @@ namespace Com.EltaNex.Common.DocumentService
 									output.Flush();
 								}
 							}
+							DbManager.AddContent(null, v0.BackwardDeltaId, v0.DocumentSignature, (int)v0.DocumentSize);
 							v0.Characteristics |= RelCharact.IsLocal;
 						}
 						else
