@@ -434,6 +434,46 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void WindowMenu_CheckedOutList_ListsTheCheckedOutDocumentOfAllGroups_AndAnotherViewOpensAfterIt()
+        {
+            SESrv host = StartedHost();
+            XGroup group = null;
+            try
+            {
+                PMZalreTix root = PMZalreTix.Root;
+                Guid me = root.PeerService.GetLocalPeer().Id;
+                group = root.GroupService.CreateGroup("Desk", "", XGroupType.Normal, new List<Guid> { me }, me, "", false, null, null);
+                string file = Path.Combine(profile.Run.Home, "Desk.txt");
+                File.WriteAllText(file, "desk");
+                root.DocumentService.CheckOut(root.FolderService.AddDocument(group.RootFolderId, file, "", "").Id, Guid.Empty, "edit");
+                for (int i = 0; i < 100 && !PMGroup.IsAccepted(group.Id); i++)
+                    System.Threading.Thread.Sleep(100);
+                host.ShowMainForm();
+                host.ZalreTixForm.Hide();
+                SEUIMain main = host.ZalreTixForm.Controls.OfType<SEUIMain>().Single();
+                var grp = (ToolStripMenuItem)main.NavigationMenu.GetMenu("grp");
+                // the group's view as the tree loads it, then another: the group's view is closed, kept in the history
+                ISEItemNode desk = ZalreTixNodeFactory.Create(new PMGroup(group));
+                main.LoadView(desk.GetViewProperties(ViewType.Default));
+                grp.DropDownItems["grp_find"].PerformClick();
+                grp.DropDownItems["grp_chk_out_file"].PerformClick();
+                ListView list = Field<SEListView>(main.ViewManager.CurrentView, "seListView1").ListView;
+                Assert.Equal("Desk.txt", Assert.Single(list.Items.Cast<ListViewItem>()).Text);
+                // the group's view again: the open views are compared with it by their nodes' Id
+                main.LoadView(desk.GetViewProperties(ViewType.Default));
+                Assert.Equal("Desk", main.ViewManager.CurrentView.Properties.Title);
+            }
+            finally
+            {
+                if (host.ZalreTixForm != null)
+                    host.ZalreTixForm.Dispose();
+                if (group != null)
+                    PMZalreTix.Root.GroupService.Drop(group.Id);
+                Release(host);
+            }
+        }
+
+        [Fact]
         public void Host_OnceStarted_LogsTheServersNotification_AndItsNotificationLogListsIt()
         {
             using (var host = new SESrv())

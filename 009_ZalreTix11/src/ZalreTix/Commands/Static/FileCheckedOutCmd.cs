@@ -12,9 +12,9 @@ namespace ZalreTix.Commands.Static
     {
         public void Execute(object param)
         {
-            // A node built with a null argument stands for no particular folder, so the view lists
-            // checked-out files across all of them.
-            NotSyncDocumentNode node = new NotSyncDocumentNode(null);
+            // A node built with a null parent stands for no particular folder, so the view lists
+            // checked-out files across all groups (the cast picks the parent constructor).
+            NotSyncDocumentNode node = new NotSyncDocumentNode((ZalreTix.Client.PM.IPMObject)null);
 
             // Create view property
             SEViewProperty viewProperty = new SEViewProperty(typeof(SEFileCheckedOut), node, null, LocalizedString.Get("Menu.ChkOutFiles"), null, ViewType.CheckoutView);
