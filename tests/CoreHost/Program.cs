@@ -17,6 +17,7 @@ using Com.EltaNex.Common.Global;
 using Com.EltaNex.Common.GroupService;
 using Com.EltaNex.Common.P2P;
 using Com.EltaNex.Common.PeerService;
+using Com.EltaNex.Common.ToolBox.Security.Cryptography;
 using Com.EltaNex.Common.VirtualSpaceService;
 using SEInterfaces;
 
@@ -47,6 +48,8 @@ namespace ZalreTix.Tests
                 Invite(seen);
             else if (args[1] == "permissions")
                 Permissions(seen);
+            else if (args[1] == "password")
+                Password(seen);
             else
                 Refusals(seen);
             Console.WriteLine("RESULT " + string.Join("|", seen));
@@ -123,6 +126,23 @@ namespace ZalreTix.Tests
             // a right of the document's own wins over the folder's
             PermissionManager.AddOrUpdatePermission(new Permission(d.Id, bob, (1 << (int)RightEnum.Read) | (1 << (int)RightEnum.Delete)));
             seen.Add(PermissionManager.GetPermission(d.Id, SEObjectTypes.Document, bob).hasPerm(RightEnum.Delete).ToString());
+        }
+
+        /// <summary>
+        /// A group with a password, created and joined: its key and IV stored encrypted with the password;
+        /// RealKey and RealIV the clear ones, as the password check decrypts them (043 GroupLogic).
+        /// </summary>
+        static void Password(List<string> seen)
+        {
+            IGroup g = GroupServiceSingleton.Get().CreateGroup("Vault", "", GroupType.NORMAL, new List<IPeer> { me }, null, "harbour123", true);
+            SymmetricAlgorithm sa = SymmetricAlgorithm.Create("RC2");
+            sa.Key = SymmetricHelper.CreatePasswordKey("harbour123", "RC2", "SHA1");
+            byte[] iv = new byte[8];
+            Array.Copy(g.Id.ToByteArray(), iv, 8);
+            sa.IV = iv;
+            seen.Add(g.PasswordRequired + "," + g.AccessGranted + "," + g.IsMember(me));
+            seen.Add(Convert.ToBase64String(SymmetricHelper.DeCryptData(sa, g.Key, 0, g.Key.Length)) == Convert.ToBase64String(g.RealKey) ? "key" : "other key");
+            seen.Add(Convert.ToBase64String(SymmetricHelper.DeCryptData(sa, g.IV, 0, g.IV.Length)) == Convert.ToBase64String(g.RealIV) ? "iv" : "other iv");
         }
 
         static void Invite(List<string> seen)

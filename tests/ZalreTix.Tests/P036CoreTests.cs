@@ -28,6 +28,12 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void GroupWithPassword_IsCreatedAndJoined_ItsRealKeyAndIVAreTheClearOnes()
+        {
+            Assert.Equal("True,True,True|key|iv", Run("password"));
+        }
+
+        [Fact]
         public void GroupWithSecondMember_FolderAndDocumentChangesAreLoggedForIt()
         {
             // folder created (F1), document created (D2), its content (D10), checked out (D4, dropped by the

@@ -22,7 +22,8 @@ namespace Com.EltaNex.Common.GroupService
     /// A working group (t_group), persisted through the object space like Document; the work is
     /// done by GroupManager. Key and IV are the group's symmetric key as stored (encrypted with the
     /// password when one is required); Credit holds the clear key followed by the clear IV once
-    /// known, RealKey and RealIV read it.
+    /// known, RealKey and RealIV read it at the lengths of the group's algorithm (the stored,
+    /// encrypted ones are longer).
     /// </summary>
     [Serializable()]
     internal sealed class Group : IGroup
@@ -117,7 +118,7 @@ namespace Com.EltaNex.Common.GroupService
             {
                 byte[] c = Credit;
                 if (c == null) return null;
-                byte[] k = new byte[m_key.Length];
+                byte[] k = new byte[GroupManager.SYMALGO_KEY_SIZE];
                 Array.Copy(c, 0, k, 0, k.Length);
                 return k;
             }
@@ -129,8 +130,8 @@ namespace Com.EltaNex.Common.GroupService
             {
                 byte[] c = Credit;
                 if (c == null) return null;
-                byte[] iv = new byte[m_iv.Length];
-                Array.Copy(c, m_key.Length, iv, 0, iv.Length);
+                byte[] iv = new byte[GroupManager.SYMALGO_BLOCK_SIZE];
+                Array.Copy(c, GroupManager.SYMALGO_KEY_SIZE, iv, 0, iv.Length);
                 return iv;
             }
         }
