@@ -3,8 +3,12 @@ using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using Com.EltaNex.Common.UI;
+using SEInterfaces.MsgBox;
 using Xunit;
 using ZalreTix.Client;
 using ZalreTix.Client.Commands;
@@ -16,6 +20,7 @@ using ZalreTix.Remote.EventArgument;
 using ZalreTix.Remote.Server;
 using ZalreTix.Client.PM.BackGround;
 using ZalreTix.Client.PM.Task;
+using ZalreTix.Client.Windows;
 
 namespace ZalreTix.Tests
 {
@@ -148,6 +153,58 @@ namespace ZalreTix.Tests
             registration.ClientObserver.Update(EventType.EVT_USER_TRIAL_NERROR_INSTALL, new ZalreTix.Remote.UserActionRequiredArgs(Guid.Empty, EventType.EVT_USER_TRIAL_NERROR_INSTALL));
             Assert.True(required.WaitOne(5000));
             Assert.False(registered);
+        }
+
+        [Fact]
+        public void PasswordBox_AMistypedConfirmation_IsToldInTheHostsMessageBox_AndThePasswordBoxStays()
+        {
+            // the client's start (Program.Main): the host is the message box helper of 005's password box
+            var host = new SESrv();
+            MessageBoxHelper.Init(host);
+            var seen = new List<string>();
+            int step = 0;
+            var timer = new System.Windows.Forms.Timer { Interval = 200 };
+            timer.Tick += delegate
+            {
+                PasswordDialogBox pdb = Application.OpenForms.OfType<PasswordDialogBox>().FirstOrDefault();
+                InfoBoxForm box = Application.OpenForms.OfType<InfoBoxForm>().FirstOrDefault();
+                Func<string, Control> field = name => (Control)typeof(PasswordDialogBox).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pdb);
+                if (step == 1 && box != null)
+                {
+                    seen.Add(box.Title + ":" + box.Message + ":" + pdb.Visible);
+                    box.BeginInvoke((MethodInvoker)((Button)box.AcceptButton).PerformClick);
+                    step++;
+                }
+                else if (step != 1 && pdb != null && box == null)
+                {
+                    // harbour123 twice, the first time mistyped
+                    field("passField").Text = "harbour123";
+                    field("confirmField").Text = step == 0 ? "harbour124" : "harbour123";
+                    // an error of its OK button (no message box helper): seen, the password box closed
+                    pdb.BeginInvoke((MethodInvoker)delegate
+                    {
+                        try { ((Button)field("okBtn")).PerformClick(); }
+                        catch (Exception e) { seen.Add(e.Message); pdb.Close(); }
+                    });
+                    step++;
+                }
+            };
+            try
+            {
+                timer.Start();
+                PasswordBox password = PromptFactory.Create(PromptFactoryType.WinForms, null, null).CreatePasswordBox("Message.ForSecurization");
+                int result = password.ShowNewPasswordDialog(null);
+                Assert.Equal(new[] { "Title.MessageBox.Error:Message.InvalidConfirm:True" }, seen);
+                Assert.Equal(UIResult.OK, result);
+                Assert.Equal("harbour123", password.Password);
+            }
+            finally
+            {
+                timer.Dispose();
+                host.Dispose();
+                typeof(MessageBoxHelper).GetField("helper", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                typeof(SESrv).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            }
         }
     }
 }

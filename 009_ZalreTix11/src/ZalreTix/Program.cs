@@ -12,7 +12,9 @@ namespace ZalreTix
         private static void Main()
         {
             Application.EnableVisualStyles();
-            Application.Run(new SESrv());
+            SESrv srv = new SESrv();
+            SEInterfaces.MsgBox.MessageBoxHelper.Init(srv);
+            Application.Run(srv);
         }
     }
 }

@@ -4,11 +4,13 @@ using System.IO;
 using System.Windows.Forms;
 using Com.EltaNex.Common.Configuration;
 using Com.EltaNex.Common.Localization;
+using SEInterfaces.MsgBox;
 using ZalreTix.Client;
 using ZalreTix.Client.Commands;
 using ZalreTix.Client.PM;
 using ZalreTix.Client.Remoting;
 using ZalreTix.Client.UIAdapters;
+using ZalreTix.Client.Windows;
 using ZalreTix.Commands.Static;
 using ZalreTix.Forms.Conference;
 using ZalreTix.Menus;
@@ -22,8 +24,10 @@ namespace ZalreTix
     /// (ipc://SEIPCChannel/Server) through 011's Registration, and once registered builds the
     /// presentation model (PMZalreTix.Root) with the WinForms prompts and opens the main window
     /// (SEUIMain in ZalreTixForm). The services it hands out are the server's, through the proxy.
+    /// It is also the message box helper of the parts shared with the desktop (005's password box...),
+    /// as the desktop's SESrv is: its boxes are InfoBoxForms.
     /// </summary>
-    public class SESrv : Form, INotifier
+    public class SESrv : MessageBoxHelper, INotifier
     {
         private static SESrv instance;
 
@@ -301,6 +305,29 @@ namespace ZalreTix
             if (ex != null)
                 prompt.ShowError(ex.Message, null);
             Close();
+        }
+
+        public override IWin32Window GetWindow(IntPtr hwnd)
+        {
+            return global::Windows.WindowsHelper.InternalWin32Window.FromHandle(hwnd);
+        }
+
+        protected override IEMessageBox CreateMessageBox()
+        {
+            return new InfoBoxForm();
+        }
+
+        /// <summary>
+        /// Nothing in the client shows the buy-more box (the updater's --upgrade2pro does).
+        /// </summary>
+        protected override Form CreateBuyMoreInfo(string message)
+        {
+            throw new NotSupportedException();
+        }
+
+        protected override string Translate(string key, params string[] args)
+        {
+            return LocalizedString.Get(key, args);
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)

@@ -8,19 +8,23 @@ using Com.EltaNex.Common.ToolBox;
 using ZalreTix.Client.Commands;
 using ZalreTix.Remote.Dto;
 using ZalreTix.Remote.Server;
+using SEInterfaces.MsgBox;
 
 namespace ZalreTix.Client.Windows
 {
     /// <summary>
     /// The WinForms prompt factory's message box: an icon, a message and the caller's buttons.
     /// ReturnValue is the index of the button pressed; closing the box counts as the last button.
+    /// It is also the client's IEMessageBox (037's MessageBoxHelper, SESrv): ClickResult is the value of
+    /// the button pressed, null when the box is closed.
     /// </summary>
-    public class InfoBoxForm : FlashableWindow
+    public class InfoBoxForm : FlashableWindow, IEMessageBox
     {
         protected readonly Label messageLabel = new Label();
         protected readonly PictureBox iconBox = new PictureBox();
         protected readonly FlowLayoutPanel buttonPanel = new FlowLayoutPanel();
         private MessageBoxIcon messageIcon;
+        private object clickResult;
 
         public InfoBoxForm()
         {
@@ -82,6 +86,53 @@ namespace ZalreTix.Client.Windows
                 if (buttons[i].IsDefault || (i == 0 && AcceptButton == null))
                     AcceptButton = button;
             }
+        }
+
+        public Form CurrentForm
+        {
+            get { return this; }
+        }
+
+        public string Title
+        {
+            get { return Text; }
+            set { Text = value; }
+        }
+
+        public object ClickResult
+        {
+            get { return clickResult; }
+        }
+
+        /// <summary>
+        /// A button of the text given (MessageBoxHelper translates it); the first added stands at the left.
+        /// </summary>
+        public Button AddButton(string textKey, object clickResult)
+        {
+            Button button = new Button { Text = textKey, AutoSize = true };
+            button.Click += delegate
+            {
+                this.clickResult = clickResult;
+                DialogResult = DialogResult.OK;
+            };
+            buttonPanel.Controls.Add(button);
+            buttonPanel.Controls.SetChildIndex(button, 0);
+            if (AcceptButton == null)
+                AcceptButton = button;
+            return button;
+        }
+
+        /// <summary>
+        /// No message box of the client is given details.
+        /// </summary>
+        public Button AddDetailButton(string textKey, IList<string> details)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void DoLayout()
+        {
+            PerformLayout();
         }
     }
 
