@@ -469,6 +469,38 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void FolderView_ListsTheDocumentAndTheFolderAddedToIt_ThroughTheObserver()
+        {
+            SESrv host = StartedHost();
+            var proxy = ZalreTix.Client.Remoting.RemoteServerProxy.Instance;
+            Guid me = proxy.PeerService.GetLocalPeer().Id;
+            XGroup shelf = proxy.GroupService.CreateGroup("Shelf", "", XGroupType.Normal, new List<Guid> { me }, me, "", false, null, null);
+            try
+            {
+                // the window on a group's folder (Plans selected), then Menu.Add.File's addition and Menu.New.Dir's
+                host.ShowMainForm();
+                host.ZalreTixForm.Hide();
+                SEUIMain main = host.ZalreTixForm.Controls.OfType<SEUIMain>().Single();
+                XFolder plans = proxy.FolderService.AddFolder(shelf.RootFolderId, "Plans", "", "");
+                main.ViewManager.Load(ZalreTixNodeFactory.Create(PMZalreTix.Root.CreatePMFolder(plans.Id, false)).GetViewProperties(ViewType.Default), PMZalreTix.Root.PromptFactory);
+                string file = Path.Combine(profile.Run.Home, "Listed.txt");
+                File.WriteAllText(file, "listed");
+                proxy.FolderService.AddDocument(plans.Id, file, "", "");
+                proxy.FolderService.AddFolder(plans.Id, "Drafts", "", "");
+                var list = (ListView)main.ViewManager.CurrentView.Controls.Find("listView1", true).Single();
+                for (int i = 0; i < 300 && list.Items.Count < 2; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(100); }
+                Assert.Equal(new[] { "Drafts", "Listed.txt" }, list.Items.Cast<ListViewItem>().Select(i => i.Text).OrderBy(t => t));
+            }
+            finally
+            {
+                if (host.ZalreTixForm != null)
+                    host.ZalreTixForm.Dispose();
+                Release(host);
+                proxy.GroupService.Drop(shelf.Id);
+            }
+        }
+
+        [Fact]
         public void Host_OnceStarted_LogsTheServersNotification_AndItsNotificationLogListsIt()
         {
             using (var host = new SESrv())

@@ -555,13 +555,13 @@ namespace ZalreTix
                 TreeNodeBag.AddNode(bag.TreeNode, folderNode, e.Style);
 
             // The new folder goes only into an open view of its parent. A trash folder is added to
-            // TrashBin or Folder views, and any other folder only to views that are neither, which
+            // TrashBin or TrashDirectory views, and any other folder only to views that are neither, which
             // keeps trash items out of the normal content view and normal folders out of the bin.
             viewManager.AddItemNode(folderNode, view => view != null && view.ItemNode != null
                 && view.ItemNode.Id == e.Child.ParentId
                 && (e.Child is PMTrashFolder ?
-                    view.ItemNode.NodeType == SEItemNodeType.TrashBin || view.ItemNode.NodeType == SEItemNodeType.Folder :
-                  !(view.ItemNode.NodeType == SEItemNodeType.TrashBin || view.ItemNode.NodeType == SEItemNodeType.Folder))); 
+                    view.ItemNode.NodeType == SEItemNodeType.TrashBin || view.ItemNode.NodeType == SEItemNodeType.TrashDirectory :
+                  !(view.ItemNode.NodeType == SEItemNodeType.TrashBin || view.ItemNode.NodeType == SEItemNodeType.TrashDirectory))); 
         }
 
 
@@ -647,12 +647,12 @@ namespace ZalreTix
             ISEItemNode documentNode = Explorer.ZalreTixNodeFactory.Create(e.Child);
             
             // The same placement rule as for folders: a trash document is added only to TrashBin
-            // or Folder views of its parent, and any other document only to the parent's other
+            // or TrashDirectory views of its parent, and any other document only to the parent's other
             // views.
             viewManager.AddItemNode(documentNode, view => view != null && view.ItemNode != null && view.ItemNode.Id == e.Child.ParentId
                 && (e.Child is PMTrashDocument ?
-                   view.ItemNode.NodeType == SEItemNodeType.TrashBin || view.ItemNode.NodeType == SEItemNodeType.Folder :
-                 !(view.ItemNode.NodeType == SEItemNodeType.TrashBin || view.ItemNode.NodeType == SEItemNodeType.Folder)));
+                   view.ItemNode.NodeType == SEItemNodeType.TrashBin || view.ItemNode.NodeType == SEItemNodeType.TrashDirectory :
+                 !(view.ItemNode.NodeType == SEItemNodeType.TrashBin || view.ItemNode.NodeType == SEItemNodeType.TrashDirectory)));
         }
 
         private void Root_DocumentDelete(object sender, PMDocumentArgs e)
