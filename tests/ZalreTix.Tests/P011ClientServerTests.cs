@@ -441,9 +441,6 @@ namespace ZalreTix.Tests
             {
                 // the window as SESrv builds it: the menu handed to SEUIMain through MenuBuilder
                 host.ShowMainForm();
-                // hidden (no message loop runs here): Mono's TabControl, painted while ViewManager moves a
-                // tab during its DoEvents, asks for a removed page
-                host.ZalreTixForm.Hide();
                 SEUIMain main = host.ZalreTixForm.Controls.OfType<SEUIMain>().Single();
                 MenuBuilder menu = main.NavigationMenu;
                 ToolStripItem back = menu.GetMenu("nav_back"), next = menu.GetMenu("nav_next");
@@ -459,6 +456,31 @@ namespace ZalreTix.Tests
                 next.PerformClick();
                 Assert.Equal("Menu.Find.User", main.ViewManager.CurrentView.Properties.Title);
                 Assert.False(next.Enabled);
+            }
+            finally
+            {
+                if (host.ZalreTixForm != null)
+                    host.ZalreTixForm.Dispose();
+                Release(host);
+            }
+        }
+
+        [Fact]
+        public void WindowMenu_NewGroupAgainAfterAnotherView_ShowsItsPanel_TheWindowShown()
+        {
+            SESrv host = StartedHost();
+            try
+            {
+                host.ShowMainForm();
+                SEUIMain main = host.ZalreTixForm.Controls.OfType<SEUIMain>().Single();
+                var grp = (ToolStripMenuItem)main.NavigationMenu.GetMenu("grp");
+                // the panel's page, hidden behind another view, moved last: its name field selected once shown
+                grp.DropDownItems["grp_new"].PerformClick();
+                grp.DropDownItems["grp_find"].PerformClick();
+                grp.DropDownItems["grp_new"].PerformClick();
+                Application.DoEvents();
+                Assert.IsType<SEGroupPanelView>(main.ViewManager.CurrentView);
+                Assert.True(Field<TextBox>(main.ViewManager.CurrentView, "groupName").Focused);
             }
             finally
             {

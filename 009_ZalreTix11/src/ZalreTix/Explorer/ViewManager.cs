@@ -432,9 +432,6 @@ namespace ZalreTix.Explorer
 					customPanel.HeaderText = oldView.Properties.Title;
 
 					customPanel.HeaderImage = oldView.Properties.TitleImage;
-					// The view reloads fully when the property asks for it or when reached through
-					// back or next navigation.
-					oldView.UpdateView(property.ForceReload || goNext || goBack);
 
 					lock (tabControl)
 					{
@@ -450,6 +447,10 @@ namespace ZalreTix.Explorer
 						}
 					}
 					tabControl.SelectTab(tabControl.TabPages.Count - 1);
+					// The view reloads fully when the property asks for it or when reached through
+					// back or next navigation, once its page is shown: a control it selects in its
+					// hidden page had Mono's TabControl, removing that page, ask for a stale index.
+					oldView.UpdateView(property.ForceReload || goNext || goBack);
 				}
 				else
 				{
