@@ -563,6 +563,9 @@ namespace ZalreTix.Server
             r = AddCharacteristics(r, (int)charac, (int)PeerCharacteristic.ReadyForTransfer, (int)XPeerCharacteristics.ReadyForTransfer);
             r = AddCharacteristics(r, (int)charac, (int)PeerCharacteristic.WaitingData, (int)XPeerCharacteristics.WaitingData);
             r = AddCharacteristics(r, (int)charac, (int)PeerCharacteristic.PasswordValidated, (int)XPeerCharacteristics.PasswordValidated);
+            // an accepted peer (the core's FRIEND, IsContact, IsUser) is the client's friend, contact and user, who
+            // can receive a message
+            r = AddCharacteristics(r, (int)charac, (int)PeerCharacteristic.Accepted, (int)(XPeerCharacteristics.Friend | XPeerCharacteristics.IsContact | XPeerCharacteristics.IsUser | XPeerCharacteristics.CanReceiveMessage));
             return (XPeerCharacteristics)r;
         }
 

@@ -38,7 +38,8 @@ namespace ZalreTix.Tests
     /// "RESULT " and what it saw.
     /// DesktopHost &lt;folder&gt; window &lt;seconds&gt;: the program as the user has it past those
     /// checks (see StartProgram), on the profile of &lt;folder&gt;/data; the tray form and the main
-    /// window stay open the given seconds for the user, boxes and all.
+    /// window stay open the given seconds for the user, boxes and all; a last "--peer" adds the peer "b"
+    /// (CoreStart.SecondPeer), an accepted contact.
     /// </summary>
     static class DesktopHost
     {
@@ -57,7 +58,7 @@ namespace ZalreTix.Tests
             dir = args[0];
             if (Array.IndexOf(new[] { "window", "search", "archive", "usersnode", "contact", "bin", "validate", "undo", "binfolder" }, args[1]) >= 0)
             {
-                StartProgram(args[1], args.Length > 2 ? int.Parse(args[2]) : 0);
+                StartProgram(args[1], args.Length > 2 ? int.Parse(args[2]) : 0, Array.IndexOf(args, "--peer") > 2);
                 return;
             }
             // a box nobody answers would hold the run: after 90 s what was seen is printed
@@ -128,6 +129,8 @@ namespace ZalreTix.Tests
         /// </summary>
         static void Leave()
         {
+            // a second peer (--peer) ends with it
+            File.WriteAllText(Path.Combine(dir, "a.done"), "");
             Console.Out.Flush();
             System.Diagnostics.Process.GetCurrentProcess().Kill();
         }
@@ -189,7 +192,7 @@ namespace ZalreTix.Tests
         /// checks (AfterChecks). "window" leaves the program to the user for the seconds; a
         /// scenario runs in the window, its boxes answered and the wizard filled in.
         /// </summary>
-        static void StartProgram(string scenario, int seconds)
+        static void StartProgram(string scenario, int seconds, bool peer)
         {
             if (Directory.Exists(Path.Combine(dir, "data")))
                 AppConfigManager.UserDataPath = Path.Combine(dir, "data");
@@ -208,6 +211,16 @@ namespace ZalreTix.Tests
                         Console.WriteLine("started: tray and window open");
                         if (scenario == "window")
                         {
+                            if (peer)
+                                new Thread(() =>
+                                {
+                                    // b anew: what a run before left in the folder goes (the profile in data stays)
+                                    File.Delete(Path.Combine(dir, "a.done"));
+                                    File.Delete(Path.Combine(dir, "b.id"));
+                                    if (Directory.Exists(Path.Combine(dir, "b")))
+                                        Directory.Delete(Path.Combine(dir, "b"), true);
+                                    CoreStart.SecondPeer(dir, Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "P2PHost.exe"));
+                                }) { IsBackground = true }.Start();
                             System.Windows.Forms.Timer end = new System.Windows.Forms.Timer { Interval = 1000 * seconds };
                             end.Tick += delegate { Console.WriteLine("RESULT window closed after " + seconds + " s"); Leave(); };
                             end.Start();

@@ -27,7 +27,8 @@ namespace ZalreTix.Tests
     /// database in folder/a (folder/b), networking started as the program starts it, listening on a
     /// free port of 127.0.0.1; each writes "id port" to folder/&lt;a|b&gt;.id and reads the other's.
     /// A then meets B through PeerMonitor (as the monitor does) and runs the scenario; each peer prints
-    /// its links (SEP2PConnectionManager.Dump) and "RESULT ". Scenario "conference": B alone, started by ServerHost --peer.
+    /// its links (SEP2PConnectionManager.Dump) and "RESULT ". Scenario "conference": B alone, started by ServerHost --peer
+    /// or DesktopHost window.
     /// </summary>
     static class P2PHost
     {
@@ -278,19 +279,31 @@ namespace ZalreTix.Tests
         }
 
         /// <summary>
-        /// B only, beside a server (ServerHost --peer): takes the server's peer as accepted, prints each conference
-        /// line it is told of, and ends with the first one (or once the server is done).
+        /// B only, beside a server or the desktop (ServerHost --peer, DesktopHost window): takes the other peer as
+        /// accepted, prints each conference line and each message it is told of (writing b.told), and ends once the
+        /// other is done.
         /// </summary>
         static void Conference(string root, Guid other, List<string> seen)
         {
             Accepted(root, true, other);
             PeerServiceSingleton.Get().SEConfMessageReceived += delegate(object s, SEConfMessageArgs e)
             {
-                Console.WriteLine("conf:" + e.Message.MessageContent);
-                lock (seen) seen.Add("conf:" + e.Message.MessageContent + (e.Message.FromPeer.Id == other ? " from a" : ""));
+                Told(root, seen, "conf:" + e.Message.MessageContent, e.Message.FromPeer.Id == other);
             };
-            for (int i = 0; i < 9000 && seen.Count == 0 && !File.Exists(Path.Combine(root, "a.done")); i++)
+            PeerServiceSingleton.Get().PeerMessageReceived += delegate(Exception e, bool local, IInstantMessage im)
+            {
+                Told(root, seen, "peer:" + im.Content, im.From == other);
+            };
+            for (int i = 0; i < 9000 && !File.Exists(Path.Combine(root, "a.done")); i++)
                 Thread.Sleep(100);
+        }
+
+        /// <summary>B prints what it is told of, keeps it for its RESULT and says so (b.told).</summary>
+        static void Told(string root, List<string> seen, string line, bool fromOther)
+        {
+            Console.WriteLine(line);
+            lock (seen) seen.Add(line + (fromOther ? " from a" : ""));
+            File.WriteAllText(Path.Combine(root, "b.told"), "");
         }
 
         /// <summary>

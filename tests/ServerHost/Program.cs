@@ -31,7 +31,8 @@ namespace ZalreTix.Tests
     /// (Client/ZalreTix.exe) instead, left open the given seconds (default 30), then ended. ServerHost
     /// &lt;data folder&gt; --mail &lt;SMTP port&gt;: the mail plug-in's digest of another peer's changes (below).
     /// A last "--peer" (--client seconds --peer) adds the peer "b" to Team (SecondPeer); ServerHost &lt;data folder&gt;
-    /// --peer &lt;line&gt;: the line said in a conference of Team's members, without a window.
+    /// --peer &lt;line&gt; [message]: the line said in a conference of Team's members (or sent to b as a message), without
+    /// a window.
     /// </summary>
     static class ServerHost
     {
@@ -113,9 +114,22 @@ namespace ZalreTix.Tests
             {
                 // b as the group's conference view reads it: online (offered) or not
                 XPeer online = new List<XPeer>(server.GroupService.GetPeers(team.Id)).Find(p => p.Id == b);
-                Console.WriteLine("RESULT a b up " + ((online.Characteristics & XPeerCharacteristics.IsUp) != 0));
-                server.PeerService.SendMessage(Guid.NewGuid(), new List<Guid> { me.Id, b }, args[2]);
-                for (int i = 0; i < 300 && !File.Exists(Path.Combine(args[0], "b.done")); i++)
+                if (args.Length > 3 && args[3] == "message")
+                {
+                    // "message": b as the contacts' list and Team's members read it, its message entries offered or
+                    // not; the line sent as their message box sends it
+                    XPeer contact = new List<XPeer>(server.PeerService.GetKnownPeers()).Find(p => p.Id == b);
+                    bool offered = (contact.Characteristics & XPeerCharacteristics.Friend) != 0 && (online.Characteristics & XPeerCharacteristics.CanReceiveMessage) != 0;
+                    Console.WriteLine("RESULT a b message " + offered);
+                    if (offered)
+                        server.PeerService.SendMessage(b, args[2]);
+                }
+                else
+                {
+                    Console.WriteLine("RESULT a b up " + ((online.Characteristics & XPeerCharacteristics.IsUp) != 0));
+                    server.PeerService.SendMessage(Guid.NewGuid(), new List<Guid> { me.Id, b }, args[2]);
+                }
+                for (int i = 0; i < 300 && !File.Exists(Path.Combine(args[0], "b.told")); i++)
                     Thread.Sleep(100);
                 File.WriteAllText(Path.Combine(args[0], "a.done"), "");
                 Thread.Sleep(1000);
@@ -152,29 +166,14 @@ namespace ZalreTix.Tests
         }
 
         /// <summary>
-        /// The server's networking (the Started state's), then the peer "b" started in out/P2PHost.exe's "conference"
-        /// scenario in the folder: each writes "id port" and its public key there (as P2PHost's peers do), each
-        /// takes the other as an accepted peer seen on 127.0.0.1. Returns b's id once linked.
+        /// The server's networking (the Started state's), then the peer "b" in out/P2PHost.exe's "conference" scenario
+        /// in the folder (CoreStart.SecondPeer). Returns b's id once linked.
         /// </summary>
         static Guid SecondPeer(ServerStateContext context, string root)
         {
             ZalreTix.Server.State.Concrete.StartedState.StartNetworking(context);
-            File.WriteAllText(Path.Combine(root, "a.pk"), PeerServiceSingleton.Get().Local.PublicKey);
-            File.WriteAllText(Path.Combine(root, "a.id"), Data.PeerId + " " + BTServiceSingleton.Init(null).Settings.ListenPort);
             string outDir = Path.GetDirectoryName(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location));
-            Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(outDir, "P2PHost.exe") + "\" \"" + root + "\" conference b") { UseShellExecute = false });
-            string bid = Path.Combine(root, "b.id");
-            for (int i = 0; i < 600 && !File.Exists(bid); i++)
-                Thread.Sleep(100);
-            string[] o = File.ReadAllText(bid).Split(' ');
-            IPeer b = PeerServiceSingleton.Get().CreatePeer(new Guid(o[0]), "b", "", "peer", File.ReadAllText(Path.Combine(root, "b.pk")));
-            b.Characteristics |= SEInterfaces.PeerCharacteristic.INSTALLED;
-            b.CommitLocally();
-            PeerMonitor.PeerWasSeen(b.Id, new byte[] { 127, 0, 0, 1 }, int.Parse(o[1]), NetworkType.LAN);
-            PeerMonitor.MonitorPeer(b.Id);
-            for (int i = 0; i < 100 && SEP2PConnectionManager.Instance.SynchroConnectionCount == 0; i++)
-                Thread.Sleep(100);
-            return b.Id;
+            return CoreStart.SecondPeer(root, Path.Combine(outDir, "P2PHost.exe"));
         }
 
         /// <summary>

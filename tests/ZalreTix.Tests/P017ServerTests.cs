@@ -379,11 +379,26 @@ namespace ZalreTix.Tests
         [Fact]
         public void ConferenceLine_ReachesTheOtherMember_OfferedOnline()
         {
-            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "p017conf" + Guid.NewGuid().ToString("N"))).FullName;
-            Process server = Start("ServerHost.exe", "\"" + dir + "\" --peer \"hello b\"", dir, Path.Combine(ProgramRunner.OutDir, "Server"));
-            string result = Result(server, server.StandardOutput.ReadToEndAsync());
+            string result = PeerRun("");
             Assert.Contains("RESULT a b up True\n", result);
             Assert.Contains("\nRESULT b linked|conf:hello b from a\n", result);
+        }
+
+        // the same peer b, accepted: the contacts' list and Team's members offer it a message (the core's accepted
+        // flag under the names the client reads), and the line sent as their message box sends it reaches b
+        [Fact]
+        public void ContactMessage_OfferedToTheAcceptedMember_ReachesIt()
+        {
+            string result = PeerRun(" message");
+            Assert.Contains("RESULT a b message True\n", result);
+            Assert.Contains("\nRESULT b linked|peer:hello b from a\n", result);
+        }
+
+        static string PeerRun(string options)
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "p017peer" + Guid.NewGuid().ToString("N"))).FullName;
+            Process server = Start("ServerHost.exe", "\"" + dir + "\" --peer \"hello b\"" + options, dir, Path.Combine(ProgramRunner.OutDir, "Server"));
+            return Result(server, server.StandardOutput.ReadToEndAsync());
         }
     }
 }
