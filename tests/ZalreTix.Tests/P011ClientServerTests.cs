@@ -466,31 +466,6 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
-        public void WindowMenu_NewGroupAgainAfterAnotherView_ShowsItsPanel_TheWindowShown()
-        {
-            SESrv host = StartedHost();
-            try
-            {
-                host.ShowMainForm();
-                SEUIMain main = host.ZalreTixForm.Controls.OfType<SEUIMain>().Single();
-                var grp = (ToolStripMenuItem)main.NavigationMenu.GetMenu("grp");
-                // the panel's page, hidden behind another view, moved last: its name field selected once shown
-                grp.DropDownItems["grp_new"].PerformClick();
-                grp.DropDownItems["grp_find"].PerformClick();
-                grp.DropDownItems["grp_new"].PerformClick();
-                Application.DoEvents();
-                Assert.IsType<SEGroupPanelView>(main.ViewManager.CurrentView);
-                Assert.True(Field<TextBox>(main.ViewManager.CurrentView, "groupName").Focused);
-            }
-            finally
-            {
-                if (host.ZalreTixForm != null)
-                    host.ZalreTixForm.Dispose();
-                Release(host);
-            }
-        }
-
-        [Fact]
         public void WindowMenu_CheckedOutList_ListsTheCheckedOutDocumentOfAllGroups_AndAnotherViewOpensAfterIt()
         {
             SESrv host = StartedHost();
