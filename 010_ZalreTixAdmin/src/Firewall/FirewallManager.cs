@@ -2,6 +2,7 @@ using System;
 using NetFwTypeLib;
 using System.Diagnostics;
 using System.IO;
+using Microsoft.Win32;
 
 namespace ZalreTix.Admin.Firewall
 {
@@ -20,6 +21,10 @@ namespace ZalreTix.Admin.Firewall
         {
             try
             {
+                // As CoCreateInstance: no class registered under HKEY_CLASSES_ROOT\CLSID, no manager.
+                using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(@"CLSID\" + CLSID_FIREWALL_MANAGER))
+                    if (key == null)
+                        return null;
                 Type objectType = Type.GetTypeFromCLSID(new Guid(CLSID_FIREWALL_MANAGER));
                 // Returns null when the COM object cannot be created; callers turn that into
                 // UnauthorizedAccessException.
