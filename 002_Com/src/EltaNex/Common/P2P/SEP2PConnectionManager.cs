@@ -348,7 +348,7 @@ namespace Com.EltaNex.Common.P2P
                     id.Peer.Connection.BytesSent += count;
 
                     // We've only sent a partial message
-                    if (count != id.Peer.Connection.BytesToSend)
+                    if (id.Peer.Connection.BytesSent != id.Peer.Connection.BytesToSend)
                     {
                         // Partial send: continue from BytesSent with the remainder.
                         id.Peer.Connection.BeginSend(id.Peer.Connection.sendBuffer, id.Peer.Connection.BytesSent, id.Peer.Connection.BytesToSend - id.Peer.Connection.BytesSent, SocketFlags.None, incomingConnectionAcceptedCallback, id, out id.ErrorCode);
