@@ -26,10 +26,14 @@ namespace CeLib
                         fileDir = ".";
                     string fileName = System.IO.Path.GetFileName(filePath);
                     string[] filesList = System.IO.Directory.GetFiles(fileDir, fileName + ".*");
-                    // The suffix is the count of existing "name.*" files, padded to three digits.
+                    // The suffix starts at the count of existing "name.*" files, padded to three digits,
+                    // and moves up past any name already taken.
                     // With db.sdf, db.sdf.000 and db.sdf.001 present, the next backup is
                     // db.sdf.002.
-                    string backUpFileName = string.Format("{0}.{1:0##}", fileName, filesList.Length);
+                    int backUpIndex = filesList.Length;
+                    while (System.IO.File.Exists(System.IO.Path.Combine(fileDir, string.Format("{0}.{1:0##}", fileName, backUpIndex))))
+                        backUpIndex++;
+                    string backUpFileName = string.Format("{0}.{1:0##}", fileName, backUpIndex);
                     backupFilePath = System.IO.Path.Combine(fileDir, backUpFileName);
                     if (deleteSourceFile)
                     {
