@@ -154,5 +154,21 @@ namespace ZalreTix.Tests
             string dir = FreshDomain.ProgramDir("<add key=\"Relay\" value=\"127.0.0.1:4454\"/>");
             Assert.Equal("127.0.0.1:4454||System.Data.SqlServerCe.3.5", FreshDomain.Run(ReadConfig, dir));
         }
+
+        static void SaveLongCredentials()
+        {
+            // domain, user and password of ordinary lengths, together past one RSA block
+            Com.DrareNor.Configuration.CredentialHelper.SaveCredentials("Proxy_[proxy.corp.example]",
+                new System.Net.NetworkCredential("ann.smith", "correct-horse-battery", "corp.example.com"));
+            System.Net.NetworkCredential c = Com.DrareNor.Configuration.CredentialHelper.GetCredentials("Proxy_[proxy.corp.example]");
+            FreshDomain.Result(c.Domain + "\\" + c.UserName + ":" + c.Password);
+        }
+
+        [Fact]
+        public void CredentialHelper_LongCredentials_AreSavedAndReadBack()
+        {
+            string dir = FreshDomain.ProgramDir("");
+            Assert.Equal(@"corp.example.com\ann.smith:correct-horse-battery", FreshDomain.Run(SaveLongCredentials, dir));
+        }
     }
 }

@@ -5,6 +5,7 @@ using System.Xml;
 using Com.EltaNex.Common.Configuration;
 using System.Security.Cryptography;
 using System.Diagnostics;
+using System.IO;
 
 namespace Com.DrareNor.Configuration
 {
@@ -42,9 +43,22 @@ namespace Com.DrareNor.Configuration
             root.AppendChild(e);
 
 
-            // RSA with PKCS#1 v1.5 padding encrypts a single block, so long credential XML makes
-            // Encrypt throw.
-            byte[] crypted = rsaProvider.Encrypt(ASCIIEncoding.UTF8.GetBytes(root.OuterXml), false);
+            // RSA with PKCS#1 v1.5 padding encrypts a single block, so long credential XML is
+            // encrypted block by block and the blocks are concatenated.
+            byte[] plain = ASCIIEncoding.UTF8.GetBytes(root.OuterXml);
+            int blockIn = rsaProvider.KeySize / 8 - 11;
+            byte[] crypted;
+            using (MemoryStream ms = new MemoryStream())
+            {
+                for (int i = 0; i < plain.Length; i += blockIn)
+                {
+                    byte[] part = new byte[Math.Min(blockIn, plain.Length - i)];
+                    Array.Copy(plain, i, part, 0, part.Length);
+                    byte[] enc = rsaProvider.Encrypt(part, false);
+                    ms.Write(enc, 0, enc.Length);
+                }
+                crypted = ms.ToArray();
+            }
             AppConfigManager.SetCustomValue(key, Convert.ToBase64String(crypted));
 
         }
@@ -61,7 +75,20 @@ namespace Com.DrareNor.Configuration
             try
             {
                 RSACryptoServiceProvider rsaProvider = new RSACryptoServiceProvider(cspParams);
-                byte[] buffer = rsaProvider.Decrypt(Convert.FromBase64String(cr), false);
+                byte[] data = Convert.FromBase64String(cr);
+                int blockOut = rsaProvider.KeySize / 8;
+                byte[] buffer;
+                using (MemoryStream ms = new MemoryStream())
+                {
+                    for (int i = 0; i < data.Length; i += blockOut)
+                    {
+                        byte[] part = new byte[Math.Min(blockOut, data.Length - i)];
+                        Array.Copy(data, i, part, 0, part.Length);
+                        byte[] dec = rsaProvider.Decrypt(part, false);
+                        ms.Write(dec, 0, dec.Length);
+                    }
+                    buffer = ms.ToArray();
+                }
                 XmlDocument d = new XmlDocument();
                 d.XmlResolver = null;
                 d.LoadXml(ASCIIEncoding.UTF8.GetString(buffer));
