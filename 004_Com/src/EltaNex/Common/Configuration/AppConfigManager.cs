@@ -62,7 +62,7 @@ namespace Com.EltaNex.Common.Configuration
             if (RegCUser != null)
             {
                 int firstStart;
-                if (int.TryParse(RegCUser.GetValue("firstStart", "0").ToString(), out firstStart))
+                if (int.TryParse(RegCUser.GetValue("firstStart", "1").ToString(), out firstStart))
                 {
                     IsFirstStart = firstStart > 0;
 
