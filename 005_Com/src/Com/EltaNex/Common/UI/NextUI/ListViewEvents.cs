@@ -460,7 +460,8 @@ namespace Com.EltaNex.Common.UI.NextUI
 
                         if (lvNodeBag.ItemNode.SupportAttribute(UIItemAttribute.CanCopy))
                         {
-                            draggedItem.Add(lvNodeBag.ItemNode);
+                            if (!draggedItem.Contains(lvNodeBag.ItemNode))
+                                draggedItem.Add(lvNodeBag.ItemNode);
                             dde |= DragDropEffects.Copy;
                         }
                     }
