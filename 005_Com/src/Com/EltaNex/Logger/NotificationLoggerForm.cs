@@ -258,7 +258,7 @@ namespace Com.EltaNex.Logger
 
                 ns.Delete(ids);
             }
-            this.LoadNotifications( ns.GetNotificationsAt(DateTime.Now, false) );
+            notifDateTimePicker_ValueChanged(sender, e);
         }
 
         /// <summary>
