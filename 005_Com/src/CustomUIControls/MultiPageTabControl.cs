@@ -97,9 +97,9 @@ namespace CustomUIControls
                     return;
                 }
 
-                // Nothing has been loaded yet, so re-selecting the same index has nothing to
-                // refresh.
-                if (tab_idx == -1) return;
+                // Nothing has been loaded yet, or the loaded page is gone, so re-selecting the
+                // same index has nothing to refresh.
+                if (tab_idx < 0 || tab_idx >= TabPages.Count) return;
 
                 bool is_panetab = false;
 
