@@ -98,12 +98,20 @@ namespace Com.EltaNex.Common.Db.Access
 			// same object.
 			lock(cnct)
 			{
-				// Opens the connection
-				InitConnection(cnct);
+				try
+				{
+					// Opens the connection
+					InitConnection(cnct);
 
-				// Creates a transaction
-				t = cnct.BeginTransaction(il);
-				Assert.IsValid(t);
+					// Creates a transaction
+					t = cnct.BeginTransaction(il);
+					Assert.IsValid(t);
+				}
+				catch
+				{
+					ReleaseConnection(cnct);
+					throw;
+				}
 			}
 
 			return t;
@@ -121,8 +129,16 @@ namespace Com.EltaNex.Common.Db.Access
 
 			lock(cnct)
 			{
-				// Prepare the connection
-				InitConnection(cnct);
+				try
+				{
+					// Prepare the connection
+					InitConnection(cnct);
+				}
+				catch
+				{
+					ReleaseConnection(cnct);
+					throw;
+				}
 			}
 
 			// Return the result
@@ -378,7 +394,10 @@ namespace Com.EltaNex.Common.Db.Access
 					// The connection is released before recursing so the retry can take one from
 					// the pool.
 					if (cnct != null)
+					{
 						ReleaseConnection(cnct);
+						cnct = null;
+					}
 
 					Console.Out.WriteLine("DB Error in execute non query simple [retry={0}] : \n{1}", nbRetry, ex);
 					Thread.Sleep(250);
@@ -431,7 +450,10 @@ namespace Com.EltaNex.Common.Db.Access
 						cmd.Parameters.Clear();
 
 					if (cnct != null)
+					{
 						ReleaseConnection(cnct);
+						cnct = null;
+					}
 
 					Console.Out.WriteLine("DB Error in execute scalar [retry={0}] : \n{1}", nbRetry, ex);
 					Thread.Sleep(250);
