@@ -199,9 +199,8 @@ namespace Com.EltaNex.Common.Db.Access
 
             byte[] data = null;
 
-            // Exactly Length bytes are requested from the current position, so the read comes up
-            // short and the assert fails unless the position is 0. The length must fit in an int.
-            // The position is restored either way.
+            // Exactly Length bytes are read from the start of the stream. The length must fit in
+            // an int. The position is restored either way.
             long prev_pos = c.Position;
             long len = c.Length;
 
@@ -209,6 +208,7 @@ namespace Com.EltaNex.Common.Db.Access
 
             try
             {
+                c.Seek(0, SeekOrigin.Begin);
                 Assert.True(c.Read(data, 0, (int)len) == len, "invalid_read");
             }
             finally
@@ -250,7 +250,7 @@ namespace Com.EltaNex.Common.Db.Access
 			{
 				if (dr.Read())
 				{
-					size = dr.GetInt64(0);
+					size = dr.GetInt32(0);
 					sign = dr.GetString(1);
 				}
 				else
@@ -570,8 +570,7 @@ namespace Com.EltaNex.Common.Db.Access
 				{
 					try
 					{
-						File.Delete(path);
-						File.Move(tpath, path);
+						File.Replace(tpath, path, null);
 					}
 					catch (Exception e)
 					{
@@ -615,7 +614,7 @@ namespace Com.EltaNex.Common.Db.Access
             if (m_content_save_path == null)
             {
                 byte[] bData = GetBuffer(data);
-                AddContent(null, id, signature, bData);
+                AddContent(t, id, signature, bData);
             }
             else
             {
