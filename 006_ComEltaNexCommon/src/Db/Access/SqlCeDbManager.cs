@@ -118,14 +118,12 @@ namespace Com.EltaNex.Common.Db.Access
 
             catch (Exception e)
             {
-                // Commit failures are only traced and the caller gets no exception, but the
-                // connection is still returned in finally.
+                // Commit failures are traced and passed on to the caller, whose AbortActivity
+                // rolls back and returns the connection.
                 Trace.WriteLine(string.Format(" \n\n\t > Complete activity Error: {0} \n", e));
+                throw;
             }
-            finally
-            {
-                CloseConnection(connection);
-            }
+            CloseConnection(connection);
         }
 
 
@@ -151,7 +149,7 @@ namespace Com.EltaNex.Common.Db.Access
 
             catch (Exception e)
             {
-                // Rollback failures are only traced, as for commit.
+                // Rollback failures are only traced.
                 Trace.WriteLine(string.Format(" \n\n\t > Abort activity Error: {0} \n", e));
             }
             finally
@@ -384,7 +382,10 @@ namespace Com.EltaNex.Common.Db.Access
                     com.Parameters.Clear();		// clear parameters ...
 
                 if (c != null)
+                {
                     ReleaseConnection(c);
+                    c = null;
+                }
 
                 // if nbretry <> 0 then retry
                 if (nbRetry > 0)
