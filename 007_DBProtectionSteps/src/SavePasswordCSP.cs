@@ -57,6 +57,8 @@ namespace DBProtection.Steps
             
             // Overwrites any earlier file. Hiding it afterwards means the file must already exist
             // for Hide.
+            if (File.Exists(pwdFile))
+                File.SetAttributes(pwdFile, File.GetAttributes(pwdFile) & ~FileAttributes.Hidden);
             File.WriteAllText(pwdFile, fileContent);
             FileHelper.Hide(pwdFile);
             // next is always null, so saving is the last step.
