@@ -91,7 +91,7 @@ namespace Com.EltaNex.Common.XDelta
 
       // This may grow and re-sieve the table, so a large candidate costs a full rebuild.
       EnsureCapacity(candidate);
-			if(candidate < 3) return candidate != 0;
+			if(candidate < 3) return candidate == 2;
 			if(candidate % 2 == 0) return false;
 			// For odd candidates, a clear bit means no smaller odd factor was found.
 			return !m_bitmap.Get(candidate / 2);
