@@ -123,6 +123,7 @@ namespace Com.EltaNex.Applications
 								conferences.Remove(conf.Id);
 								conf.Id = _id;
 								conferences.Add(_id, conf);
+								conf.AddMessage(_from, _msg);
 								result = true;
 								// Stop at the first match; the collection was modified, so
 								// continuing the enumeration would throw.
