@@ -146,11 +146,12 @@ namespace ZalreTix.Forms.Conference
 		#region ISerializable implementation
 		public void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
+			List<XConfMessageArgs> history = new List<XConfMessageArgs>(this.messagesHistory);
 			foreach (XConfMessageArgs xms in messagesReceived)
 			{
-				messagesHistory.Add(xms);
+				history.Add(xms);
 			}
-            info.AddValue("MessageHistory", this.messagesHistory);
+            info.AddValue("MessageHistory", history);
             info.AddValue("pids", this.pids);
             info.AddValue("Id", this.id);
             info.AddValue("CreationDate", this.creationDate);

@@ -98,12 +98,13 @@ namespace Com.EltaNex.Applications.SEConference
         #region ISerializable Implementation
         public void GetObjectData(SerializationInfo info, StreamingContext context)
         {
+            List<SEConfMessage> history = new List<SEConfMessage>(this.messagesHistory);
             foreach (SEConfMessage message in this.messagesReceived)
             {
-                messagesHistory.Add(message);
+                history.Add(message);
             }
             info.AddValue("localPeer", this.localPeer);
-            info.AddValue("MessageHistory", this.messagesHistory);
+            info.AddValue("MessageHistory", history);
             info.AddValue("Peers", this.peers);
             info.AddValue("Id", this.id);
             info.AddValue("CreationDate", this.creationDate);
