@@ -473,7 +473,7 @@ namespace ZalreTix.Explorer.Views
         /// <exception cref="NotUniqueException"></exception>
         public  bool UpdateFolder(Guid folderId, string name, string description)
         {
-            Assert.IsValid(folderId == Guid.Empty, "folderId");
+            Assert.IsValid(folderId != Guid.Empty, "folderId");
             Assert.IsValid(name, "name");
             Assert.IsValid(description);
             bool bToMove = false;
