@@ -182,7 +182,7 @@ namespace ZalreTix.Explorer.Views
 
         private void Search(object req)
         {
-            userListControl1.UseCheckBox = true;
+            BeginInvoke((System.Windows.Forms.MethodInvoker)delegate { userListControl1.UseCheckBox = true; });
             DateTime start = DateTime.Now;
             // A fresh id for each search is passed to both the LAN and WAN lookups.
             sourceId = Guid.NewGuid();
@@ -212,16 +212,20 @@ namespace ZalreTix.Explorer.Views
             }
             catch (Exception error)
             {
-                if (!(error is System.Threading.ThreadInterruptedException))
+                if (!(error is System.Threading.ThreadInterruptedException) && !(error is System.Threading.ThreadAbortException))
                     SESrv.Instance.Prompt.ShowError(error, false);
             }
             finally
             {
                 // The checkboxes stay on only when at least one group arrived, and an empty result
                 // shows the no_result line instead.
-                userListControl1.UseCheckBox = resultFound;
-                if (!resultFound)
-                    userListControl1.AddText(LocalizedString.Get("no_result"));
+                bool found = resultFound;
+                BeginInvoke((System.Windows.Forms.MethodInvoker)delegate
+                {
+                    userListControl1.UseCheckBox = found;
+                    if (!found)
+                        userListControl1.AddText(LocalizedString.Get("no_result"));
+                });
                 // StopSearch marshals itself to the UI thread with BeginInvoke, so the button and
                 // progress bar reset after this thread has moved on.
                 StopSearch();
