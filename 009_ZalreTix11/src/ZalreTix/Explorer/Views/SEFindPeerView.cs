@@ -141,7 +141,7 @@ namespace ZalreTix.Explorer.Views
         }
         private void Search(Object req)
         {
-            this.userListControl1.UseCheckBox = true;
+            this.BeginInvoke((MethodInvoker)delegate { userListControl1.UseCheckBox = true; });
             DateTime beginTime = DateTime.Now;
             // Each search gets a fresh sourceId, and PeerDiscoveredHandler drops any event
             // carrying a different id, so late LAN replies from an earlier search never reach the
@@ -177,7 +177,7 @@ namespace ZalreTix.Explorer.Views
             }
             catch (Exception ex)
             {
-                if (!(ex is ThreadInterruptedException))
+                if (!(ex is ThreadInterruptedException) && !(ex is ThreadAbortException))
                     SESrv.Instance.Prompt.ShowError(ex, false);
             }
             finally
@@ -185,13 +185,18 @@ namespace ZalreTix.Explorer.Views
 
                 // Checkboxes stay on only when something was found, so the "no_result" text line
                 // cannot be ticked.
-                userListControl1.UseCheckBox = this.resultFound;
-
-                if (!this.resultFound)
+                bool found = this.resultFound;
+                MethodInvoker done = delegate
                 {
-                    //there is no results.
-                    userListControl1.AddText(LocalizedString.Get("no_result"));
-                }
+                    userListControl1.UseCheckBox = found;
+
+                    if (!found)
+                    {
+                        //there is no results.
+                        userListControl1.AddText(LocalizedString.Get("no_result"));
+                    }
+                };
+                this.BeginInvoke(done);
                 StopSearch();
                 // resultFound is reset after the UI-side flags have been read, ready for the next
                 // search.
