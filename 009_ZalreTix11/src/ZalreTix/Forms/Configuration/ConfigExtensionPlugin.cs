@@ -84,6 +84,7 @@ namespace ZalreTix.Forms.Configuration
             chkMOffice.CheckedChanged -= new EventHandler(chkMOffice_CheckedChanged);
             chkOpenOffice.CheckedChanged -= new EventHandler(chkMOffice_CheckedChanged);
             lstExtension.ControlAdded -= new ControlEventHandler(lstExtension_ControlAdded);
+            lstExtension.Items.Clear();
             btnExtDelete.Enabled = false;
             lblMOffice.Text = string.Empty;
             lblOOffice.Text = string.Empty;
