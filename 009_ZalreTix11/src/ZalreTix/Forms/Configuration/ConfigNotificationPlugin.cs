@@ -106,6 +106,15 @@ namespace ZalreTix.Forms.Configuration
             {
                 value = m_Initializable.GetValue(key + "/@default");
                 node.Flags = int.Parse(value);
+                foreach (NotifTreeNode existing in root.Nodes)
+                {
+                    if (existing.Key == key)
+                    {
+                        existing.Flags = node.Flags;
+                        existing.Text = node.Text;
+                        return;
+                    }
+                }
                 root.Nodes.Add(node);
             }
             else
@@ -325,6 +334,7 @@ namespace ZalreTix.Forms.Configuration
                         try
                         {
                             m_Initializable.SetValue(node.Key, flags.ToString());
+                            node.Flags = flags;
                         }
                         catch (System.Runtime.Remoting.RemotingException)
                         {
