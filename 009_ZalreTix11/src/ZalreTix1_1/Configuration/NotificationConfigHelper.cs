@@ -126,11 +126,13 @@ namespace ZalreTix1_1.Configuration
             return canGroup;
         }
         /// <summary>
-        /// Unlike the other checks, this assumes the helper is already initialized and does not
-        /// validate the name.
+        /// Unlike the other checks, this does not validate the name.
         /// </summary>
         public static bool CanLog(string _type)
         {
+            if (!isInitialize)
+                return false;
+
             bool canLog = false;
 
             NotificationItem notifItem = notifHelper.GetNotificationItemByName(_type);
