@@ -1511,7 +1511,7 @@ namespace ZalreTix1_1.Explorer
                                 method();
                         }
 
-                        if (null != this.m_rightView)
+                        if (null != this.m_rightView && null != this.m_rightView.ItemNode)
                         {
                             UIItemNode Iditem = this.m_rightView.ItemNode;
                             // Walks from the item shown in the right pane up through its parents
