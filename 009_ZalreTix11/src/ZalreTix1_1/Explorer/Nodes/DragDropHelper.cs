@@ -202,8 +202,11 @@ namespace ZalreTix1_1.Explorer.Nodes
                         // the destination has a parent.
                         do
                         {
-                            if(itmNode.Id == firstChild.Id)
-                                return;
+                            foreach (UIItemNode dragged in nodes)
+                            {
+                                if(itmNode.Id == dragged.Id)
+                                    return;
+                            }
 
                             if(itmNode.SupportAttribute(UIItemAttribute.Paste) == false)
                                 return;
