@@ -514,9 +514,9 @@ namespace ZalreTix1_1.Explorer.Nodes.Grp
                     Com.EltaNex.Common.CalneDex.Permissions.PermissionManager.GetPermission(Id, Data.PeerId);
 
                 bool hasPermRead = perm.hasPerm(Com.EltaNex.Common.CalneDex.Permissions.RightEnum.READ);
-                // The "write" flag here is really the DELETE right. It gates conflict and check-in
-                // entries, while the delete entry at 532 checks WRITE.
-                bool hasPermWrite = perm.hasPerm(Com.EltaNex.Common.CalneDex.Permissions.RightEnum.DELETE);
+                // The "write" flag here is the WRITE right. It gates conflict and check-in
+                // entries, and the delete entry at 532 also checks WRITE.
+                bool hasPermWrite = perm.hasPerm(Com.EltaNex.Common.CalneDex.Permissions.RightEnum.WRITE);
                 bool allDocs = true;
                 // The indexed state is read once, before the menu is built.
                 bool fileIsIndexed = IsIndexed;
