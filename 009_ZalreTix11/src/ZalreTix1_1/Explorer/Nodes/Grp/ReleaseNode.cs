@@ -76,7 +76,7 @@ namespace ZalreTix1_1.Explorer.Nodes.Grp
 		{
 			get
 			{
-				Permission perm = PermissionManager.GetPermission(Id, Com.EltaNex.Common.Global.Data.PeerId);
+				Permission perm = PermissionManager.GetPermission(Release.DocumentId, Com.EltaNex.Common.Global.Data.PeerId);
 				bool admin = perm.hasPerm(RightEnum.RIGHT_OBJECT_ADMIN);
 				bool write = perm.hasPerm(RightEnum.RIGHT_OBJECT_WRITE);
 				if (Release.IsInConflict)
