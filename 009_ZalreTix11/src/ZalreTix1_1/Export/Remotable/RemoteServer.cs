@@ -45,7 +45,7 @@ namespace ZalreTix1_1.Export.Remotable
 
             //// create and initialize a sinkprovider
             BinaryServerFormatterSinkProvider p = new BinaryServerFormatterSinkProvider();
-            p.TypeFilterLevel = TypeFilterLevel.Full;
+            p.TypeFilterLevel = TypeFilterLevel.Low;
 
             ipcCh = new IpcChannel(prop, null, p);
             ChannelServices.RegisterChannel(ipcCh, false);
