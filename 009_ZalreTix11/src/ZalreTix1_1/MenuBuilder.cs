@@ -118,6 +118,7 @@ namespace ZalreTix1_1
 								return;
 
 							md.Tag = new UIMenuItemClickArgs(verb, itemNodes);
+							indexes[key].Click -= new EventHandler(MenuBuilder_Click);
 							indexes[key].Click += new EventHandler(MenuBuilder_Click);
 						}
 
