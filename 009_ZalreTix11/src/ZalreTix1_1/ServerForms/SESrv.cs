@@ -619,6 +619,7 @@ namespace ZalreTix1_1.ServerForms
                     Console.Out.WriteLine(" ... Close UI");
                     if (m_hmi != null)
                     {
+                        m_stopUIOnly = 1;
                         m_hmi.Close();
                         m_hmi = null;
                     }
