@@ -45,6 +45,7 @@ namespace ZalreTix1_1.UI.Command
 		/// </summary>
 		private void usg_Closed(object sender, EventArgs e)
 		{
+			main.Downloading = false;
 			var usg = sender as UserGuideForm;
 			if(usg == null)
 				return;
@@ -65,10 +66,12 @@ namespace ZalreTix1_1.UI.Command
 		}
 		public override void Execute()
 		{
+			bool release = false;
 			try {
 				// Skips the request while another guide download is marked as running.
 				if(!main.Downloading) {
 					main.Downloading = true;
+					release = true;
 					string dirPath =
 						Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
 						"DrareNor");
@@ -117,6 +120,7 @@ namespace ZalreTix1_1.UI.Command
 						usg.AutoClose = true;
 						usg.Show(main);
 						usg.Start();
+						release = false;
 					}
 					else {
 						OpenGuide(path);
@@ -127,7 +131,8 @@ namespace ZalreTix1_1.UI.Command
 				MessageBoxHelper.Get().ShowError(main.Handle, ex.Message);
 			}
 			finally {
-				main.Downloading = false;
+				if(release)
+					main.Downloading = false;
 			}
 		}
 	}
