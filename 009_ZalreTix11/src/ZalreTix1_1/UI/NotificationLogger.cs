@@ -53,11 +53,14 @@ namespace ZalreTix1_1.UI
 
             // if _date is date of today, we return the current logger
 			if(_date.Date.Equals(DateTime.Now.Date)){
-				if(currentLogger == null){
+				if(currentLogger == null || !currentLogger.currentDate.Date.Equals(_date.Date)){
 					lock(typeof(NotificationLogger)){
-						if(currentLogger == null){
-							currentLogger = new NotificationLogger();
-							currentLogger.Load();
+						if(currentLogger == null || !currentLogger.currentDate.Date.Equals(_date.Date)){
+							NotificationLogger previous = currentLogger;
+							NotificationLogger next = new NotificationLogger();
+							next.Load();
+							if(previous != null) next.ep = previous.ep;
+							currentLogger = next;
 						}
 					}
 				}
