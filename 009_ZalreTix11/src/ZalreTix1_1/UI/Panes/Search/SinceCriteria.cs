@@ -111,7 +111,7 @@ namespace ZalreTix1_1.UI.Panes.Search
             foreach (DurationUnit unit in Enum.GetValues(typeof(DurationUnit)))
             {
                 // The combo shows localized names, and CheckInput matches the selected text
-                // against the enum names.
+                // against the localized enum names.
                 cboDuration.Items.Add(LocalizedString.Get(unit.ToString()));
             }
             if (cboDuration.Items.Count > 0)
@@ -145,13 +145,13 @@ namespace ZalreTix1_1.UI.Panes.Search
                         // case, and text that matches none of the first four names takes the years
                         // branch.
                         string unit = cboDuration.SelectedItem.ToString();
-                        if (unit.Equals(DurationUnit.Hours.ToString(), StringComparison.InvariantCultureIgnoreCase))
+                        if (unit.Equals(LocalizedString.Get(DurationUnit.Hours.ToString()), StringComparison.InvariantCultureIgnoreCase))
                             span = TimeSpan.FromHours(i);
-                        else if (unit.Equals(DurationUnit.Minutes.ToString(), StringComparison.InvariantCultureIgnoreCase))
+                        else if (unit.Equals(LocalizedString.Get(DurationUnit.Minutes.ToString()), StringComparison.InvariantCultureIgnoreCase))
                             span = TimeSpan.FromMinutes(i);
-                        else if (unit.Equals(DurationUnit.Days.ToString(), StringComparison.InvariantCultureIgnoreCase))
+                        else if (unit.Equals(LocalizedString.Get(DurationUnit.Days.ToString()), StringComparison.InvariantCultureIgnoreCase))
                             span = TimeSpan.FromDays(i);
-                        else if (unit.Equals(DurationUnit.Weeks.ToString(), StringComparison.InvariantCultureIgnoreCase))
+                        else if (unit.Equals(LocalizedString.Get(DurationUnit.Weeks.ToString()), StringComparison.InvariantCultureIgnoreCase))
                             span = TimeSpan.FromDays(i*7);
                         else
                             span = TimeSpan.FromDays(i*365);
