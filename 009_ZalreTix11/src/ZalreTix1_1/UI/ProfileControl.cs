@@ -16,7 +16,7 @@ namespace ZalreTix1_1.UI
     public partial class ProfileControl : System.Windows.Forms.UserControl, SEInterfaces.MsgBox.NewUI.IUIEmbedable
     {
         /// <summary>
-        /// Set only by browseBtn_Click. It stays null until a profile file has been picked, so
+        /// Set by browseBtn_Click and cleared on a mode switch. It stays null until a profile file has been picked, so
         /// LoadedProfile is null in create mode.
         /// </summary>
         private string m_profilPath = null;
@@ -164,6 +164,7 @@ namespace ZalreTix1_1.UI
             registerCB.Enabled = createRB.Checked;
             saveBtn.Enabled = createRB.Checked;
             profilePathTB.Text=string.Empty;
+            m_profilPath = null;
             // Restore always ends disabled here; only a successful browse enables it again.
             restoreProfileBtn.Enabled = false;
             
