@@ -207,7 +207,23 @@ namespace ZalreTix1_1.UI
         /// <summary>
         /// The shell sets "InShellDragLoop" to nonzero while the drag is still in progress.
         /// </summary>
-        private bool InDragLoop() => (int)base.GetData("InShellDragLoop") != 0;
+        private bool InDragLoop()
+        {
+            object value = base.GetData("InShellDragLoop");
+            if (value is int flag)
+                return flag != 0;
+            if (value is Stream stream)
+            {
+                byte[] buffer = new byte[4];
+                if (stream.CanSeek)
+                    stream.Position = 0;
+                int read = stream.Read(buffer, 0, buffer.Length);
+                if (stream.CanSeek)
+                    stream.Position = 0;
+                return read == buffer.Length && BitConverter.ToInt32(buffer, 0) != 0;
+            }
+            return false;
+        }
 
         private static string GetTempFilePath(string fileName)
         {
