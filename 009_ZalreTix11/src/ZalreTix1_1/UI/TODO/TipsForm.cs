@@ -78,6 +78,8 @@ namespace ZalreTix1_1.UI.TODO
         private void TipsForm_Load(object sender, EventArgs e)
         {
             LoadSubjects();
+            if (tipsLB.Items.Count == 0)
+                return;
             if (_randomSelect)
             {
                 int num = tipsLB.Items.Count;
