@@ -282,7 +282,7 @@ namespace ZalreTix1_1.UI.Views
             {
                 IFolder f1 = null;
                 if (!IsCreation)
-                    f1 = SECurrent as IFolder;
+                    f1 = (SECurrent is IGroup) ? ((IGroup)SECurrent).RootFolder : SECurrent as IFolder;
                 IFolder f2 = null;
                 if (f1 != null)
                 {
