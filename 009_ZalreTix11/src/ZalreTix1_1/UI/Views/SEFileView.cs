@@ -321,7 +321,7 @@ namespace ZalreTix1_1.UI.Views
             //Check XD
             if ((group.Type != GroupType.PERSONAL) && (!p.hasPerm(RightEnum.PERM_E_DELETE)))
             {
-                foreach (Control c in General_Properties.Controls)
+                foreach (Control c in panel1.Controls)
                 {
                     if (c.Name != "fileRightBtn" && c.Name != "fileBackBtn" && c.Name != "btnBack")
                         c.Enabled = false;
@@ -329,7 +329,7 @@ namespace ZalreTix1_1.UI.Views
             }
             else
             {
-                foreach (Control c in General_Properties.Controls)
+                foreach (Control c in panel1.Controls)
                 {
                     c.Enabled = true;
                 }
