@@ -24,6 +24,7 @@ namespace ZalreTix1_1.UI.Views {
             navigationView.Properties = Properties;
             
             navigationView.UpdateView(force);
+            navigationView.LoadDynamicMenus -= new EventHandler<ItemSelectedEventArgs>(navigationView_LoadDynamicMenus);
             navigationView.LoadDynamicMenus += new EventHandler<ItemSelectedEventArgs>(navigationView_LoadDynamicMenus);
 
             // Every update goes back to the list page, even if the detail page was showing.
