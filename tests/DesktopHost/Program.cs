@@ -644,6 +644,20 @@ namespace ZalreTix.Tests
                 seen.Add("shown " + (notifier.CurrentNotification != null) + " logged " + logged());
                 return;
             }
+            if (scenario == "profile")
+            {
+                // the profile with a picture: Profile's view, Modify, a new name, Save; the picture stays stored
+                me.Picture = new byte[] { 1, 2, 3 };
+                me.GetType().GetProperty("HasPicture").SetValue(me, true, null);
+                me.CommitChanges();
+                main.LoadView(ZalreTix1_1.Explorer.ExplorerManager.ProfileNode.GetRightView(string.Empty));
+                UIItemView view = FindAll<UIItemView>(window).First(v => v is ZalreTix1_1.UI.Views.SEUserView);
+                Find<Button>(view, "saveBtn").PerformClick();
+                Find<TextBox>(view, "userName").Text = "alice2";
+                Find<Button>(view, "saveBtn").PerformClick();
+                seen.Add("name " + me.Name + " picture " + DbManager.ExistsContent(null, me.Id));
+                return;
+            }
             if (scenario == "help")
             {
                 // Help > Tips, Help > Licence

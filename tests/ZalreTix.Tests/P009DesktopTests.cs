@@ -70,6 +70,12 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void Profile_ANewNameIsSaved_ThePictureStays()
+        {
+            Assert.Equal("box Message.Profil.Modified|name alice2 picture True", Run("profile"));
+        }
+
+        [Fact]
         public void MainWindow_ConfigurationAndNotificationLog_Open_OKClosesTheSettings()
         {
             Assert.Equal("window True True|open SEConfiguration|open NotificationLoggerForm|OK True", Run("settings"));

@@ -328,7 +328,7 @@ namespace ZalreTix1_1.UI.Views
         {
             // The timer passes the peer that was shown when it was armed. If the view has since
             // moved to another peer, or the pane is gone, the pending timer is dropped. For a
-            // changed peer the refresh still goes on, but against the current m_peer.
+            // changed peer the refresh still goes on against the current m_peer, if there is one.
             if (m_peer != peer || userPane.IsDisposed)
             {
                 // Disabling the timer
@@ -338,7 +338,7 @@ namespace ZalreTix1_1.UI.Views
                     _MPRegistrationTimer = null;
                 }
 
-                if (userPane.IsDisposed)
+                if (userPane.IsDisposed || m_peer == null)
                     return;
             }
 
@@ -416,10 +416,10 @@ namespace ZalreTix1_1.UI.Views
                         return;
                     }
 
-                    byte[] img = null;
+                    byte[] img = m_peer.Picture;
                     // Only commits and notifies when the trimmed name or description differs from
                     // what is stored. Saving an unchanged profile still applies the relay choice
-                    // below. The picture is always cleared to null on such a commit.
+                    // below. The stored picture is kept on such a commit.
                     if ((m_peer.Name != userName.Text.Trim()) || (m_peer.Description != userDescr.Text.Trim()))
                     {
                         m_peer.Name = userName.Text.Trim();
