@@ -58,6 +58,8 @@ namespace ZalreTix1_1.UI.Views
         {
             // Each handler attached here is removed in UnLoadView, so the two methods must stay in
             // step.
+            ExplorerManager.GroupService.GroupDiscovered -= new GroupDiscoveredHandler(GroupService_GroupDiscovered);
+            ExplorerManager.PeerService.PeerDiscovered -= new PeerDiscoveredHandler(PeerService_PeerDiscovered);
             ExplorerManager.GroupService.GroupDiscovered += new GroupDiscoveredHandler(GroupService_GroupDiscovered);
             ExplorerManager.PeerService.PeerDiscovered += new PeerDiscoveredHandler(PeerService_PeerDiscovered);
 
@@ -69,6 +71,7 @@ namespace ZalreTix1_1.UI.Views
             findPane1.GroupSearch = GroupSearch;
             findPane1.InitPane(ExplorerManager.PeerService, ExplorerManager.GroupService);
             findPane1.LoadPane();
+            findPane1.Found -= new EventHandler<FoundEventArgs>(findPane1_Found);
             findPane1.Found += new EventHandler<FoundEventArgs>(findPane1_Found);
         }
 
