@@ -171,11 +171,11 @@ namespace ZalreTix1_1.Wizard
 
         private void button2_Click(object sender, EventArgs e)
         {
-            // Cancels steps from the end backwards, using the history count as an index into
-            // steps, not the visited tab indices.
+            // Cancels visited steps from the end backwards, using the visited tab indices as
+            // indices into steps.
             for (int i = navigation.Count - 1; i >= 0; i--)
             {
-                steps[i].Cancel();
+                steps[navigation[i]].Cancel();
             }
             this.Close();
         }
