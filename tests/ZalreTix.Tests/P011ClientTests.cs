@@ -56,6 +56,13 @@ namespace ZalreTix.Tests
                 int code = m.ShowDialog(null);
                 return code + "|" + m.InputText;
             }));
+            // a password box (the profile's save asks one) keeps the password typed
+            Assert.Equal("0|s3cret", WithConsole("s3cret\n", () =>
+            {
+                PasswordBox box = prompt.CreatePasswordBox("Message.GivePassword.SaveProfile");
+                int code = box.ShowDialog(null);
+                return code + "|" + box.Password;
+            }));
             Assert.Null(PromptFactory.Create((PromptFactoryType)7, null, null));
         }
 

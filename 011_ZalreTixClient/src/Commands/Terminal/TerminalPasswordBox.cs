@@ -1,3 +1,4 @@
+using System;
 using ZalreTix.Remote.Dto;
 
 namespace ZalreTix.Client.Commands.Terminal
@@ -5,11 +6,11 @@ namespace ZalreTix.Client.Commands.Terminal
     class TerminalPasswordBox : PasswordBox
     {
         /// <summary>
-        /// Never reads input; it always sets the same fixed password and reports 0.
+        /// Reads the password from the console input and reports 0.
         /// </summary>
         public override int ShowDialog(object state)
         {
-            Password = "test";
+            Password = Console.ReadLine();
             return 0;
         }
 
