@@ -92,8 +92,11 @@ namespace ZalreTix.Client.Commands.WinForms
                         Process p = Process.Start(startInfo);
                         // Exited is raised only when EnableRaisingEvents is set, and the handler
                         // removes the temporary copy.
-                        p.EnableRaisingEvents = true;
-                        p.Exited += new EventHandler(p_Exited);
+                        if (p != null)
+                        {
+                            p.EnableRaisingEvents = true;
+                            p.Exited += new EventHandler(p_Exited);
+                        }
                     }
                     else if (documentService.IsImageExtension(document.Name))
                     {
@@ -114,9 +117,10 @@ namespace ZalreTix.Client.Commands.WinForms
                 float x = e.MarginBounds.Left;
                 float y = e.MarginBounds.Top;
                 e.Graphics.DrawImage(img, x, y);
-                // The image file is deleted right after drawing, whether or not it lies in the SE
+                // The image file is deleted right after drawing, only when it lies in the SE
                 // folder.
-                Delete(document.FullPath);
+                if (documentService.IsInSEFolder(document.Id))
+                    Delete(document.FullPath);
             }
             catch (Exception ex)
             {
