@@ -14,8 +14,8 @@ namespace ZalreTix.Client.PM.BackGround.Folders
     public class FileFolderDestroying : IPMBackGroundPlayer
     {
         /// <summary>
-        /// Stays null when the first confirmation is refused; Play and Dispose test for that,
-        /// Context does not.
+        /// Stays null when the first confirmation is refused; Play, Dispose and Context test
+        /// for that.
         /// </summary>
         readonly IPMBackGroundPlayer player;
 
@@ -59,7 +59,7 @@ namespace ZalreTix.Client.PM.BackGround.Folders
         /// </summary>
         public PMBackGroundContext Context
         {
-            get { return player.Context; }
+            get { return player != null ? player.Context : null; }
         }
 
         /// <summary>
