@@ -19,10 +19,12 @@ namespace ZalreTix.Client.PM.BackGround.Folders
 
         public FileFolderEmptyBin(Guid groupId)
         {
-            // Button index 1 is "yes and archive"; any other answer, including cancel, still
-            // builds the destroy worker below.
+            // Button index 1 is "yes and archive" and index 0 is "yes"; any other answer,
+            // including cancel, builds no worker and leaves the player null.
             var ihm = PMZalreTix.Root.PromptFactory.AskConfirm(LocalizedString.Get("Message.EmptyBinConfirmation"), null,
                                                                 new UIButton[] { UIButton.ButtonYes0, UIButton.YesAndArchive, UIButton.ButtonCancel0 });
+            if (ihm != 0 && ihm != 1)
+                return;
 
             PMBackGroundWorker worker1 = null;
             PMBackGroundWorker worker2 = null;
