@@ -683,7 +683,7 @@ namespace ZalreTix.Client.PM
 				if (message == null) return;
 			}
 
-			PMZalreTix.Root.DocumentService.CheckIn(document.Id, file, defaultMessage, false);
+			PMZalreTix.Root.DocumentService.CheckIn(document.Id, file, message, false);
 		}
 		public static string GetCheckInMessage(string defaultMsg)
 		{
@@ -996,8 +996,16 @@ namespace ZalreTix.Client.PM
 
 		public static void OpenWith(PMDocument doc)
 		{
+			if (doc == null)
+				throw new InvalidOperationException("DocumentIsNull");
+
 			OpenDocContext context = new OpenDocContext();
 			context.SetProperty(OpenDocProperty.OpenWith, true);
+
+			var opPermissionMessage = CheckPermission(doc.Id, context);
+			if (!string.IsNullOrEmpty(opPermissionMessage))
+				throw new Exception(LocalizedString.Get(opPermissionMessage, doc.Name));
+
 			Open(doc, context);
 		}
 
@@ -1011,10 +1019,10 @@ namespace ZalreTix.Client.PM
 			var openContext = context ?? new OpenDocContext();
 
 			// Checks each neighbouring pair, so all releases must share one document id. The
-			// completeness test skips the last release because the loop stops one short.
-			for (int i = 0; i < releases.Count - 1; i++)
+			// completeness test covers every release.
+			for (int i = 0; i < releases.Count; i++)
 			{
-				if (releases[i].DocumentId != releases[i + 1].DocumentId)
+				if (i + 1 < releases.Count && releases[i].DocumentId != releases[i + 1].DocumentId)
 					throw new Exception(LocalizedString.Get("Error.ReleaseSameDocument"));
 				if (!releases[i].IsComplete)
 					throw new Exception(LocalizedString.Get("Error.ReleaseIncomplete", releases[i].Sequence.ToString()));
