@@ -810,9 +810,9 @@ namespace ZalreTix.Client.PM
             }
 
             item = new PMMenu("file_mark_read", "Menu.MarkAsRead", PMMenuVerb.MarkAsRead);
-            // The read state comes from the first selected object, which must be an XDocument for
-            // the cast to succeed.
-            item.Enabled = !((XDocument)objects[0].Object).IsRead;
+            // The item is enabled when any selected document is still unread; other selected
+            // objects are ignored.
+            item.Enabled = objects.Select(o => o.Object).OfType<XDocument>().Any(d => !d.IsRead);
             menuItems.Add(item);
 
             if (!IsIndexed)
@@ -1122,7 +1122,7 @@ namespace ZalreTix.Client.PM
                             continue;
                         }
                         
-                        if (PMZalreTix.Root.DocumentService.IsDocumentIndexed(doc.Id) || (!document.IsIndexed && !document.IsPartialIndexed))
+                        if (!PMZalreTix.Root.DocumentService.IsDocumentIndexed(doc.Id) || (!document.IsIndexed && !document.IsPartialIndexed))
                             PMZalreTix.Root.SearchService.IndexDocument(doc.Id);
 
                         IList<XRelease> releases = PMZalreTix.Root.DocumentService.GetReleaseHistory(doc.Id);
