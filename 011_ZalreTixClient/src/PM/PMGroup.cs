@@ -297,7 +297,7 @@ namespace ZalreTix.Client.PM
                         panelInfo.PropertiesButtons[1].Text = LocalizedString.Get("Button.No");
                         panelInfo.PropertiesButtons[1].CommandName = "refuse";
                         panelInfo.PropertiesButtons[1].ImageName = "image.Cancel";
-                        panelInfo.PropertiesButtons[1].Enabled = panelInfo.PropertiesButtons[0].Visible = true;
+                        panelInfo.PropertiesButtons[1].Enabled = panelInfo.PropertiesButtons[1].Visible = true;
                         panelInfo.MembersRightsEnabled = false;
                     }
                     else if (group.AmLeft || (group.Characteristics & XGroupCharacteristics.IAmBanned) == XGroupCharacteristics.IAmBanned)
@@ -966,7 +966,7 @@ namespace ZalreTix.Client.PM
 
             groupProp.Enabled = isMember && pmGroup.group.AccessGranted && pmGroup.group.AmRegistered == true;
             delGroup.Enabled = false;
-            paste.Enabled = false;
+            paste.Enabled = cpObject != null && cpObject.GetDataPresent(DataFormats.FileDrop);
             if (archive != null)
                 archive.Enabled = false;
             sendMsgToGroup.Enabled = false;
