@@ -329,8 +329,8 @@ namespace ZalreTix.Client.PM
                 }
                 if (this.release.IsInConflict)
                 {
-                    // Lists every other live, unvalidated conflicting release, but prints this
-                    // release's sequence and date next to each author.
+                    // Lists every other live, unvalidated conflicting release, with its own
+                    // sequence and date next to each author.
                     IList<XRelease> releases = PMZalreTix.Root.DocumentService.GetConflictedReleases(DocumentId);
                     foreach (XRelease release in releases)
                     {
@@ -339,7 +339,7 @@ namespace ZalreTix.Client.PM
                         {
                             XPeer peer = PMZalreTix.Root.PeerService.LoadPeerById(release.AuthorId);
                             sb.AppendFormat("\n\t*{0} ({3} {1} - {2})", peer == null ? "???" : peer.Name,
-                                this.release.Sequence, this.release.DateCreate, LocalizedString.Get("Column.Version"));
+                                release.Sequence, release.DateCreate, LocalizedString.Get("Column.Version"));
                         }
                     }
                 }
@@ -530,7 +530,8 @@ namespace ZalreTix.Client.PM
 
         static void addIndexBGW_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-
+            if (e.Error != null)
+                PMZalreTix.Root.PromptFactory.ShowError(e.Error, false);
         }
 
         static void addIndexBGW_DoWork(object sender, DoWorkEventArgs e)
@@ -538,8 +539,14 @@ namespace ZalreTix.Client.PM
             ZalreTixPair<Progress, Guid> progressReleaseId = e.Argument as ZalreTixPair<Progress, Guid>;
             if (progressReleaseId != null)
             {
-                PMZalreTix.Root.SearchService.IndexRelease(progressReleaseId.Second);
-                progressReleaseId.First.Complete(LocalizedString.Get("Label.Completed"));
+                try
+                {
+                    PMZalreTix.Root.SearchService.IndexRelease(progressReleaseId.Second);
+                }
+                finally
+                {
+                    progressReleaseId.First.Complete(LocalizedString.Get("Label.Completed"));
+                }
             }
         }
     }
