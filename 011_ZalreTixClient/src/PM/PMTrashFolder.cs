@@ -31,10 +31,11 @@ namespace ZalreTix.Client.PM
         }
         public override void ExecuteVerb(PMMenuVerb verb, IList<IPMObject> nodes, object state) {
             // The group node is looked up on each call rather than cached, unlike PMTrashDocument.
-            PMTrashHelper.ExecuteVerb(verb, nodes, state, PMZalreTix.Root.PMGroups[this.GroupId]);
+            // A group node not loaded yet is created as PMTrashDocument does.
+            PMTrashHelper.ExecuteVerb(verb, nodes, state, PMZalreTix.Root.PMGroups[this.GroupId] ?? PMZalreTix.Root.CreatePMGroup(this.GroupId));
         }
         public override IList<PMMenu> GetContextMenus(IList<IPMObject> objects) {
-            return PMTrashHelper.GetMenus(objects, PMZalreTix.Root.PMGroups[this.GroupId].Group);
+            return PMTrashHelper.GetMenus(objects, (PMZalreTix.Root.PMGroups[this.GroupId] ?? PMZalreTix.Root.CreatePMGroup(this.GroupId)).Group);
         }
 
         public override bool Browsable {
