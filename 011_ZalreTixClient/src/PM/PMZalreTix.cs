@@ -937,6 +937,8 @@ namespace ZalreTix.Client.PM
 			if (e is GroupMessageReceivedArgs a)
 			{
 				XInstantMessage msg = PeerService.LoadMessageById(a.Id);
+				if (msg != null)
+					PMCollection<PMMessage>.Add(PMReceivedMessages, new PMMessage(msg));
 				ShowMessage(msg);
 			}
 		}
@@ -945,11 +947,7 @@ namespace ZalreTix.Client.PM
 		{
 			if (im != null)
 			{
-				// Each received message is added to the received list as a new wrapper;
-				// MessageReceived has already added one for the same message before calling this.
-				PMMessage pmMessage = new PMMessage(im);
-				PMCollection<PMMessage>.Add(PMReceivedMessages, pmMessage);
-
+				// Callers add the message to the received list before calling this.
 				PromptMessage prompt = promptFactory.CreateAnswerMessage(im, PeerService);
 				// A result of zero means the user confirmed the dialog; only then is the typed
 				// answer sent back to the sender.
@@ -1323,9 +1321,12 @@ namespace ZalreTix.Client.PM
 
 			lock (releaseIndex)
 			{
-				if (releaseIndex.ContainsKey(release.Id))
+				Dictionary<Guid, PMRelease> releases = null;
+				foreach (Dictionary<Guid, PMRelease> r in releaseIndex.Values)
+					if (r.ContainsKey(release.Id)) { releases = r; break; }
+				if (releases != null)
 				{
-					releaseIndex.Remove(release.Id);
+					releases.Remove(release.Id);
 					release.Dispose();
 
 					if (destroy)
