@@ -27,6 +27,9 @@ namespace ZalreTix.Client.PM
 	{
 		private static SHContextMenu shCtxMenu = null;
 
+		[ThreadStatic]
+		private static int addDepth;
+
 		public string GroupName
 		{
 			get
@@ -1019,11 +1022,12 @@ namespace ZalreTix.Client.PM
 
 		private static void AddFilesAndFoldersInternal(IEnumerable<string> paths, IXObject parentFolder)
 		{
-			// Each recursion level fetches the current progress and completes it in its finally,
-			// so nested calls complete the same progress before the outer loop has finished.
+			// Each recursion level fetches the current progress; only the outermost level
+			// completes it in its finally.
 			Progress progress = ProgressManager.Instance.FindOrCreateProgress();
 			if (progress.Cancelled)
 				return;
+			addDepth++;
 			try
 			{
 				foreach (string path in paths)
@@ -1083,10 +1087,12 @@ namespace ZalreTix.Client.PM
 			{
 				// Runs after success, failure or a return on cancel. On failure, Complete follows
 				// Failed, so the check-in prompt depends on which state Complete leaves behind.
-				progress.Complete("Label.Completed");
+				addDepth--;
+				if (addDepth == 0)
+					progress.Complete("Label.Completed");
 			}
 			//Ask for check in
-			if (progress.State == ProgressState.Completed)
+			if (addDepth == 0 && progress.State == ProgressState.Completed)
 				PMZalreTix.Root.PromptFactory.ShouldAsk("AskFor.CheckInConfirm", "AskFor.CheckInConfirm", "Message.CheckInConfirm", true);
 		}
 	}
