@@ -47,7 +47,7 @@ namespace ZalreTix.Client.PM.Task
                 if (null != workerThread)
                 {
                     // Thread.Abort raises ThreadAbortException inside Core, whose finally block
-                    // raises TaskComplete again. Listeners can therefore see two completions for
+                    // then skips TaskComplete, so only this method reports completion for
                     // one stop.
                     workerThread.Abort();
                     workerThread = null; // signal that the thread stopped
@@ -79,6 +79,7 @@ namespace ZalreTix.Client.PM.Task
         private void Core()
         {
             bool problemFree = true;
+            bool aborted = false;
 
             try
             {
@@ -137,6 +138,11 @@ namespace ZalreTix.Client.PM.Task
                 #endregion
 
             }
+            catch (ThreadAbortException)
+            {
+                aborted = true;
+                throw;
+            }
             finally
             {
                 #region Say we are done
@@ -144,7 +150,7 @@ namespace ZalreTix.Client.PM.Task
                 // failed, even when processing went on.
                 TaskParameterArgs args = new TaskParameterArgs(null, null, this) { Continue = problemFree };
                 // signal that this task is complete
-                OnTaskComplete(args);
+                if (!aborted) OnTaskComplete(args);
                 #region Clean up actions
                 if (null != CleanUpMethod)
                     CleanUpMethod(args);
