@@ -13,6 +13,10 @@ namespace ZalreTix.Client.PM.Task
         /// </summary>
         private Thread workerThread;
         /// <summary>
+        /// 1 once TaskComplete has been raised for the current run
+        /// </summary>
+        private int completeRaised;
+        /// <summary>
         /// Initialize a new instance of the SimpleTask class
         /// </summary>
         public SimpleTask():base(false)
@@ -38,6 +42,7 @@ namespace ZalreTix.Client.PM.Task
         /// </summary>
         public override void Start()
         {
+            Interlocked.Exchange(ref completeRaised, 0);
             //evt raise
             base.Start();
             //custom
@@ -63,7 +68,8 @@ namespace ZalreTix.Client.PM.Task
             finally
             {
                 // signal that this task is completed
-                OnTaskComplete(new TaskArgs(this));
+                if (Interlocked.Exchange(ref completeRaised, 1) == 0)
+                    OnTaskComplete(new TaskArgs(this));
             }
         }
 
@@ -104,7 +110,8 @@ namespace ZalreTix.Client.PM.Task
             finally
             {
                 //evt - TaskComplete
-                OnTaskComplete(new TaskArgs(this));
+                if (Interlocked.Exchange(ref completeRaised, 1) == 0)
+                    OnTaskComplete(new TaskArgs(this));
 
                 //invoke the clean up method
                 if (null != CleanUpMethod)
