@@ -392,6 +392,9 @@ namespace ZalreTix.Client.UIAdapters.WinForms {
             if (m_grp == null || !m_grp.HasModerator) {
                 moderatorId = Guid.Empty;
                 m_grp = null;
+                delegations = null;
+                m_initialCustomPerm = null;
+                UpdateMyState();
                 XPeerObjectPermission newDefaultPerm = new XPeerObjectPermission(
                     Guid.Empty, Guid.Empty,
                     new XPermission(false, false, false, false));
