@@ -141,7 +141,7 @@ namespace ZalreTix.Client.UIAdapters.WinForms
             }
             catch
             {
-                return object.Equals(this, obj);
+                return object.ReferenceEquals(this, obj);
             }
         }
 
