@@ -304,6 +304,7 @@ namespace ZalreTix.Client.UIAdapters.WinForms
         
         private void Populate(bool force)
         {
+            bool succeeded = false;
             try
             {
                 if (force)
@@ -340,6 +341,7 @@ namespace ZalreTix.Client.UIAdapters.WinForms
                     // Supprime les éléments de la vue qui n'existent plus dans l'arbre
                     RemoveObsolete();
                 }
+                succeeded = true;
             }
             catch (Exception e)
             {
@@ -349,8 +351,8 @@ namespace ZalreTix.Client.UIAdapters.WinForms
             }
             finally
             {
-                // Set even after an exception, so the next non-forced Populate does not retry.
-                m_populated = true;    
+                // Set only when the refresh completed, so the next Populate retries after an exception.
+                m_populated = succeeded;
             }
         }
 
