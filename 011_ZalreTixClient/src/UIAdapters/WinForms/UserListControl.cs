@@ -96,13 +96,21 @@ namespace ZalreTix.Client.UIAdapters.WinForms
             {
                 del = delegate
                     {
-                        dataGridView1.Rows.RemoveAt(index);
+                        RemoveRowAt(index);
                     };
                 // Queued asynchronously, so the index is applied to the rows as they are when the
                 // delegate runs.
                 BeginInvoke(del);
             }
-            else dataGridView1.Rows.RemoveAt(index);
+            else RemoveRowAt(index);
+        }
+
+        private void RemoveRowAt(int index)
+        {
+            var itemNode = dataGridView1.Rows[index].Tag as ISEItemNode;
+            if (itemNode != null)
+                guids.Remove(itemNode.Id);
+            dataGridView1.Rows.RemoveAt(index);
         }
 
         public void Clear()
@@ -325,7 +333,7 @@ namespace ZalreTix.Client.UIAdapters.WinForms
 
         private void dataGridView1_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
-            if (e.ColumnIndex == 0)
+            if (e.ColumnIndex == 0 && e.RowIndex >= 0)
             {
                 DataGridViewRow row = dataGridView1.Rows[e.RowIndex];
                 DataGridViewCell cell = row.Cells[e.ColumnIndex];
