@@ -96,17 +96,17 @@ namespace ZalreTix.Client.Windows.Search
                     else
                     {
                         TimeSpan ts;
-                        // Matches the localized display text against the enum name, ignoring case;
-                        // a translation that differs from the name falls through to the year
+                        // Matches the localized display text against the localized enum name,
+                        // ignoring case; any other text falls through to the year
                         // branch.
                         string du = cboDuration.SelectedItem.ToString();
-                        if (du.Equals(DurationUnit.Hours.ToString(), StringComparison.CurrentCultureIgnoreCase))
+                        if (du.Equals(LocalizedString.Get(DurationUnit.Hours.ToString()), StringComparison.CurrentCultureIgnoreCase))
                             ts = TimeSpan.FromHours(dur);
-                        else if (du.Equals(DurationUnit.Minutes.ToString(), StringComparison.CurrentCultureIgnoreCase))
+                        else if (du.Equals(LocalizedString.Get(DurationUnit.Minutes.ToString()), StringComparison.CurrentCultureIgnoreCase))
                             ts = TimeSpan.FromMinutes(dur);
-                        else if (du.Equals(DurationUnit.Days.ToString(), StringComparison.CurrentCultureIgnoreCase))
+                        else if (du.Equals(LocalizedString.Get(DurationUnit.Days.ToString()), StringComparison.CurrentCultureIgnoreCase))
                             ts = TimeSpan.FromDays(dur);
-                        else if (du.Equals(DurationUnit.Weeks.ToString(), StringComparison.CurrentCultureIgnoreCase))
+                        else if (du.Equals(LocalizedString.Get(DurationUnit.Weeks.ToString()), StringComparison.CurrentCultureIgnoreCase))
                             ts = TimeSpan.FromDays(dur * 7);
                         else 
                             ts = TimeSpan.FromDays(dur * 365);
