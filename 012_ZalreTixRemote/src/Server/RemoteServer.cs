@@ -171,14 +171,17 @@ namespace ZalreTix.Remote.Server
         /// <value>The clients.</value>
         public IList<RemoteClientObserver> Clients
         {
-            // Returns a copy, so callers may change it freely; the enumeration is not locked, so a
-            // concurrent Register can make it throw.
+            // Returns a copy, so callers may change it freely; the enumeration is done under the
+            // listeners lock.
             get
             {
                 List<RemoteClientObserver> l = new List<RemoteClientObserver>();
-                foreach(KeyValuePair<Guid, RemoteClientObserver> client in listeners)
+                lock(listeners)
                 {
-                    l.Add(client.Value);
+                    foreach(KeyValuePair<Guid, RemoteClientObserver> client in listeners)
+                    {
+                        l.Add(client.Value);
+                    }
                 }
                 return l;
             }
@@ -261,12 +264,15 @@ namespace ZalreTix.Remote.Server
         /// <param name="clientId">The client id.</param>
         public void UnRegister(Guid clientId)
         {
-            // Not locked here; callers inside UpdateClients and Register already hold the
-            // listeners lock.
-            if(listeners.ContainsKey(clientId))
+            // The lock is reentrant, so callers inside UpdateClients and Register that already
+            // hold the listeners lock may call this.
+            lock(listeners)
             {
-                listeners.Remove(clientId);
-                Trace("|RSrv> client {0} unregistered", clientId);
+                if(listeners.ContainsKey(clientId))
+                {
+                    listeners.Remove(clientId);
+                    Trace("|RSrv> client {0} unregistered", clientId);
+                }
             }
         }
 
