@@ -228,15 +228,15 @@ namespace ZalreTix.Mail {
                 case "Email":
                     return this.email;
                 case "Server":
-                    return SMTPSrv.Host + ":" + SMTPSrv.Port;
+                    return SMTPSrv == null ? null : SMTPSrv.Host + ":" + SMTPSrv.Port;
                 case "Host":
                     return SMTPSrv.Host;
                 case "Port":
                     return SMTPSrv.Port.ToString();
                 case "Secured":
-                    return this.SMTPSrv.EnableSsl.ToString();
+                    return this.SMTPSrv == null ? this.ssl.ToString() : this.SMTPSrv.EnableSsl.ToString();
                 case "SmtpCreds":
-                    if (SMTPSrv.Credentials != null) {
+                    if (SMTPSrv != null && SMTPSrv.Credentials != null) {
                         // Credentials are looked up for the current host and port with an empty
                         // authentication type.
                         NetworkCredential cred = SMTPSrv.Credentials.GetCredential(SMTPSrv.Host, SMTPSrv.Port, "");
