@@ -219,12 +219,30 @@ namespace ZalreTix.NSExtension.Helper.Cache
 
                     Client.PM.PMZalreTix.Root.PMObjectChanged -= new EventHandler<Client.PM.PMObjectChangedArgs>(Root_PMObjectChanged);
 
+                    try
+                    {
+                        Client.PM.PMZalreTix.Root.UnRegisterEvents();
+                    }
+                    catch (Exception ex)
+                    {
+                        NLogger.Log("STOP", ex);
+                    }
+
+                    try
+                    {
+                        Client.PM.PMZalreTix.Root.Dispose();
+                    }
+                    catch (Exception ex)
+                    {
+                        NLogger.Log("STOP", ex);
+                    }
+
                     Client.PM.PMZalreTix.Root = null;
                 }
 
-                // The cast mirrors the one made when subscribing; the proxy assigned in
-                // registration_Registered is always a RemoteServerProxy.
-                if (proxy != null)
+                // The cast mirrors the one made when subscribing; the subscription exists only
+                // when the proxy assigned in registration_Registered is a RemoteServerProxy.
+                if (proxy is RemoteServerProxy)
                     ((RemoteServerProxy)this.proxy).RemoteConnectionFailed -= new EventHandler(ExplorerSrv_RemoteConnectionFailed);
 
                 this.proxy = null;
@@ -299,12 +317,13 @@ namespace ZalreTix.NSExtension.Helper.Cache
                         this.OnRegistered();
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    // Any failure while wiring up returns the state to pending instead of true, so
-                    // a later Registered event can retry the whole setup. Handlers attached before
-                    // the failure are not detached here.
-                    started = null;
+                    // Any failure while wiring up is logged, the partial setup is torn down by
+                    // Stop, and listeners are told so they can call Start again.
+                    NLogger.Log("REGISTERED", ex);
+                    this.Stop();
+                    this.OnRegistrationFailed();
                 }
             }
         }
