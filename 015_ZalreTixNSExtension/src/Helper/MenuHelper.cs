@@ -136,6 +136,19 @@ namespace ZalreTix.NSExtension.Helper
                 {
                     return;
                 }
+                // The delete item offered for a selection starting with a history or checkout
+                // node deletes each of those nodes.
+                if (e.Children.Length > 1 && e.MenuItem.Verb == PMMenuVerb.DelCheckOut.ToString() && (e.Children[0] is ExHistoryNode || e.Children[0] is ExCheckOuts))
+                {
+                    foreach (NSEItem child in e.Children)
+                    {
+                        if (child is ExHistoryNode)
+                            DeleteHistory((ExHistoryNode)child);
+                        else if (child is ExCheckOuts)
+                            DeleteCheckOuts((ExCheckOuts)child);
+                    }
+                    return;
+                }
                 // A single history or checkout child is deleted whatever verb was chosen.
                 if (e.Children.Length == 1 && e.Children[0] is ExHistoryNode)
                 {
