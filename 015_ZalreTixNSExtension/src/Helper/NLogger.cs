@@ -94,7 +94,7 @@ namespace ZalreTix.NSExtension.Helper
         #region PRIVATE METHODS
         private static void InternalLog(object message)
         {
-            if (message == null)
+            if (message == null || dequeueThread == null)
                 return;
             try
             {
