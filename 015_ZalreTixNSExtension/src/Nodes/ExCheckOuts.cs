@@ -106,7 +106,8 @@ namespace ZalreTix.NSExtension.Nodes
             {
                 // UseDllOrExe reads the icon from the file named by IconFile.
                 e.IconExtractMode = IconExtractMode.UseDllOrExe;
-                e.IconFile = Environment.SystemDirectory;
+                e.IconFile = Path.Combine(Environment.SystemDirectory, "shell32.dll");
+                e.IconIndex = 3; // shell32's folder icon
             }
             catch { /* do nothing */}
         }
