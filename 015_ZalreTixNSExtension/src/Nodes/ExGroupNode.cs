@@ -351,9 +351,9 @@ namespace ZalreTix.NSExtension.Nodes {
               break;
             case (short)Column.PropertyIdentifier.PKEY_DateModified:
               DateTime updateDate = pmGroup.DateUpdate.ToLocalTime();
-              // A missing update date falls back to the creation date. The fallback only triggers
-              // if the local-time conversion leaves DateTime.MinValue unchanged.
-              if (updateDate == DateTime.MinValue)
+              // A missing update date falls back to the creation date. The check is made on the
+              // stored value, before the local-time conversion.
+              if (pmGroup.DateUpdate == DateTime.MinValue)
                 result = pmGroup.DateCreate.ToLocalTime();
               else
                 result = updateDate;
