@@ -205,7 +205,7 @@ namespace ZalreTix.NSExtension.Nodes
                                 }
                                 else
                                 {
-                                    arrList.Add(document.ItemNode);
+                                    arrList.Add(document.Tag);
                                 }
                             }
                         }
