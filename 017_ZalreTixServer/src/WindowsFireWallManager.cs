@@ -95,7 +95,7 @@ namespace ZalreTix.Server
 						}
 					}
 				}
-				start.UseShellExecute = false;
+				start.UseShellExecute = true;
 				start.CreateNoWindow = true;
 				Process process = Process.Start(start);
 				if (process != null)
