@@ -89,7 +89,7 @@ namespace ZalreTix.Server
 			Assert();
 			IGroup group = LoadGroup(groupId, true);
 			List<IPeer> l = new List<IPeer>();
-			group.GetLeavedPeers(l);
+			group.GetRevokedPeers(l);
 			return ObjCreator.CreatePeers(l);
 		}
 

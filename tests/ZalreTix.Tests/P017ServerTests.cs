@@ -200,6 +200,18 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void RevokedMember_IsListedAsRevoked_NotAsLeft()
+        {
+            RemoteServer s = profile.Server;
+            XPeer me = s.PeerService.GetLocalPeer();
+            XPeer bob = s.PeerService.CreatePeer("bob", "bob@example.test", "at home");
+            XGroup group = s.GroupService.CreateGroup("Crew", "the crew", XGroupType.Normal, new List<Guid> { me.Id, bob.Id }, me.Id, "", false, null, null);
+            s.GroupService.Revoke(bob.Id, group.Id, "gone");
+            Assert.Equal(bob.Id, Assert.Single(s.GroupService.GetRevokedPeers(group.Id)).Id);
+            Assert.Empty(s.GroupService.GetLeavedPeers(group.Id));
+        }
+
+        [Fact]
         public void Licence_IsRefused_TheServerWaitsForOne_AndTheTrialClockIsInvalid()
         {
             RemoteServer s = profile.Server;

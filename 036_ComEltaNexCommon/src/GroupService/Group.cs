@@ -298,6 +298,12 @@ namespace Com.EltaNex.Common.GroupService
             m_manager.GetLeavedPeersOfGroup(l, this);
         }
 
+        public void GetRevokedPeers(IList l)
+        {
+            AssertState();
+            m_manager.GetRevokedPeersOfGroup(l, this);
+        }
+
         public IPeer GetModerator()
         {
             AssertState();

@@ -44,6 +44,7 @@ namespace Com.EltaNex.Common.GroupService
         void DeletePeerLocally(Guid peerId, bool logical);
         void GetPeers(IList l);
         void GetLeavedPeers(IList l);
+        void GetRevokedPeers(IList l);
         IPeer GetModerator();
         void SetModerator(IPeer p);
         string GetPeerToolTips(IPeer p);
