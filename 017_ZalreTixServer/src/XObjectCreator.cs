@@ -502,9 +502,8 @@ namespace ZalreTix.Server
         }
 
         /// <summary>
-        /// Maps only a single exact flag value. A combined set, such as Ready together with
-        /// Completed, matches no case and becomes GroupCharacteristic.None, unlike the bitwise
-        /// forward mapping above.
+        /// Maps a single exact flag value directly. A combined set, such as Ready together with
+        /// Completed, is translated bit by bit, like the forward mapping above.
         /// </summary>
         public GroupCharacteristic CreateCharacteristics(XGroupCharacteristics charac)
         {
@@ -517,7 +516,16 @@ namespace ZalreTix.Server
                 case XGroupCharacteristics.Completed: return GroupCharacteristic.Completed;
                 case XGroupCharacteristics.FileDownloadForDocsBegun: return GroupCharacteristic.FileDownloadForDocsBegun;
                 case XGroupCharacteristics.GroupDeleting: return GroupCharacteristic.GroupDeleting;
-                default: return GroupCharacteristic.None;
+                default:
+                    int r = (int)GroupCharacteristic.None;
+                    r = AddCharacteristics(r, (int)charac, (int)XGroupCharacteristics.GroupDeleting, (int)GroupCharacteristic.GroupDeleting);
+                    r = AddCharacteristics(r, (int)charac, (int)XGroupCharacteristics.GroupRefreshing, (int)GroupCharacteristic.GroupRefreshing);
+                    r = AddCharacteristics(r, (int)charac, (int)XGroupCharacteristics.Ready, (int)GroupCharacteristic.Ready);
+                    r = AddCharacteristics(r, (int)charac, (int)XGroupCharacteristics.WaitingData, (int)GroupCharacteristic.WaitingData);
+                    r = AddCharacteristics(r, (int)charac, (int)XGroupCharacteristics.MergeError, (int)GroupCharacteristic.MergeError);
+                    r = AddCharacteristics(r, (int)charac, (int)XGroupCharacteristics.Completed, (int)GroupCharacteristic.Completed);
+                    r = AddCharacteristics(r, (int)charac, (int)XGroupCharacteristics.FileDownloadForDocsBegun, (int)GroupCharacteristic.FileDownloadForDocsBegun);
+                    return (GroupCharacteristic)r;
             }
         }
 
