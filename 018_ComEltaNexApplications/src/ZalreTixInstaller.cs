@@ -1257,7 +1257,7 @@ namespace Com.EltaNex.Applications
                     foreach (string file in files)
                     {
                         //copy doc to cache, may be new
-                        System.IO.File.Move(file, System.IO.Path.Combine(path, System.IO.Path.GetFileName(file)));
+                        System.IO.File.Copy(file, System.IO.Path.Combine(path, System.IO.Path.GetFileName(file)), true);
                     }
                 }
                 catch (Exception ex)
