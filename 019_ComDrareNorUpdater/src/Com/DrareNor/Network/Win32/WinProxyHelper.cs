@@ -178,7 +178,7 @@ namespace Com.DrareNor.Network.Win32 {
     /// <returns></returns>
     public static String GetProxy (String app, String url, Boolean forceAuto)
     {
-        // Returns null on every failure path, which callers pass on into a WebProxy.
+        // Returns null on every failure path, or the manual proxy when discovery fails; callers pass it on into a WebProxy.
         String proxy = null;
 
 
@@ -196,11 +196,12 @@ namespace Com.DrareNor.Network.Win32 {
         }
 
         WINHTTP_CURRENT_USER_IE_PROXY_CONFIG ieProxyConfig = new WINHTTP_CURRENT_USER_IE_PROXY_CONFIG();
-        // The session handle is not closed on this early return or the next one; only the try
+        // The session handle is closed on this early return and the next one; otherwise the try
         // block below closes it.
         if (!WinHttpGetIEProxyConfigForCurrentUser(ref ieProxyConfig))
         {
             Debug.WriteLine("WinHttpGetIEProxyConfigForCurrentUser Error: " + Marshal.GetLastWin32Error());
+            WinHttpCloseHandle(hInternet);
             return proxy;
         }
 
@@ -209,6 +210,7 @@ namespace Com.DrareNor.Network.Win32 {
         if (!ieProxyConfig.AutoDetect && (!forceAuto || !String.IsNullOrEmpty(ieProxyConfig.Proxy)))
         {
             #region ProxyConfiguration not found and forceAutDetect if false: returns userconfig
+            WinHttpCloseHandle(hInternet);
             return ieProxyConfig.Proxy; 
             #endregion
         }
@@ -225,6 +227,11 @@ namespace Com.DrareNor.Network.Win32 {
             #region forceAutoDetect == true
             // Proxy has to be set in any case
             autoProxyOptions.Flags = WINHTTP_AUTOPROXY_AUTO_DETECT;
+            if (!String.IsNullOrEmpty(ieProxyConfig.AutoConfigUrl))
+            {
+                autoProxyOptions.Flags |= WINHTTP_AUTOPROXY_CONFIG_URL;
+                autoProxyOptions.AutoConfigUrl = ieProxyConfig.AutoConfigUrl;
+            }
 
             // Discovery uses both DHCP and DNS A-record WPAD lookups.
             autoProxyOptions.AutoDetectFlags =
@@ -284,7 +291,7 @@ namespace Com.DrareNor.Network.Win32 {
                     }
 
                     Debug.WriteLine("WinHttpGetProxyForUrl Error: " + err);
-                    return proxy;
+                    return ieProxyConfig.Proxy;
                 }
                 // May be a list or a "host:port" string without a scheme, as WinHTTP returns it.
                 return proxyInfo.Proxy;
