@@ -143,7 +143,7 @@ namespace Com.DrareNor.Updater.Tasks
                 }
         }
         /// <summary>
-        /// Created files are deleted; files that were both backed up and replaced get their saved
+        /// Created files are deleted; files that were backed up get their saved
         /// copy moved back. A failure on one file is traced and the remaining files are still
         /// processed.
         /// </summary>
@@ -165,8 +165,7 @@ namespace Com.DrareNor.Updater.Tasks
                         Trace.WriteLine("!> Fail to rollback [" + oriFile + "] creation: " + e);
                     }
                 }
-                else if ((fileInfos.Value & ApplyProcesFlags.Backuped) == ApplyProcesFlags.Backuped
-                    && (fileInfos.Value & ApplyProcesFlags.Updated) == ApplyProcesFlags.Updated)
+                else if ((fileInfos.Value & ApplyProcesFlags.Backuped) == ApplyProcesFlags.Backuped)
                 {
                     OnLogWrite("\t< " + LocalizedString.Get("file") + " " + relativePath + "\\" + Path.GetFileName(oriFile));
                     try
