@@ -22,6 +22,8 @@ namespace Com.DrareNor.Updater.Utils
                 CloserState state = new CloserState();
                 ApplicationCloser.EnumWindows(
                     new EnumFunctionDelegate(state.CloseIfZalreTixWindows), zalreTixProcessId);
+                if (state.Failure != null)
+                    throw state.Failure;
 
                 return state.NumberOfWindowsClosed > 0;
             }
@@ -85,6 +87,12 @@ namespace Com.DrareNor.Updater.Utils
         /// Getter for the count of windows closed.
         /// </summary>
         public int NumberOfWindowsClosed { get { return nbWindowsClosed; } }
+
+        private Exception failure = null;
+        /// <summary>
+        /// Error recorded while sending the close message, raised once enumeration is over.
+        /// </summary>
+        public Exception Failure { get { return failure; } }
         #endregion
 
         /// <summary>
@@ -134,11 +142,14 @@ namespace Com.DrareNor.Updater.Utils
                                     int error = GetLastError();
 
                                     // The call timed out.
-                                    if (error == 0)
-                                        throw new System.TimeoutException();
-                                    else
-                                        throw new Win32Exception(error);
-
+                                    if (failure == null)
+                                    {
+                                        if (error == 0)
+                                            failure = new System.TimeoutException();
+                                        else
+                                            failure = new Win32Exception(error);
+                                    }
+                                    return true;
                                 }
 
                                 WindowClosed();
