@@ -87,6 +87,7 @@ namespace Com.DrareNor.Updater
                 || app_relative_path == null || !File.Exists(Path.Combine(base_path, app_relative_path)))
                 throw new Exception("invalid_app_path");
 
+            m_ui = UpdaterInterfaces.UpdaterInfo.Get();
             m_base_path = base_path;
             m_app_relative_path = app_relative_path;
             m_args = args;
@@ -266,7 +267,7 @@ namespace Com.DrareNor.Updater
 
         public string HasNewVersionAvailable(string url)
         {
-            if (url.StartsWith("http://", StringComparison.InvariantCultureIgnoreCase)) {
+            if (IsUrl(url)) {
                 HttpWebResponse response = (HttpWebResponse)ProxyHelper.GetContentFromUrl(url, null);
 
                 if (response.StatusCode != HttpStatusCode.OK)
@@ -327,7 +328,7 @@ namespace Com.DrareNor.Updater
             String url_server = m_curr_uInfo.URL;
             String installed = CurrentVersion;
             if (available == null
-                || ((installed.IndexOf('.', 0, 2) == -1) == (available.Trim().IndexOf('.', 0, 2) == -1) && available.Trim().CompareTo(CurrentVersion) <= 0)
+                || ((installed.IndexOf('.', 0, 2) == -1) == (available.Trim().IndexOf('.', 0, 2) == -1) && VersionHelper.CompareVersion(available.Trim(), CurrentVersion) <= 0)
                 || ((installed.IndexOf('.', 0, 2) == -1 && available.Trim().IndexOf('.', 0, 2) != -1)))
             {
                 // Check if we have to override with a specifi AUF for the platform-dependant configuration
@@ -457,6 +458,7 @@ namespace Com.DrareNor.Updater
                             try
                             {
                                 scTemp.Stop();
+                                scTemp.WaitForStatus(ServiceControllerStatus.Stopped);
                                 m_wasSrvStopped = true;
                             }
                             catch (Exception e)

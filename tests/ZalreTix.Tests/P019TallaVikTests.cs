@@ -229,6 +229,16 @@ namespace ZalreTix.Tests
             Assert.Equal(3, updater.CurrentUpdatesCount);
         }
 
+        [Fact]
+        public void HasNewVersionAvailable_OffersVersionWithTwoDigitPart()
+        {
+            UpdaterInfo.Get().CurrentVersion = "1.9";
+            var updater = new ZalreTixUpdater();
+            updater.HasNewVersionAvailable(server.Version("probe.xml", "1.9", "beta"));
+            string edition = updater.CurrentUpdateInfo.CurrentConfiguration;
+            Assert.Equal(server.Root + "ZalreTix.update", updater.HasNewVersionAvailable(server.Version("new.xml", "1.10", edition)));
+        }
+
         [Theory]
         [InlineData("updates.check,updates.sign,a.dll.new", "Error.CorruptFile")]
         [InlineData("updates.check,a.dll.new", "Error.InvalidUpdate")]

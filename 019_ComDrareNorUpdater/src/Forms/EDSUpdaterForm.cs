@@ -341,7 +341,7 @@ namespace Com.DrareNor.Updater.Forms
                   return;
                }
 
-               if (updPath.Text.Trim().StartsWith("http://", StringComparison.InvariantCultureIgnoreCase))
+               if (ZalreTixUpdater.IsUrl(updPath.Text.Trim()))
                {
                   m_upd_path = updPath.Text.Trim();
                }
@@ -397,7 +397,7 @@ namespace Com.DrareNor.Updater.Forms
             Thread.Sleep(10);
             if (m_upd.HasNewVersionAvailable(m_upd_path) != null)
             {
-               if (m_upd_path.StartsWith("http://", StringComparison.InvariantCultureIgnoreCase))
+               if (ZalreTixUpdater.IsUrl(m_upd_path))
                {
                   m_bu_LogWrite(LocalizedString.Get("Message.UpdateAvailable") + "\r\n");
                   DownloadAndUpdate(m_upd.CurrentUpdateInfo.GetFirstUpdateInfo());

@@ -381,7 +381,7 @@ namespace Com.DrareNor.Updater.Forms
                     return;
                 }
 
-                if (m_upd.CurrentUpdateInfo.URL.StartsWith("http://", StringComparison.InvariantCultureIgnoreCase))
+                if (ZalreTixUpdater.IsUrl(m_upd.CurrentUpdateInfo.URL))
                 {
                     DownloadAndUpgrade(m_upd.CurrentUpdateInfo.GetFirstUpdateInfo());
                 }
