@@ -7,6 +7,7 @@ using GalleNia.EZNamespaceExtensions;
 using Microsoft.Win32;
 using Xunit;
 using ZalreTixWinExplorer;
+using ZalreTixWinExplorer.Helper.Cache;
 using ZalreTixWinExplorer.Helper.DragDrop;
 
 namespace ZalreTix.Tests
@@ -80,6 +81,18 @@ namespace ZalreTix.Tests
             Assert.Contains("Menu.ForceChkOut [openForModification]", output);
             Assert.Contains("\nafter openForModification: *a.txt | Name=(*)a.txt", output);
             Assert.Contains("\nrename to '': refused", output);
+        }
+
+        // the cache of the objects the extension fetched lets an entry go once its lease has run out
+        [Fact]
+        public void ObjectCache_AnUnusedEntryExpires()
+        {
+            using (var cache = new ObjectCache<string, object>(2, TimeSpan.FromMilliseconds(100)))
+            {
+                cache.Add("Folder_1", new object());
+                System.Threading.Thread.Sleep(1000);
+                Assert.False(cache.ContainsKey("Folder_1"));
+            }
         }
 
         // dragging onto a folder: Ctrl+Alt links, Alt moves, anything else copies

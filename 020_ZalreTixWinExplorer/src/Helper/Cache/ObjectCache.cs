@@ -124,6 +124,9 @@ namespace ZalreTixWinExplorer.Helper.Cache
         {
             actives = new Dictionary<TKey, CacheLease<TValue>>();
             toDeletes = new Dictionary<TKey, CacheLease<TValue>>();
+            aTime = new System.Timers.Timer(garbageInterval.TotalMilliseconds);
+            aTime.Elapsed += CollectGarbage;
+            aTime.Start();
         }
 
         public ObjectCache(Int32 ttl, System.TimeSpan garbageInterval)
@@ -132,6 +135,9 @@ namespace ZalreTixWinExplorer.Helper.Cache
             toDeletes = new Dictionary<TKey, CacheLease<TValue>>();
             this.garbageInterval = garbageInterval;
             this.ttl = ttl;
+            aTime = new System.Timers.Timer(this.garbageInterval.TotalMilliseconds);
+            aTime.Elapsed += CollectGarbage;
+            aTime.Start();
         }
         #endregion
 
@@ -306,7 +312,7 @@ namespace ZalreTixWinExplorer.Helper.Cache
         public void Dispose()
         {
             Clear();
-            // aTime is never assigned, so it is always null here.
+            // aTime is created in the constructors and stops the sweeps when disposed.
             if (aTime != null) aTime.Dispose();
         }
     }
