@@ -1047,8 +1047,8 @@ namespace ZalreTixWinExplorer.Helper.CommonImp
 			if (document != null && release!=null)
 			{
 				ocm.NotifyUpdated(release.Id, ItemType.Release);
-				// Notifies a Document with the release id, not the document id.
-				ocm.NotifyUpdated(release.Id, ItemType.Document);
+				// Notifies the Document with the document id.
+				ocm.NotifyUpdated(document.Id, ItemType.Document);
 
 				// The checked-out entry is added to the check-out folder of the document's folder
 				// and to the global one stored under the empty Guid.
@@ -1234,13 +1234,14 @@ namespace ZalreTixWinExplorer.Helper.CommonImp
 				{
 					var seFolderDoc = seDoc.ParentFolder as SEFolderNode;
 					// The document is detached only if it had a folder parent.
-					if(seFolderDoc!=null) seDoc.Delete();
+					if(seFolderDoc!=null) ocm.Delete(seDoc);
 				}
+				seDoc = ocm.GetExplorerObject(document.Id, ItemType.Document, true) as SEDocument;
 
 				SEFolder seFolder = ocm.GetExplorerObject(folder.Id, ItemType.Folder, false) as SEFolder;
 				if (seFolder != null)
 				{
-					// seDoc may be null here if the document was not cached.
+					// seDoc is taken from the cache, created there if it was missing.
 					seFolder.AddChild(seDoc);
 					seFolder.RefreshView();
 				}
