@@ -93,6 +93,10 @@ namespace Com.EltaNex.Common.ToolBox
             {
                 return false;
             }
+            catch (UnauthorizedAccessException)
+            {
+                return false;
+            }
             finally
             {
                 if (fileStream != null) fileStream.Dispose();
