@@ -74,7 +74,7 @@ namespace ZalreTixWinExplorer.Helper.Forms
         /// </summary>
         public void AddItem(string path)
         {
-            this.progressBar1.PerformStep();
+            this.progressBar1.Increment(1);
         }
 
         /// <summary>
