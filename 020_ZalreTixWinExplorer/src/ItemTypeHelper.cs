@@ -16,10 +16,9 @@ namespace ZalreTixWinExplorer
             
 
             if (items == null || items.Length == 0)
-                itemsTypeIsOk = false;
+                return false;
 
-            // A null array is still enumerated here after the flag is set, so callers must pass a
-            // non-null array.
+            // A null or empty array has already returned false above.
             foreach (NSEItem item in items)
             {
                 if (item is SEItemInterface)
