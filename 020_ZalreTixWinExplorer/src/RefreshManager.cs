@@ -43,6 +43,12 @@ namespace ZalreTixWinExplorer
 				if (continueGuard == 0)
 				{
 					continueGuard = 1;
+					if (guardThread == null || !guardThread.IsAlive)
+					{
+						guardThread = new Thread(GuardMethod);
+						guardThread.IsBackground = true;
+						guardThread.Start();
+					}
 				}
 			}
 			else
