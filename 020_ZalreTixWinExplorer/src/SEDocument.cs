@@ -569,7 +569,16 @@ namespace ZalreTixWinExplorer
                     {
                         // Fetches both values remotely on every comparison, so sorting a large
                         // folder means many remote calls.
-                        return System.Collections.Comparer.Default.Compare(this.GetColumnValue(column), otherItem.GetColumnValue(column));
+                        object thisValue = this.GetColumnValue(column);
+                        object otherValue = otherItem.GetColumnValue(column);
+                        try
+                        {
+                            return System.Collections.Comparer.Default.Compare(thisValue, otherValue);
+                        }
+                        catch (ArgumentException)
+                        {
+                            return System.Collections.Comparer.Default.Compare(Convert.ToString(thisValue), Convert.ToString(otherValue));
+                        }
                     }
                 }
                 else

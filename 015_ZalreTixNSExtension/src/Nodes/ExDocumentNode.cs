@@ -470,7 +470,16 @@ namespace ZalreTix.NSExtension.Nodes
                     // Comparer.Default needs both values of a mutually comparable type;
                     // GetColumnValue returns a string whenever it catches a non-remoting
                     // exception.
-                    return Comparer.Default.Compare(this.GetColumnValue(column), otherItem.GetColumnValue(column));
+                    object thisValue = this.GetColumnValue(column);
+                    object otherValue = otherItem.GetColumnValue(column);
+                    try
+                    {
+                        return Comparer.Default.Compare(thisValue, otherValue);
+                    }
+                    catch (ArgumentException)
+                    {
+                        return Comparer.Default.Compare(Convert.ToString(thisValue), Convert.ToString(otherValue));
+                    }
                 }
                 else
                     return 1;
