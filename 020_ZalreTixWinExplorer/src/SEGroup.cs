@@ -162,11 +162,11 @@ namespace ZalreTixWinExplorer
                         // A group that was never updated has a DateUpdate of MinValue, so its
                         // creation date is shown in the Modified column instead.
                         case PropertyId.DATE_CHANGE:
-                            DateTime changedDate = RemoteGroup.DateUpdate.ToLocalTime();
+                            DateTime changedDate = RemoteGroup.DateUpdate;
                             if (changedDate == DateTime.MinValue)
                                 retval = RemoteGroup.DateCreate.ToLocalTime();
                             else
-                                retval = changedDate;
+                                retval = changedDate.ToLocalTime();
                             break;
                         case PropertyId.GROUP_TYPE:
                             retval = TypeString(RemoteGroup.Type);
@@ -204,7 +204,8 @@ namespace ZalreTixWinExplorer
             Boolean mem = GroupService.IsMemberOfGroup(PeerService.Local, Id);
             remoteHelper.ReloadGroup(Id);
 
-            Boolean grant = RemoteGroup.AccessGranted;
+            IRemoteGroup group = RemoteGroup;
+            Boolean grant = group != null && group.AccessGranted;
 
             return (reg == true && mem == true && grant);
         }
