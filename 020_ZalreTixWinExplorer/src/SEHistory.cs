@@ -185,7 +185,10 @@ namespace ZalreTixWinExplorer
             {
                 // Names of files used for Icon generation can be almost anything, as long as they end with a well known
                 // file extension. Use absolute path such that our customized icon DLL can take care of the rest.
-                e.IconFile = IconHelper.CreateFakeFileForIcon(RemoteDocument.Name);
+                IRemoteDocument document = RemoteDocument;
+                if (document == null)
+                    return;
+                e.IconFile = IconHelper.CreateFakeFileForIcon(document.Name);
 
                 // named icons are perfect candidates for this particular perusal. This are
                 // kept cached and updated accordingly.
