@@ -168,13 +168,25 @@ namespace ZalreTixWinExplorer
         {
             base.GetIcons(e);
 
-            // RemoteDocument is not null-checked here, so a missing document throws out of this
-            // method.
-            Image overlayLargeIconImage = ImageHelper.GetIconOfFileExt(RemoteDocument.Name, ImageHelper.IconSize.Large).ToBitmap();
-            Image overlaySmallIconImage = ImageHelper.GetIconOfFileExt(RemoteDocument.Name, ImageHelper.IconSize.Small).ToBitmap();
-
+            // Nothing more is drawn while offline or when the document is missing.
+            String documentName;
             string iconImage;
-            OverlayReleaseType olType = DocumentService.GetReleaseOverlay(Id, out iconImage);
+            OverlayReleaseType olType;
+            try
+            {
+                IRemoteDocument remoteDocument = remoteHelper.CanRemoteConnect ? RemoteDocument : null;
+                if (remoteDocument == null)
+                    return;
+                documentName = remoteDocument.Name;
+                olType = DocumentService.GetReleaseOverlay(Id, out iconImage);
+            }
+            catch (RemotingException)
+            {
+                return;
+            }
+            Image overlayLargeIconImage = ImageHelper.GetIconOfFileExt(documentName, ImageHelper.IconSize.Large).ToBitmap();
+            Image overlaySmallIconImage = ImageHelper.GetIconOfFileExt(documentName, ImageHelper.IconSize.Small).ToBitmap();
+
             // EMPTY_RELEASE gives no overlay; an overlay type with no case leaves the file name
             // empty, and the File.Exists check then skips it.
             if (olType != OverlayReleaseType.EMPTY_RELEASE)
