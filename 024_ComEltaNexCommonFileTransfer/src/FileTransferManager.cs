@@ -488,6 +488,7 @@ namespace Com.EltaNex.Common.FileTransfer
             if (msg == null)
                 return;
 
+            lock (m_callback_list)
             lock (msg)
             {
                 Stream file = msg.InnerStream;
@@ -761,7 +762,7 @@ namespace Com.EltaNex.Common.FileTransfer
                         else
                             Console.Out.WriteLine("\n\t\t {0} Files Transfer are waiting \n", m_callback_list.Count);
 
-                        if (n == 0 && up_to_send == MaxMCDownload)
+                        if (n == 0 && up_to_send == MaxMCDownload && isRunning)
                         {
                             Monitor.Wait(m_callback_list);
                             // Once pulsed, the guard reruns immediately, because the event it just
