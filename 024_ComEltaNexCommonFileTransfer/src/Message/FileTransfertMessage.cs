@@ -138,6 +138,8 @@ namespace Com.EltaNex.Common.FileTransfer.Message
 			Buffer.BlockCopy(buffer, offset + 1 + 16, idTmp, 0, 16);
 			m_gid = new Guid(idTmp);
 
+			m_idx_list = new int[0];
+
 			if (nb > 0)
 				m_size = BitConverter.ToInt32(buffer, 16 + 16 + 1 + offset);
 
@@ -168,6 +170,8 @@ namespace Com.EltaNex.Common.FileTransfer.Message
 
 			Buffer.BlockCopy(buffer.Array, buffer.Offset + offset + 1 + 16, idTmp, 0, 16);
 			m_gid = new Guid(idTmp);
+
+			m_idx_list = new int[0];
 
 			if (nb > 0)
 				m_size = BitConverter.ToInt32(buffer.Array, 16 + 16 + 1 + buffer.Offset + offset);
