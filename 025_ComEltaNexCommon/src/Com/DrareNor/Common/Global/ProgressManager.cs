@@ -40,7 +40,9 @@ namespace Com.DrareNor.Common.Global
                 prg.State == ProgressState.Completed ||
                 prg.State == ProgressState.Cancelled)
             {
-                if (prgList.Remove(prg)) OnProgressRemoved(prg);
+                bool removed;
+                lock (prgList) removed = prgList.Remove(prg);
+                if (removed) OnProgressRemoved(prg);
             }
         }
 
@@ -79,7 +81,7 @@ namespace Com.DrareNor.Common.Global
                 prg = new Progress();
                 // CanBeCancelled is always set to true here, whatever canBeCancelled holds.
                 prg.CanBeCancelled = true;
-                prgList.Add(prg);
+                lock (prgList) prgList.Add(prg);
                 prg.ProgressChanged += prg_ProgressChanged;
                 // Stored in the thread slot so later calls on this thread find it through
                 // CurrentProgress.
@@ -96,7 +98,7 @@ namespace Com.DrareNor.Common.Global
         {
             Progress prg = new Progress();
             prg.CanBeCancelled = true;
-            prgList.Add(prg);
+            lock (prgList) prgList.Add(prg);
             prg.ProgressChanged += prg_ProgressChanged;
             OnProgressAdded(prg);
             return prg;
@@ -118,7 +120,7 @@ namespace Com.DrareNor.Common.Global
             {
                 // Assigning adds to the list without hooking ProgressChanged or raising
                 // ProgressAdded, so such a progress is not removed when it finishes.
-                if (!prgList.Contains(value)) prgList.Add(value);
+                lock (prgList) if (!prgList.Contains(value)) prgList.Add(value);
                 ThreadSlot.SetData(PROGRESS_SLOT_KEY, value);
             }
         }
@@ -126,7 +128,9 @@ namespace Com.DrareNor.Common.Global
         public void FreeCurrentProgress(Progress prg)
         {
             if (prg == null) return;
-            if (prgList.Remove(prg)) OnProgressRemoved(prg);
+            bool removed;
+            lock (prgList) removed = prgList.Remove(prg);
+            if (removed) OnProgressRemoved(prg);
             // The slot is freed even when prg was not in the list.
             ThreadSlot.FreeData(PROGRESS_SLOT_KEY);
         }
