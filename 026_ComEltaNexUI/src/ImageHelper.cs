@@ -422,6 +422,8 @@ namespace Com.EltaNex.UI {
       // The DIB is built from the list's image size, so the bitmap is rescaled to that size first.
       if(_bm.Size != _il.ImageSize){
         _bm = new Bitmap(_bm,_il.ImageSize.Width,_il.ImageSize.Height);
+      }else{
+        _bm = new Bitmap(_bm);
       }
       // 40 is the size of BITMAPINFOHEADER; the extra colors field is not counted. A positive
       // height marks a bottom-up DIB, so rows are flipped before copying.
