@@ -25,9 +25,9 @@ namespace MergerInterface.OpenOffice
 
                 if (strInstalledVersions != null && strInstalledVersions.Length > 0) {
 
-                    // Unanchored, so a name such as "3.2 beta" matches but then makes the Version
-                    // constructor throw.
-                    Regex regex = new Regex(@"[0-9]+\.[0-9]+");
+                    // Anchored, so a name such as "3.2 beta" is skipped rather than passed to the
+                    // Version constructor.
+                    Regex regex = new Regex(@"^[0-9]+(\.[0-9]+){1,3}$");
                     for (int i = 0; i < strInstalledVersions.Length; i++) {
                         if (regex.IsMatch(strInstalledVersions[i])) {
                             result.Add(new Version(strInstalledVersions[i]));
