@@ -204,8 +204,11 @@ namespace Com.EltaNex.Tools
                     {
                         if (this._document != null)
                         {
-                            wh.Close(_document,
-                                ref objMissing, ref objMissing, ref objMissing);
+                            if (wh != null)
+                                wh.Close(_document,
+                                    ref objMissing, ref objMissing, ref objMissing);
+                            else
+                                ((_Document)_document).Close(ref objMissing, ref objMissing, ref objMissing);
                         }
                     }
                     catch 
@@ -215,7 +218,10 @@ namespace Com.EltaNex.Tools
                     {
                         if (_application != null)
                         {
-                            wh.Quit(_application, ref objMissing, ref objMissing, ref objMissing);
+                            if (wh != null)
+                                wh.Quit(_application, ref objMissing, ref objMissing, ref objMissing);
+                            else
+                                ((_Application)_application).Quit(ref objMissing, ref objMissing, ref objMissing);
                         
                         }
                     }
