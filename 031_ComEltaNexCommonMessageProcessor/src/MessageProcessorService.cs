@@ -178,7 +178,8 @@ namespace Com.EltaNex.Common.MessageProcessor
                             msg_tobe_removed_list.Add(e.Message);
 
                             ISpecificMessageProcessor mp = FindMessageProcessor(e.Message.Category);
-                            mp.LostMessage(e.Message.Id);
+                            if (mp != null)
+                                mp.LostMessage(e.Message.Id);
                             if (m_instrumentation != null)
                                 m_instrumentation.Lost(e.Message.Id);
 
@@ -230,21 +231,24 @@ namespace Com.EltaNex.Common.MessageProcessor
             {
                 try
                 {
-                    // This scan takes no lock, so a concurrent RegisterMessageSend ends the pass
-                    // with InvalidOperationException and the next pass starts without sleeping.
-                    foreach (PendingEntry e in m_message_sending_pending_list.Values)
+                    // The scan and the removals run under the send list lock, so they do not
+                    // overlap a concurrent RegisterMessageSend.
+                    lock (m_message_sending_pending_list)
                     {
-                        if (e == null) continue;
+                        foreach (PendingEntry e in m_message_sending_pending_list.Values)
+                        {
+                            if (e == null) continue;
 
-                        if (e.CanRemoveSend || e.Message.isDisposed)
-                            msg_tobe_removed_list.Add(e.Message.Id);
-                        else
-                            e.BeatSend();
-                    }
+                            if (e.CanRemoveSend || e.Message.isDisposed)
+                                msg_tobe_removed_list.Add(e.Message.Id);
+                            else
+                                e.BeatSend();
+                        }
 
-                    foreach (Guid g in msg_tobe_removed_list)
-                    {
-                        m_message_sending_pending_list.Remove(g);
+                        foreach (Guid g in msg_tobe_removed_list)
+                        {
+                            m_message_sending_pending_list.Remove(g);
+                        }
                     }
 
                     msg_tobe_removed_list.Clear();
