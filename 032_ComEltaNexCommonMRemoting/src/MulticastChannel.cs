@@ -67,7 +67,8 @@ namespace Com.EltaNex.Common.MRemoting
 		#region IChannelSender
 		public IMessageSink CreateMessageSink(string url, object remoteChannelData, out string objectURI)
 		{
-			if (url == null)
+			// A URL of another scheme is left to the other channels.
+			if (url == null || !url.StartsWith(((IChannel)this).ChannelName + "://", StringComparison.OrdinalIgnoreCase))
 			{
 				objectURI = null;
 				return null;
