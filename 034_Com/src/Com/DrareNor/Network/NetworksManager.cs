@@ -38,6 +38,14 @@ namespace Com.DrareNor.Network
 
         private NetworksManager() { }
 
+        private bool TryGetPeerContext(Guid pid, out ConnectionContext cc)
+        {
+            lock (_peersNet)
+            {
+                return _peersNet.TryGetValue(pid, out cc);
+            }
+        }
+
         public void RegisterNetworkHandler(INetworkHandler nh)
         {
             if (nh == null) throw new ArgumentNullException("nh");
@@ -127,7 +135,7 @@ namespace Com.DrareNor.Network
             ConnectionContext cc;
             // Only peers that have already sent a message, and so have a context, can be reached
             // directly.
-            if (!_peersNet.TryGetValue(pid, out cc) || cc == null) return false;
+            if (!TryGetPeerContext(pid, out cc) || cc == null) return false;
             bool findExclusive = false;
             lock (cc)
             {
@@ -197,10 +205,10 @@ namespace Com.DrareNor.Network
 
             ConnectionContext cc;
 
-            // Checked once without the lock and again inside it, so two first messages from the
-            // same peer cannot both add a context. Messages from peers the PeerMonitor does not
-            // know are dropped.
-            if (!_peersNet.TryGetValue(head.FromPeerID, out cc))
+            // Checked once and again inside the lock that guards the add, so two first messages
+            // from the same peer cannot both add a context. Messages from peers the PeerMonitor
+            // does not know are dropped.
+            if (!TryGetPeerContext(head.FromPeerID, out cc))
             {
                 lock (_peersNet)
                 {
@@ -245,7 +253,7 @@ namespace Com.DrareNor.Network
             // with Connected does nothing.
             if (e.PeerId != Guid.Empty)
             {
-                if (!_peersNet.TryGetValue(e.PeerId, out cc)) return;
+                if (!TryGetPeerContext(e.PeerId, out cc)) return;
                 lock (cc)
                 {
                     List<INetworkHandler> nhs = cc.NetworkHandlers;
@@ -261,7 +269,12 @@ namespace Com.DrareNor.Network
             }
             else if (e.NetworkState != NetworkState.Connected)
             {
-                foreach (ConnectionContext t in _peersNet.Values)
+                List<ConnectionContext> ctxs;
+                lock (_peersNet)
+                {
+                    ctxs = new List<ConnectionContext>(_peersNet.Values);
+                }
+                foreach (ConnectionContext t in ctxs)
                 {
                     cc = t;
                     lock (cc)
