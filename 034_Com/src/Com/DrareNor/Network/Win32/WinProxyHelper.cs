@@ -58,9 +58,10 @@ namespace Com.DrareNor.Network.Win32 {
      private const int WINHTTP_ACCESS_TYPE_DEFAULT_PROXY = 0;
      /// <summary>
      /// Detection runs WPAD discovery over DHCP and DNS; a configured AutoConfigUrl from the user
-     /// settings is not passed on.
+     /// settings is passed on too.
      /// </summary>
      private const int WINHTTP_AUTOPROXY_AUTO_DETECT = 0x00000001;
+     private const int WINHTTP_AUTOPROXY_CONFIG_URL = 0x00000002;
      private const int WINHTTP_AUTO_DETECT_TYPE_DHCP = 0x00000001;
      private const int WINHTTP_AUTO_DETECT_TYPE_DNS_A = 0x00000002;
 
@@ -110,7 +111,8 @@ namespace Com.DrareNor.Network.Win32 {
 
      #endregion
      /// <summary>
-     /// Returns the proxy string in WinHTTP form, or null when any step fails.
+     /// Returns the proxy string in WinHTTP form, the user's manual proxy when discovery fails, or
+     /// null when any other step fails.
      /// </summary>
      public static string GetProxy (string app, string url, bool forceAuto) {
         string proxy = null;
@@ -125,11 +127,13 @@ namespace Com.DrareNor.Network.Win32 {
         result = WinHttpGetIEProxyConfigForCurrentUser (ref userConfig);
         if (!result) {
            Debug.WriteLine ("WinHttpGetIEProxyConfigForCurrentUser Error: " + Marshal.GetLastWin32Error ());
+           WinHttpCloseHandle (hHttpSession);
            return proxy;
         }
         // With auto-detect off, the user's manual proxy is returned, possibly empty. Detection
         // runs only when auto-detect is on or when forceAuto is set and no manual proxy exists.
         if (!userConfig.AutoDetect && !(string.IsNullOrEmpty (userConfig.Proxy) && forceAuto)) {
+           WinHttpCloseHandle (hHttpSession);
            return userConfig.Proxy; //reuse current user proxy
         }
         try {
@@ -138,6 +142,10 @@ namespace Com.DrareNor.Network.Win32 {
            WINHTTP_PROXY_INFO proxyInfo;
            proxyInfo = new WINHTTP_PROXY_INFO ();
            options.Flags = WINHTTP_AUTOPROXY_AUTO_DETECT;
+           if (!string.IsNullOrEmpty (userConfig.AutoConfigUrl)) {
+              options.Flags |= WINHTTP_AUTOPROXY_CONFIG_URL;
+              options.AutoConfigUrl = userConfig.AutoConfigUrl;
+           }
            options.AutoDetectFlags = WINHTTP_AUTO_DETECT_TYPE_DHCP | WINHTTP_AUTO_DETECT_TYPE_DNS_A;
            // Lets WinHTTP send the user's credentials if downloading the detected script is
            // challenged.
@@ -170,7 +178,7 @@ namespace Com.DrareNor.Network.Win32 {
                  msg = "ERROR_NOT_ENOUGH_MEMORY"; break;
               }
               Debug.WriteLine ("WinHttpGetProxyForUrl Error: " + msg);
-              return proxy;
+              return userConfig.Proxy;
            }
            return proxyInfo.Proxy;
         } finally {
