@@ -47,6 +47,7 @@ namespace Com.EltaNex.Common.Network
             m_message_id = mh.m_message_id;
             m_from_group_id = mh.m_from_group_id;
             m_from_peer_id = mh.m_from_peer_id;
+            m_hash_value = (byte[])mh.m_hash_value.Clone();
             m_to_group_id = mh.m_to_group_id;
             m_to_peer_id = mh.m_to_peer_id;
             m_cet = mh.m_cet;
