@@ -236,13 +236,13 @@ namespace OoImp30
             XDesktop xdesktop = (XDesktop)fact.createInstance("com.sun.star.frame.Desktop");
             XComponentLoader xcomponentloader = (XComponentLoader)xdesktop;
             
-            PropertyValue[] args = new PropertyValue[2];
+            PropertyValue[] args = new PropertyValue[1];
 
             //arg 1
-            args[1] = new PropertyValue();
-            args[1].Name = "Hidden";
+            args[0] = new PropertyValue();
+            args[0].Name = "Hidden";
             // Hidden set to false keeps the suite window visible.
-            args[1].Value = new Any(false);
+            args[0].Value = new Any(false);
 
             // The last copy is the document that gets opened, not the original. "_blank" opens it
             // in a new frame.
