@@ -58,10 +58,11 @@ namespace OoImp30
                     throw new FileNotFoundException(string.Format("File {0} not found", arrCopies[i]), arrCopies[i]);
 
                 #endregion
-                // The caller's array entries are replaced by file URLs. Only the copies are
-                // checked for existence; the original is not.
+                // The caller's array entries are replaced by file URLs.
                 arrCopies[i] = OpenOfficeListener.PathConverter(Path.GetFullPath(arrCopies[i]));
             }
+            if (!File.Exists(strOrgDoc))
+                throw new FileNotFoundException(string.Format("File {0} not found", strOrgDoc), strOrgDoc);
             string orgFile = OpenOfficeListener.PathConverter(Path.GetFullPath(strOrgDoc));
 
             OpenOfficeListener.InitOpenOfficeEnvironment();
@@ -72,12 +73,12 @@ namespace OoImp30
             XDesktop xdesktop = (XDesktop)fact.createInstance("com.sun.star.frame.Desktop");
             XComponentLoader xcomponentloader = (XComponentLoader)xdesktop;
 
-            PropertyValue[] args = new PropertyValue[2];
+            PropertyValue[] args = new PropertyValue[1];
 
-            //arg 1
-            args[1] = new PropertyValue();
-            args[1].Name = "Hidden";
-            args[1].Value = new Any(false);
+            //arg 0
+            args[0] = new PropertyValue();
+            args[0].Name = "Hidden";
+            args[0].Value = new Any(false);
 
             // Here the original is opened, so the copies are merged into it.
             XComponent oDoc = xcomponentloader.loadComponentFromURL(orgFile, "_blank", 0, args);                        
