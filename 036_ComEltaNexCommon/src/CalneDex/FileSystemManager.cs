@@ -430,7 +430,7 @@ namespace Com.EltaNex.Common.CalneDex
                 #endregion
 
                 // Unlock file, if locked previously somewhere
-                FileHelper.SetReadWrite(d.FullPath);
+                FileHelper.SetReadWrite(path);
 
                 // write all the file
                 using (FileStream fsRead = new FileStream(path,
