@@ -91,8 +91,8 @@ namespace Com.EltaNex.Common.CalneDex.Integrity {
 			// Only accepted at level 0
 			if (refR == null && level > 0) throw new InvalidDataException("Invalid.Reference");
 
-			// Without a complete first release no backward rebuild is tried and null is returned.
-			if (rV0 == null || rV0.IsComplete == false) {
+			// With no reference and no complete first release, no backward rebuild is tried and null is returned.
+			if (refR == null && (rV0 == null || rV0.IsComplete == false)) {
 				refR = null;
 			} else {
 				if (refR == null) {
