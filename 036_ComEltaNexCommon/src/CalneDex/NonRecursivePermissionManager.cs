@@ -871,9 +871,14 @@ namespace Com.EltaNex.Common.CalneDex
                 //This is the value we will set if no database value, if we have more
                 //than one parent folder to get the right, we store this value
                 int tmpPerm = Permission._INHERIT_RIGHT_FOLDER; //-1
+                List<Guid> seenIds = new List<Guid>();
                 while (dr.Read())
                 {
                     Guid id = dr.GetGuid(0); //pk_folder_id
+                    //Only the first row of an object (peer right before default) is used
+                    if (seenIds.Contains(id))
+                        continue;
+                    seenIds.Add(id);
                     Guid fid = dr.GetGuid(1); //fk_folder_id
                     bool isFolder = (dr.GetString(3) == SEObjectTypes.Folder.ToString());
                     int perm;
@@ -961,9 +966,14 @@ namespace Com.EltaNex.Common.CalneDex
                 //This is the value we will set if no database value, if we have more
                 //than one parent folder to get the right, we store this value
                 int tmpPerm = Permission._INHERIT_RIGHT_FOLDER; //-1
+                List<Guid> seenIds = new List<Guid>();
                 while (dr.Read())
                 {
                     Guid id = dr.GetGuid(0);
+                    //Only the first row of an object (peer right before default) is used
+                    if (seenIds.Contains(id))
+                        continue;
+                    seenIds.Add(id);
                     Guid fid = dr.GetGuid(1);
                     bool isFolder = (dr.GetString(3) == SEObjectTypes.Folder.ToString());
                     int perm;
@@ -1109,10 +1119,9 @@ namespace Com.EltaNex.Common.CalneDex
                         test = true;
                         if (match != null)
                         {
-                            // Here t means perm has no bits outside match.Right, which is not the
-                            // same as perm containing every bit of match.Right. For example, perm
-                            // 1 with Right 3 gives true, and perm 3 with Right 1 gives false.
-                            bool t = (perm & (int)match.Right) == perm;
+                            // Here t means perm holds the bit of right match.Right. For example,
+                            // perm 3 with Right Write (bit 2) gives true, and perm 1 gives false.
+                            bool t = (perm & (1 << (int)match.Right)) == (1 << (int)match.Right);
                             if (match.ChildrenWithRight)
                             {
                                 if (!t)
