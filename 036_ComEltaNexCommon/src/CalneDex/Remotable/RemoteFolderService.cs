@@ -294,7 +294,7 @@ namespace Com.EltaNex.Common.CalneDex.Remotable
             Assert(f, folderId);
 
             IFolder tf = m_folder_service.LoadFolderById(toFolderId);
-            Assert(f, toFolderId);
+            Assert(tf, toFolderId);
             
 
             f.MoveTo(tf);
