@@ -90,7 +90,7 @@ namespace Com.EltaNex.Common.CalneDex.SearchEngine
                     // Hits whose objects could not be loaded are removed from the index, so stale
                     // entries disappear after one display. Folder and peer hits are not deleted
                     // here.
-                    if (sename.ObjectType.HasValue)
+                    if (sename.SEObject == null && sename.ObjectType.HasValue)
                     {
                         switch (sename.ObjectType.Value)
                         {
