@@ -421,7 +421,7 @@ namespace Com.EltaNex.Common.CalneDex.SearchEngine
             {
                 indexable = Factory.CreateIndexable();
 
-                string file = Path.Combine(TempDirectory, indexable.GetFieldValue(GetFieldName(SearchFieldEnum.Object_Id)) + "_" + release.Name);
+                string file = Path.Combine(TempDirectory, GetId(release.Id, SEObjectTypes.Release) + "_" + release.Name);
 
                 if (TextExtractor.SupportExtension(Path.GetExtension(release.Name)))
                     indexable.TextExtractor = TextExtractor;
