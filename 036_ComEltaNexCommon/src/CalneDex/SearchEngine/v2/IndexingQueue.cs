@@ -93,6 +93,10 @@ namespace Com.EltaNex.Common.CalneDex.SearchEngine.v2
 			// the workers.
 			if (Interlocked.CompareExchange(ref m_workingThreadStarted, 1, 0) == 0)
 			{
+				if ((m_add_Thread.ThreadState & System.Threading.ThreadState.Unstarted) == 0)
+					m_add_Thread = new System.Threading.Thread(this.AddWorkingThreadMethod);
+				if ((m_del_Thread.ThreadState & System.Threading.ThreadState.Unstarted) == 0)
+					m_del_Thread = new System.Threading.Thread(this.DelWorkingThreadMethod);
 				m_add_Thread.Start();
 				m_del_Thread.Start();
 			}
@@ -195,8 +199,8 @@ namespace Com.EltaNex.Common.CalneDex.SearchEngine.v2
 		#endregion
 
 		#region Private member data
-		readonly Thread m_add_Thread;
-		readonly Thread m_del_Thread;
+		Thread m_add_Thread;
+		Thread m_del_Thread;
 		readonly ManualResetEvent m_add_wakeUp;
 		readonly ManualResetEvent m_del_wakeUp;
 		readonly AutoResetEvent m_add_ThreadStopped;
