@@ -1560,7 +1560,7 @@ namespace Com.EltaNex.Common.CalneDex
 						DbManager.CleanNewFailedContent(rid);
 					if(step2)
 						DbManager.CleanNewFailedContent(bckId);
-					DbManager.CleanNewFailedContent(v0.BackwardDeltaId);
+					DbManager.RemoveTmpContentStream(v0.BackwardDeltaId);
 				}
 			}
 		}
