@@ -205,11 +205,11 @@ namespace Com.EltaNex.Common.CalneDex
                         {
                             o.Seek(0, SeekOrigin.Begin);
                             string t_sign = MD5Signature.Process(o);
-                            if (t_sign != m_content_sign)
+                            if (t_sign != ExpectedSign)
                             {
                                 Trace.WriteLine("!> Error in File transfert completed: invalid received file ");
                                 Trace.WriteLine(string.Format("\t\t Message ID: {0} \tContent Id: {1}", mid, m_content_id));
-                                Trace.WriteLine(string.Format("\t\t From Frag received: {0} | Excepted: {1} | stream size: {2}", t_sign, m_content_sign, o.Length));
+                                Trace.WriteLine(string.Format("\t\t From Frag received: {0} | Excepted: {1} | stream size: {2}", t_sign, ExpectedSign, o.Length));
                                 return;
                             }
                             Console.Out.WriteLine(" [{0}] Save multicast stream", mid);
