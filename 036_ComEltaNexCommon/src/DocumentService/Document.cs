@@ -396,7 +396,8 @@ namespace Com.EltaNex.Common.DocumentService
                 }
                 // A copy is returned so that callers can iterate while AddRelease sorts or extends
                 // the cached list under the lock.
-                return new List<IRelease>( m_release_list);
+                lock (this)
+                    return new List<IRelease>( m_release_list);
             }
         }
 
@@ -938,11 +939,11 @@ namespace Com.EltaNex.Common.DocumentService
         {
             Console.Out.WriteLine(" Validate document '{0}' -> new signature='{1}'", Name, dsig);
 
-            // If this peer holds no check-out, r is null and the call throws. Once the checked-out
+            // If this peer holds no check-out, r is null and nothing is validated. Once the checked-out
             // release is in conflict, every unvalidated conflicting release in the history is
             // validated, not only that one.
             IRelease r = GetReleaseICheckedOut();
-            if (r.IsInConflict && !r.IsValidated)
+            if (r != null && r.IsInConflict && !r.IsValidated)
             {
                 int baseseq = r.Sequence;
                 List<Guid> lstRelids = new List<Guid>();
