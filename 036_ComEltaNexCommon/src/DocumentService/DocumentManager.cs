@@ -1462,7 +1462,7 @@ namespace Com.EltaNex.Common.DocumentService
 						p.Add("dSize", parameters[1]);
 						p.Add("dSign", parameters[0]);
 						p.Add("cDate", ThreadMessageHeader.GetHeader().Local);
-						p.Add("vStorage", parameters[8]);
+						p.Add("vStorage", parameters.Length < 9 ? DocCharact.Default : parameters[8]);
 						CreateOrModifyDocument(gid, did, (Guid)parameters[2], (Guid)parameters[3], p);
 					}
 				}
