@@ -593,7 +593,7 @@ namespace Com.EltaNex.Common.DocumentService
                     foreach (IRelease r in crels)
                     {
                         if (r != null && r.IsInConflict && !r.IsValidated && !r.IsDeleted)
-                            sb.AppendFormat("\n        *{0}  ([Column.Version] {1} - {2})", r.Author.Name, r.Sequence, r.DateCreate);
+                            sb.AppendFormat("\n        *{0}  ([Column.Version] {1} - {2})", r.Author == null ? "??" : r.Author.Name, r.Sequence, r.DateCreate);
                     }
                 }
             }

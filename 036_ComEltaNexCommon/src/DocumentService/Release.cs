@@ -95,6 +95,8 @@ namespace Com.EltaNex.Common.DocumentService
 			m_quarantine = q;
 			m_conflict = co;
 			m_validated = v;
+
+            m_remote_document_service = RemoteDocumentService.Get();
 		}
 
 		
@@ -421,7 +423,7 @@ namespace Com.EltaNex.Common.DocumentService
                     {
                         if (rel != null && rel.Id != this.Id && rel.IsInConflict && !rel.IsValidated && !rel.IsDeleted)
                         {
-                            sb.AppendFormat("\n\t*{0} ({3} {1} - {2})", rel.Author.Name, rel.Sequence, rel.DateCreate, LocalizedString.Get("Column.Version"));
+                            sb.AppendFormat("\n\t*{0} ({3} {1} - {2})", rel.Author == null ? "??" : rel.Author.Name, rel.Sequence, rel.DateCreate, LocalizedString.Get("Column.Version"));
                         }
                     }
                 }
