@@ -1122,7 +1122,7 @@ namespace Com.EltaNex.Common.DocumentService
             IRedoLogService service = m_vss.RedoLogService;
 
             EntityMapping mapping = m_os.FindEntityMapping(typeof(DocumentManager));
-            service.FindMethodInvocation(l, g.Id, Guid.Empty, mapping.TypeId, m_id, did, -1, true);
+            service.FindMethodInvocation(l, d.GroupId, Guid.Empty, mapping.TypeId, m_id, did, -1, true);
             foreach (RedoLogEntry e in l)
             {
                 //Update request are obsoletes and garbage collector couldn't delete all of them (Double Undelete -> Update)
@@ -1131,7 +1131,7 @@ namespace Com.EltaNex.Common.DocumentService
             }
 
             mapping = m_os.FindEntityMapping(typeof(FolderManager));
-            service.FindMethodInvocation(l, g.Id, Guid.Empty, mapping.TypeId, Folder.m_manager.m_id, did, -1, true);
+            service.FindMethodInvocation(l, d.GroupId, Guid.Empty, mapping.TypeId, Folder.m_manager.m_id, did, -1, true);
             foreach (RedoLogEntry e in l)
             {
                 //Update request are obsoletes and garbage collector couldn't delete all of them (Double Undelete -> Update)

@@ -790,12 +790,12 @@ namespace Com.EltaNex.Common.FolderService
 			{
 				if (dico[k] == SEObjectTypes.Folder)
 				{
-					m_vss.RedoLogService.DeleteMethodInvocation(gid, Guid.Empty, Guid.Empty, em.TypeId, this.m_id, sid,
+					m_vss.RedoLogService.DeleteMethodInvocation(gid, Guid.Empty, Guid.Empty, em.TypeId, this.m_id, k,
 						7, true);
 				}
 				else
 				{
-					m_vss.RedoLogService.DeleteMethodInvocation(gid, Guid.Empty, Guid.Empty, em.TypeId, Document.m_manager.m_id, sid,
+					m_vss.RedoLogService.DeleteMethodInvocation(gid, Guid.Empty, Guid.Empty, em.TypeId, Document.m_manager.m_id, k,
 						  DocumentManagerPartialMappings.SaveDocumentPartialMapping.MethodIndex_SaveDocument, true);
 				}
 			}
@@ -1632,8 +1632,8 @@ namespace Com.EltaNex.Common.FolderService
 			{
 				Guid fid = id;
 
-				// Null entries are left out of the refresh map, yet the delete loop below still
-				// reads them and would fail on them.
+				// Null entries are left out of the refresh map and skipped by the delete loop
+				// below.
 				if (Lstfid[fid] == null)
 				{
 					Trace.WriteLine(" !> Delete List: id=" + fid + " Null!");
@@ -1658,6 +1658,9 @@ namespace Com.EltaNex.Common.FolderService
 			{
 				foreach (Guid fid in Lstfid.Keys)
 				{
+					if (Lstfid[fid] == null)
+						continue;
+
 					if (Lstfid[fid].First == SEObjectTypes.Folder)
 					{
 						IFolder f = LoadFolderById(fid);
@@ -1897,8 +1900,8 @@ namespace Com.EltaNex.Common.FolderService
 
 			AssertState();
 
-			// The group may be null; destroy events are then skipped, though the redo-log lookup
-			// below still reads g.Id.
+			// The group may be null; destroy events are then skipped, and the redo-log lookup
+			// below uses gid.
 			g = m_gs.LoadGroupById(gid);
 
 			Assert.IsValid(p = m_ps.FindOrCreatePeer(pid));
@@ -1968,7 +1971,7 @@ namespace Com.EltaNex.Common.FolderService
 						List<RedoLogEntry> rles = new List<RedoLogEntry>();
 						IRedoLogService rlsm = RedoLogServiceSingleton.Get();
 						EntityMapping em = m_os.FindEntityMapping(typeof(FolderManager));
-						rlsm.FindMethodInvocation(rles, g.Id, Guid.Empty, em.TypeId, this.m_id, ftoDestroy.Id,
+						rlsm.FindMethodInvocation(rles, gid, Guid.Empty, em.TypeId, this.m_id, ftoDestroy.Id,
 							FolderManagerMethodMapping.PARTIAL_QUERY, true);
 						foreach (RedoLogEntry rle in rles)
 						{
@@ -1987,7 +1990,7 @@ namespace Com.EltaNex.Common.FolderService
 					if (g != null && raise)
 						FolderDestroyedInvoke(null, g, ftoDestroy, p);
 
-					FileSystemManager.DeleteFromFS(f);
+					FileSystemManager.DeleteFromFS(ftoDestroy);
 				}
 				if (dico[k] == SEObjectTypes.Document)
 				{
