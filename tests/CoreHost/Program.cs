@@ -50,6 +50,8 @@ namespace ZalreTix.Tests
                 Permissions(seen);
             else if (args[1] == "password")
                 Password(seen);
+            else if (args[1] == "recyclebin")
+                RecycleBin(seen);
             else
                 Refusals(seen);
             Console.WriteLine("RESULT " + string.Join("|", seen));
@@ -126,6 +128,16 @@ namespace ZalreTix.Tests
             // a right of the document's own wins over the folder's
             PermissionManager.AddOrUpdatePermission(new Permission(d.Id, bob, (1 << (int)RightEnum.Read) | (1 << (int)RightEnum.Delete)));
             seen.Add(PermissionManager.GetPermission(d.Id, SEObjectTypes.Document, bob).hasPerm(RightEnum.Delete).ToString());
+        }
+
+        /// <summary>
+        /// A document deleted in one group: that group's recycle bin holds it, the other group's is empty.
+        /// </summary>
+        static void RecycleBin(List<string> seen)
+        {
+            IGroup g = NewGroup("Bin"), other = NewGroup("Clean");
+            NewDocument(g.RootFolder, "r.txt", "r").Delete();
+            seen.Add(GroupServiceSingleton.Get().IsRecycleBinEmpty(g.Id) + "," + GroupServiceSingleton.Get().IsRecycleBinEmpty(other.Id));
         }
 
         /// <summary>

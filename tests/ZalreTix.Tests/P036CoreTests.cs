@@ -77,6 +77,12 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void RecycleBin_IsEmptyForAGroupWhoseDocumentsAreNotDeleted()
+        {
+            Assert.Equal("False,True", Run("recyclebin"));
+        }
+
+        [Fact]
         public void WrongOperations_AreRefused()
         {
             Assert.Equal("NotCheckedOutException|1|NotUniqueException|NotUniqueException|DuplicateNameException", Run("refusals"));

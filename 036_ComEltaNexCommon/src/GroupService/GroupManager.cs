@@ -650,7 +650,10 @@ namespace Com.EltaNex.Common.GroupService
           m_os.Save(tr, group);
 
           if (!OnPerformProgressCallBack(pid, SEInterfaces.ProgressFormType.DELETE, group))
+          {
+              DbManager.AbortActivity(tr);
               return;
+          }
 
           IList documentsToDelete = new ArrayList();
           m_os.FindObjects(documentsToDelete, tr, typeof(Document), false, true, false, new string[]{ "fk_group_id = @gid" }, new object[] { gid });
@@ -671,7 +674,10 @@ namespace Com.EltaNex.Common.GroupService
 
               Console.Out.Write("- ");
               if (!OnPerformProgressCallBack(pid, SEInterfaces.ProgressFormType.DELETE, doc))
+              {
+                  DbManager.AbortActivity(tr);
                   return;
+              }
 
             }
           }
@@ -692,7 +698,10 @@ namespace Com.EltaNex.Common.GroupService
 
             Console.Out.Write("- ");
             if (! OnPerformProgressCallBack(pid, SEInterfaces.ProgressFormType.DELETE, folder))
+            {
+                DbManager.AbortActivity(tr);
                 return;
+            }
           }
 
           Console.Out.WriteLine(" > Folders deleted !!");
@@ -995,8 +1004,9 @@ namespace Com.EltaNex.Common.GroupService
       bool isEmpty = true;
       if (gid != Guid.Empty)
       {
-        IDataReader r = DbManager.ExecuteReader(null, " select count(*) n from t_document where date_delete != @date0 union all  select count(*) n from t_folder where date_delete != @date1 "
-          , DbManager.GetDbParameter("@date0", TimeManager.MinInvalid), DbManager.GetDbParameter("@date1", TimeManager.MinInvalid));       
+        IDataReader r = DbManager.ExecuteReader(null, " select count(*) n from t_document where date_delete != @date0 and fk_group_id = @gid0 union all  select count(*) n from t_folder where date_delete != @date1 and fk_group_id = @gid1 "
+          , DbManager.GetDbParameter("@date0", TimeManager.MinInvalid), DbManager.GetDbParameter("@gid0", gid)
+          , DbManager.GetDbParameter("@date1", TimeManager.MinInvalid), DbManager.GetDbParameter("@gid1", gid));       
 
         try
         {
@@ -1659,6 +1669,7 @@ namespace Com.EltaNex.Common.GroupService
       else
       {
         Trace.WriteLine(String.Format(" !> No security check for creation of '{0}' by '{1}'",grp.Id,acp.Id));
+        return;
       }
       //on recherche les départs du peer local que l'on doit acquiter pour la reception
       //du welcome
