@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 
 using Com.EltaNex.Common.ToolBox;
 using Com.EltaNex.Common.VirtualSpaceService;
@@ -55,7 +56,15 @@ namespace Com.EltaNex.Common.PeerService {
 		/// The object service
 		/// </summary>
 		[NonSerialized]
-		private readonly IObjectService m_os;
+		private IObjectService m_os;
+
+		/// <summary>
+		/// Restore the object service after deserialization
+		/// </summary>
+		[OnDeserialized]
+		private void OnDeserialized(StreamingContext context) {
+			m_os = ObjectServiceSingleton.Get();
+		}
 
 		/// <summary>
 		/// Assert this object is complete
