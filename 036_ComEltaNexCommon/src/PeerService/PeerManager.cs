@@ -767,6 +767,7 @@ namespace Com.EltaNex.Common.PeerService
 				re.Peerid != fromPeer.Id)
 			{
 				System.Diagnostics.Trace.WriteLine(string.Format("!> Invalid Ask for full sync for '{0}'/'{1}' by '{2}'", fromPeer, re.Id, ThreadMessageHeader.GetHeader().From));
+				return;
 			}
 			
 			if (fromPeer.Id == Data.PeerId)
@@ -1160,9 +1161,9 @@ namespace Com.EltaNex.Common.PeerService
 				props["image"] = m_local.Picture;
 				
 				// Add network transport
-				if (PeerMonitor.IsConnected(pid, NetworkType.Direct))
+				if (PeerMonitor.IsConnected(from, NetworkType.Direct))
 					m_vss.InvokeMethod(Guid.Empty, Guid.Empty, Data.PeerId, from, typeof(PeerManager), m_id, (int)CoreIM.DescribePeer, pid, 1, props);
-				else if (PeerMonitor.IsConnected(pid)) //normal LAN, WAN or UDP connection
+				else if (PeerMonitor.IsConnected(from)) //normal LAN, WAN or UDP connection
 					m_vss.VolatileInvoke(Guid.NewGuid(), Guid.Empty, Data.PeerId, from, typeof(PeerManager), m_id, (int)CoreIM.DescribePeer, new object[]{pid, 1, props}, false);
 			}
 			//2. get complete peer descripttion
@@ -1231,7 +1232,7 @@ namespace Com.EltaNex.Common.PeerService
 							}
 							
 							// Process previsously unknown peer
-							bool alreadyKnown = IsKnownPeer(p.Id);
+							bool alreadyKnown = LoadPeerById(p.Id) != null;
 							
 							// Save new peer anyway if the product is legit
 							// But we still can refuse it...
@@ -1499,7 +1500,7 @@ namespace Com.EltaNex.Common.PeerService
                 else
                     ConfPeerMessageReceivedInvoke(null, im);
             }
-            else
+            else if (im != null)
             	PeerMessageSentInvoke(null, im);
         }
 		
@@ -1516,7 +1517,7 @@ namespace Com.EltaNex.Common.PeerService
         	{
         		// LAN ONLY!!!
         		if(PeerMonitor.IsConnected(to.Id, NetworkType.LAN))
-                	m_vss.VolatileInvoke(confid, Guid.Empty, Data.PeerId, to.Id, typeof(PeerManager), m_id, (int)CoreIM.SendSEConfMessage, new object[]{to, confid, peers, message}, true);
+                	m_vss.VolatileInvoke(confid, Guid.Empty, Data.PeerId, to.Id, typeof(PeerManager), m_id, (int)CoreIM.SendSEConfMessage, new object[]{to.Id, confid, peers, message}, true);
 			}
         }
         public void ForwardMessageToAll(Guid confid, IList peers, SEConfMessage message)
