@@ -42,7 +42,7 @@ namespace SEInterfaces.Remotable
                 props["portName"] = portName;
                 props["exclusiveAddressUse"] = false;
                 BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
-                serverProvider.TypeFilterLevel = TypeFilterLevel.Full;
+                serverProvider.TypeFilterLevel = TypeFilterLevel.Low;
                 chnl = new IpcChannel(props, null, serverProvider);
             }
             else throw new Exception("Not supported remoting channel");
