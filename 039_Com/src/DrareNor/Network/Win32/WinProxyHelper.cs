@@ -115,7 +115,8 @@ namespace Com.DrareNor.Network.Win32
         #endregion
 
         /// <summary>
-        /// Returns the proxy string to use for url, or null when a WinHTTP call fails.
+        /// Returns the proxy string to use for url, the user's manual proxy when discovery fails, or
+        /// null when another WinHTTP call fails.
         /// </summary>
         public static string GetProxy(string app, string url, bool forceAuto)
         {
@@ -137,6 +138,7 @@ namespace Com.DrareNor.Network.Win32
             if (!WinHttpGetIEProxyConfigForCurrentUser(ref ieProxy))
             {
                 System.Diagnostics.Debug.WriteLine("WinHttpGetIEProxyConfigForCurrentUser Error: " + Marshal.GetLastWin32Error());
+                WinHttpCloseHandle(hSession);
                 return proxyUri;
             }
 
@@ -145,6 +147,7 @@ namespace Com.DrareNor.Network.Win32
             // with no proxy, runs discovery.
             if (!ieProxy.AutoDetect && !(string.IsNullOrEmpty(ieProxy.Proxy) && forceAuto))
             {
+                WinHttpCloseHandle(hSession);
                 return ieProxy.Proxy;
             }
             else
@@ -157,6 +160,11 @@ namespace Com.DrareNor.Network.Win32
                     WINHTTP_PROXY_INFO proxyInfo = new WINHTTP_PROXY_INFO();
 
                     proxyOptions.Flags = WINHTTP_AUTOPROXY_AUTO_DETECT;
+                    if (!string.IsNullOrEmpty(ieProxy.AutoConfigUrl))
+                    {
+                        proxyOptions.Flags |= WINHTTP_AUTOPROXY_CONFIG_URL;
+                        proxyOptions.AutoConfigUrl = ieProxy.AutoConfigUrl;
+                    }
                     // Either DHCP or a DNS lookup may locate the configuration script.
                     proxyOptions.AutoDetectFlags = WINHTTP_AUTO_DETECT_TYPE_DNS_A | WINHTTP_AUTO_DETECT_TYPE_DHCP;  
                     // Sends the user's logon credentials if the server holding the script asks for
@@ -209,7 +217,7 @@ namespace Com.DrareNor.Network.Win32
                         }
 
                         System.Diagnostics.Debug.WriteLine("WinHttpGetProxyForUrl Error: " + sError);
-                        return proxyUri;
+                        return ieProxy.Proxy;
                     }
 
                     // Null when the lookup resolves to a direct connection.
