@@ -129,10 +129,10 @@ namespace Com.DrareNor.Updater.Model
 
         private UpdateInfo GetNextUpdateInfo(UpdateInfo lastUpdateInfo)
         {
-            if (lastUpdateInfo == null && _dependsOn.Count > 0) return _dependsOn[0];
+            if (lastUpdateInfo == null && _dependsOn.Count > 0) return _dependsOn[0].GetNextUpdateInfo(null);
             for (int i = 0; i < _dependsOn.Count; i++)
             {
-                if (i < _dependsOn.Count - 1 && _dependsOn[i] == lastUpdateInfo) return _dependsOn[i + 1];
+                if (i < _dependsOn.Count - 1 && _dependsOn[i] == lastUpdateInfo) return _dependsOn[i + 1].GetNextUpdateInfo(null);
             }
             return this;
         }
