@@ -239,6 +239,23 @@ namespace ZalreTix.Tests
             Assert.Equal(server.Root + "ZalreTix.update", updater.HasNewVersionAvailable(server.Version("new.xml", "1.10", edition)));
         }
 
+        [Fact]
+        public void ProxyLoginSavedWithLongPassword_IsUsedForTheProxy()
+        {
+            // as the proxy login box saves it, under the proxy's host
+            CredentialHelper.SaveCredentials("Proxy_[127.0.0.1]", new NetworkCredential("someone", "a pass phrase of some forty characters"));
+            ProxyHelper.SetProxyConfiguration(server.Proxy());
+            try
+            {
+                var creds = (NetworkCredential)ProxyHelper.GetProxyFromConfig(new Uri("http://www.updates.example/")).Credentials;
+                Assert.Equal("a pass phrase of some forty characters", creds.Password);
+            }
+            finally
+            {
+                ProxyHelper.SetProxyConfiguration("none");
+            }
+        }
+
         [Theory]
         [InlineData("updates.check,updates.sign,a.dll.new", "Error.CorruptFile")]
         [InlineData("updates.check,a.dll.new", "Error.InvalidUpdate")]

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
@@ -36,9 +37,9 @@ namespace Com.DrareNor.Updater.Utils
             eDomain.InnerText = creds.Password;
             eRoot.AppendChild(eDomain);
             
-            // PKCS#1 v1.5 with no OAEP; RSA limits the plaintext size, so long domain, user or
-            // password values make Encrypt throw.
-            byte[] encData = rsaProvider.Encrypt(Encoding.UTF8.GetBytes(eRoot.OuterXml), false);
+            // PKCS#1 v1.5 with no OAEP; RSA limits the plaintext size, so the XML is encrypted
+            // block by block and the blocks are concatenated.
+            byte[] encData = EncryptInBlocks(rsaProvider, Encoding.UTF8.GetBytes(eRoot.OuterXml));
             AppConfigManager.SetCustomValue(key, System.Convert.ToBase64String(encData));
         }
 
@@ -56,7 +57,7 @@ namespace Com.DrareNor.Updater.Utils
             try
             {
                 RSACryptoServiceProvider rsaProvider = new RSACryptoServiceProvider(cp);
-                byte[] data = rsaProvider.Decrypt(Convert.FromBase64String(values), false);
+                byte[] data = DecryptInBlocks(rsaProvider, Convert.FromBase64String(values));
 
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
@@ -74,6 +75,29 @@ namespace Com.DrareNor.Updater.Utils
                 System.Diagnostics.Trace.WriteLine("!> CH GtCRED: " + ex);
                 return null;
             }
+        }
+
+        private static byte[] EncryptInBlocks(RSACryptoServiceProvider rsa, byte[] data)
+        {
+            return InBlocks(data, rsa.KeySize / 8 - 11, block => rsa.Encrypt(block, false));
+        }
+
+        private static byte[] DecryptInBlocks(RSACryptoServiceProvider rsa, byte[] data)
+        {
+            return InBlocks(data, rsa.KeySize / 8, block => rsa.Decrypt(block, false));
+        }
+
+        private static byte[] InBlocks(byte[] data, int blockSize, Func<byte[], byte[]> transform)
+        {
+            MemoryStream ms = new MemoryStream();
+            for (int offset = 0; offset < data.Length; offset += blockSize)
+            {
+                byte[] block = new byte[Math.Min(blockSize, data.Length - offset)];
+                Array.Copy(data, offset, block, 0, block.Length);
+                byte[] result = transform(block);
+                ms.Write(result, 0, result.Length);
+            }
+            return ms.ToArray();
         }
 
     } // class

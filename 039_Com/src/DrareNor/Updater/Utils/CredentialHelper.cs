@@ -3,6 +3,7 @@ using System.Security.Cryptography;
 using System.Xml;
 using System.Text;
 using System.Net;
+using System.IO;
 
 namespace Com.DrareNor.Updater.Utils
 {
@@ -49,7 +50,7 @@ namespace Com.DrareNor.Updater.Utils
             xmlelCredentials.AppendChild(xmlCredential);
 
             // Encrypt the content
-            byte[] cipherbytes = rsaProvider.Encrypt(Encoding.UTF8.GetBytes(xmlelCredentials.OuterXml), false);
+            byte[] cipherbytes = EncryptInBlocks(rsaProvider, Encoding.UTF8.GetBytes(xmlelCredentials.OuterXml));
 
             AppConfigManager.SetCustomValue(key, Convert.ToBase64String(cipherbytes));
         }
@@ -71,7 +72,7 @@ namespace Com.DrareNor.Updater.Utils
                 RSACryptoServiceProvider rsaProvider = new RSACryptoServiceProvider(cp);
 
                 // Decrypt the content
-                byte[] planbytes = rsaProvider.Decrypt(Convert.FromBase64String(value), false);
+                byte[] planbytes = DecryptInBlocks(rsaProvider, Convert.FromBase64String(value));
                 XmlDocument xmldoc = new XmlDocument();
                 // With no resolver, no external DTD or entity is fetched while parsing.
                 xmldoc.XmlResolver = null;
@@ -95,6 +96,36 @@ namespace Com.DrareNor.Updater.Utils
                 System.Diagnostics.Trace.WriteLine("!> CH GtCRED: " + e);
                 return null;
             }
+        }
+
+        private static byte[] EncryptInBlocks(RSACryptoServiceProvider rsa, byte[] data)
+        {
+            int blockSize = rsa.KeySize / 8 - 11;
+            MemoryStream ms = new MemoryStream();
+            for (int offset = 0; offset < data.Length; offset += blockSize)
+            {
+                int len = Math.Min(blockSize, data.Length - offset);
+                byte[] block = new byte[len];
+                Array.Copy(data, offset, block, 0, len);
+                byte[] enc = rsa.Encrypt(block, false);
+                ms.Write(enc, 0, enc.Length);
+            }
+            return ms.ToArray();
+        }
+
+        private static byte[] DecryptInBlocks(RSACryptoServiceProvider rsa, byte[] data)
+        {
+            int blockSize = rsa.KeySize / 8;
+            MemoryStream ms = new MemoryStream();
+            for (int offset = 0; offset < data.Length; offset += blockSize)
+            {
+                int len = Math.Min(blockSize, data.Length - offset);
+                byte[] block = new byte[len];
+                Array.Copy(data, offset, block, 0, len);
+                byte[] dec = rsa.Decrypt(block, false);
+                ms.Write(dec, 0, dec.Length);
+            }
+            return ms.ToArray();
         }
     }
 }
