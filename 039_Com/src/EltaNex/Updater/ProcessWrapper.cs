@@ -74,7 +74,7 @@ namespace Com.EltaNex.Updater
         /// </summary>
         public void WaitForExit()
         {
-            if (m_process != null && !m_process.HasExited)
+            if (m_process != null)
                 m_process.WaitForExit();
         }
 
