@@ -361,7 +361,7 @@ namespace Com.DrareNor.Updater
 
             try
             {
-                using (ZipInputStream zip = new ZipInputStream(new FileStream(m_ui.UpdateURL, FileMode.Open)))
+                using (ZipInputStream zip = new ZipInputStream(new FileStream(m_ui.UpdateURL, FileMode.Open, FileAccess.Read)))
                 {
                     ZipEntry ze;
                     while ((ze = zip.GetNextEntry()) != null)

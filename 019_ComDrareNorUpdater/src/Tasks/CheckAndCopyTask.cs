@@ -55,7 +55,7 @@ namespace Com.DrareNor.Updater.Tasks
             }
             string newVersion = null;
             string currentVersion = uInfos.TmpDir;
-            using (ZipInputStream s = new ZipInputStream(new FileStream(ui.UpdateURL, FileMode.Open)))
+            using (ZipInputStream s = new ZipInputStream(new FileStream(ui.UpdateURL, FileMode.Open, FileAccess.Read)))
             {
                 if (!Directory.Exists(currentVersion))
                     Directory.CreateDirectory(currentVersion);

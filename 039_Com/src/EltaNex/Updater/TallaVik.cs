@@ -339,8 +339,8 @@ namespace Com.EltaNex.Updater
 
             // Complete version comparison in case the version format is unusual( x.x.?.x where ? is a string that doesn't start with xxxx. format )
             if (newVersion != null &&
-                ( ((CurrentVersion.IndexOf('.', 0, 2) != -1) && (newVersion.Trim().IndexOf('.', 0, 2) != -1) && (newVersion.Trim().CompareTo(CurrentVersion) > 0)) ||
-                ((CurrentVersion.IndexOf('.', 0, 2) == -1) && (newVersion.Trim().IndexOf('.', 0, 2) == -1) && (newVersion.Trim().CompareTo(CurrentVersion) > 0)) ||
+                ( ((CurrentVersion.IndexOf('.', 0, 2) != -1) && (newVersion.Trim().IndexOf('.', 0, 2) != -1) && (compareVersion(newVersion.Trim(), CurrentVersion) > 0)) ||
+                ((CurrentVersion.IndexOf('.', 0, 2) == -1) && (newVersion.Trim().IndexOf('.', 0, 2) == -1) && (compareVersion(newVersion.Trim(), CurrentVersion) > 0)) ||
                 ((CurrentVersion.IndexOf('.', 0, 2) != -1) && (newVersion.Trim().IndexOf('.', 0, 2) == -1)) ))
             {
                 // La version met a jour est plus recente
@@ -709,7 +709,7 @@ namespace Com.EltaNex.Updater
             // local update
             try
             {
-                using (ZipInputStream zstrm = new ZipInputStream(new FileStream(m_ui.UpdateURL, FileMode.Open)))
+                using (ZipInputStream zstrm = new ZipInputStream(new FileStream(m_ui.UpdateURL, FileMode.Open, FileAccess.Read)))
                 {
                     if (!Directory.Exists(tmpDirPath))
                         Directory.CreateDirectory(tmpDirPath);
@@ -801,7 +801,7 @@ namespace Com.EltaNex.Updater
                 {
                     Trace.WriteLine(String.Format("{0} update is too old (update: {1} | existing: {2})",
                         Path.GetFullPath(APP_NAME + ".exe"), updatedProductversion, thisVersion));
-                    OldVersion = CurrentVersion;
+                    OldVersion = thisVersion;
                     Save();
                     throw new InvalidOperationException(LocalizedString.Get("Error.UpdateTooOld"));
                 }
