@@ -38,7 +38,9 @@ namespace DrareNor.Search.Lucene.Index
         //Keyword field, for example a file path
         public override void AddKeyword(string name, string value)
         {
-            m_fields.Add(new LuceneField(FieldHelper.Keyword(name, value)));
+            var field = FieldHelper.Keyword(name, value);
+            if (field != null)
+                m_fields.Add(new LuceneField(field));
         }
 
         //Keyword field is stored in form of yyyyMMdd in indexer, so that we can search by date
