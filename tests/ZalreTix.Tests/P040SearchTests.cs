@@ -97,6 +97,14 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void DocumentsCount_OfANewIndexDirectory_IsZero()
+        {
+            IIndexer fresh = config.Factory.CreateIndexer();
+            fresh.IndexDirectory = Path.Combine(dir, "new");
+            Assert.Equal(0, fresh.DocumentsCount);
+        }
+
+        [Fact]
         public void Find_MissingTerm_FindsNothing()
         {
             Assert.Equal("", Find(q => q.AddCriteria(SearchFieldEnum.Content, "zeppelin", SearchType.Contains)));

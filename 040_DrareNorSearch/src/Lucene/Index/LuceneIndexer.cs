@@ -278,14 +278,14 @@ namespace DrareNor.Search.Lucene.Index
 		{
 			get
 			{
+				AssumeIndexCreated();
 				IndexReader reader = null;
 				int count;
 				lock (Lockers.Locker)
 				{
 					try
 					{
-						// This opens the directory directly without making sure an index exists,
-						// so it can throw on a new directory.
+						// The index was ensured to exist above, so a new directory reads as empty.
 						reader = DirectoryReader.Open(FSDirectory.Open(IndexDirectory));
 						count = reader.NumDocs;
 					}
