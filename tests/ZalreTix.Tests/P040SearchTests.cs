@@ -105,6 +105,15 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void Index_ReadsTheTextOfAnUpperCaseExtension()
+        {
+            string upper = Path.Combine(dir, "SUMMARY.ODS");
+            File.Copy(Path.Combine(dir, "budget.ods"), upper);
+            Add("1_d", upper, new DateTime(2024, 3, 16), 1, null);
+            Assert.Equal("budget.ods,summary.ods", Find(q => q.AddCriteria(SearchFieldEnum.Content, "forecast", SearchType.Contains)));
+        }
+
+        [Fact]
         public void Find_MissingTerm_FindsNothing()
         {
             Assert.Equal("", Find(q => q.AddCriteria(SearchFieldEnum.Content, "zeppelin", SearchType.Contains)));

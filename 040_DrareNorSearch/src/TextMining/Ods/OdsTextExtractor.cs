@@ -54,8 +54,8 @@ namespace DrareNor.Search.TextMining.Ods
 
       TextReader reader = null;
       string extension = Path.GetExtension(filePath);
-      // Case-sensitive here, unlike SupportExtension, so ".ODT" returns null.
-      if (ODS_EXTENSIONS.Contains(extension))
+      // Case-insensitive here, like SupportExtension.
+      if (SupportExtension(extension))
       {
         //open document is a XML archive. Open and extract content.xml file.
         try
