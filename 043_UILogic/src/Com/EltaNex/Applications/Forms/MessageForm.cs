@@ -40,6 +40,7 @@ namespace Com.EltaNex.Applications.Forms
         public MessageForm()
         {
             InitializeComponent();
+            answerTB.TextChanged += delegate { answerTB_KeyPress(answerTB, null); };
             Icon = ImageHelper.GetIcon("email_open");
             // Shrinks the form by 77 pixels from its designer height and hides the reply box.
             ShowAnswer(false);
