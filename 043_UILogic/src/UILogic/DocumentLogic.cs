@@ -107,10 +107,9 @@ namespace UILogic
                         bool isStopwordSetRel = (rel.Characteristics & ReleaseCharacteristics.StopWordRecognitionAR) == ReleaseCharacteristics.StopWordRecognitionAR;
                         bool isStemmingSetRel = (rel.Characteristics & ReleaseCharacteristics.StemmingAR) == ReleaseCharacteristics.StemmingAR;
 
-                        // && binds tighter than ||, so a version missing both analysis flags is
-                        // re-indexed even when it is marked deleted; only the not-indexed test is
-                        // limited to live versions.
-                        if (!rel.IsDeleted && !SearchClientFactory.Intance.IsIndexed(rel) || (!isStopwordSetRel && !isStemmingSetRel))
+                        // Only live versions are indexed, whether they are missing from the index
+                        // or lack both analysis flags.
+                        if (!rel.IsDeleted && (!SearchClientFactory.Intance.IsIndexed(rel) || (!isStopwordSetRel && !isStemmingSetRel)))
                             SearchClientFactory.Intance.Index(rel);
                     }
                 }
@@ -252,8 +251,11 @@ namespace UILogic
                                     // Exited is only raised with EnableRaisingEvents set;
                                     // Process.Start can return null when the shell reuses a
                                     // running process.
-                                    p.EnableRaisingEvents = true;
-                                    p.Exited += p_Exited;
+                                    if (p != null)
+                                    {
+                                        p.EnableRaisingEvents = true;
+                                        p.Exited += p_Exited;
+                                    }
                                 }
                                 else if (documentLogic.IsImageExtension(m_doc.Name))
                                 {
@@ -284,9 +286,10 @@ namespace UILogic
                         float y = e.MarginBounds.Top;
                         e.Graphics.DrawImage(img, x, y);
                     }
-                    // The image file is deleted after drawing even when it lives in the user's own
-                    // folder, unlike the shell path which checks IsInSEFolder.
-                    Delete(m_doc.FullPath);
+                    // The image file is deleted after drawing only when it lives in the SE folder,
+                    // like the shell path which checks IsInSEFolder.
+                    if (m_doc.IsInSEFolder())
+                        Delete(m_doc.FullPath);
                 }
                 catch (Exception exc)
                 {
