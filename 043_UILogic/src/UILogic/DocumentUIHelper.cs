@@ -359,7 +359,7 @@ namespace UILogic
                     // The base is put back into the list so the tracked open records every release
                     // that took part in the merge.
                     releaseWithoutOfficeMergeSupport.Add(first);
-                    OpenFSObject(first.Document, hwnd, true, false,releaseWithoutOfficeMergeSupport);
+                    OpenFSObject(first.Document, hwnd, false, false,releaseWithoutOfficeMergeSupport);
                 }
             }
             catch (Exception ex)
@@ -401,7 +401,10 @@ namespace UILogic
                             {
                                 // Stops at the first match. With no known FileName, the first
                                 // process with the same name is taken.
-                                if (processes[i].MainModule.FileName.ToUpper() == pb.FileName.ToUpper())
+                                string moduleFileName;
+                                try { moduleFileName = processes[i].MainModule.FileName; }
+                                catch { continue; }
+                                if (moduleFileName.ToUpper() == pb.FileName.ToUpper())
                                     found = true;
                             }
                             else
@@ -545,7 +548,7 @@ namespace UILogic
                     {
                         forceDelete = (MessageBoxHelper.Get().AskConfirm(odi.parentHandle, 
                             "Message.Warning.LooseModifications",
-                            doc.Name) == DialogResult.No);
+                            doc.Name) == DialogResult.Yes);
                     }
                     if (forceDelete)
                     {
@@ -813,7 +816,11 @@ namespace UILogic
                         return false;
                     }
                 }
-                else d.SaveRelease(lastmod, d.FullPath);
+                else if (d.SaveRelease(lastmod, d.FullPath) != null)
+                {
+                    MessageBoxHelper.Get().ShowError("Message.CannotSaveFile");
+                    return false;
+                }
             }
 
             return true;
