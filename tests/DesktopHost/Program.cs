@@ -56,7 +56,7 @@ namespace ZalreTix.Tests
         static void Main(string[] args)
         {
             dir = args[0];
-            if (Array.IndexOf(new[] { "window", "search", "archive", "usersnode", "contact", "bin", "validate", "undo", "binfolder" }, args[1]) >= 0)
+            if (Array.IndexOf(new[] { "window", "search", "archive", "archivefail", "usersnode", "contact", "bin", "validate", "undo", "binfolder" }, args[1]) >= 0)
             {
                 StartProgram(args[1], args.Length > 2 ? int.Parse(args[2]) : 0, Array.IndexOf(args, "--peer") > 2);
                 return;
@@ -469,6 +469,20 @@ namespace ZalreTix.Tests
                 seen.Add("groups " + Groups().Count);
                 return;
             }
+            if (scenario == "archivefail")
+            {
+                // Team deleted, archived first into a folder nobody may write: the zip fails, the
+                // group stays
+                IGroup team = TeamWithNotes();
+                answers["Message.Confirm"] = "Button.Yes";
+                archiveFolder = "/proc";
+                ZalreTix1_1.Explorer.Nodes.Grp.GroupNode node = ZalreTix1_1.Explorer.Nodes.Grp.GroupNode.CreateItem(team);
+                node.ExecuteVerb(UIMenuItemVerb.Delete, new List<UIItemNode> { node }, window.Handle);
+                Wait(() => archives == 1);
+                Wait(() => false, 50);
+                seen.Add("groups " + Groups().Count);
+                return;
+            }
             if (scenario == "bin")
             {
                 // Team with a document in its content's list, deleted from its menu, then
@@ -752,6 +766,7 @@ namespace ZalreTix.Tests
         }
 
         static int archives;
+        static string archiveFolder;
 
         static void Zip(int n)
         {
@@ -872,7 +887,7 @@ namespace ZalreTix.Tests
                 else if (f.Text == "Title.Archive")
                 {
                     // the archive's file: its name typed in the save box's name field, then Save
-                    FindAll<ComboBox>(f).First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = Path.Combine(dir, "archive" + ++archives + ".zip");
+                    FindAll<ComboBox>(f).First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = Path.Combine(archiveFolder ?? dir, "archive" + ++archives + ".zip");
                     FindAll<Button>(f).First(b => b.Text.Replace("&", "") == "Save").PerformClick();
                 }
                 else if (f is ZalreTix1_1.UI.Panes.DialogBoxForm)

@@ -100,6 +100,13 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void Delete_TheArchiveCannotBeWritten_TheGroupStays()
+        {
+            Assert.Equal("dialog Message.GroupEmpty|dialog Message.CheckInConfirm|box Message.Confirm.Destroy (Team)|box Message.Confirm.ArchiveGrp"
+                + "|groups 1", Run("archivefail"));
+        }
+
+        [Fact]
         public void GroupSelectedInTheTree_ShowsItsNodes_TheUsersNodeMenuModifiesAndDeletesTheGroup()
         {
             Assert.Equal("dialog Message.GroupEmpty|Team: Label.Content,Title.Users|Menu.Modif.Group SEGroupPanelView"

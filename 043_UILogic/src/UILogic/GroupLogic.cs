@@ -257,6 +257,7 @@ namespace UILogic
             List<string> l = new List<string>();
             List<DateTime> dt = new List<DateTime>();
             ITaskBar taskBar = TaskBarManager.Get(TaskBarType.Predefined, "group.archiving");
+            bool[] completed = new bool[1];
 
             Thread archivingThread = new Thread(delegate()
             {
@@ -275,6 +276,11 @@ namespace UILogic
                     }
 
                     FileHelper.CreateZipFile(l, dt, archivePath);
+                    completed[0] = true;
+                }
+                catch (Exception ex)
+                {
+                    Trace.WriteLine(string.Format("!> Archive error. Cannot create archive {0}. raison: {1}", archivePath, ex.Message));
                 }
                 finally
                 {
@@ -284,6 +290,7 @@ namespace UILogic
             taskBar.Tag = grp;
             taskBar.State.Add("thread", archivingThread);
             taskBar.State.Add("delete", deleteGroup);
+            taskBar.State.Add("completed", completed);
             taskBar.Closed += taskBar_Closed;
 
             archivingThread.Start();
@@ -307,7 +314,8 @@ namespace UILogic
 
                 }
                 IGroup grp = tb.Tag as IGroup;
-                if (grp != null)
+                bool[] completed = tb.State["completed"] as bool[];
+                if (grp != null && completed != null && completed[0])
                 {
                     MessageBoxHelper.Get().ShowInfo("Message.ArchivegroupFinished", grp.Name);
                     try
