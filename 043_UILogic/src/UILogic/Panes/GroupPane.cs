@@ -305,7 +305,8 @@ namespace UILogic.Panes {
                 ImageHelper.SetImageToButton(propRightBtn, ZalteVanImageIndex.Next, ContentAlignment.MiddleRight);
                 // Name and description follow the save button, so only the moderator or delegates
                 // can edit a moderated group.
-                groupName.Enabled = groupDescr.Enabled = propSaveBtn.Enabled;
+                groupDescr.Enabled = propSaveBtn.Enabled;
+                groupName.Enabled = propSaveBtn.Enabled && grp.RootFolder != null && grp.RootFolder.IsEmpty;
                 groupName.Select();
             }
             else if (isRegistered == false && amMember == true) {
