@@ -1056,7 +1056,7 @@ namespace UILogic.Panes
                     if (type != GroupType.Language)
                     {
                         // When the rights tab was never opened, default rights are built here;
-                        // this uses _moderator.Id, so it needs a moderator to have been selected.
+                        // without a selected _moderator, every refreshed peer is added.
                         if (accessRightUI1.LstCustomPerm.Count == 0)
                         {
                             accessRightUI1.FillRightTab(false);
@@ -1065,7 +1065,7 @@ namespace UILogic.Panes
 
                             foreach (IPeer p in RefreshPeerLst)
                             {
-                                if ( p.Id != _moderator.Id )
+                                if (_moderator == null || p.Id != _moderator.Id)
                                     accessRightUI1.Add(p);
                             }
                         }
