@@ -360,8 +360,7 @@ namespace UILogic.Permissions
                 concernedGroup = null;
             }
 
-            // Without a moderator no delegates are tracked either, and no snapshot is armed, so
-            // PermissionHasChanged keeps its last baseline.
+            // Without a moderator no delegates are tracked either.
             if ((concernedGroup == null) || (!concernedGroup.HasModerator))
             {
                 modId = Guid.Empty;
@@ -380,11 +379,12 @@ namespace UILogic.Permissions
                     lstDelegId.Add(deleg.PeerId);
                 }
 
-                //store unchanged settings then. for modification detection
-                m_initialCustomPerm = null; //udpate, force init
-                m_initialCustomPerm = null; //udpate, force init
-                m_dataLoaded = true; //init, relevant
             }
+
+            //store unchanged settings then. for modification detection
+            m_initialDefaultPerm = null; //udpate, force init
+            m_initialCustomPerm = null; //udpate, force init
+            m_dataLoaded = true; //init, relevant
         }
 
         /// <summary>
