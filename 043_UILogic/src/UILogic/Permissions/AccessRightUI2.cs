@@ -335,6 +335,7 @@ namespace UILogic.Permissions
             if (g == null || !g.HasModerator)
             {
                 modId = Guid.Empty;
+                lstDelegId.Clear();
             }
             else
             {
@@ -346,14 +347,14 @@ namespace UILogic.Permissions
                 {
                     lstDelegId.Add(d.PeerId);
                 }
-
-                m_initialCustomPerm = null;
-                m_initialCustomPerm = null;
-                // This flag asks the next FillRightTab to take the baseline that
-                // PermissionHasChanged and Save2 compare against. The snapshot is taken once per
-                // load.
-                m_dataLoaded = true;
             }
+
+            m_initialCustomPerm = null;
+            m_initialCustomPerm = null;
+            // This flag asks the next FillRightTab to take the baseline that
+            // PermissionHasChanged and Save2 compare against. The snapshot is taken once per
+            // load.
+            m_dataLoaded = true;
         }
 
         /// <summary>
