@@ -449,10 +449,17 @@ namespace UILogic
                                     // recording an error.
                                     if (frm.ShowDialog(FormCreatorProvider.MainWindow) == DialogResult.OK)
                                     {
-                                        List<KeyValuePair<ISEObject, Exception>> errors =
-                                            f.CopyToWithNewName(dest, frm.FileName);
-                                        if (errors != null)
-                                            copyErrors.AddRange(errors);
+                                        try
+                                        {
+                                            List<KeyValuePair<ISEObject, Exception>> errors =
+                                                f.CopyToWithNewName(dest, frm.FileName);
+                                            if (errors != null)
+                                                copyErrors.AddRange(errors);
+                                        }
+                                        catch (Exception ex)
+                                        {
+                                            copyErrors.Add(new KeyValuePair<ISEObject, Exception>(f, ex));
+                                        }
                                     }
                                 }
                                 catch (Exception ex)
