@@ -224,7 +224,7 @@ namespace UILogic
                 }
                 if (String.Compare(profilePathMy, profilePath, true) != 0)
                 {
-                    File.Copy(profilePath, profilePathMy);
+                    File.Copy(profilePath, profilePathMy, true);
                 }
                 return p;
             }
