@@ -148,6 +148,10 @@ namespace UpdaterAction
 					}
 				}catch(Exception e) {
 					Console.WriteLine(e.ToString());
+					Instance.Log("Error in CreateActions: {0}",e.ToString());
+					if ( info.StopOnError ) {
+						throw;
+					}
 				}
 			}
 			

@@ -67,5 +67,19 @@ namespace ZalreTix.Tests
             Assert.Equal("cd \"" + dir + "\"\n", File.ReadAllText(bat));
             Assert.Equal(stopOnError == 1, File.Exists(Path.Combine(dir, "cli_types.dll")));
         }
+
+        [Theory]
+        [InlineData(1, true)]
+        [InlineData(0, false)]
+        public void ActionsFile_AnActionThatCannotLoad_StopsTheUpdateOnlyWhenItsStepStopsOnError(int stopOnError, bool stops)
+        {
+            Directory.CreateDirectory(dir);
+            string file = Path.Combine(dir, "UpdaterActions.txt");
+            File.WriteAllText(file, "# assembly;class;stop on error;description\n"
+                + "MissingUpdaterActions;MissingUpdaterActions.Step;" + stopOnError + ";Missing step\n");
+            UpdateActionFactory factory = UpdateActionFactory.Instance;
+            factory.Context.SetItem(UpdateContextItem.UpdaterActionsFileName, file);
+            Assert.Equal(stops, Record.Exception(() => factory.ExecuteActions()) != null);
+        }
     }
 }
