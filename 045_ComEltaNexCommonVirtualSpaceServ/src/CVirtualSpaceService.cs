@@ -625,7 +625,7 @@ namespace Com.EltaNex.Common.VirtualSpaceService
 			/// The first group captures the generic type name with its arity, for example "List`1"
 			/// from "List`1[Int32]". The opening bracket after it may be '[' or '&lt;'.
 			/// </summary>
-			private static readonly System.Text.RegularExpressions.Regex genPattern = new System.Text.RegularExpressions.Regex(@"^(.+`[1-9]+)[\[<](.+)*");
+			private static readonly System.Text.RegularExpressions.Regex genPattern = new System.Text.RegularExpressions.Regex(@"^(.+?`[1-9]+)[\[<](.+)*");
 			private static readonly string genericDic = "GenericDic";
 
 			// index of element i is the closing bracket of element i-1
@@ -654,12 +654,12 @@ namespace Com.EltaNex.Common.VirtualSpaceService
 			{
 				//remove extra whitespaces
 				string sign = signature.TrimStart('(').TrimEnd(')').Replace(" ", String.Empty);
-				// The index is taken on the untrimmed signature, so the method name keeps
+				// The index is taken on the space-stripped signature, so the method name keeps
 				// everything before the first '('.
-				int i = signature.IndexOf('(');
+				int i = sign.IndexOf('(');
 				if (i < 0)
 					throw new Exception("invalid_map_sign");
-				string name = signature.Substring(0, i);
+				string name = sign.Substring(0, i);
 				// Argument types are qualified by full name only, not by assembly-qualified name.
 				string[] args = GetSignatureParts(sign.Substring(i + 1, sign.Length - i - 1), false);
 				return String.Format("{0}({1})", name, String.Join(",", args));
@@ -817,6 +817,8 @@ namespace Com.EltaNex.Common.VirtualSpaceService
 					t = typeof(Guid);
 				else if (temp.StartsWith(key = "string", StringComparison.InvariantCultureIgnoreCase))
 					t = typeof(String);
+				else if (temp.StartsWith(key = "boolean", StringComparison.InvariantCultureIgnoreCase))
+					t = typeof(Boolean);
 				else if (temp.StartsWith(key = "bool", StringComparison.InvariantCultureIgnoreCase))
 					t = typeof(Boolean);
 				else if (temp.StartsWith(key = "int32", StringComparison.InvariantCultureIgnoreCase))
