@@ -583,7 +583,7 @@ namespace Com.EltaNex.Common.VirtualSpaceService.Handler
                     {
                         if (!m_imr.ReplayMethodInvoke(re, p.Connections[0].PeerId))
                         {
-                            lock (m_second_chance)
+                            lock (m_pending_queue)
                                 m_second_chance.Add(re.MessageId, p);
  
                             continue;
