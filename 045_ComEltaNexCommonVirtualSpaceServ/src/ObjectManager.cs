@@ -367,6 +367,8 @@ namespace Com.EltaNex.Common.VirtualSpaceService
                         return d[k];
                     }
                 }
+                else
+                    return d[k];
             }
             finally
             {
@@ -558,7 +560,7 @@ namespace Com.EltaNex.Common.VirtualSpaceService
             // A runtime type with no mapping of its own is taken to be a dynamic proxy. Its base
             // type must then be mapped with dyn_proxy set to true.
             Type t = o.GetType();
-            em = FindEntityMapping(t);
+            m_entities_list.TryGetValue(t.FullName, out em);
 
 			object dyn;
 			if (em == null)
@@ -1428,7 +1430,7 @@ namespace Com.EltaNex.Common.VirtualSpaceService
     			object tmp = o;
                if (ki == 0)
                 {
-                    Object i = FindObject(tmp, path, index);
+                    Object i = FindObject(tmp, path, index + 1);
                     if (i != null)
                         return i;
                 }
@@ -1463,7 +1465,7 @@ namespace Com.EltaNex.Common.VirtualSpaceService
     			object tmp = o;
                if (ki == 0)
                 {
-                    Object i = FindObject(tmp, path, index);
+                    Object i = FindObject(tmp, path, index + 1);
                     if (i != null)
                         return i;
                 }
