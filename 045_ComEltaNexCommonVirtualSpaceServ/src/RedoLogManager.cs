@@ -348,7 +348,7 @@ namespace Com.EltaNex.Common.VirtualSpaceService {
                         DbManager.GetDbParameter("@gid", gid),
                         DbManager.GetDbParameter("@pfid", fpid),
                         DbManager.GetDbParameter("@ptid", tpid),
-                        DbManager.GetDbParameter("@idate", TimeManager.Now),
+                        DbManager.GetDbParameter("@idate", dt),
                         DbManager.GetDbParameter("@tid", tid),
                         DbManager.GetDbParameter("@oid", oid),
                         DbManager.GetDbParameter("@mi", mm.MethodIndex),
@@ -366,7 +366,7 @@ namespace Com.EltaNex.Common.VirtualSpaceService {
                         DbManager.GetDbParameter("@gid", gid),
                         DbManager.GetDbParameter("@pfid", fpid),
                         DbManager.GetDbParameter("@ptid", tpid),
-                        DbManager.GetDbParameter("@idate",TimeManager.Now),
+                        DbManager.GetDbParameter("@idate", dt),
                         DbManager.GetDbParameter("@tid", tid),
                         DbManager.GetDbParameter("@oid", oid),    // object id
                         DbManager.GetDbParameter("@mi", mm.MethodIndex),
@@ -832,7 +832,7 @@ namespace Com.EltaNex.Common.VirtualSpaceService {
                         ors.Append(",@p" + p);
                     else ors.Append("@p" + p);
                     p++;
-                    dbkey[p] = DbManager.GetDbParameter("@p" + (p - 1), grps[i]);
+                    dbkey[p] = DbManager.GetDbParameter("@p" + (p - 1), ((ISEObject)grps[i]).Id);
                 }
                 ors.Append(@")");
             }
@@ -1577,10 +1577,12 @@ namespace Com.EltaNex.Common.VirtualSpaceService {
             StringBuilder sbgrp = new StringBuilder();
             if (grps != null) {
                 for (int i = 0; i < grps.Length && i < np - 2; i++) {
-                    // Each group adds another AND on the same source_id column.
-                    sbgrp.Append(" AND rls.source_id=@g" + i);
+                    // Each group adds another name to one IN list on the source_id column.
+                    sbgrp.Append(i == 0 ? " AND rls.source_id IN (@g" + i : ",@g" + i);
                     cmdparms[i + 2] = DbManager.GetDbParameter("@g" + i, grps[i]);
                 }
+                if (grps.Length > 0)
+                    sbgrp.Append(")");
             }
 
             // execute query
@@ -1974,7 +1976,7 @@ namespace Com.EltaNex.Common.VirtualSpaceService {
                     DbManager.AssertDbNull(reader, 1);
                     DbManager.AssertDbNull(reader, 2);
 
-                    did = reader.GetGuid(0);
+                    did = cid;
                     ver = reader.GetInt32(1);
                     // doc_size is read as a 32-bit integer.
                     size = reader.GetInt32(2);

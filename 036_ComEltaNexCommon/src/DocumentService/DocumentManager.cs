@@ -3130,7 +3130,7 @@ namespace Com.EltaNex.Common.DocumentService
 							((ISEObject)r).Id,
 							checkInArgs
 						};
-						service.LogMethodInvocation(((ISEObject)r).Id, doc.GroupId, Data.PeerId, Guid.Empty, DateTime.Now,
+						service.LogMethodInvocation(((ISEObject)r).Id, doc.GroupId, Data.PeerId, Guid.Empty, TimeManager.Now,
 							m.TypeId, m_id, m.FindMethodByIndex(8), args, true);
 					}
 				}
