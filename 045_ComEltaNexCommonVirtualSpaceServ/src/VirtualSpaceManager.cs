@@ -803,8 +803,6 @@ namespace Com.EltaNex.Common.VirtualSpaceService
 			}
 			if(m_session_ending != null)
 				e.Cancel = m_session_ending(session_end_reason);
-			// Set cancel to true so that pc does not shut down.
-			e.Cancel = true;
 		}
 
 		#region IVirtualSpaceEvents Members
@@ -1554,7 +1552,7 @@ namespace Com.EltaNex.Common.VirtualSpaceService
 					}
 					else if(args[int.Parse(mm.ObjectKey)] is IDictionary)
 					{
-						foreach(object o in (IDictionary)args[int.Parse(mm.ObjectKey)])
+						foreach(object o in ((IDictionary)args[int.Parse(mm.ObjectKey)]).Keys)
 						{
 							gid = (Guid)o;
 							if(!d.ContainsKey(gid))
