@@ -56,7 +56,7 @@ namespace ZalreTix.Tests
         static void Main(string[] args)
         {
             dir = args[0];
-            if (Array.IndexOf(new[] { "window", "search", "archive", "usersnode", "contact", "bin", "validate", "undo", "binfolder" }, args[1]) >= 0)
+            if (Array.IndexOf(new[] { "window", "search", "archive", "archivefail", "usersnode", "contact", "bin", "validate", "undo", "binfolder" }, args[1]) >= 0)
             {
                 StartProgram(args[1], args.Length > 2 ? int.Parse(args[2]) : 0, Array.IndexOf(args, "--peer") > 2);
                 return;
@@ -469,6 +469,20 @@ namespace ZalreTix.Tests
                 seen.Add("groups " + Groups().Count);
                 return;
             }
+            if (scenario == "archivefail")
+            {
+                // Team deleted, archived first into a folder nobody may write: the zip fails, the
+                // group stays
+                IGroup team = TeamWithNotes();
+                answers["Message.Confirm"] = "Button.Yes";
+                archiveFolder = "/proc";
+                ZalreTix1_1.Explorer.Nodes.Grp.GroupNode node = ZalreTix1_1.Explorer.Nodes.Grp.GroupNode.CreateItem(team);
+                node.ExecuteVerb(UIMenuItemVerb.Delete, new List<UIItemNode> { node }, window.Handle);
+                Wait(() => archives == 1);
+                Wait(() => false, 50);
+                seen.Add("groups " + Groups().Count);
+                return;
+            }
             if (scenario == "bin")
             {
                 // Team with a document in its content's list, deleted from its menu, then
@@ -644,6 +658,20 @@ namespace ZalreTix.Tests
                 seen.Add("shown " + (notifier.CurrentNotification != null) + " logged " + logged());
                 return;
             }
+            if (scenario == "profile")
+            {
+                // the profile with a picture: Profile's view, Modify, a new name, Save; the picture stays stored
+                me.Picture = new byte[] { 1, 2, 3 };
+                me.GetType().GetProperty("HasPicture").SetValue(me, true, null);
+                me.CommitChanges();
+                main.LoadView(ZalreTix1_1.Explorer.ExplorerManager.ProfileNode.GetRightView(string.Empty));
+                UIItemView view = FindAll<UIItemView>(window).First(v => v is ZalreTix1_1.UI.Views.SEUserView);
+                Find<Button>(view, "saveBtn").PerformClick();
+                Find<TextBox>(view, "userName").Text = "alice2";
+                Find<Button>(view, "saveBtn").PerformClick();
+                seen.Add("name " + me.Name + " picture " + DbManager.ExistsContent(null, me.Id));
+                return;
+            }
             if (scenario == "help")
             {
                 // Help > Tips, Help > Licence
@@ -738,6 +766,7 @@ namespace ZalreTix.Tests
         }
 
         static int archives;
+        static string archiveFolder;
 
         static void Zip(int n)
         {
@@ -858,7 +887,7 @@ namespace ZalreTix.Tests
                 else if (f.Text == "Title.Archive")
                 {
                     // the archive's file: its name typed in the save box's name field, then Save
-                    FindAll<ComboBox>(f).First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = Path.Combine(dir, "archive" + ++archives + ".zip");
+                    FindAll<ComboBox>(f).First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = Path.Combine(archiveFolder ?? dir, "archive" + ++archives + ".zip");
                     FindAll<Button>(f).First(b => b.Text.Replace("&", "") == "Save").PerformClick();
                 }
                 else if (f is ZalreTix1_1.UI.Panes.DialogBoxForm)

@@ -70,6 +70,12 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void Profile_ANewNameIsSaved_ThePictureStays()
+        {
+            Assert.Equal("box Message.Profil.Modified|name alice2 picture True", Run("profile"));
+        }
+
+        [Fact]
         public void MainWindow_ConfigurationAndNotificationLog_Open_OKClosesTheSettings()
         {
             Assert.Equal("window True True|open SEConfiguration|open NotificationLoggerForm|OK True", Run("settings"));
@@ -91,6 +97,13 @@ namespace ZalreTix.Tests
             Assert.Equal("dialog Message.GroupEmpty|dialog Message.CheckInConfirm|box Message.Confirm.ArchiveGrp (Team)"
                 + "|box Message.ArchivegroupFinished (Team)|zip notes.txt|box Message.Confirm.Destroy (Team)|box Message.Confirm.ArchiveGrp"
                 + "|box Message.ArchivegroupFinished (Team)|zip notes.txt|groups 0", Run("archive"));
+        }
+
+        [Fact]
+        public void Delete_TheArchiveCannotBeWritten_TheGroupStays()
+        {
+            Assert.Equal("dialog Message.GroupEmpty|dialog Message.CheckInConfirm|box Message.Confirm.Destroy (Team)|box Message.Confirm.ArchiveGrp"
+                + "|groups 1", Run("archivefail"));
         }
 
         [Fact]

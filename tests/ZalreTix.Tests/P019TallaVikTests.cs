@@ -229,6 +229,33 @@ namespace ZalreTix.Tests
             Assert.Equal(3, updater.CurrentUpdatesCount);
         }
 
+        [Fact]
+        public void HasNewVersionAvailable_OffersVersionWithTwoDigitPart()
+        {
+            UpdaterInfo.Get().CurrentVersion = "1.9";
+            var updater = new ZalreTixUpdater();
+            updater.HasNewVersionAvailable(server.Version("probe.xml", "1.9", "beta"));
+            string edition = updater.CurrentUpdateInfo.CurrentConfiguration;
+            Assert.Equal(server.Root + "ZalreTix.update", updater.HasNewVersionAvailable(server.Version("new.xml", "1.10", edition)));
+        }
+
+        [Fact]
+        public void ProxyLoginSavedWithLongPassword_IsUsedForTheProxy()
+        {
+            // as the proxy login box saves it, under the proxy's host
+            CredentialHelper.SaveCredentials("Proxy_[127.0.0.1]", new NetworkCredential("someone", "a pass phrase of some forty characters"));
+            ProxyHelper.SetProxyConfiguration(server.Proxy());
+            try
+            {
+                var creds = (NetworkCredential)ProxyHelper.GetProxyFromConfig(new Uri("http://www.updates.example/")).Credentials;
+                Assert.Equal("a pass phrase of some forty characters", creds.Password);
+            }
+            finally
+            {
+                ProxyHelper.SetProxyConfiguration("none");
+            }
+        }
+
         [Theory]
         [InlineData("updates.check,updates.sign,a.dll.new", "Error.CorruptFile")]
         [InlineData("updates.check,a.dll.new", "Error.InvalidUpdate")]

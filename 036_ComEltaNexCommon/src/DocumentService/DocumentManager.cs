@@ -1122,7 +1122,7 @@ namespace Com.EltaNex.Common.DocumentService
             IRedoLogService service = m_vss.RedoLogService;
 
             EntityMapping mapping = m_os.FindEntityMapping(typeof(DocumentManager));
-            service.FindMethodInvocation(l, g.Id, Guid.Empty, mapping.TypeId, m_id, did, -1, true);
+            service.FindMethodInvocation(l, d.GroupId, Guid.Empty, mapping.TypeId, m_id, did, -1, true);
             foreach (RedoLogEntry e in l)
             {
                 //Update request are obsoletes and garbage collector couldn't delete all of them (Double Undelete -> Update)
@@ -1131,7 +1131,7 @@ namespace Com.EltaNex.Common.DocumentService
             }
 
             mapping = m_os.FindEntityMapping(typeof(FolderManager));
-            service.FindMethodInvocation(l, g.Id, Guid.Empty, mapping.TypeId, Folder.m_manager.m_id, did, -1, true);
+            service.FindMethodInvocation(l, d.GroupId, Guid.Empty, mapping.TypeId, Folder.m_manager.m_id, did, -1, true);
             foreach (RedoLogEntry e in l)
             {
                 //Update request are obsoletes and garbage collector couldn't delete all of them (Double Undelete -> Update)
@@ -1462,7 +1462,7 @@ namespace Com.EltaNex.Common.DocumentService
 						p.Add("dSize", parameters[1]);
 						p.Add("dSign", parameters[0]);
 						p.Add("cDate", ThreadMessageHeader.GetHeader().Local);
-						p.Add("vStorage", parameters[8]);
+						p.Add("vStorage", parameters.Length < 9 ? DocCharact.Default : parameters[8]);
 						CreateOrModifyDocument(gid, did, (Guid)parameters[2], (Guid)parameters[3], p);
 					}
 				}
@@ -3130,7 +3130,7 @@ namespace Com.EltaNex.Common.DocumentService
 							((ISEObject)r).Id,
 							checkInArgs
 						};
-						service.LogMethodInvocation(((ISEObject)r).Id, doc.GroupId, Data.PeerId, Guid.Empty, DateTime.Now,
+						service.LogMethodInvocation(((ISEObject)r).Id, doc.GroupId, Data.PeerId, Guid.Empty, TimeManager.Now,
 							m.TypeId, m_id, m.FindMethodByIndex(8), args, true);
 					}
 				}
