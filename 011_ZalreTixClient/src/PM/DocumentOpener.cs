@@ -460,7 +460,7 @@ namespace ZalreTix.Client.PM
 				}
 
 				AfterDocClose(info);
-				openedDocs.Remove((object)sender);
+				openedDocs.Remove(sender);
 			}
 		}
 
