@@ -27,7 +27,7 @@ using ZalreTix.Client.PM.Task;
             }
             else
             {
-                if (PMZalreTix.Root.PromptFactory.AskConfirm(LocalizedString.Get("Message.Confirm.ArchiveGrp", group.Name), (object)null, new string[0]) == 1)
+                if (PMZalreTix.Root.PromptFactory.AskConfirm(LocalizedString.Get("Message.Confirm.ArchiveGrp", group.Name), null, new string[0]) == 1)
                     return null;
             }
             PromptFactory promptFactory = PMZalreTix.Root.PromptFactory;

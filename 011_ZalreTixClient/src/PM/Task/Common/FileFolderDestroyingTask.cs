@@ -63,11 +63,11 @@ using Local = Com.EltaNex.Common.Localization.LocalizedString;
             // An empty bin is reported and no task is built.
             if (!PMZalreTix.Root.FolderService.ContainsDeleted(group.Id))
             {
-                PMZalreTix.Root.PromptFactory.ShowInfo("Message.EmptyRecycleBin", (object) null, new string[0]);
+                PMZalreTix.Root.PromptFactory.ShowInfo("Message.EmptyRecycleBin", null, new string[0]);
                 return null;
             }
             // #0 -> Ask Confirmation
-            if (PMZalreTix.Root.PromptFactory.AskConfirm("se_confirm_suppr_msg", (object) null, new string[0]) == 0)
+            if (PMZalreTix.Root.PromptFactory.AskConfirm("se_confirm_suppr_msg", null, new string[0]) == 0)
             {
                 // #1 -> Archive files or folders and ask if it is necessary
                 IBaseTask backupTask = FileFolderArchivingTask.CreateTaskForDeletedItems(group, nodes);
