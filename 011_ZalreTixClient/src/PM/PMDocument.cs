@@ -686,7 +686,7 @@ namespace ZalreTix.Client.PM
                     break;
 
                 case PMMenuVerb.ForczalreTixhronization:
-                    ForczalreTixhronization(nodes);
+                    ForceSynchronization(nodes);
                     break;
 
                 case PMMenuVerb.Print:
@@ -879,7 +879,7 @@ namespace ZalreTix.Client.PM
             }
         }
 
-        private static void ForczalreTixhronization(IEnumerable<IPMObject> nodes)
+        private static void ForceSynchronization(IEnumerable<IPMObject> nodes)
         {
             // Ask for synchro
             IEnumerable<PMDocument> filteredNodes = nodes.OfType<PMDocument>();
