@@ -385,7 +385,7 @@ namespace ZalreTix.Client.PM
             get
             {
                 IconName icon = IconName.File;
-                IconName icon2 = IconName.None;
+                IconName overlayIcon = IconName.None;
 
                 IList<XCheckOut> cos = PMZalreTix.Root.DocumentService.GetCheckOuts(Id);
                 XGlobalProgress gb = document.GlobalProgress;
@@ -395,28 +395,28 @@ namespace ZalreTix.Client.PM
                 if (document.IsCheckOut)
                 {
                     if (document.IsInConflict)
-                        icon2 = IconName.ConflictCheckOut;
+                        overlayIcon = IconName.ConflictCheckOut;
                     else
                         if (cos.Count > 1)
-                            icon2 = IconName.ConflictComming;
+                            overlayIcon = IconName.ConflictComming;
                         else
-                            icon2 = IconName.FileCheckout;
+                            overlayIcon = IconName.FileCheckout;
                 }
                 else
                     if (!gb.IsComplete)
                     {
-                        icon2 = IconName.FileSync;
+                        overlayIcon = IconName.FileSync;
                         if (document.IsDeleted)
-                            icon2 = IconName.FileSyncAndDeleted;
+                            overlayIcon = IconName.FileSyncAndDeleted;
                     }
                     else
                         if (document.IsInConflict)
-                            icon2 = IconName.FileInConflict;
+                            overlayIcon = IconName.FileInConflict;
                         else
                             if (document.IsDeleted)
-                                icon2 = IconName.FileDeleted;
+                                overlayIcon = IconName.FileDeleted;
 
-                return new PMIconInfo(icon, icon2);
+                return new PMIconInfo(icon, overlayIcon);
             }
         }
 
