@@ -391,8 +391,8 @@ namespace ZalreTix.Client.PM.Task.Common
                 {
                     // The server filters the list; Third holds a retention code that travels as
                     // the Tag to DeleteFilesFolders.
-                    var result3 = PMZalreTix.Root.FolderService.FindDeletableItems(list);
-                    foreach (var item in result3)
+                    var deletableItems = PMZalreTix.Root.FolderService.FindDeletableItems(list);
+                    foreach (var item in deletableItems)
                         task.OutputParameters.Add(new TaskParameter
                         {
                             Name = "FILE_OR_FOLDER_TO_DELETE",
