@@ -310,7 +310,7 @@ namespace ZalreTix.Client.PM
 				else
 					if (process != null)
 				{
-					XProcessBag handler1 = new XProcessBag(process);
+					XProcessBag processBag = new XProcessBag(process);
 
 					string processPath;
 					try
@@ -325,8 +325,8 @@ namespace ZalreTix.Client.PM
 					bool isDll = processPath.EndsWith(".dll");
 					if (!isDll)
 					{
-						handler1.Exited += process_Exited;
-						handler = handler1;
+						processBag.Exited += process_Exited;
+						handler = processBag;
 					}
 				}
 
