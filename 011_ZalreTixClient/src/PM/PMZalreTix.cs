@@ -967,10 +967,10 @@ namespace ZalreTix.Client.PM
 				// The answer prompt is modal, so it runs on a thread-pool thread through
 				// BeginInvoke to avoid blocking the notification thread; the received event runs
 				// the same way.
-				Action<XInstantMessage> d = m => { ShowMessage(m); };
-				Action<PMMessage> d2 = m => { if (PMMessageReceived != null) PMMessageReceived(this, new PMMessageArgs(m)); };
-				d.BeginInvoke(im, null, null);
-				d2.BeginInvoke(pmMessage, null, null);
+				Action<XInstantMessage> showMessage = m => { ShowMessage(m); };
+				Action<PMMessage> raiseMessageReceived = m => { if (PMMessageReceived != null) PMMessageReceived(this, new PMMessageArgs(m)); };
+				showMessage.BeginInvoke(im, null, null);
+				raiseMessageReceived.BeginInvoke(pmMessage, null, null);
 			}
 		}
 
