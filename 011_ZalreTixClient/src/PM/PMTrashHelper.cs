@@ -86,8 +86,7 @@ using Com.DrareNor.Common.Global;
                 }
                 else if (nodes.Count == 1)
                 {
-                    string str2 = nodes[0].Name;
-                    str = LocalizedString.Get("Message.Confirm.Destroy", str2);
+                    str = LocalizedString.Get("Message.Confirm.Destroy", nodes[0].Name);
                 }
 
                 if (str != null)
