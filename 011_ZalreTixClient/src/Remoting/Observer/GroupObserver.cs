@@ -187,30 +187,30 @@ namespace ZalreTix.Client.Remoting.Observer
                 case EventType.GroupPeerUnrevoked:
                     OnGroupPeerUnrevoked(args);
                     {
-                        var xargs2 = args as XGroupPeerRevokedArgs;
+                        var revokedArgs = args as XGroupPeerRevokedArgs;
                         // The format arguments go in this order: affected peer, group, revoking
                         // peer, message. The localized "peer_unrevoked" text must expect them in
                         // that order.
-                        if (notifier != null && xargs2 != null)
+                        if (notifier != null && revokedArgs != null)
                             notifier.Notify("se_info",
                             "peer_unrevoked",
-                            xargs2.Peer.Name,
-                            xargs2.Group.Name,
-                            xargs2.RevokedByPeer.Name,
-                            xargs2.Message);
+                            revokedArgs.Peer.Name,
+                            revokedArgs.Group.Name,
+                            revokedArgs.RevokedByPeer.Name,
+                            revokedArgs.Message);
                     }
                     break;
                 case EventType.GroupPeerRevoked:
                     OnGroupPeerRevoked(args);
                     {
-                        var xargs2 = args as XGroupPeerRevokedArgs;
-                        if (notifier != null && xargs2 != null)
+                        var revokedArgs = args as XGroupPeerRevokedArgs;
+                        if (notifier != null && revokedArgs != null)
                             notifier.Notify("se_info",
                             "peer_revoked",
-                            xargs2.Peer.Name,
-                            xargs2.Group.Name,
-                            xargs2.RevokedByPeer.Name,
-                            xargs2.Message);
+                            revokedArgs.Peer.Name,
+                            revokedArgs.Group.Name,
+                            revokedArgs.RevokedByPeer.Name,
+                            revokedArgs.Message);
                     }
                     break;
                 case EventType.GroupPeerJoinAsked:
