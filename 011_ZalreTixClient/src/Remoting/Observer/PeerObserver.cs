@@ -281,14 +281,14 @@ namespace ZalreTix.Client.Remoting.Observer
 				{
 					// Discovery carries a collection of peers, so it uses its own args type rather
 					// than XPeerEventArgs.
-					var e1 = args as PeerDiscoveredEventArgs;
-					if (e1 != null)
+					var discoveredArgs = args as PeerDiscoveredEventArgs;
+					if (discoveredArgs != null)
 					{
 						// 增量处理此会话的cache
-						cm.Update(e1.Peers);
+						cm.Update(discoveredArgs.Peers);
 
 						// fire event with 'args'
-						OnPeerDiscovered(e1);
+						OnPeerDiscovered(discoveredArgs);
 					}
 					break;
 				}
