@@ -26,34 +26,34 @@ namespace ZalreTix.Client.PM.BackGround.Folders
             if (ihm != 0 && ihm != 1)
                 return;
 
-            PMBackGroundWorker worker1 = null;
-            PMBackGroundWorker worker2 = null;
+            PMBackGroundWorker archiveWorker = null;
+            PMBackGroundWorker destroyWorker = null;
             string filepath = string.Empty;
 
             if (ihm == 1)
             {
                 var box = PMZalreTix.Root.PromptFactory.CreateSaveBox(".zip", "Title.Archive");
-                // Only a save box result of 0 creates the archive worker; otherwise worker1 stays
+                // Only a save box result of 0 creates the archive worker; otherwise archiveWorker stays
                 // null and MakeList skips it, so only destruction runs.
                 if (box.ShowDialog(null) == 0)
                 {
                     filepath = box.FileName;
-                    worker1 = new PMBackGroundWorker(GetItemsForArchive, new object[] { groupId, filepath });
-                    worker1.Context["ZIP_PATH"] = filepath;
-                    worker1.Title = LocalizedString.Get("Message.ArchiveInProgress");
-                    worker1.Context["GROUP_ID"] = groupId;
-                    worker1.PMBackGroundItemHandlerCallBack = PMBackGroundAddItemToArchive;
+                    archiveWorker = new PMBackGroundWorker(GetItemsForArchive, new object[] { groupId, filepath });
+                    archiveWorker.Context["ZIP_PATH"] = filepath;
+                    archiveWorker.Title = LocalizedString.Get("Message.ArchiveInProgress");
+                    archiveWorker.Context["GROUP_ID"] = groupId;
+                    archiveWorker.PMBackGroundItemHandlerCallBack = PMBackGroundAddItemToArchive;
                 }
             }
 
-            worker2 = new PMBackGroundWorker(GetItemsToDestroy, new object[] { groupId });
-            worker2.Title = LocalizedString.Get("Menu.Destroy");
-            worker2.Context["GROUP_ID"] = groupId;
-            worker2.PMBackGroundItemHandlerCallBack = PMBackGroundDestroyItem;
+            destroyWorker = new PMBackGroundWorker(GetItemsToDestroy, new object[] { groupId });
+            destroyWorker.Title = LocalizedString.Get("Menu.Destroy");
+            destroyWorker.Context["GROUP_ID"] = groupId;
+            destroyWorker.PMBackGroundItemHandlerCallBack = PMBackGroundDestroyItem;
 
             // Order matters: the archive worker collects the items and stores them under
             // DESTROY_ITEMS so the destroy worker removes exactly what was archived.
-            player = PMBackGroundPlayer.MakeList(worker1, worker2);
+            player = PMBackGroundPlayer.MakeList(archiveWorker, destroyWorker);
             // Empty string when no archive was chosen.
             player.Context["ZIP_PATH"] = filepath;
         }
