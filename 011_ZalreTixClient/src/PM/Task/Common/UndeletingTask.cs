@@ -16,7 +16,7 @@ namespace ZalreTix.Client.PM.Task.Common
 
             // First step collects the items; its output parameters feed the undelete step that
             // follows.
-            SimpleTask task1 = new SimpleTask
+            SimpleTask getDeletedItemsTask = new SimpleTask
             {
                 Name = "Get deleted items",
                 OpeningText = LocalizedString.Get("Message.DeletingInProgress"),
@@ -45,7 +45,7 @@ namespace ZalreTix.Client.PM.Task.Common
             };
 
 
-            return new ContainerTask(task1, multipleTask);
+            return new ContainerTask(getDeletedItemsTask, multipleTask);
         }
     }
 }
