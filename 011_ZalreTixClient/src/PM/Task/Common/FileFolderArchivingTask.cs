@@ -61,8 +61,7 @@ using ZalreTix.Client.PM.Task;
             };
             // The first step must run first, since it supplies the target file and the items the
             // archive step writes.
-            ContainerTask task2 = new ContainerTask(new IBaseTask[] { getItemsTask, doTask });
-            return task2;
+            return new ContainerTask(new IBaseTask[] { getItemsTask, doTask });
         }
 
         /// <summary>
