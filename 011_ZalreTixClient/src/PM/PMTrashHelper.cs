@@ -62,12 +62,12 @@ using Com.DrareNor.Common.Global;
             // listed.
             if (group.GroupType == XGroupType.MySpace || PMZalreTix.Root.GroupService.AmModerator(group.GroupId))
             {
-                PMMenu pmMenu = new PMMenu("trash_undelete", "Menu.Undelete", PMMenuVerb.Undelete) { Enabled = enabled };
-                menus.Add(pmMenu);
+                PMMenu undeleteMenu = new PMMenu("trash_undelete", "Menu.Undelete", PMMenuVerb.Undelete) { Enabled = enabled };
+                menus.Add(undeleteMenu);
             }
 
-            PMMenu pmMenu2 = new PMMenu("trash_destroy", "Menu.Destroy", PMMenuVerb.Destroy) { Enabled = enabled };
-            menus.Add(pmMenu2);
+            PMMenu destroyMenu = new PMMenu("trash_destroy", "Menu.Destroy", PMMenuVerb.Destroy) { Enabled = enabled };
+            menus.Add(destroyMenu);
 
             return menus;
         }
