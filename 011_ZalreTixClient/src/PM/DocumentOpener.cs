@@ -304,7 +304,7 @@ namespace ZalreTix.Client.PM
 					{
 						PMZalreTix.Root.PromptFactory.ShowError(e, false);
 						if (listener != null)
-							((IDisposable)listener).Dispose();
+							listener.Dispose();
 					}
 				}
 				else
