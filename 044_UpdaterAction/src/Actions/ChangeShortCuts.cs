@@ -189,8 +189,8 @@ namespace UpdaterAction.Actions
 				System.Runtime.InteropServices.ComTypes.IPersistFile persistFile = null;
 				UpdaterInterfaces.WindowsAPI.IShellLinkDataList shellLink = null;
 
-				string s1 = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-				string s2 = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+				string appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+				string commonAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
 
 				string shortcutPath = file;
 
@@ -205,7 +205,7 @@ namespace UpdaterAction.Actions
 							try {
 								persistFile.Load(shortcutPath, 2);
 							} catch (FileNotFoundException) {
-								shortcutPath = shortcutPath.Replace(s1,s2);
+								shortcutPath = shortcutPath.Replace(appDataPath,commonAppDataPath);
 								persistFile.Load(shortcutPath, 2);
 							}
 
