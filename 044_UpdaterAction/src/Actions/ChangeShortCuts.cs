@@ -183,9 +183,8 @@ namespace UpdaterAction.Actions
 
 		private void SetRunasOnScript(string file) {
 			string osName = GetOSName();
-			string vistaName = WIN_VISTA;
 			Log("SetRunasOnScript for OS:{0}, FE={1}", osName, File.Exists(file));
-			if (osName == vistaName && File.Exists(file)) {
+			if (osName == WIN_VISTA && File.Exists(file)) {
 				System.Runtime.InteropServices.ComTypes.IPersistFile persistFile = null;
 				UpdaterInterfaces.WindowsAPI.IShellLinkDataList shellLink = null;
 
