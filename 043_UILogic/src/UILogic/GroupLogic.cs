@@ -144,7 +144,6 @@ namespace UILogic
         private IAsyncResult InternalArchive(Guid groupId, IntPtr ownerHanlde, bool yesNo, bool deleteGroup)
         {
             IGroup grp = this.m_gs.LoadGroupById(groupId);
-            bool ddg = deleteGroup;
             if (grp != null)
             {
                 IWin32Window parent = InternalWin32Window.FromHandle(ownerHanlde);
@@ -174,13 +173,13 @@ namespace UILogic
                     if (fd.ShowDialog(parent) == DialogResult.OK)
                     {
                         if (mi == null)
-                            mi = () => Archive(grp, fd.FileName, fsos, parent, ddg);
+                            mi = () => Archive(grp, fd.FileName, fsos, parent, deleteGroup);
                         return mi.BeginInvoke(null, grp);
                     }
-                    else if (ddg)
+                    else if (deleteGroup)
                         grp.Delete();
                 }
-                else if (ddg)
+                else if (deleteGroup)
                     grp.Delete();
             }
             return null;
