@@ -186,8 +186,8 @@ namespace UILogic
             string str = String.Empty;
             if (obj != null)
             {
-                if (obj as IDocument != null) str = LocalizedString.Get("Title.FilePane", ((IDocument) (object) obj).SEFullPath);
-                else if (obj as IFolder != null) str = LocalizedString.Get("Title.DirPane", ((IFolder) (object) obj).SEFullPath);
+                if (obj as IDocument != null) str = LocalizedString.Get("Title.FilePane", ((IDocument) obj).SEFullPath);
+                else if (obj as IFolder != null) str = LocalizedString.Get("Title.DirPane", ((IFolder) obj).SEFullPath);
                 else str = obj.SEFullPath;
             }
             return str;
