@@ -783,11 +783,11 @@ namespace UILogic
                             msgBox.MessageAlign = ContentAlignment.MiddleCenter;
                             msgBox.ShowDialog(hwnd);
 
-                            if ((int)msgBox.SEDialogResult == 3)
+                            if (msgBox.SEDialogResult == 3)
                             {
                                 return false;
                             }
-                            if ((int)msgBox.SEDialogResult == 2)
+                            if (msgBox.SEDialogResult == 2)
                             {
                                 FileHelper.SetReadWrite(d.FullPath);
                                 FileHelper.TrySecureFileDelete(d.FullPath);
