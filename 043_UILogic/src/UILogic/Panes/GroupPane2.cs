@@ -1221,13 +1221,11 @@ namespace UILogic.Panes
             if (tabControl1.SelectedIndex == tabRights.TabIndex)
             {
                 accessRightUI1.ActivateDefaultButton();
-                IPeer p;
                 if (CurrentGroup != null)
                 { 
                     accessRightUI1.FillRightTab(true);
-                    foreach (IPeer p2 in RefreshPeerLst)
+                    foreach (IPeer p in RefreshPeerLst)
                     {
-                        p = p2;
                         accessRightUI1.Add(p);
                     }
                 }
@@ -1236,9 +1234,8 @@ namespace UILogic.Panes
                     accessRightUI1.FillRightTab(false);
                     if (_moderator != null)
                         accessRightUI1.AddMod(_moderator);
-                    foreach (IPeer p2 in RefreshPeerLst)
+                    foreach (IPeer p in RefreshPeerLst)
                     {
-                        p = p2;
                         if (p != null && !(p.Equals(_moderator)))
                             accessRightUI1.Add(p);
                     }
