@@ -271,7 +271,7 @@ namespace ZalreTix.NSExtension
 				Interlocked.Exchange(ref failed, 0);
 				Interlocked.Exchange(ref success, 0);
 				ExplorerSrv.Instance.RegistrationFailed += Instance_RegistrationFailed;
-				ExplorerSrv.Instance.Registered += Instance_Registered2;
+				ExplorerSrv.Instance.Registered += Instance_RegisteredAfterReconnect;
 				// Stop comes before Start so that a half-open connection is dropped before the new
 				// registration.
 				ExplorerSrv.Instance.Stop();
@@ -298,10 +298,10 @@ namespace ZalreTix.NSExtension
 		}
 
 		private static int failed, success = 0;
-		private void Instance_Registered2(Object sender, EventArgs e)
+		private void Instance_RegisteredAfterReconnect(Object sender, EventArgs e)
 		{
 			ExplorerSrv.Instance.RegistrationFailed -= Instance_RegistrationFailed;
-			ExplorerSrv.Instance.Registered -= Instance_Registered2;
+			ExplorerSrv.Instance.Registered -= Instance_RegisteredAfterReconnect;
 			// CompareExchange lets only the first callback refresh the view, even if Registered is
 			// raised more than once.
 			if (Interlocked.CompareExchange(ref success, 1, 0) == 0)
@@ -315,7 +315,7 @@ namespace ZalreTix.NSExtension
 		private void Instance_RegistrationFailed(Object sender, EventArgs e)
 		{
 			ExplorerSrv.Instance.RegistrationFailed -= Instance_RegistrationFailed;
-			ExplorerSrv.Instance.Registered -= Instance_Registered2;
+			ExplorerSrv.Instance.Registered -= Instance_RegisteredAfterReconnect;
 			// Only the first failure of an attempt shows the error.
 			if (Interlocked.CompareExchange(ref failed, 1, 0) == 0)
 				MessageBoxHelper.ShowError("Error.BrowserConnectZalreTix");
