@@ -256,13 +256,9 @@ namespace ZalreTix.NSExtension.Nodes
             {
                 try
                 {
-                    Image largeImage;
-                    // The variable names are swapped: smallImage holds the large icon and
-                    // largeImage holds the small one. The overlay sizes, and the final assignment
-                    // to HLargeIcon and HSmallIcon, follow that swap, so each icon ends up in the
-                    // right slot.
-                    Image smallImage = ImageHelper.GetIconOfFileExt(pmRelease.Extension, ImageHelper.IconSize.Large).ToBitmap();
-                    largeImage = ImageHelper.GetIconOfFileExt(pmRelease.Extension, ImageHelper.IconSize.Small).ToBitmap();
+                    Image smallImage;
+                    Image largeImage = ImageHelper.GetIconOfFileExt(pmRelease.Extension, ImageHelper.IconSize.Large).ToBitmap();
+                    smallImage = ImageHelper.GetIconOfFileExt(pmRelease.Extension, ImageHelper.IconSize.Small).ToBitmap();
                     PMIconInfo i = pmRelease.IconInfo;
                     string overlayFile = Path.Combine(ZalreTixRoot.ExplorerDirectory, ExDocumentNode.GetOverlayFile(i.OverlayName));
                     if (!string.IsNullOrEmpty(overlayFile))
@@ -273,13 +269,13 @@ namespace ZalreTix.NSExtension.Nodes
                             // 0x30 is 48 pixels, the overlay size used for the large icon.
                             Size size2 = new Size(0x30, 0x30);
                             Icon ico = new Icon(overlayFile, size);
-                            ImageHelper.SetOverlay(largeImage, ico, size);
+                            ImageHelper.SetOverlay(smallImage, ico, size);
                             Icon icon2 = new Icon(overlayFile, size2);
-                            ImageHelper.SetOverlay(smallImage, icon2, size2);
+                            ImageHelper.SetOverlay(largeImage, icon2, size2);
                         }
                     }
-                    e.HLargeIcon = ImageHelper.MakeIcon(smallImage, e.LargeIconSize, false);
-                    e.HSmallIcon = ImageHelper.MakeIcon(largeImage, e.SmallIconSize, false);
+                    e.HLargeIcon = ImageHelper.MakeIcon(largeImage, e.LargeIconSize, false);
+                    e.HSmallIcon = ImageHelper.MakeIcon(smallImage, e.SmallIconSize, false);
                 }
                 catch (Exception exception)
                 {
