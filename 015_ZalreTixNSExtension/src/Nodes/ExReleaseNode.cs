@@ -265,13 +265,13 @@ namespace ZalreTix.NSExtension.Nodes
                     {
                         if (File.Exists(overlayFile))
                         {
-                            Size size = new Size(e.SmallIconSize, e.SmallIconSize);
+                            Size smallSize = new Size(e.SmallIconSize, e.SmallIconSize);
                             // 0x30 is 48 pixels, the overlay size used for the large icon.
-                            Size size2 = new Size(0x30, 0x30);
-                            Icon ico = new Icon(overlayFile, size);
-                            ImageHelper.SetOverlay(smallImage, ico, size);
-                            Icon icon2 = new Icon(overlayFile, size2);
-                            ImageHelper.SetOverlay(largeImage, icon2, size2);
+                            Size largeSize = new Size(0x30, 0x30);
+                            Icon smallOverlay = new Icon(overlayFile, smallSize);
+                            ImageHelper.SetOverlay(smallImage, smallOverlay, smallSize);
+                            Icon largeOverlay = new Icon(overlayFile, largeSize);
+                            ImageHelper.SetOverlay(largeImage, largeOverlay, largeSize);
                         }
                     }
                     e.HLargeIcon = ImageHelper.MakeIcon(largeImage, e.LargeIconSize, false);
