@@ -844,38 +844,38 @@ namespace ZalreTixWinExplorer.Helper.Menu
         /// </summary>
         private static void RemoveTempNode(ExecuteMenuitemsEventArgs arg, SEFolderNode container)
         {
-            SEFolderNode node2 = null;
+            SEFolderNode tempNode = null;
             if (arg.Children.Length == 1)
             {
                 if (arg.Children[0] is SEHistory)
                 {
-                    node2 = (SEHistory)arg.Children[0];
+                    tempNode = (SEHistory)arg.Children[0];
                 }
                 else if (arg.Children[0] is SECheckOutDocFolder)
                 {
-                    node2 = (SECheckOutDocFolder)arg.Children[0];
+                    tempNode = (SECheckOutDocFolder)arg.Children[0];
                 }
             }
             else if (arg.Children.Length == 0 && (container is SEHistory || container is SECheckOutDocFolder))
             {
-                node2 = container;
+                tempNode = container;
             }
-            if (node2 != null)
+            if (tempNode != null)
             {
                 // For a history node its release objects are dropped from both caches too, so a
                 // reopened history reloads them.
-                if (node2.Type == ItemType.History)
+                if (tempNode.Type == ItemType.History)
                 {
                     // v4 Mise a jr l'hash dans l'explorer (a verifier pour les suppression d'un release partiellement purgé
-                    var rels = DocumentService.GetReleases(node2.Id);
+                    var rels = DocumentService.GetReleases(tempNode.Id);
                     foreach (IRemoteRelease rel in rels)
                     {
                         remoteHelper.RemoveExplorerObject(rel.Id, ItemType.Release);
                         remoteHelper.RemoveRemoteFSObject(rel.Id, ItemType.Release);
                     }
                 }
-                node2.Delete();
-                remoteHelper.RemoveExplorerObject(node2.Id, node2.Type);
+                tempNode.Delete();
+                remoteHelper.RemoveExplorerObject(tempNode.Id, tempNode.Type);
                 // container is refreshed even when the node came from the selection, so it must
                 // not be null then.
                 container.RefreshView();
