@@ -264,18 +264,18 @@ namespace ZalreTixWinExplorer.Helper.Cache
                         }
                         else if (item.Value is SEDocument)
                         {
-                            SEDocument foo = (SEDocument)item.Value;
-                            if (foo.RemoteDocument != null && foo.RemoteDocument.GroupId == groupId)
+                            SEDocument seDocument = (SEDocument)item.Value;
+                            if (seDocument.RemoteDocument != null && seDocument.RemoteDocument.GroupId == groupId)
                             {
-                                itemToDel.Add(foo);
+                                itemToDel.Add(seDocument);
                             }
                         }
                         else if (item.Value is SERelease)
                         {
-                            SERelease foo = (SERelease)item.Value;
-                            if (foo.RemoteDocument != null && foo.RemoteDocument.GroupId == groupId)
+                            SERelease seRelease = (SERelease)item.Value;
+                            if (seRelease.RemoteDocument != null && seRelease.RemoteDocument.GroupId == groupId)
                             {
-                                itemToDel.Add(foo);
+                                itemToDel.Add(seRelease);
                             }
                         }
                     }
