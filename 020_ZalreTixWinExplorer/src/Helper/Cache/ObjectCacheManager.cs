@@ -358,19 +358,19 @@ namespace ZalreTixWinExplorer.Helper.Cache
         {
             lock (fs_locks)
             {
-                List<SEItemInterface> dee = new List<SEItemInterface>();
+                List<SEItemInterface> itemsToDelete = new List<SEItemInterface>();
                 foreach (KeyValuePair<string, NSEItem> item in m_nse_items)
                 {
                     if (item.Value is SEFolder && ((SEFolder)item.Value).Type == ItemType.RecycleFolder && ((SEFolder)item.Value).RemoteGroup.Id == gid)
                     {
-                        dee.Add(item.Value as SEFolder);
+                        itemsToDelete.Add(item.Value as SEFolder);
                     }
                     else if (item.Value is SEDocument && ((SEDocument)item.Value).Type == ItemType.RecycleDocument && ((SEDocument)item.Value).RemoteDocument.GroupId == gid)
                     {
-                        dee.Add(item.Value as SEDocument);
+                        itemsToDelete.Add(item.Value as SEDocument);
                     }
                 }
-                foreach (SEItemInterface item in dee)
+                foreach (SEItemInterface item in itemsToDelete)
                 {
                     ((NSEItem)item).Delete();
                 }
