@@ -101,8 +101,8 @@ namespace ZalreTixWinExplorer
 				{
 					lock (refreshInfos)
 					{
-						IList<RefreshInfo> arrayTemp = new List<RefreshInfo>();
-						IList<string> arrayTemp2 = new List<string>();
+						IList<RefreshInfo> infosToRefresh = new List<RefreshInfo>();
+						IList<string> keysToRemove = new List<string>();
 
 						foreach (KeyValuePair<string, RefreshInfo> pair in refreshInfos)
 						{
@@ -111,7 +111,7 @@ namespace ZalreTixWinExplorer
 							// dropped without raising a refresh.
 							if (refreshInfo.UpdatesCount <= 0 || refreshInfo.ElapsedTime < TimeSpan.Zero)
 							{
-								arrayTemp2.Add(pair.Key);
+								keysToRemove.Add(pair.Key);
 							}
 							else
 							{
@@ -119,13 +119,13 @@ namespace ZalreTixWinExplorer
 								// the entry is removed, so a burst always ends with a refresh.
 								if (refreshInfo.ElapsedTime == TimeSpan.Zero)
 								{
-									arrayTemp.Add(pair.Value);
-									arrayTemp2.Add(pair.Key);
+									infosToRefresh.Add(pair.Value);
+									keysToRemove.Add(pair.Key);
 									refreshInfo.UpdatesCount -= REFRESH_NUMBER_LIMIT;
 								}
 								else if (refreshInfo.UpdatesCount % REFRESH_NUMBER_LIMIT == 0)
 								{
-									arrayTemp.Add(pair.Value);
+									infosToRefresh.Add(pair.Value);
 									refreshInfo.UpdatesCount -= REFRESH_NUMBER_LIMIT;
 								}
 								// Each pass takes 250 ms off the window, so a new entry (1 s)
@@ -134,19 +134,19 @@ namespace ZalreTixWinExplorer
 							}
 
 						}
-						foreach (String key in arrayTemp2)
+						foreach (String key in keysToRemove)
 						{
 							refreshInfos.Remove(key);
 						}
 
-						arrayTemp2.Clear();
+						keysToRemove.Clear();
 
-						if (arrayTemp.Count > 0)
+						if (infosToRefresh.Count > 0)
 						{
 							// Raised while the lock is held; handlers that call AddRefreshRequest
 							// run on this thread and can re-enter the lock.
-							OnRefreshExplorer(arrayTemp);
-							arrayTemp.Clear();
+							OnRefreshExplorer(infosToRefresh);
+							infosToRefresh.Clear();
 						}
 					} // end lock
 					Thread.Sleep(GUARD_WAIT_TIME);
