@@ -80,8 +80,8 @@ namespace ZalreTixWinExplorer.Helper.DragDrop
             SEInterfaces.Remotable.IRemoteDocument doc = DocumentService.LoadDocumentById(oid);
             Guid groupId;
 
-            SEInterfaces.Remotable.IRemoteFolder folder2 = FolderService.GetFolderById(folderId);
-            Guid folder2ManagerId = folder2.GroupId;
+            SEInterfaces.Remotable.IRemoteFolder targetFolder = FolderService.GetFolderById(folderId);
+            Guid targetGroupId = targetFolder.GroupId;
 			
             // A null document means the id is taken as a folder id; the move is allowed only when
             // source and target share a group.
@@ -95,7 +95,7 @@ namespace ZalreTixWinExplorer.Helper.DragDrop
                 groupId = doc.GroupId;
             }
 			
-		    return folder2ManagerId == groupId;
+		    return targetGroupId == groupId;
         }
 
         public static DragDropHelper CreateDragDropHelper(SEFolderNode seGroup)
