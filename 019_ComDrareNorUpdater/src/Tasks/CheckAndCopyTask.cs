@@ -54,11 +54,11 @@ namespace Com.DrareNor.Updater.Tasks
                 return;
             }
             string newVersion = null;
-            string currentVersion = uInfos.TmpDir;
+            string extractDir = uInfos.TmpDir;
             using (ZipInputStream s = new ZipInputStream(new FileStream(ui.UpdateURL, FileMode.Open, FileAccess.Read)))
             {
-                if (!Directory.Exists(currentVersion))
-                    Directory.CreateDirectory(currentVersion);
+                if (!Directory.Exists(extractDir))
+                    Directory.CreateDirectory(extractDir);
 
                 byte[] data = new byte[32768];
                 ZipEntry entry;
@@ -72,15 +72,15 @@ namespace Com.DrareNor.Updater.Tasks
 
                     // Throws before anything is written if an entry name would resolve outside the
                     // extraction directory.
-                    EnsureInsideDirectory(currentVersion, entry.Name);
+                    EnsureInsideDirectory(extractDir, entry.Name);
 
                     if (entry.Name.LastIndexOf('/') != -1)
                     {
-                        string d = Path.Combine(currentVersion, entry.Name.Substring(0, entry.Name.LastIndexOf('/')));
+                        string d = Path.Combine(extractDir, entry.Name.Substring(0, entry.Name.LastIndexOf('/')));
                         if (!Directory.Exists(d))
                             Directory.CreateDirectory(d);
                     }
-                    using (FileStream streamWriter = new FileStream(Path.Combine(currentVersion, entry.Name), FileMode.Create, FileAccess.Write))
+                    using (FileStream streamWriter = new FileStream(Path.Combine(extractDir, entry.Name), FileMode.Create, FileAccess.Write))
                     {
 
                         // A zero-size entry still produces an empty file.
@@ -99,7 +99,7 @@ namespace Com.DrareNor.Updater.Tasks
                         OnLogWrite("E", false);
                         // Entry names use '/', so they are normalized to '\' to match the paths
                         // built from the check file.
-                        lAllowedFiles.Add(Path.Combine(currentVersion, entry.Name.Replace('/', '\\')));
+                        lAllowedFiles.Add(Path.Combine(extractDir, entry.Name.Replace('/', '\\')));
                     }
                     else if (entry.Name.Equals(CHECK_FILENAME, StringComparison.InvariantCultureIgnoreCase))
                     {
@@ -114,7 +114,7 @@ namespace Com.DrareNor.Updater.Tasks
                     else
                     {
                         OnLogWrite(".", false);
-                        lAllowedFiles.Add(Path.Combine(currentVersion, entry.Name.Replace('/', '\\')));
+                        lAllowedFiles.Add(Path.Combine(extractDir, entry.Name.Replace('/', '\\')));
                     }
                     this.GoNextStep();
                 }
@@ -128,12 +128,12 @@ namespace Com.DrareNor.Updater.Tasks
 
             string updateJarVersion = null;
             if (bootUpdate) {
-                updateJarVersion = FileVersionInfo.GetVersionInfo(Path.Combine(currentVersion, uInfos.ApplicationName + ".exe.new")).FileVersion;
+                updateJarVersion = FileVersionInfo.GetVersionInfo(Path.Combine(extractDir, uInfos.ApplicationName + ".exe.new")).FileVersion;
             }
             // Read sign file
-            byte[] sig = Convert.FromBase64String(File.ReadAllText(Path.Combine(currentVersion, SIGN_FILENAME)));
+            byte[] sig = Convert.FromBase64String(File.ReadAllText(Path.Combine(extractDir, SIGN_FILENAME)));
             // Read update file
-            byte[] message = File.ReadAllBytes(Path.Combine(currentVersion, CHECK_FILENAME));
+            byte[] message = File.ReadAllBytes(Path.Combine(extractDir, CHECK_FILENAME));
 
             OnLogWrite(LocalizedString.Get("Message.CheckSign"), true);
             this.GoNextStep();
@@ -176,17 +176,17 @@ namespace Com.DrareNor.Updater.Tasks
                     string filename = aLine.Substring(0, sepIndex);
 
                     // Check if such a file is expected -> if not = KO
-                    if (!(lAllowedFiles.Contains(Path.Combine(currentVersion, filename))))
+                    if (!(lAllowedFiles.Contains(Path.Combine(extractDir, filename))))
                         throw new InvalidDataException(LocalizedString.Get("Error.UpdateFileIsMissing", new object[] { filename }));
                     // Removed once matched, so a file listed twice is reported missing the second
                     // time.
-                    lAllowedFiles.Remove(Path.Combine(currentVersion, filename));
+                    lAllowedFiles.Remove(Path.Combine(extractDir, filename));
 
                     // Check if file is present
-                    if (File.Exists(Path.Combine(currentVersion, filename)))
+                    if (File.Exists(Path.Combine(extractDir, filename)))
                     {
                         byte[] hashToCheck;
-                        using (FileStream fileToCheck = new FileStream(Path.Combine(currentVersion, filename), FileMode.Open))
+                        using (FileStream fileToCheck = new FileStream(Path.Combine(extractDir, filename), FileMode.Open))
                         {
                             // Compute hash for the file
                             hashToCheck = sh256Algo.ComputeHash(fileToCheck);
