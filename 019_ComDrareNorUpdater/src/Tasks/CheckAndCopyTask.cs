@@ -156,7 +156,7 @@ namespace Com.DrareNor.Updater.Tasks
             // Check files that was in the check file
             using (StreamReader reader = new StreamReader(new MemoryStream(message)))
             {
-                SHA1CryptoServiceProvider sh256Algo = new SHA1CryptoServiceProvider();
+                SHA1CryptoServiceProvider sha1Algo = new SHA1CryptoServiceProvider();
 
                 string aLine;
                 while ((aLine = reader.ReadLine()) != null)
@@ -189,7 +189,7 @@ namespace Com.DrareNor.Updater.Tasks
                         using (FileStream fileToCheck = new FileStream(Path.Combine(extractDir, filename), FileMode.Open))
                         {
                             // Compute hash for the file
-                            hashToCheck = sh256Algo.ComputeHash(fileToCheck);
+                            hashToCheck = sha1Algo.ComputeHash(fileToCheck);
                             fileToCheck.Close();
                         }
                         // if hash differs -> KO
