@@ -126,9 +126,9 @@ namespace Com.DrareNor.Updater.Tasks
             if (!checkFound || !signFound)
                 throw new InvalidDataException("Error.InvalidUpdate");
 
-            string updateJarVersion = null;
+            string updateExeVersion = null;
             if (bootUpdate) {
-                updateJarVersion = FileVersionInfo.GetVersionInfo(Path.Combine(extractDir, uInfos.ApplicationName + ".exe.new")).FileVersion;
+                updateExeVersion = FileVersionInfo.GetVersionInfo(Path.Combine(extractDir, uInfos.ApplicationName + ".exe.new")).FileVersion;
             }
             // Read sign file
             byte[] sig = Convert.FromBase64String(File.ReadAllText(Path.Combine(extractDir, SIGN_FILENAME)));
@@ -142,13 +142,13 @@ namespace Com.DrareNor.Updater.Tasks
             if (!VerifyMessageSign(message, sig))
                 throw new InvalidDataException(LocalizedString.Get("Error.CorruptFile"));
 
-            string currentJarVersion = VersionHelper.GetVersion(Path.GetFullPath(uInfos.ApplicationName + ".exe"));
+            string currentExeVersion = VersionHelper.GetVersion(Path.GetFullPath(uInfos.ApplicationName + ".exe"));
             // Rejects the package only when the running executable is newer and the current
             // configuration equals the server one.
-            if (updateJarVersion != null && VersionHelper.CompareVersion(currentJarVersion, updateJarVersion) > 0
+            if (updateExeVersion != null && VersionHelper.CompareVersion(currentExeVersion, updateExeVersion) > 0
                 && uInfos.CurrentConfiguration == uInfos.ServerConfiguration)
             {
-                Trace.WriteLine(string.Format("{0} update is too old (update: {1} | existing: {2})", Path.GetFullPath(uInfos.ApplicationName + ".exe"), updateJarVersion, currentJarVersion));
+                Trace.WriteLine(string.Format("{0} update is too old (update: {1} | existing: {2})", Path.GetFullPath(uInfos.ApplicationName + ".exe"), updateExeVersion, currentExeVersion));
                 throw new InvalidOperationException(LocalizedString.Get("Error.UpdateTooOld"));
             }
             this.GoNextStep();
