@@ -17,8 +17,8 @@ namespace Com.DrareNor.Updater.Utils
                 // Looking for the registry value:
                 //    - HKEY_CLASSES_ROOT\CLSID\{28016837-FFF6-4518-B4E9-DFE33611851D}\ProgId
                 //
-                RegistryKey hklm = Registry.ClassesRoot;
-                RegistryKey shellExt = hklm.OpenSubKey(
+                RegistryKey classesRoot = Registry.ClassesRoot;
+                RegistryKey shellExt = classesRoot.OpenSubKey(
                     @"CLSID\{28016837-FFF6-4518-B4E9-DFE33611851D}\ProgId");
                 if (shellExt != null) {
                     isInstalled = true;
