@@ -134,7 +134,7 @@ namespace Com.DrareNor.Updater.Utils
         {
             get
             {
-                string guid = "";
+                string name = "";
                 string version = "0.0.0.0";
                 Assembly currentAssembly = Assembly.GetEntryAssembly();
                 if (currentAssembly != null)
@@ -142,11 +142,11 @@ namespace Com.DrareNor.Updater.Utils
                     AssemblyName aName = currentAssembly.GetName();
                     if (aName != null)
                     {
-                        guid = aName.Name;
+                        name = aName.Name;
                         version = aName.Version.ToString();
                     }
                 }
-                return string.Format(MUTEX_NAME, guid, version);
+                return string.Format(MUTEX_NAME, name, version);
             }
         }
 
