@@ -106,16 +106,16 @@ namespace Network
             return size;
         }
 
-        private void Wait(int n, DateTime d1)
+        private void Wait(int n, DateTime startTime)
         {
-            TimeSpan d2 = DateTime.Now.Subtract(d1);
-            long d3 = d2.Ticks / TimeSpan.TicksPerMillisecond;
+            TimeSpan elapsed = DateTime.Now.Subtract(startTime);
+            long elapsedMs = elapsed.Ticks / TimeSpan.TicksPerMillisecond;
             // Minimum time in milliseconds that n bytes should take at the current rate, minus the
             // time already spent. Example: 1500 bytes at 1000000 bytes/s needs 2 ms, so a send
             // that took 1 ms sleeps for 1 ms more.
             int delay = (int)Math.Ceiling(n * 1000.0 / this.rate);
-            if ( delay > d3 )
-                delay -= (int)d3;
+            if ( delay > elapsedMs )
+                delay -= (int)elapsedMs;
             else
                 delay = 0;
             if ( delay > 0 ) {
