@@ -274,12 +274,11 @@ namespace Com.DrareNor.Network
                 {
                     ctxs = new List<ConnectionContext>(_peersNet.Values);
                 }
-                foreach (ConnectionContext t in ctxs)
+                foreach (ConnectionContext ctx in ctxs)
                 {
-                    cc = t;
-                    lock (cc)
+                    lock (ctx)
                     {
-                        cc.NetworkHandlers.Remove(nh);
+                        ctx.NetworkHandlers.Remove(nh);
                     }
                 }
             }
