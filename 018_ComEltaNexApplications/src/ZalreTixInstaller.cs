@@ -456,17 +456,17 @@ namespace Com.EltaNex.Applications
 
             //EXPLORER SCRIPTS
             FixExplorer(Path.Combine(installPath, "install_explorer.bat"), installPath);
-            String setutil = Path.Combine(installPath, "Helper\\Icon\\ActivateExplorer.ico");
+            String iconPath = Path.Combine(installPath, "Helper\\Icon\\ActivateExplorer.ico");
             CreateShortcuts(Path.Combine(installPath, "install_explorer.bat"), LocalizedString.Get("install_explorer") + ".lnk",
                 shortCutLocation,
-                 "", installPath, null, true, setutil);
+                 "", installPath, null, true, iconPath);
             SetRunasOnScript(Path.Combine(shortCutLocation, LocalizedString.Get("install_explorer") + ".lnk"));
 
             FixExplorer(Path.Combine(installPath, "uninstall_explorer.bat"), installPath);
-            setutil = Path.Combine(installPath, "Helper\\Icon\\DesactivateExplorer.ico");
+            iconPath = Path.Combine(installPath, "Helper\\Icon\\DesactivateExplorer.ico");
             CreateShortcuts(Path.Combine(installPath, "uninstall_explorer.bat"), LocalizedString.Get("uninstall_explorer") + ".lnk",
                 shortCutLocation,
-                "", installPath, null, true, setutil);
+                "", installPath, null, true, iconPath);
             SetRunasOnScript(Path.Combine(shortCutLocation, LocalizedString.Get("uninstall_explorer") + ".lnk"));
             WriteLog("CreateShortcuts ... OK");
         }
