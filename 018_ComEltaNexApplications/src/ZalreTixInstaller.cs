@@ -154,7 +154,7 @@ namespace Com.EltaNex.Applications
                     finally
                     {
                         if (writer != null)
-                            ((IDisposable)writer).Dispose();
+                            writer.Dispose();
                     }
 
                 }
