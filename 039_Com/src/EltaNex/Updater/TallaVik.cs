@@ -921,8 +921,8 @@ namespace Com.EltaNex.Updater
                     else
                     {
                         OnLogWrite("\t+ " + LocalizedString.Get("file") + " " + Path.GetFileName(filePath), true);
-                        string newDdir = Path.GetDirectoryName(filePath);
-                        if (!Directory.Exists(newDdir)) Directory.CreateDirectory(newDdir);
+                        string newDir = Path.GetDirectoryName(filePath);
+                        if (!Directory.Exists(newDir)) Directory.CreateDirectory(newDir);
                         FileStream fStream = File.Create(Path.Combine(saveDir, "Add_" + Path.GetFileName(filePath) + ".txt"));
                         fStream.Close();
                     }
