@@ -4,14 +4,14 @@ using Com.EltaNex.Common.Localization;
 namespace Com.EltaNex.Common.XDelta
 {
 	/// <summary>
-	/// The delta engine: the source is cut in blocks of <see cref="S"/> bytes, indexed by a
+	/// The delta engine: the source is cut in blocks of <see cref="BlockSize"/> bytes, indexed by a
 	/// rolling checksum in a hash table of prime size; the target is scanned byte by byte, each
 	/// block found in the source is extended as far as the bytes match and written as a copy, the
 	/// rest as data (GDiff format, see <see cref="GDiffWriter"/>).
 	/// </summary>
 	public class DeltaService : IDeltaService
 	{
-		private const int S = 16;
+		private const int BlockSize = 16;
 
 		public void ComputeDelta(Stream sourceStream, Stream targetStream, Stream output)
 		{
@@ -19,22 +19,22 @@ namespace Com.EltaNex.Common.XDelta
 			byte[] source = ReadAll(sourceStream);
 			byte[] target = ReadAll(targetStream);
 
-			int blocks = source.Length / S;
+			int blocks = source.Length / BlockSize;
 			int[] table = new int[new Primes().Above(blocks)];
 			int a, b;
 			// Downwards, so that the first of equal blocks stays in the table.
 			for(int k = blocks - 1; k >= 0; --k)
 			{
-				Checksum(source, k * S, out a, out b);
+				Checksum(source, k * BlockSize, out a, out b);
 				table[Bucket(a, b, table.Length)] = k + 1;
 			}
 
 			GDiffWriter writer = new GDiffWriter(output);
 			int i = 0;
 			Checksum(target, 0, out a, out b);
-			while(i + S <= target.Length)
+			while(i + BlockSize <= target.Length)
 			{
-				int start = (table[Bucket(a, b, table.Length)] - 1) * S;
+				int start = (table[Bucket(a, b, table.Length)] - 1) * BlockSize;
 				int length = 0;
 				if(start >= 0)
 				{
@@ -42,7 +42,7 @@ namespace Com.EltaNex.Common.XDelta
 							&& source[start + length] == target[i + length])
 						++length;
 				}
-				if(length >= S)
+				if(length >= BlockSize)
 				{
 					writer.AddCopy(start, length);
 					i += length;
@@ -51,10 +51,10 @@ namespace Com.EltaNex.Common.XDelta
 				else
 				{
 					writer.AddData(target[i]);
-					if(i + S < target.Length)
+					if(i + BlockSize < target.Length)
 					{
-						a += target[i + S] - target[i];
-						b += a - S * target[i];
+						a += target[i + BlockSize] - target[i];
+						b += a - BlockSize * target[i];
 					}
 					++i;
 				}
@@ -135,10 +135,10 @@ namespace Com.EltaNex.Common.XDelta
 		private static void Checksum(byte[] buf, int offset, out int a, out int b)
 		{
 			a = b = 0;
-			for(int j = 0; j < S && offset + j < buf.Length; ++j)
+			for(int j = 0; j < BlockSize && offset + j < buf.Length; ++j)
 			{
 				a += buf[offset + j];
-				b += (S - j) * buf[offset + j];
+				b += (BlockSize - j) * buf[offset + j];
 			}
 		}
 
