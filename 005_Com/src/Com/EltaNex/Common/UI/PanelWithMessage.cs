@@ -21,7 +21,7 @@ namespace Com.EltaNex.Common.UI
         private SplitContainer splitContainer;
 
         private System.ComponentModel.IContainer components = null;
-        private int _h = -1;
+        private int _initialHeight = -1;
         private Label msgLbl;
         private PictureBox pictureBox;
         //  the image list used to load messagge icon
@@ -109,8 +109,8 @@ namespace Com.EltaNex.Common.UI
 
                 if (splitContainer.SplitterDistance != height) // don't act if same size
                 {
-                    if (_h == -1)
-                        _h = splitContainer.SplitterDistance; // got initial height, to be restored in HideMessage
+                    if (_initialHeight == -1)
+                        _initialHeight = splitContainer.SplitterDistance; // got initial height, to be restored in HideMessage
                     
                     splitContainer.SplitterDistance = height;
                 }
@@ -133,8 +133,8 @@ namespace Com.EltaNex.Common.UI
             else
             {
                 splitContainer.Panel1Collapsed = true;
-                if (_h > 0) // if we got an initial height
-                    splitContainer.SplitterDistance = _h;
+                if (_initialHeight > 0) // if we got an initial height
+                    splitContainer.SplitterDistance = _initialHeight;
                 //NOTE The PanelWithMessage must set Focus in order to focus it's ContainerControl(InnerPanel)
                 // otherwise the focus of ContainerControl(InnerPanel) is lost and save fails.
                 splitContainer.Panel2.Select();
