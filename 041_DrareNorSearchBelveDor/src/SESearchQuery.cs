@@ -59,8 +59,8 @@ namespace DrareNor.Search.BelveDor
             {
                 comparaison2 = QueryComparaison.After;
             }
-            string str = FieldNameHelper.GetFieldName(fieldName);
-            this.m_query.AddCriteria(str, limit, comparaison2);
+            string name = FieldNameHelper.GetFieldName(fieldName);
+            this.m_query.AddCriteria(name, limit, comparaison2);
         }
 
         // Summary:
@@ -80,8 +80,8 @@ namespace DrareNor.Search.BelveDor
         // If the end or the begin date is included in the search
         public void AddCriteria(SearchFieldEnum fieldName, DateTime begin, DateTime end, bool include)
         {
-            string str = FieldNameHelper.GetFieldName(fieldName);
-            this.m_query.AddCriteria(str, begin, end, include);
+            string name = FieldNameHelper.GetFieldName(fieldName);
+            this.m_query.AddCriteria(name, begin, end, include);
         }
 
         //  Summary:
@@ -108,26 +108,26 @@ namespace DrareNor.Search.BelveDor
             {
                 case SearchType.Contains:
                     {
-                        string str = FieldNameHelper.GetFieldName(fieldName);
-                        this.m_query.AddCriteria(str, value, CriteriaType.Contains);
+                        string name = FieldNameHelper.GetFieldName(fieldName);
+                        this.m_query.AddCriteria(name, value, CriteriaType.Contains);
                         return;
                     }
                 case SearchType.Exact:
                     {
-                        string str2 = FieldNameHelper.GetFieldName(fieldName);
-                        this.m_query.AddCriteria(str2, value, CriteriaType.Exact);
+                        string name = FieldNameHelper.GetFieldName(fieldName);
+                        this.m_query.AddCriteria(name, value, CriteriaType.Exact);
                         return;
                     }
                 case SearchType.SoundLike:
                     {
-                        string str3 = FieldNameHelper.GetFieldName(fieldName);
-                        this.m_query.AddCriteria(str3, value, CriteriaType.SoundLike);
+                        string name = FieldNameHelper.GetFieldName(fieldName);
+                        this.m_query.AddCriteria(name, value, CriteriaType.SoundLike);
                         return;
                     }
                 case SearchType.WildCard:
                     {
-                        string str4 = FieldNameHelper.GetFieldName(fieldName);
-                        this.m_query.AddCriteria(str4, value, CriteriaType.WildCard);
+                        string name = FieldNameHelper.GetFieldName(fieldName);
+                        this.m_query.AddCriteria(name, value, CriteriaType.WildCard);
                         return;
                     }
             }
@@ -176,10 +176,10 @@ namespace DrareNor.Search.BelveDor
         // If the end or the begin date is included in the search
         public void AddCriteria(SearchFieldEnum fieldName, int begin, int end, int pad, bool include)
         {
-            string str = FieldNameHelper.GetFieldName(fieldName);
+            string name = FieldNameHelper.GetFieldName(fieldName);
             // Unlike the single-value overload, padding is left to the raw query here rather than
             // done in this class.
-            this.m_query.AddCriteria(str, begin, end, pad, include);
+            this.m_query.AddCriteria(name, begin, end, pad, include);
         }
 
         // Summary:
