@@ -46,21 +46,21 @@ namespace DrareNor.Search.BelveDor
             // Only the sign counts. Any negative value means Before, zero means Equals and any
             // positive value means After. A CompareTo result can be passed as is, so -5 gives
             // Before.
-            QueryComparaison comparaison2;
+            QueryComparaison queryComparaison;
             if (comparaison < 0)
             {
-                comparaison2 = QueryComparaison.Before;
+                queryComparaison = QueryComparaison.Before;
             }
             else if (comparaison == 0)
             {
-                comparaison2 = QueryComparaison.Equals;
+                queryComparaison = QueryComparaison.Equals;
             }
             else
             {
-                comparaison2 = QueryComparaison.After;
+                queryComparaison = QueryComparaison.After;
             }
             string name = FieldNameHelper.GetFieldName(fieldName);
-            this.m_query.AddCriteria(name, limit, comparaison2);
+            this.m_query.AddCriteria(name, limit, queryComparaison);
         }
 
         // Summary:
