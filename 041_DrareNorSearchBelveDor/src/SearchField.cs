@@ -88,67 +88,67 @@ namespace DrareNor.Search.BelveDor
             {
                 case SearchFieldEnum.Comment:
                     {
-                        string str2 = "Column.Comment";
+                        string name = "Column.Comment";
                         SearchFieldEnum comment = SearchFieldEnum.Comment;
                         SearchType[] typeSearch = new SearchType[] { SearchType.Contains, SearchType.WildCard };
                         int[] maxValues = new int[] { 1, 1 };
-                        field = new SearchField(str2, comment, typeSearch, maxValues, typeof(string));
+                        field = new SearchField(name, comment, typeSearch, maxValues, typeof(string));
                         return field;
                     }
                 case SearchFieldEnum.CreationDate:
                     {
-                        string str = "Column.CreationDate";
+                        string name = "Column.CreationDate";
                         SearchFieldEnum creationDate = SearchFieldEnum.CreationDate;
                         // The order must match maxValues: DateInterval pairs with 2 and Since with
                         // 1. Reordering one array without the other mismatches the counts.
                         SearchType[] typeSearch = new SearchType[] { SearchType.DateInterval, SearchType.Since };
                         int[] maxValues = new int[] { 2, 1 };
-                        field = new SearchField(str, creationDate, typeSearch, maxValues, typeof(DateTime));
+                        field = new SearchField(name, creationDate, typeSearch, maxValues, typeof(DateTime));
                         return field;
                     }
                 case SearchFieldEnum.GroupdId:
                     {
-                        string str5 = "groups_node";
+                        string name = "groups_node";
                         SearchFieldEnum groupdId = SearchFieldEnum.GroupdId;
                         SearchType[] typeSearch = new SearchType[] { SearchType.Exact };
                         int[] maxValues = new int[] { 1 };
-                        field = new SearchField(str5, groupdId, typeSearch, maxValues, typeof(Guid));
+                        field = new SearchField(name, groupdId, typeSearch, maxValues, typeof(Guid));
                         return field;
                     }
                 case SearchFieldEnum.Author:
                     {
-                        string str7 = "Label.Creator";
+                        string name = "Label.Creator";
                         SearchFieldEnum author = SearchFieldEnum.Author;
                         SearchType[] typeSearch = new SearchType[] { SearchType.Exact };
                         int[] maxValues = new int[] { 1 };
-                        field = new SearchField(str7, author, typeSearch, maxValues, typeof(string));
+                        field = new SearchField(name, author, typeSearch, maxValues, typeof(string));
                         return field;
                     }
                 case SearchFieldEnum.Content:
                     {
-                        string str3 = "Lbl.FileContent";
+                        string name = "Lbl.FileContent";
                         SearchFieldEnum content = SearchFieldEnum.Content;
                         SearchType[] typeSearch = new SearchType[] { SearchType.Contains, SearchType.SoundLike };
                         int[] maxValues = new int[] { 1, 1 };
-                        field = new SearchField(str3, content, typeSearch, maxValues, typeof(string));
+                        field = new SearchField(name, content, typeSearch, maxValues, typeof(string));
                         return field;
                     }
                 case SearchFieldEnum.DocumentName:
                     {
-                        string str8 = "Label.DocumentName";
+                        string name = "Label.DocumentName";
                         SearchFieldEnum documentName = SearchFieldEnum.DocumentName;
                         SearchType[] typeSearch = new SearchType[] { SearchType.WildCard, SearchType.Exact };
                         int[] maxValues = new int[] { 1, 1 };
-                        field = new SearchField(str8, documentName, typeSearch, maxValues, typeof(string));
+                        field = new SearchField(name, documentName, typeSearch, maxValues, typeof(string));
                         return field;
                     }
                 case SearchFieldEnum.Version:
                     {
-                        string str4 = "Column.Version";
+                        string name = "Column.Version";
                         SearchFieldEnum version = SearchFieldEnum.Version;
                         SearchType[] typeSearch = new SearchType[] { SearchType.Exact };
                         int[] maxValues = new int[] { 1 };
-                        field = new SearchField(str4, version, typeSearch, maxValues, typeof(int));
+                        field = new SearchField(name, version, typeSearch, maxValues, typeof(int));
                         return field;
                     }
             }
