@@ -239,14 +239,14 @@ namespace Com.EltaNex.Common.Localization
                     FieldInfo[] fields = type.GetFields(BindingFlags.NonPublic | BindingFlags.Instance);
                     foreach (FieldInfo info in fields)
                     {
-                        object obj2 = info.GetValue(c);
-                        if (obj2 is Menu)
+                        object fieldValue = info.GetValue(c);
+                        if (fieldValue is Menu)
                         {
-                            LocalizeMenu((Menu) obj2);
+                            LocalizeMenu((Menu) fieldValue);
                         }
-                        else if (obj2 is ContextMenuStrip)
+                        else if (fieldValue is ContextMenuStrip)
                         {
-                            LocalizeMenu((ContextMenuStrip) obj2);
+                            LocalizeMenu((ContextMenuStrip) fieldValue);
                         }
                     }
                 }
