@@ -802,7 +802,7 @@ namespace Com.EltaNex.Common.FileTransfer
         /// <summary>
         /// Uniqueness of <see cref="IFileTransferService"/>.
         /// </summary>
-        private static FileTransferManager m_fvp;
+        private static FileTransferManager m_instance;
 
         /// <summary>
         /// Creates the manager on the first call only. Later calls ignore their arguments and
@@ -812,11 +812,11 @@ namespace Com.EltaNex.Common.FileTransfer
         {
             lock (typeof(FileTransferServiceSingleton))
             {
-                if (m_fvp == null)
-                    m_fvp = new FileTransferManager(nc, dir);
+                if (m_instance == null)
+                    m_instance = new FileTransferManager(nc, dir);
             }
 
-            return m_fvp;
+            return m_instance;
         }
 
         /// <summary>
@@ -825,8 +825,8 @@ namespace Com.EltaNex.Common.FileTransfer
         /// <returns>An <see cref="IFileTransferService"/>.</returns>
         public static IFileTransferService Get()
         {
-            Assert.IsValid(m_fvp);
-            return m_fvp;
+            Assert.IsValid(m_instance);
+            return m_instance;
         }
     }
     #endregion
