@@ -9,7 +9,7 @@ namespace Com.EltaNex.Common.MessageProcessor
     /// </summary>
     public sealed class MessageProcessorServiceSingleton
     {
-        static private IMessageProcessorService ss;
+        static private IMessageProcessorService instance;
 
         /// <summary>
         /// The only access to the MessageProcessorService.
@@ -19,22 +19,22 @@ namespace Com.EltaNex.Common.MessageProcessor
         {
             lock (typeof(MessageProcessorServiceSingleton))
             {
-                if (ss == null)
-                    ss = new MessageProcessorManager(interact, n);
+                if (instance == null)
+                    instance = new MessageProcessorManager(interact, n);
             }
             if (n != null && n.MessageProcessor == null)
-                n.MessageProcessor = (IMessageProcessor)ss;
-            return ss;
+                n.MessageProcessor = (IMessageProcessor)instance;
+            return instance;
         }
 
         static public IMessageProcessorService Get()
         {
             lock (typeof(MessageProcessorServiceSingleton))
             {
-                if (ss == null)
+                if (instance == null)
                     throw new System.InvalidOperationException("not_initialized");
             }
-            return ss;
+            return instance;
         }
     }
 }
