@@ -364,7 +364,7 @@ namespace ZalreTix.Server
                     writeSign(bw.BaseStream);
 
                     /* write certificate */
-                    SerializationHelper.SerializeObject(cs, (object)peer);
+                    SerializationHelper.SerializeObject(cs, peer);
 
                     // Writes the final padded block. Without it the tail of the encrypted data
                     // would be missing.
