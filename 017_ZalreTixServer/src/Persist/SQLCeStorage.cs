@@ -57,7 +57,7 @@ namespace ZalreTix.Server.Persist
         /// database is created.
         /// </summary>
         public const int MAX_DB_SIZE = 1024;
-        public const int mAX_TEMP_SIZE = 1024;
+        public const int MAX_TEMP_SIZE = 1024;
 
         #region public methods
 
@@ -74,7 +74,7 @@ namespace ZalreTix.Server.Persist
 
             // The database must exist before its folder is used for the password file and the
             // configuration paths.
-            CeLib.CeHelper.InstallCeDatabase(dataFilePath, templatePath, true, password, MAX_DB_SIZE, mAX_TEMP_SIZE);
+            CeLib.CeHelper.InstallCeDatabase(dataFilePath, templatePath, true, password, MAX_DB_SIZE, MAX_TEMP_SIZE);
 
             Com.EltaNex.Common.ToolBox.FileHelper.Hide(dataFilePath);
 
@@ -215,7 +215,7 @@ namespace ZalreTix.Server.Persist
             // A bare path is wrapped, e.g. "Data Source = \"x.sdf\"; Max Database Size = 1024;
             // temp file max size = 1024".
             if (!fullCn.Contains("Data Source"))
-                fullCn = string.Format("Data Source = \"{0}\"; Max Database Size = {1}; temp file max size =  {2}", fullCn, MAX_DB_SIZE, mAX_TEMP_SIZE);
+                fullCn = string.Format("Data Source = \"{0}\"; Max Database Size = {1}; temp file max size =  {2}", fullCn, MAX_DB_SIZE, MAX_TEMP_SIZE);
 
             // A password already in the string is kept. The check is case-sensitive.
             if (!string.IsNullOrEmpty(password) && !fullCn.Contains("password"))
