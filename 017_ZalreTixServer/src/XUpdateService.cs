@@ -114,12 +114,12 @@ namespace ZalreTix.Server
             try
             {
                 IUpdaterInfo i = UpdaterInfo.Get();
-                string exceptedUrl = "http://www.updates-vendor.example/updates/v2/updateTrialVersion.php";
+                string expectedUrl = "http://www.updates-vendor.example/updates/v2/updateTrialVersion.php";
                 // The stored URL is rewritten only when it differs, which avoids a save on every
                 // start.
-                if (i.UpdateURL != exceptedUrl)
+                if (i.UpdateURL != expectedUrl)
                 {
-                    i.UpdateURL = exceptedUrl;
+                    i.UpdateURL = expectedUrl;
                     i.Save();
                 }
             }
