@@ -42,7 +42,7 @@ namespace ZalreTix.Server
             return folder.ResolveCollusion(fullName, isFolder);            
         }
 
-        private static ZalreTix.Remote.ZalreTixTriplet<System.Guid, XObjectType, string> GeDeletionInfo(IDocument document)
+        private static ZalreTix.Remote.ZalreTixTriplet<System.Guid, XObjectType, string> GetDeletionInfo(IDocument document)
         {
             ZalreTixTriplet<System.Guid, XObjectType, string> retTriplet = null;
             if (document != null && !document.IsDeleted)
@@ -64,7 +64,7 @@ namespace ZalreTix.Server
             return retTriplet;
         }
 
-        private static IEnumerable<ZalreTixTriplet<Guid, XObjectType, string>> GeDeletionInfo(IFolder folder, ref  bool folderIsOk)
+        private static IEnumerable<ZalreTixTriplet<Guid, XObjectType, string>> GetDeletionInfo(IFolder folder, ref  bool folderIsOk)
         {
             List<ZalreTixTriplet<Guid, XObjectType, string>> lAns = new List<ZalreTixTriplet<Guid, XObjectType, string>>();
             if (folder != null && !folder.IsDeleted)
@@ -80,7 +80,7 @@ namespace ZalreTix.Server
                 {
                     foreach (IDocument d in folder.Documents)
                     {
-                        var tr = GeDeletionInfo(d);
+                        var tr = GetDeletionInfo(d);
                         if (tr != null)
                         {
                             lAns.Add(tr);
@@ -92,7 +92,7 @@ namespace ZalreTix.Server
                     foreach (IFolder f in folder.Folders)
                     {
                         bool subfolderIsOk = true;
-                        var lSub = GeDeletionInfo(f, ref subfolderIsOk);
+                        var lSub = GetDeletionInfo(f, ref subfolderIsOk);
                         if (lSub != null)
                             lAns.AddRange(lSub);
 
@@ -352,7 +352,7 @@ namespace ZalreTix.Server
                 if (zalreTixPair.Second == XObjectType.Document)
                 {
                     IDocument d = LoadDocument(zalreTixPair.First, false);
-                    var triplet = GeDeletionInfo(d);
+                    var triplet = GetDeletionInfo(d);
                     if (triplet != null)
                     {
                         items.Add(triplet);
@@ -362,7 +362,7 @@ namespace ZalreTix.Server
                 {
                     IFolder f = LoadFolder(zalreTixPair.First, false);
                     bool folderIsOk = true;
-                    var lFolders = GeDeletionInfo(f, ref folderIsOk);
+                    var lFolders = GetDeletionInfo(f, ref folderIsOk);
                     if (lFolders != null) items.AddRange(lFolders);
                 }
             }
