@@ -167,14 +167,14 @@ namespace Com.EltaNex.Common.MessageProcessor
         private void Init()
         {
             m_expected_fragment = 0;
-            InitializeRemaingFragmentList();
+            InitializeRemainingFragmentList();
         }
 
         /// <summary>
         /// Initalize the bitmap corresponding to all fragments remaining to be received.
         /// The bitmap is initialized only once (as a lazy initializer)
         /// </summary>
-        private void InitializeRemaingFragmentList()
+        private void InitializeRemainingFragmentList()
         {
             lock (this)
             {
