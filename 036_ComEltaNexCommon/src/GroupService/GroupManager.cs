@@ -1630,7 +1630,7 @@ namespace Com.EltaNex.Common.GroupService
           IPeer p;
           foreach (IPeer pe in members)
           {
-              p = (IPeer)pe;
+              p = pe;
               if(p.Id == grp.AuthorId)
               {
                   p.Characteristics |= PeerCharacteristic.WHATEVER;
@@ -1905,34 +1905,34 @@ namespace Com.EltaNex.Common.GroupService
             string messae = null;
 
 
-            if ((i = DbManager.DictionnaryService.GetItem(t,((IGroup)group).Id + "moderator")) != null)
+            if ((i = DbManager.DictionnaryService.GetItem(t,group.Id + "moderator")) != null)
             {
               m_mod = (IPeer)i.ItemData;
-              DbManager.DictionnaryService.DeleteItem(t,((IGroup)group).Id + "moderator");
+              DbManager.DictionnaryService.DeleteItem(t,group.Id + "moderator");
             }
-            if ((i = DbManager.DictionnaryService.GetItem(t,((IGroup)group).Id + "message")) != null)
+            if ((i = DbManager.DictionnaryService.GetItem(t,group.Id + "message")) != null)
             {
               messae = (string)i.ItemData;
-              DbManager.DictionnaryService.DeleteItem(t,((IGroup)group).Id + "message");
+              DbManager.DictionnaryService.DeleteItem(t,group.Id + "message");
             }
-            if ((i = DbManager.DictionnaryService.GetItem(t,((IGroup)group).Id + "acp")) != null)
+            if ((i = DbManager.DictionnaryService.GetItem(t,group.Id + "acp")) != null)
             {
               m_acp = (IPeer)i.ItemData;
-              DbManager.DictionnaryService.DeleteItem(t,((IGroup)group).Id + "acp");
+              DbManager.DictionnaryService.DeleteItem(t,group.Id + "acp");
             }
-            if ((i = DbManager.DictionnaryService.GetItem(t,((IGroup)group).Id + "members")) != null)
+            if ((i = DbManager.DictionnaryService.GetItem(t,group.Id + "members")) != null)
             {
               member = (List<IPeer>)i.ItemData;
-              DbManager.DictionnaryService.DeleteItem(t,((IGroup)group).Id + "members");
+              DbManager.DictionnaryService.DeleteItem(t,group.Id + "members");
             }
             else
             {
               member = new List<IPeer>();
-              GetPeersOfGroup(t, member, ((IGroup)group).Id);
+              GetPeersOfGroup(t, member, group.Id);
             }
-            DbManager.DictionnaryService.DeleteItem(t, ((IGroup)group).Id + "SecuredWelcomePeerRemoteCalled");
+            DbManager.DictionnaryService.DeleteItem(t, group.Id + "SecuredWelcomePeerRemoteCalled");
 
-            CompletGroupCreation(t, grp, m_acp, m_mod, member, messae,((IFSObject)group).DateCreate);
+            CompletGroupCreation(t, grp, m_acp, m_mod, member, messae,group.DateCreate);
             DbManager.CompleteActivity(t);
             PeerMonitor.CreateGroupLinks(grp.Id, new Guid[] { Data.PeerId });
 
