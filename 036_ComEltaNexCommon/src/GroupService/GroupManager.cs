@@ -1902,7 +1902,7 @@ namespace Com.EltaNex.Common.GroupService
             IPeer m_mod = null;
             IPeer m_acp = null;
             List<IPeer> member = null;
-            string messae = null;
+            string message = null;
 
 
             if ((i = DbManager.DictionnaryService.GetItem(t,group.Id + "moderator")) != null)
@@ -1912,7 +1912,7 @@ namespace Com.EltaNex.Common.GroupService
             }
             if ((i = DbManager.DictionnaryService.GetItem(t,group.Id + "message")) != null)
             {
-              messae = (string)i.ItemData;
+              message = (string)i.ItemData;
               DbManager.DictionnaryService.DeleteItem(t,group.Id + "message");
             }
             if ((i = DbManager.DictionnaryService.GetItem(t,group.Id + "acp")) != null)
@@ -1932,7 +1932,7 @@ namespace Com.EltaNex.Common.GroupService
             }
             DbManager.DictionnaryService.DeleteItem(t, group.Id + "SecuredWelcomePeerRemoteCalled");
 
-            CompletGroupCreation(t, grp, m_acp, m_mod, member, messae,group.DateCreate);
+            CompletGroupCreation(t, grp, m_acp, m_mod, member, message,group.DateCreate);
             DbManager.CompleteActivity(t);
             PeerMonitor.CreateGroupLinks(grp.Id, new Guid[] { Data.PeerId });
 
