@@ -1030,7 +1030,7 @@ namespace Com.EltaNex.Common.PeerService
 					// nope be default, this function is interne.
 					// But auto sync entry are here only when there is no commit manager
 					// we could send it to the transaction anyway
-					m_rls.DeleteMethodInvocation(Guid.Empty, Guid.Empty, Guid.Empty, managerEntryMapping.TypeId, m_id, pl.Id, (int) 0, true);
+					m_rls.DeleteMethodInvocation(Guid.Empty, Guid.Empty, Guid.Empty, managerEntryMapping.TypeId, m_id, pl.Id, 0, true);
 				}
 				catch (Exception e)
 				{
