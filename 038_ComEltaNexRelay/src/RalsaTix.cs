@@ -1175,9 +1175,9 @@ namespace Com.EltaNex.Relay
 
             // The declared count is payload + HEAD_SIZE + 4 = payload + 40, which equals payload +
             // FULL_HEAD_SIZE.
-            RelayMessage rmmmm = new RelayMessage(buffer, 0, count + HEAD_SIZE + 4, cb, ar);
+            RelayMessage rm = new RelayMessage(buffer, 0, count + HEAD_SIZE + 4, cb, ar);
 
-            return RalsaTix.Instance.BeginSend(rmmmm, true);
+            return RalsaTix.Instance.BeginSend(rm, true);
         }
 
         /// <summary>
@@ -1257,8 +1257,8 @@ namespace Com.EltaNex.Relay
                 Buffer.BlockCopy(RalsaTix._singleton.localId, 0, buffer, offset + 24, 16);
             }
 
-            RelayMessage rmmmm = new RelayMessage(buffer, 0, peersId.Count * FULL_HEAD_SIZE, null, null);
-            return RalsaTix.Instance.BeginSend(rmmmm, true);
+            RelayMessage rm = new RelayMessage(buffer, 0, peersId.Count * FULL_HEAD_SIZE, null, null);
+            return RalsaTix.Instance.BeginSend(rm, true);
         }
 
         public bool SendKA(Guid pid)
@@ -1275,8 +1275,8 @@ namespace Com.EltaNex.Relay
             Buffer.BlockCopy(RalsaTix._singleton.localId, 0, buffer, offset + 24, 16);
 
             // A keep-alive is a bare 40-byte header with length 0.
-            RelayMessage rmmmm = new RelayMessage(buffer, 0, FULL_HEAD_SIZE, null, null);
-            return RalsaTix.Instance.BeginSend(rmmmm, true);
+            RelayMessage rm = new RelayMessage(buffer, 0, FULL_HEAD_SIZE, null, null);
+            return RalsaTix.Instance.BeginSend(rm, true);
         }
 
         /// <summary>
