@@ -175,7 +175,7 @@ namespace Com.EltaNex.Common.CalneDex.Permissions
             object val = DbManager.ExecuteScalar(null, sqlselectPermission, DbManager.GetDbParameter("@peer", pid), DbManager.GetDbParameter("@objID", oid));
             if (val == null || val is DBNull) return true;
             // Other values are explicit rights, so they return false.
-            return ((int)val == -1);
+            return ((int)val == Permission._INHERIT_RIGHT_FOLDER);
         }
       
         /// <summary>
@@ -444,14 +444,14 @@ namespace Com.EltaNex.Common.CalneDex.Permissions
             if (permInDB == null)
             {
                 // A missing row already means inherit, so there is nothing to store.
-                if (att.Perm == -1) return; // no need added -1 permission
+                if (att.Perm == Permission._INHERIT_RIGHT_FOLDER) return; // no need added -1 permission
                 Guid pid = Guid.NewGuid();
                 DbManager.ExecuteNonQuery(null, sqlAddPermission, DbManager.GetDbParameter("@peerRight", pid), DbManager.GetDbParameter("@peer", att.ConcernedPeer), DbManager.GetDbParameter("@objID", att.ConcernedObject), DbManager.GetDbParameter("@perm", att.Perm));
             }
             else
                 if ((int)permInDB != att.Perm)
                 {
-                    if (att.Perm == -1)
+                    if (att.Perm == Permission._INHERIT_RIGHT_FOLDER)
                     {
                         DbManager.ExecuteNonQuery(null, sqlRemovePermissionPerm, DbManager.GetDbParameter("@peer", att.ConcernedPeer), DbManager.GetDbParameter("@objID", att.ConcernedObject));
                     }
