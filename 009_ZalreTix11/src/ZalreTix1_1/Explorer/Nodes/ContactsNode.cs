@@ -161,7 +161,7 @@ namespace ZalreTix1_1.Explorer.Nodes
 
         public override void GetIcon(GetIconArgs icon, GetIconArgs overlay) {
             icon.IconType = IconType.ResourceImage;
-            icon.Argument = (object)"image.Users";
+            icon.Argument = "image.Users";
         }
     }
 }
