@@ -147,7 +147,7 @@ namespace ZalreTix1_1.UI
 
             // The file list is read before the files are written below. The same object is
             // returned whether or not the write succeeds.
-            object obj2 = base.GetData(format);
+            object result = base.GetData(format);
 
             // Writes files only once, only when allowed, and only after the shell has left its
             // drag loop (the drop), not while it probes the data during the drag.
@@ -201,7 +201,7 @@ namespace ZalreTix1_1.UI
                     downloaded = true;
                 }
             }
-            return obj2;
+            return result;
         }
 
         /// <summary>
