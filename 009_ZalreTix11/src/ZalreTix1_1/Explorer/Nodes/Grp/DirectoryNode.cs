@@ -416,9 +416,9 @@ namespace ZalreTix1_1.Explorer.Nodes.Grp
 						}
 					}
 				}
-				catch (Exception exception1)
+				catch (Exception exception)
 				{
-					MessageBoxHelper.Get().ShowError(hWnd, exception1);
+					MessageBoxHelper.Get().ShowError(hWnd, exception);
 				}
 			}
 			finally
