@@ -442,7 +442,7 @@ namespace ZalreTix.Explorer.Views
             }
             catch (NotUniqueException)
             {
-                // #738 There is already a folder with the same name
+                // There is already a folder with the same name
                 PMZalreTix.Root.PromptFactory.ShowError("Message.duplicate_dirname", folderName, ParentFolder.Name);
                 
                 bToMove = false;
