@@ -171,7 +171,7 @@ namespace ZalreTix1_1.Explorer.Nodes
 			foreach (IGroup doc in tList)
 			{
 				node = GroupNode.CreateItem(doc);
-				list.Add((UIItemNode)node);
+				list.Add(node);
 			}
 			return list;
 		}
