@@ -3298,8 +3298,7 @@ namespace ZalreTix1_1.ServerForms
         #region IUIFactory (Impl)
         private static IMessageBoxContent CreateMessageBoxContent()
         {
-            MessageBoxContent frm = new MessageBoxContent();
-            return frm;
+            return new MessageBoxContent();
         }
 
         public IWin32Window GetWindow(IntPtr hwnd)
