@@ -166,8 +166,7 @@ namespace ZalreTix1_1.Explorer.Nodes.Grp
             {
                 // Children come from the deleted content of the group root folder, not from the
                 // group itself.
-                IList<UIItemNode> nodes = ChildrenHelper.GetTrashFolderChildren(childrenType, Group.RootFolder);
-                return nodes;
+                return ChildrenHelper.GetTrashFolderChildren(childrenType, Group.RootFolder);
             }
 
             public override void GetContextMenu(UIMenuItem menu, IList<UIItemNode> nodes)
