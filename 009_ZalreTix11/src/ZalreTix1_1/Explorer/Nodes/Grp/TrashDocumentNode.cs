@@ -80,8 +80,7 @@ namespace ZalreTix1_1.Explorer.Nodes.Grp
             /// </summary>
             public override UIMenuItem GetDynamicMenus(IList<UIItemNode> nodes)
             {
-                UIMenuItem menu = new UIMenuItem();
-                return menu;
+                return new UIMenuItem();
             }
 
             public override void GetBackGroundMenu(UIMenuItem menu)
