@@ -99,8 +99,7 @@ namespace ZalreTix1_1.Configuration
             if (!isInitialize)
                 return null;
 
-            NotificationItem notifItem = notifHelper.GetNotificationItemByName(_type);
-            return notifItem;
+            return notifHelper.GetNotificationItemByName(_type);
         }
         public static bool CanGroup(string _type, IInitializable initializable)
         {
