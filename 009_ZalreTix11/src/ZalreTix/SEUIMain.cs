@@ -356,9 +356,9 @@ namespace ZalreTix
 
                 TreeNode profileNode = seTreeView1.AddRootNode(new TreeNodeBag(new Explorer.Root.ProfileNode(pmMyContact)));
 
-                TreeNode root2 = seTreeView1.AddRootNode(new TreeNodeBag(new Explorer.Root.WorkingGroupsNode()));
-                TreeNode root3 = seTreeView1.AddRootNode(new TreeNodeBag(new Explorer.Root.ContactsNode()));
-                TreeNode root4 = seTreeView1.AddRootNode(new TreeNodeBag(new Explorer.Root.MessagesNode()));
+                seTreeView1.AddRootNode(new TreeNodeBag(new Explorer.Root.WorkingGroupsNode()));
+                seTreeView1.AddRootNode(new TreeNodeBag(new Explorer.Root.ContactsNode()));
+                seTreeView1.AddRootNode(new TreeNodeBag(new Explorer.Root.MessagesNode()));
 
                 if (Forms.TipsForm.IsTipsAtStart)
                     Forms.TipsForm.ASyncShowTips(base.ParentForm);
