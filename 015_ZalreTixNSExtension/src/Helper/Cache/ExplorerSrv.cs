@@ -219,23 +219,7 @@ namespace ZalreTix.NSExtension.Helper.Cache
 
                     Client.PM.PMZalreTix.Root.PMObjectChanged -= new EventHandler<Client.PM.PMObjectChangedArgs>(Root_PMObjectChanged);
 
-                    try
-                    {
-                        Client.PM.PMZalreTix.Root.UnRegisterEvents();
-                    }
-                    catch (Exception ex)
-                    {
-                        NLogger.Log("STOP", ex);
-                    }
-
-                    try
-                    {
-                        Client.PM.PMZalreTix.Root.Dispose();
-                    }
-                    catch (Exception ex)
-                    {
-                        NLogger.Log("STOP", ex);
-                    }
+                    registration_IsClosing(this, EventArgs.Empty);
 
                     Client.PM.PMZalreTix.Root = null;
                 }
