@@ -314,8 +314,12 @@ namespace Com.EltaNex.Common.Db.Access {
             // retry can add them to a new one.
             if (cde != null && cde.Parameters != null)
                cde.Parameters.Clear();
-            if (cnct != null)
+            if (cnct != null) {
                ReleaseConnection(cnct);
+               // Cleared so that the finally block does not return the same connection a
+               // second time.
+               cnct = null;
+            }
             if (nbRetry > 0) {
                // The full stack trace is logged only when nbRetry is 3, so callers that start at
                // any other value never get it.
@@ -335,8 +339,8 @@ namespace Com.EltaNex.Common.Db.Access {
             throw new Exception("DB error", exc);
          }
          finally {
-            // On the retry path the connection has already been released once in the catch block,
-            // and this releases it again.
+            // The catch block releases the connection and clears it, so this returns it only after
+            // the command succeeded.
             if (cnct != null)
                ReleaseConnection(cnct);
          }
@@ -372,8 +376,10 @@ namespace Com.EltaNex.Common.Db.Access {
             }
             if (cde != null && cde.Parameters != null)
                cde.Parameters.Clear();
-            if (cnct != null)
+            if (cnct != null) {
                ReleaseConnection(cnct);
+               cnct = null;
+            }
             if (nbRetry > 0) {
                if (nbRetry == 3)
                   Trace.WriteLineIf(Data.DebugMode, string.Format("DB Error in execute scalar [retry={0}] : \r\nRequest: {1}\r\nTransaction: {2}\r\n{3}\r\nStackTrace:\r\n{4}",
