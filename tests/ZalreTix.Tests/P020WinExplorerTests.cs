@@ -2,13 +2,17 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Windows.Forms;
 using GalleNia.EZNamespaceExtensions;
+using Com.EltaNex.Common.CalneDex.Remotable;
 using Microsoft.Win32;
+using SEInterfaces.Remotable;
 using Xunit;
 using ZalreTixWinExplorer;
 using ZalreTixWinExplorer.Helper.Cache;
 using ZalreTixWinExplorer.Helper.DragDrop;
+using ZalreTixWinExplorer.Helper.Menu;
 
 namespace ZalreTix.Tests
 {
@@ -93,6 +97,19 @@ namespace ZalreTix.Tests
                 System.Threading.Thread.Sleep(1000);
                 Assert.False(cache.ContainsKey("Folder_1"));
             }
+        }
+
+        // a release of a listed history whose own remote object has left the cache (its lease ran out)
+        // gets no release menu, and building the menu does not fail
+        [Fact]
+        public void ReleaseMenu_WithoutItsRemoteRelease_AddsNothing()
+        {
+            var history = new SEHistory(Guid.NewGuid());
+            var document = (IRemoteDocument)FormatterServices.GetUninitializedObject(typeof(RemoteDocument));
+            ObjectCacheManager.Get().SaveRemoteFSObject(history.Id, ItemType.Document, document);
+            var menu = new ShellMenu();
+            MenuBuilder.Get().AddMenu(new GetMenuitemsEventArgs(menu, new NSEItem[] { new SERelease(Guid.NewGuid()) }), history);
+            Assert.Empty(menu.Items);
         }
 
         // dragging onto a folder: Ctrl+Alt links, Alt moves, anything else copies

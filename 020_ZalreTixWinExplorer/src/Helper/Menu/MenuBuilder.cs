@@ -209,9 +209,9 @@ namespace ZalreTixWinExplorer.Helper.Menu
             {
                 IRemoteDocument doc = history.RemoteDocument;
                 IRemoteRelease release = seRelease.RemoteRelease;
-                // Bit 0x0020 of Characteristics marks the release as indexed; it is read before
-                // release is null-checked, so a null RemoteRelease throws here.
-                bool isIndexed = ((int)release.Characteristics & 0x0020) == 0x0020;
+                // Bit 0x0020 of Characteristics marks the release as indexed; a null RemoteRelease
+                // reads as not indexed and gets no menu below.
+                bool isIndexed = release != null && ((int)release.Characteristics & 0x0020) == 0x0020;
 
                 if (doc != null && release != null)
                 {
