@@ -121,8 +121,9 @@ namespace ZalreTixWinExplorer.Helper.Menu
             ShellMenuItem checkOutMenu = parent.AddItem(LocalizedString.Get("Menu.ChkOutFiles"), "ChkOutFiles", "Menu.ChkOutFiles");
             checkOutMenu.Enabled = IsMemberOfGroup && registered.GetValueOrDefault() && registered.HasValue;
 
-            // The "new" submenu entry is enabled exactly when the new-directory entry is disabled.
-            AddMenu(parent, LocalizedString.Get("Menu.New"), "new", "new", !newMenu.Enabled,false);
+            // The "new" submenu entry also creates an item in this folder, so it is enabled exactly
+            // when the new-directory entry is.
+            AddMenu(parent, LocalizedString.Get("Menu.New"), "new", "new", newMenu.Enabled,false);
             
         }
 
