@@ -253,7 +253,7 @@ namespace ZalreTixWinExplorer
                         switch (column.PropertyIdentifier)
                         {
                             case PropertyId.NAME:
-                                retval = Id;
+                                retval = RemoteRelease.Name;
                                 break;
                             case PropertyId.RELEASE_ID:
                                 retval = RemoteRelease.Id;
