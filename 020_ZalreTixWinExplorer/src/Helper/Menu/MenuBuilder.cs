@@ -121,8 +121,9 @@ namespace ZalreTixWinExplorer.Helper.Menu
             ShellMenuItem checkOutMenu = parent.AddItem(LocalizedString.Get("Menu.ChkOutFiles"), "ChkOutFiles", "Menu.ChkOutFiles");
             checkOutMenu.Enabled = IsMemberOfGroup && registered.GetValueOrDefault() && registered.HasValue;
 
-            // The "new" submenu entry is enabled exactly when the new-directory entry is disabled.
-            AddMenu(parent, LocalizedString.Get("Menu.New"), "new", "new", !newMenu.Enabled,false);
+            // The "new" submenu entry also creates an item in this folder, so it is enabled exactly
+            // when the new-directory entry is.
+            AddMenu(parent, LocalizedString.Get("Menu.New"), "new", "new", newMenu.Enabled,false);
             
         }
 
@@ -209,9 +210,9 @@ namespace ZalreTixWinExplorer.Helper.Menu
             {
                 IRemoteDocument doc = history.RemoteDocument;
                 IRemoteRelease release = seRelease.RemoteRelease;
-                // Bit 0x0020 of Characteristics marks the release as indexed; it is read before
-                // release is null-checked, so a null RemoteRelease throws here.
-                bool isIndexed = ((int)release.Characteristics & 0x0020) == 0x0020;
+                // Bit 0x0020 of Characteristics marks the release as indexed; a null RemoteRelease
+                // reads as not indexed and gets no menu below.
+                bool isIndexed = release != null && ((int)release.Characteristics & 0x0020) == 0x0020;
 
                 if (doc != null && release != null)
                 {
