@@ -376,6 +376,20 @@ namespace ZalreTix.Tests
                 seen.Add("groups " + Groups().Count);
                 return;
             }
+            if (scenario == "pathcancel")
+            {
+                // the data folder's selection with a folder set, "..." and the folder dialog
+                // cancelled: the folder stays, and so does its button
+                SEPathSelection selection = new SEPathSelection();
+                Form box = selection.Embed();
+                string folder = Directory.CreateDirectory(Path.Combine(dir, "DATA2")).FullName;
+                selection.SEPath = folder;
+                box.Show();
+                Find<Button>(selection, "modifyBtn").PerformClick();
+                seen.Add("path " + (selection.SEPath == folder) + " new " + Find<Button>(selection, "newBtn").Enabled);
+                box.Close();
+                return;
+            }
             if (scenario == "document")
             {
                 NewGroup("Team");
@@ -889,6 +903,12 @@ namespace ZalreTix.Tests
                     // the archive's file: its name typed in the save box's name field, then Save
                     FindAll<ComboBox>(f).First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = Path.Combine(archiveFolder ?? dir, "archive" + ++archives + ".zip");
                     FindAll<Button>(f).First(b => b.Text.Replace("&", "") == "Save").PerformClick();
+                }
+                else if (f.GetType().Namespace == "System.Windows.Forms" && FindAll<TreeView>(f).Any() && f.Modal)
+                {
+                    // the folder dialog: cancelled
+                    seen.Add("folder dialog");
+                    f.DialogResult = DialogResult.Cancel;
                 }
                 else if (f is ZalreTix1_1.UI.Panes.DialogBoxForm)
                 {

@@ -55,6 +55,12 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void DataFolderSelection_TheFolderDialogCancelled_TheFolderStays()
+        {
+            Assert.Equal("folder dialog|path True new True", Run("pathcancel"));
+        }
+
+        [Fact]
         public void FolderAndDocumentFromDisk_Properties_CheckOutAndIn()
         {
             // added: the folder with its file, the document; its properties view; checked out (no

@@ -87,9 +87,9 @@ namespace ZalreTix1_1.UI
             }
 
 
-            // A cancelled dialog yields an empty string, which clears the path and, through
-            // TextChanged, disables both action buttons without an alert.
-            SEPath = folderPath;
+            // A cancelled dialog yields an empty string, which keeps the path already set.
+            if (folderPath.Length > 0)
+                SEPath = folderPath;
         }
 
         /// <summary>
