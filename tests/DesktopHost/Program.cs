@@ -369,8 +369,12 @@ namespace ZalreTix.Tests
                 // Groups > New group: an empty name, then "Team"
                 NewGroup("");
                 seen.Add("groups " + Groups().Count);
+                // the same view, updated again by the next "New group": the new group's node selected once
+                int selected = 0;
+                FindAll<ZalreTix1_1.UI.Views.SEGroupPanelView>(window).First().SelectTreeNode += delegate { selected++; };
                 NewGroup("Team");
                 seen.Add("groups " + string.Join(",", Groups().ConvertAll(g => g.Name).ToArray()));
+                seen.Add("selected " + selected);
                 // the group-empty notice, not to be asked again, is not shown for the next one
                 NewGroup("Team2");
                 seen.Add("groups " + Groups().Count);

@@ -51,7 +51,7 @@ namespace ZalreTix.Tests
         [Fact]
         public void NewGroup_AnEmptyNameIsRefused_ThenTheGroupIsCreated_ANoticeNotToBeAskedAgainIsNot()
         {
-            Assert.Equal("box Message.group_name_invalid|groups 0|dialog Message.GroupEmpty|groups Team|groups 2", Run("group"));
+            Assert.Equal("box Message.group_name_invalid|groups 0|dialog Message.GroupEmpty|groups Team|selected 1|groups 2", Run("group"));
         }
 
         [Fact]

@@ -88,6 +88,7 @@ namespace ZalreTix1_1.UI.Views
                 // Find the menus
                 SetDynamicMenus();
 
+                groupPane21.RefreshGroup -= new SERefreshEventHandler(groupPane21_RefreshGroup);
                 groupPane21.RefreshGroup += new SERefreshEventHandler(groupPane21_RefreshGroup);
                 customPanel1.TitleImage = Properties.TitleImage;
                 customPanel1.Text = Properties.Title;
