@@ -369,11 +369,29 @@ namespace ZalreTix.Tests
                 // Groups > New group: an empty name, then "Team"
                 NewGroup("");
                 seen.Add("groups " + Groups().Count);
+                // the same view, updated again by the next "New group": the new group's node selected once
+                int selected = 0;
+                FindAll<ZalreTix1_1.UI.Views.SEGroupPanelView>(window).First().SelectTreeNode += delegate { selected++; };
                 NewGroup("Team");
                 seen.Add("groups " + string.Join(",", Groups().ConvertAll(g => g.Name).ToArray()));
+                seen.Add("selected " + selected);
                 // the group-empty notice, not to be asked again, is not shown for the next one
                 NewGroup("Team2");
                 seen.Add("groups " + Groups().Count);
+                return;
+            }
+            if (scenario == "pathcancel")
+            {
+                // the data folder's selection with a folder set, "..." and the folder dialog
+                // cancelled: the folder stays, and so does its button
+                SEPathSelection selection = new SEPathSelection();
+                Form box = selection.Embed();
+                string folder = Directory.CreateDirectory(Path.Combine(dir, "DATA2")).FullName;
+                selection.SEPath = folder;
+                box.Show();
+                Find<Button>(selection, "modifyBtn").PerformClick();
+                seen.Add("path " + (selection.SEPath == folder) + " new " + Find<Button>(selection, "newBtn").Enabled);
+                box.Close();
                 return;
             }
             if (scenario == "document")
@@ -889,6 +907,12 @@ namespace ZalreTix.Tests
                     // the archive's file: its name typed in the save box's name field, then Save
                     FindAll<ComboBox>(f).First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = Path.Combine(archiveFolder ?? dir, "archive" + ++archives + ".zip");
                     FindAll<Button>(f).First(b => b.Text.Replace("&", "") == "Save").PerformClick();
+                }
+                else if (f.GetType().Namespace == "System.Windows.Forms" && FindAll<TreeView>(f).Any() && f.Modal)
+                {
+                    // the folder dialog: cancelled
+                    seen.Add("folder dialog");
+                    f.DialogResult = DialogResult.Cancel;
                 }
                 else if (f is ZalreTix1_1.UI.Panes.DialogBoxForm)
                 {
