@@ -81,5 +81,22 @@ namespace ZalreTix.Tests
             factory.Context.SetItem(UpdateContextItem.UpdaterActionsFileName, file);
             Assert.Equal(stops, Record.Exception(() => factory.ExecuteActions()) != null);
         }
+
+        [Fact]
+        public void ChangeShortCuts_WithoutInstallPath_ClearsTheMenuFolderAndMakesNoShortcut()
+        {
+            Directory.CreateDirectory(dir);
+            string cwd = Environment.CurrentDirectory;
+            // Mono has no Programs folder: the menu folder "DrareNor" lands in the current directory
+            Environment.CurrentDirectory = dir;
+            try
+            {
+                Directory.CreateDirectory(Path.Combine(dir, "DrareNor"));
+                File.WriteAllText(Path.Combine(dir, "DrareNor", "old.lnk"), "");
+                new UpdaterAction.Actions.ChangeShortCuts().Execute(new UpdateContext());
+            }
+            finally { Environment.CurrentDirectory = cwd; }
+            Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(dir, "DrareNor")));
+        }
     }
 }

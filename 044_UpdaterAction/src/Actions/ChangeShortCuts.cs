@@ -97,7 +97,7 @@ namespace UpdaterAction.Actions
 			}
 
 			string path = context[UpdateContextItem.InstallPath] as string;
-			string icon = Path.Combine(path, "drarenor.ico");
+			string icon = path != null ? Path.Combine(path, "drarenor.ico") : null;
 
 			if (!string.IsNullOrEmpty(path) && Directory.Exists(path) ) {
 				string desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
