@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
 using Com.EltaNex.Common.P2P;
 using MonoTorrent.Client;
 using Xunit;
@@ -81,6 +84,28 @@ namespace ZalreTix.Tests
             Guid pid = Guid.NewGuid();
             Assert.Equal(pid, PeerConnection.GetPeerId(PeerConnection.GetInfoHash(pid)));
             Assert.Throws<ArgumentException>(() => PeerConnection.GetPeerId(new byte[20]));
+        }
+
+        [Fact]
+        public void RelayLink_EachReceive_EndsWithItsOwnCount()
+        {
+            // a relayed link's receive completes at once: its callback runs on the thread pool
+            Type t = typeof(PeerConnection).Assembly.GetType("MonoTorrent.Client.Encryption.RelayConnection");
+            object link = Activator.CreateInstance(t, new object[] { Guid.NewGuid(), 0, null });
+            MethodInfo begin = t.GetMethod("BeginReceive", BindingFlags.Instance | BindingFlags.NonPublic);
+            MethodInfo end = t.GetMethod("EndReceive", BindingFlags.Instance | BindingFlags.NonPublic);
+            PeerConnectionID id = new PeerConnectionID(new Peer("", "127.0.0.1:2000"));
+            for (int count = 1; count <= 200; count++)
+            {
+                int got = -1;
+                using (ManualResetEvent done = new ManualResetEvent(false))
+                {
+                    AsyncCallback received = r => { got = (int)end.Invoke(link, new object[] { r, null }); done.Set(); };
+                    begin.Invoke(link, new object[] { new byte[200], 0, count, SocketFlags.None, received, id, null });
+                    Assert.True(done.WaitOne(5000));
+                }
+                Assert.Equal(count, got);
+            }
         }
 
         [Fact]

@@ -46,9 +46,9 @@ namespace MonoTorrent.Client.Encryption
             try
             {
                 id.Peer.ActiveReceive = true;
+                m_rcvL = count;
                 if (asyncCallback != null)
                     asyncCallback.BeginInvoke(new AsyncRelayResult(id), null, null);
-                m_rcvL = count;
             }
             catch
             {
