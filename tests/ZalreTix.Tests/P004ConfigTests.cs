@@ -127,19 +127,25 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
-        public void XmlStorage_RefusesXmlSpecialCharacters_AndDeletesFromFile()
+        public void XmlStorage_RefusesXmlSpecialCharactersInKeys_StoresAnyValue_AndDeletesFromFile()
         {
             string file = Path.Combine(Path.GetTempPath(), "zt" + Guid.NewGuid().ToString("N") + ".xml");
             var s = new XMLConfigStorage(file);
             Assert.ThrowsAny<Exception>(() => s.Save("a/b", "x"));
-            Assert.ThrowsAny<Exception>(() => s.Save("k", "it's"));
+            Assert.ThrowsAny<Exception>(() => s.Save("it's", "x"));
             s.Save("k", "v1");
             s.Save("gone", "v2");
             s.Save("k", "v3");
             s.Delete("gone");
+            // a value is the key's text: a path, an apostrophe or an ampersand is kept; null removes the key
+            s.Save("path", @"C:\Data/Tom's & Ann's");
+            s.Save("unset", "x");
+            s.Save("unset", null);
             var back = new XMLConfigStorage(file);
             Assert.Equal("v3", back.Get("k"));
             Assert.False(back.ContainsKey("gone"));
+            Assert.Equal(@"C:\Data/Tom's & Ann's", back.Get("path"));
+            Assert.Null(back.Get("unset"));
         }
 
         static void ReadConfig()

@@ -50,12 +50,14 @@ namespace Com.EltaNex.Common.Configuration
         public override void Save(string key, string value)
         {
             Assert.Argument(key, "key");
-            // Characters that would break the XPath literal or the file are rejected before any
-            // lookup.
+            // Characters that would break the XPath literal are rejected in the key before any
+            // lookup; the value is written as text, which escapes it.
             assertXML(key);
-            assertXML(value);
 
-            if (ContainsKey(key))
+            // Saving null deletes the key, so Get gives null for it again.
+            if (value == null)
+                Delete(key);
+            else if (ContainsKey(key))
             {
                 XmlNode item = _document.SelectSingleNode("/Configuration/key[@id = '" + key + "']");
                 item.InnerText = value;
