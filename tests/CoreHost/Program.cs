@@ -9,6 +9,7 @@ using System.Threading;
 using CeLib;
 using Com.EltaNex.Common.CalneDex;
 using Com.EltaNex.Common.CalneDex.Permissions;
+using Com.EltaNex.Common.CalneDex.Remotable;
 using Com.EltaNex.Common.Configuration;
 using Com.EltaNex.Common.Db.Access;
 using Com.EltaNex.Common.DocumentService;
@@ -20,6 +21,7 @@ using Com.EltaNex.Common.PeerService;
 using Com.EltaNex.Common.ToolBox.Security.Cryptography;
 using Com.EltaNex.Common.VirtualSpaceService;
 using SEInterfaces;
+using SEInterfaces.Remotable;
 
 namespace ZalreTix.Tests
 {
@@ -52,6 +54,8 @@ namespace ZalreTix.Tests
                 Password(seen);
             else if (args[1] == "recyclebin")
                 RecycleBin(seen);
+            else if (args[1] == "remote")
+                RemoteGroups(seen);
             else
                 Refusals(seen);
             Console.WriteLine("RESULT " + string.Join("|", seen));
@@ -138,6 +142,23 @@ namespace ZalreTix.Tests
             IGroup g = NewGroup("Bin"), other = NewGroup("Clean");
             NewDocument(g.RootFolder, "r.txt", "r").Delete();
             seen.Add(GroupServiceSingleton.Get().IsRecycleBinEmpty(g.Id) + "," + GroupServiceSingleton.Get().IsRecycleBinEmpty(other.Id));
+        }
+
+        /// <summary>
+        /// The remote group service (what the desktop's remote factory gives Explorer): the known groups
+        /// asked by type, public (an unmoderated group), not public (a moderated one) and both.
+        /// </summary>
+        static void RemoteGroups(List<string> seen)
+        {
+            NewGroup("Open");
+            GroupServiceSingleton.Get().CreateGroup("Board", "", GroupType.MODERATED, new List<IPeer> { me }, me, "", false);
+            IRemoteGroupService rgs = RemoteGroupService.Get();
+            foreach (TypeOfGroup t in new[] { TypeOfGroup.PUBLIC, TypeOfGroup.NOT_PUBLIC, TypeOfGroup.PUBLIC | TypeOfGroup.NOT_PUBLIC })
+            {
+                List<string> names = new List<IRemoteGroup>(rgs.GetKnownGroups(t)).ConvertAll(g => g.Name);
+                names.Sort();
+                seen.Add(string.Join(",", names));
+            }
         }
 
         /// <summary>

@@ -83,6 +83,12 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void RemoteGroupService_KnownGroupsOfAType_AreThoseOfThatType()
+        {
+            Assert.Equal("Open|Board|Board,Open", Run("remote"));
+        }
+
+        [Fact]
         public void WrongOperations_AreRefused()
         {
             Assert.Equal("NotCheckedOutException|1|NotUniqueException|NotUniqueException|DuplicateNameException", Run("refusals"));

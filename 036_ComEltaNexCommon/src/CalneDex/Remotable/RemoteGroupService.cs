@@ -248,9 +248,8 @@ namespace Com.EltaNex.Common.CalneDex.Remotable
         }
 
         /// <summary>
-        /// Each group is added when typeOfGroup has the NOT_PUBLIC or the PUBLIC flag set. The
-        /// group's own type is never examined, so the result is either every known group or an
-        /// empty list.
+        /// A group of type Public is added when typeOfGroup has the PUBLIC flag set, any other
+        /// group when it has the NOT_PUBLIC flag set.
         /// </summary>
         public IList<IRemoteGroup> GetKnownGroups(TypeOfGroup typeOfGroup)
         {
@@ -261,11 +260,11 @@ namespace Com.EltaNex.Common.CalneDex.Remotable
 
             foreach (IGroup rg in rgroups)
             {
-                if ((typeOfGroup & TypeOfGroup.NOT_PUBLIC) == TypeOfGroup.NOT_PUBLIC)
+                if ((typeOfGroup & TypeOfGroup.NOT_PUBLIC) == TypeOfGroup.NOT_PUBLIC && rg.Type != GroupType.Public)
                 {
                     list.Add(rg);
                 }
-                else if ((typeOfGroup & TypeOfGroup.PUBLIC) == TypeOfGroup.PUBLIC)
+                else if ((typeOfGroup & TypeOfGroup.PUBLIC) == TypeOfGroup.PUBLIC && rg.Type == GroupType.Public)
                 {
                     list.Add(rg);
                 }
