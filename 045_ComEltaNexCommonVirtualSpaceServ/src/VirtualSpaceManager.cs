@@ -1110,7 +1110,7 @@ namespace Com.EltaNex.Common.VirtualSpaceService
 			_Channel.Disconnected = true;
 		}
 
-		public void MethodInvocationAcknowledgedInvoke(Exception e, Guid gid, Guid mid, Guid pid, Guid cid, DateTime dt)
+		public void MethodInvocationAcknowledgedInvoke(Exception e, Guid mid, Guid gid, Guid pid, Guid cid, DateTime dt)
 		{
 			m_sm.MethodAckReceived(mid, cid);
 			if(m_method_invocation_acknowledged != null)

@@ -350,11 +350,10 @@ namespace Com.EltaNex.Common.VirtualSpaceService
                 // A failure is reported as an event and not rethrown, because OneWay callers could
                 // never receive it.
                 m_rls.AcknowledgeMethodInvocation(mid, acid, dt);
+                m_vsm.MethodInvocationAcknowledgedInvoke(null, mid, gid, pid, acid, dt);
             }
             catch (Exception e)
             {
-                // Called only on failure, so on success no acknowledgement event is raised from
-                // this method.
                 m_vsm.MethodInvocationAcknowledgedInvoke(e, mid, gid, pid, acid, dt);
             }
         }

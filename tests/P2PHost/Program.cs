@@ -161,6 +161,10 @@ namespace ZalreTix.Tests
             string joined = Path.Combine(root, "b.joined");
             if (!isB)
             {
+                // B's acknowledgements of A's changes: A is told of each, by its message id and group
+                List<Guid> acked = new List<Guid>();
+                VirtualSpaceServiceSingleton.Get().MethodInvocationAcknowledged += delegate(Exception e, DateTime local, DateTime mbone, Guid mid, Guid gid, Guid fid, Guid tid, DateTime dt)
+                    { if (e == null && tid == other && gid != Guid.Empty) lock (acked) acked.Add(mid); };
                 IGroup g = GroupServiceSingleton.Get().CreateGroup("Team", "", GroupType.NORMAL, new List<IPeer> { PeerServiceSingleton.Get().Local, o }, null, "", false);
                 g.RootFolder.AddFolder("Early", "", null);
                 File.WriteAllText(Path.Combine(root, "a.added"), "");
@@ -178,6 +182,9 @@ namespace ZalreTix.Tests
                 seen.Add(d.IsCheckOutForced.ToString());
                 d.Delete();
                 seen.Add(g.DeletedObject.Exists(x => x.Id == d.Id).ToString());
+                lock (acked)
+                    seen.Add("acked " + (acked.Count > 0 && acked.TrueForAll(m => Convert.ToInt32(DbManager.ExecuteScalar(null,
+                        "SELECT COUNT(*) FROM t_sync_log WHERE fk_message_id=@mid AND fk_peer_id=@pid", DbManager.GetDbParameter("@mid", m), DbManager.GetDbParameter("@pid", other))) == 1)));
                 return;
             }
             IGroup t = Join(root, joined);

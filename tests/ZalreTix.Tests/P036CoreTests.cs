@@ -46,13 +46,14 @@ namespace ZalreTix.Tests
         {
             // out/P2PHost.exe (002's two-peer helper): A and B in two processes, linked on 127.0.0.1;
             // B joins after A added a first folder: it comes from A's redo log (a late joiner gets the changes).
-            // A: B's check-out seen, its own second check-out forced, the deleted document in its recycle bin;
+            // A: B's check-out seen, its own second check-out forced, the deleted document in its recycle bin,
+            // told of B's acknowledgements of its changes (each logged for B);
             // B: access, the folder with one document, its name, its content checked out, the document deleted
             // and in B's recycle bin
             string dir = Path.Combine(Path.GetTempPath(), "team" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             var r = ProgramRunner.Run("P2PHost.exe", "\"" + dir + "\" team");
-            Assert.Contains("RESULT a linked|True|True|True", r.Output);
+            Assert.Contains("RESULT a linked|True|True|True|acked True", r.Output);
             Assert.Contains("RESULT b linked|True|Early:0,Specs:1|spec.txt|shared|True,True", r.Output);
         }
 
