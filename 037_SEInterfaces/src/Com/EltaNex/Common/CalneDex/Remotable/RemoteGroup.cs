@@ -65,7 +65,7 @@ namespace Com.EltaNex.Common.CalneDex.Remotable
             dateDelete = group.DateDelete;
             dateUpdate = group.DateUpdate;
             dateCreate = group.DateCreate;
-            modifierId = group.AuthorId;
+            modifierId = group.ModifierId;
             authorId = group.AuthorId;
             password = group.Password;
             description = group.Description;
