@@ -173,7 +173,8 @@ namespace ZalreTix.Client
 				tbl["exclusiveAddressUse"] = false;
 				BinaryServerFormatterSinkProvider sinkproerder = new
 					BinaryServerFormatterSinkProvider();
-				sinkproerder.TypeFilterLevel = TypeFilterLevel.Full;
+				// the server's calls on the observer carry serializable arguments only: the low filter
+				sinkproerder.TypeFilterLevel = TypeFilterLevel.Low;
 
 				System.Runtime.Remoting.Channels.Ipc.IpcChannel channel =
 					new System.Runtime.Remoting.Channels.Ipc.IpcChannel(tbl, null, sinkproerder);

@@ -416,6 +416,42 @@ namespace ZalreTix.Tests
             });
         }
 
+        /// <summary>
+        /// The server's call on a client's observer (its event's arguments, by value) through the client's
+        /// channel, and a call passing an object by reference, which that channel refuses.
+        /// </summary>
+        private static string CallsThroughTheChannel(string url, MarshalByRefObject byReference)
+        {
+            var observer = (ZalreTix.Remote.Server.RemoteClientObserver)Activator.GetObject(typeof(ZalreTix.Remote.Server.RemoteClientObserver), url);
+            observer.PingClient((int)ZalreTix.Remote.Server.EventType.ServerStarted,
+                new UserActionRequiredArgs(Guid.Empty, ZalreTix.Remote.Server.EventType.ServerStarted));
+            try
+            {
+                observer.PingClient(0, byReference);
+                return "taken";
+            }
+            catch (System.Security.SecurityException)
+            {
+                return "refused";
+            }
+        }
+
+        [Fact]
+        public void ClientChannels_TakeTheServersCallsOnTheObserver_RefuseAnObjectByReference()
+        {
+            // the host's registration (its own channel: a fresh domain has none yet) ...
+            Assert.Equal("refused", FreshDomain.Run(() =>
+            {
+                var registration = new Registration(Guid.NewGuid(), "P011", null);
+                registration.Start2();
+                FreshDomain.Result(CallsThroughTheChannel("ipc://SE_" + registration.ClientObserver.Id + "/ClientObserver", registration.ClientObserver));
+                registration.Proxy.UnRegister(registration.ClientObserver.Id);
+            }));
+            // ... and the client port of the end point factory, this process's, where the server calls its observer
+            var channel = (System.Runtime.Remoting.Channels.IChannelReceiver)System.Runtime.Remoting.Channels.ChannelServices.GetChannel("ipc");
+            Assert.Equal("refused", CallsThroughTheChannel(channel.GetUrlsForUri(RemotingServices.GetObjectUri(profile.Events))[0], profile.Events));
+        }
+
         [Fact]
         public void MonitoringPane_FollowsTheServersPeerAndNetworkEvents()
         {

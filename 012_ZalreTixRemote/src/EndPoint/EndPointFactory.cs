@@ -53,8 +53,9 @@ namespace ZalreTix.Remote.EndPoint
         }
 
         /// <summary>
-        /// Registers a channel of that port (full type filter, so clients' observers and X* objects
-        /// pass), unless this process has one already.
+        /// Registers a channel of that port, unless this process has one already: the server's with the
+        /// full type filter, so clients' observers and X* objects pass; a client's with the low one (the
+        /// server's calls on its observers carry serializable arguments only).
         /// </summary>
         internal static IChannel Register(string portName)
         {
@@ -65,7 +66,7 @@ namespace ZalreTix.Remote.EndPoint
             prop["portName"] = portName;
             prop["exclusiveAddressUse"] = false;
             BinaryServerFormatterSinkProvider provider = new BinaryServerFormatterSinkProvider();
-            provider.TypeFilterLevel = TypeFilterLevel.Full;
+            provider.TypeFilterLevel = portName == PortName ? TypeFilterLevel.Full : TypeFilterLevel.Low;
             channel = new IpcChannel(prop, new BinaryClientFormatterSinkProvider(), provider);
             ChannelServices.RegisterChannel(channel, false);
             return channel;
