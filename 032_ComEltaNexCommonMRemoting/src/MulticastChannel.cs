@@ -5,7 +5,8 @@ using System.IO;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Messaging;
 using SE = Com.EltaNex.Common;
-using Com.EltaNex.Common.Serialization;
+using System.Runtime.Serialization.Formatters;
+using System.Runtime.Serialization.Formatters.Binary;
 
 namespace Com.EltaNex.Common.MRemoting
 {
@@ -137,9 +138,10 @@ namespace Com.EltaNex.Common.MRemoting
 
                         try
                         {
-                            // Deserialize msg
+                            // Deserialize msg, with the low filter of a remoting server channel: the
+                            // arguments come by value, no object by reference nor delegate
                             s.Seek(0, SeekOrigin.Begin);
-                            m = (IMethodCallMessage)Serialization.SerializationHelper.DeserializeObject(s);
+                            m = (IMethodCallMessage)new BinaryFormatter { FilterLevel = TypeFilterLevel.Low }.Deserialize(s);
                         }
                         finally
                         {
@@ -149,7 +151,13 @@ namespace Com.EltaNex.Common.MRemoting
                 }
 
                 SE.ToolBox.Assert.IsValid(m);
-                
+
+                // Only an object published for the group (MRemotingManagement.RegisterSkeleton) takes the
+                // call, none that this process publishes to its own clients (RemotingServices.Marshal)
+                if (Array.Find(System.Runtime.Remoting.RemotingConfiguration.GetRegisteredWellKnownServiceTypes(),
+                    e => e.ObjectUri == (string)m.Properties["SE_Uri"]) == null)
+                    throw new System.Runtime.Remoting.RemotingException("no_multicast_object " + m.Properties["SE_Uri"]);
+
                 // Restore the target object URI for dispatching
                 m.Properties["__Uri"] = m.Properties["SE_Uri"];
                 // Mono resolves a call's method on deserializing, on the sender's proxy type; the object

@@ -25,6 +25,15 @@ namespace ZalreTix.Tests
         {
             lock (Posts) { Posts.Add(n + ":" + text); Monitor.PulseAll(Posts); }
         }
+
+        /// <summary>A call handing on a delegate (whose method it names).</summary>
+        [OneWay]
+        public void Pin(int n, EventHandler done)
+        {
+            Post(n, done.Method.Name);
+        }
+
+        public static void Pinned(object sender, EventArgs e) { }
     }
 
     /// <summary>Lets each message of another peer through once (the object space's part).</summary>
@@ -71,6 +80,7 @@ namespace ZalreTix.Tests
         }
 
         NetworkChannel Channel;
+        string GroupUrl;
 
         /// <summary>A disconnected channel (trial mode) drops what arrives.</summary>
         public void Disconnect(bool disconnected)
@@ -82,6 +92,7 @@ namespace ZalreTix.Tests
         public void Start(string group, int port, Guid pid, Guid gid, bool publish)
         {
             Data.PeerId = pid;
+            GroupUrl = "mrem://" + group + ":" + port + "/";
             Data.IncomingDirectoryPath = Path.GetTempPath();
             AbstractCryptoManager.GetManager().AddGroup(gid, Key, IV);
             Channel = new NetworkChannel(false);
@@ -103,6 +114,21 @@ namespace ZalreTix.Tests
             // a method of a fresh 'new' object directly
             P031Board board = (P031Board)Activator.CreateInstance(typeof(P031Board));
             board.Post(n, text);
+        }
+
+        /// <summary>A board published to this process's own clients (as a server publishes its objects), not for the group.</summary>
+        public void PublishLocally(string uri)
+        {
+            RemotingServices.Marshal(new P031Board(), uri);
+        }
+
+        /// <summary>A post to the group's object at that URI, then a pin handing on a delegate to its board.</summary>
+        public void PostToAndPin(Guid gid, string uri, int n, string text)
+        {
+            ThreadMessageHeader.SetHeader(Guid.NewGuid(), gid, Data.PeerId, Guid.Empty);
+            ((P031Board)Activator.GetObject(typeof(P031Board), GroupUrl + uri)).Post(n, text);
+            ThreadMessageHeader.SetHeader(Guid.NewGuid(), gid, Data.PeerId, Guid.Empty);
+            ((P031Board)Activator.CreateInstance(typeof(P031Board))).Pin(n + 1, P031Board.Pinned);
         }
 
         public string[] Posts(int count, int timeoutMs)
@@ -167,6 +193,21 @@ namespace ZalreTix.Tests
             sender.Post(gid, 3, "last");
 
             Assert.Equal(new[] { "1:first", "2:" + big, "3:last" }, receiver.Posts(3, 20000));
+        }
+
+        [Fact]
+        public void OnlyTheGroupsObjectsTakeCalls_WithTheirArgumentsByValue()
+        {
+            string group = P031Peer.RandomGroup();
+            int port = P031Peer.FreePort();
+            P031Peer receiver = Peer(group, port, true);
+            receiver.PublishLocally("P031Desk");
+            P031Peer sender = Peer(group, port, false);
+
+            // the receiver's own clients' desk and a delegate: refused; the board's post after them arrives
+            sender.PostToAndPin(gid, "P031Desk", 1, "desk");
+            sender.Post(gid, 3, "board");
+            Assert.Equal(new[] { "3:board" }, receiver.Posts(3, 5000));
         }
 
         static Socket Tap(string group, int port)
