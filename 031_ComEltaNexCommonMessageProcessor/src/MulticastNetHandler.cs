@@ -13,6 +13,8 @@ using Com.EltaNex.Common.ToolBox;
 using Com.EltaNex.Common.ToolBox.Security.Cryptography;
 using Com.EltaNex.Common.Serialization;
 using System.Runtime.Remoting.Messaging;
+using System.Runtime.Serialization.Formatters;
+using System.Runtime.Serialization.Formatters.Binary;
 using Com.EltaNex.Common.Configuration;
 
 namespace Com.EltaNex.Common.MessageProcessor
@@ -133,7 +135,9 @@ namespace Com.EltaNex.Common.MessageProcessor
                     try
                     {
                         s.Seek(0, SeekOrigin.Begin);
-                        methodCall = (IMethodCallMessage)SerializationHelper.DeserializeObject(s);
+                        // the low filter of a remoting server channel: the arguments by value, no
+                        // object by reference nor delegate
+                        methodCall = (IMethodCallMessage)new BinaryFormatter { FilterLevel = TypeFilterLevel.Low }.Deserialize(s);
                     }
                     finally
                     {
