@@ -14,7 +14,6 @@ using Com.EltaNex.Common.ToolBox.Security.Cryptography;
 using Com.EltaNex.Common.Serialization;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Serialization.Formatters;
-using System.Runtime.Serialization.Formatters.Binary;
 using Com.EltaNex.Common.Configuration;
 
 namespace Com.EltaNex.Common.MessageProcessor
@@ -137,7 +136,7 @@ namespace Com.EltaNex.Common.MessageProcessor
                         s.Seek(0, SeekOrigin.Begin);
                         // the low filter of a remoting server channel: the arguments by value, no
                         // object by reference nor delegate
-                        methodCall = (IMethodCallMessage)new BinaryFormatter { FilterLevel = TypeFilterLevel.Low }.Deserialize(s);
+                        methodCall = (IMethodCallMessage)SerializationHelper.DeserializeObject(s, TypeFilterLevel.Low);
                     }
                     finally
                     {

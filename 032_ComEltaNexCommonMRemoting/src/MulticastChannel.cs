@@ -6,7 +6,7 @@ using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Messaging;
 using SE = Com.EltaNex.Common;
 using System.Runtime.Serialization.Formatters;
-using System.Runtime.Serialization.Formatters.Binary;
+using Com.EltaNex.Common.Serialization;
 
 namespace Com.EltaNex.Common.MRemoting
 {
@@ -141,7 +141,7 @@ namespace Com.EltaNex.Common.MRemoting
                             // Deserialize msg, with the low filter of a remoting server channel: the
                             // arguments come by value, no object by reference nor delegate
                             s.Seek(0, SeekOrigin.Begin);
-                            m = (IMethodCallMessage)new BinaryFormatter { FilterLevel = TypeFilterLevel.Low }.Deserialize(s);
+                            m = (IMethodCallMessage)Serialization.SerializationHelper.DeserializeObject(s, TypeFilterLevel.Low);
                         }
                         finally
                         {
@@ -151,7 +151,7 @@ namespace Com.EltaNex.Common.MRemoting
                 }
 
                 SE.ToolBox.Assert.IsValid(m);
-
+                
                 // Only an object published for the group (MRemotingManagement.RegisterSkeleton) takes the
                 // call, none that this process publishes to its own clients (RemotingServices.Marshal)
                 if (Array.Find(System.Runtime.Remoting.RemotingConfiguration.GetRegisteredWellKnownServiceTypes(),

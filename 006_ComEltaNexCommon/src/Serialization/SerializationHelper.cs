@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.Serialization.Formatters;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace Com.EltaNex.Common.Serialization
@@ -17,6 +18,12 @@ namespace Com.EltaNex.Common.Serialization
         public static object DeserializeObject(Stream s)
         {
             return new BinaryFormatter().Deserialize(s);
+        }
+
+        /// <summary>Reads with that type filter, e.g. Low: the values by value, no object by reference nor delegate.</summary>
+        public static object DeserializeObject(Stream s, TypeFilterLevel filterLevel)
+        {
+            return new BinaryFormatter { FilterLevel = filterLevel }.Deserialize(s);
         }
     }
 }
