@@ -138,6 +138,20 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
+        public void NumberRange_OverNegatives_FindsWhatLiesBetweenTheBounds()
+        {
+            Add("1_d", Path.Combine(dir, "minus1.txt"), new DateTime(2024, 3, 16), -1, "one");
+            Add("1_e", Path.Combine(dir, "minus3.txt"), new DateTime(2024, 3, 16), -3, "three");
+            Add("1_f", Path.Combine(dir, "minus12.txt"), new DateTime(2024, 3, 16), -12, "twelve");
+            Assert.Equal("minus1.txt,minus3.txt", Find(q => q.AddCriteria(SearchFieldEnum.Version, -5, -1, 4, true)));
+            Assert.Equal("budget.ods,minus1.txt", Find(q => q.AddCriteria(SearchFieldEnum.Version, -2, 1, 4, true)));
+            Assert.Equal("minus3.txt", Find(q => q.AddCriteria(SearchFieldEnum.Version, -12, -1, 4, false)));
+            IResultReader sorted = indexer.Find(new[] { (ISearchQuery)Query(q => q.AddCriteria(SearchFieldEnum.Version, -12, -1, 4, true)).RawQuery },
+                Language.UniversalLatin, QueryClause.Or, new[] { new SortingField("version", false) });
+            Assert.Equal("minus12.txt;minus3.txt;minus1.txt", string.Join(";", sorted.Select(r => r["name"])));
+        }
+
+        [Fact]
         public void TextCriteria_WildcardExactAnalyzedAndEscaped()
         {
             Assert.Equal("budget.ods", Find(q => q.AddCriteria(SearchFieldEnum.DocumentName, "BUDG", SearchType.WildCard)));

@@ -51,14 +51,16 @@ namespace DrareNor.Search.Lucene.Index
                 date.ToString("yyyyMMdd"))));
         }
 
-        //Keyward field is stored using pad in indexer, -755 with pad 10 will be stored as -0000000755,
-        //so that we can search number in numberic range.
+        //Keyward field is stored using pad in indexer, -755 with pad 10 will be stored as -9999999244
+        //(each digit of a negative as 9 minus it), so that we can search number in numberic range.
         public override void AddKeyword(string name, int value, int pad)
         {
             // The pad is a minimum width and never truncates: 42 with pad 5 gives 00042, while
             // 123456 with pad 3 stays 123456.
-            m_fields.Add(new LuceneField(FieldHelper.Keyword(name,
-                value.ToString("D" + pad))));
+            string text = value.ToString("D" + pad);
+            if (value < 0)
+                text = "-" + new string(Array.ConvertAll(text.Substring(1).ToCharArray(), c => (char)('9' - c + '0')));
+            m_fields.Add(new LuceneField(FieldHelper.Keyword(name, text)));
         }
 
         //Text field
