@@ -143,6 +143,7 @@ namespace ZalreTix.Tests
             Add("1_d", Path.Combine(dir, "minus1.txt"), new DateTime(2024, 3, 16), -1, "one");
             Add("1_e", Path.Combine(dir, "minus3.txt"), new DateTime(2024, 3, 16), -3, "three");
             Add("1_f", Path.Combine(dir, "minus12.txt"), new DateTime(2024, 3, 16), -12, "twelve");
+            Assert.Equal("minus3.txt", Find(q => q.AddCriteria(SearchFieldEnum.Version, -3, 4)));
             Assert.Equal("minus1.txt,minus3.txt", Find(q => q.AddCriteria(SearchFieldEnum.Version, -5, -1, 4, true)));
             Assert.Equal("budget.ods,minus1.txt", Find(q => q.AddCriteria(SearchFieldEnum.Version, -2, 1, 4, true)));
             Assert.Equal("minus3.txt", Find(q => q.AddCriteria(SearchFieldEnum.Version, -12, -1, 4, false)));
