@@ -1,5 +1,9 @@
 using System;
 using System.IO;
+using System.Runtime.Serialization;
+using Com.EltaNex.Common.Db.Access;
+using Com.EltaNex.Common.FolderService;
+using Com.EltaNex.Common.TimeService;
 using Xunit;
 
 namespace ZalreTix.Tests
@@ -93,6 +97,27 @@ namespace ZalreTix.Tests
         public void WrongOperations_AreRefused()
         {
             Assert.Equal("NotCheckedOutException|1|NotUniqueException|NotUniqueException|DuplicateNameException", Run("refusals"));
+        }
+
+        [Fact]
+        public void FolderSize_PastTwoGigabytes_IsTheTotalOfItsDocumentsAndSubfolders()
+        {
+            // the sizes are stored values; GetFolderSize reads only the database, so the manager is not started
+            string dir = P007DBProtectionTests.CreateDatabase("pw");
+            DbManager.ChangeDBLayer("SQLServerCe", 5, string.Format("Data Source = \"{0}\"; password=\"pw\"", Path.Combine(dir, "SEDB.sdf")));
+            Guid r = Guid.NewGuid(), c = Guid.NewGuid(), d = Guid.NewGuid();
+            foreach (Guid[] f in new[] { new[] { r, Guid.Empty }, new[] { c, r }, new[] { d, Guid.Empty } })
+                DbManager.ExecuteNonQuerySimple(null, "INSERT INTO t_folder (pk_folder_id, fk_parent_id, date_delete) VALUES (@id, @p, @date)",
+                    DbManager.GetDbParameter("@id", f[0]), DbManager.GetDbParameter("@p", f[1]), DbManager.GetDbParameter("@date", TimeManager.MinInvalid));
+            foreach (Guid f in new[] { r, c, d, d })
+                DbManager.ExecuteNonQuerySimple(null, "INSERT INTO t_document (pk_document_id, fk_folder_id, doc_size, date_delete) VALUES (@id, @f, @s, @date)",
+                    DbManager.GetDbParameter("@id", Guid.NewGuid()), DbManager.GetDbParameter("@f", f),
+                    DbManager.GetDbParameter("@s", 1610612736L), DbManager.GetDbParameter("@date", TimeManager.MinInvalid));
+            FolderManager fm = (FolderManager)FormatterServices.GetUninitializedObject(typeof(FolderManager));
+
+            // 1.5 GB in r and 1.5 GB in its subfolder c; two documents of 1.5 GB in d
+            Assert.Equal(3221225472L, fm.GetFolderSize(r));
+            Assert.Equal(3221225472L, fm.GetFolderSize(d));
         }
     }
 }

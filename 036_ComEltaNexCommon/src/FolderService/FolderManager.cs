@@ -2662,12 +2662,11 @@ namespace Com.EltaNex.Common.FolderService
 		}
 
 		/// <summary>
-		/// Total doc_size of live documents in fid and its live subfolders. Each folder's sum goes
-		/// through Convert.ToInt32, which throws once one folder's sum exceeds int.MaxValue.
+		/// Total doc_size of live documents in fid and its live subfolders, a long as doc_size is.
 		/// </summary>
-		public int GetFolderSize(Guid fid)
+		public long GetFolderSize(Guid fid)
 		{
-			int size = 0;
+			long size = 0;
 
 			string query = GET_FOLDER_SIZE;
 
@@ -2676,7 +2675,7 @@ namespace Com.EltaNex.Common.FolderService
 				DbManager.GetDbParameter("@date", TimeManager.MinInvalid));
 
 			if (rslt != null)
-				size = System.Convert.ToInt32(rslt);
+				size = System.Convert.ToInt64(rslt);
 
 			List<Guid> childs = new List<Guid>();
 

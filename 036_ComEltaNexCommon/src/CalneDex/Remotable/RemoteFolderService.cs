@@ -182,7 +182,8 @@ namespace Com.EltaNex.Common.CalneDex.Remotable
         }
         public int GetFolderSize(Guid fid)
         {
-            return Folder.m_manager.GetFolderSize(fid);
+            // the contract's int: a total past int.MaxValue throws rather than wraps
+            return Convert.ToInt32(Folder.m_manager.GetFolderSize(fid));
         }
         public bool FolderExists(String name, Guid parentFolderId)
         {
