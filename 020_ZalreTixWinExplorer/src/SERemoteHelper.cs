@@ -647,7 +647,7 @@ namespace ZalreTixWinExplorer
             }
         }
 
-        int IRemoteFolderService.GetFolderSize(Guid fid)
+        long IRemoteFolderService.GetFolderSize(Guid fid)
         {
             try
             {

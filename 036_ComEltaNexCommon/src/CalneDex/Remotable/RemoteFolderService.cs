@@ -180,10 +180,9 @@ namespace Com.EltaNex.Common.CalneDex.Remotable
             IFolder f = m_folder_service.FindOrCreateFolder(folderId);
             return RemoteConverter.ToRemoteFolder(f);
         }
-        public int GetFolderSize(Guid fid)
+        public long GetFolderSize(Guid fid)
         {
-            // the contract's int: a total past int.MaxValue throws rather than wraps
-            return Convert.ToInt32(Folder.m_manager.GetFolderSize(fid));
+            return Folder.m_manager.GetFolderSize(fid);
         }
         public bool FolderExists(String name, Guid parentFolderId)
         {

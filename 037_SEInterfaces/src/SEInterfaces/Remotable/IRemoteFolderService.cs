@@ -108,9 +108,9 @@ namespace SEInterfaces.Remotable
         /// <returns></returns>
         int GetAllGroupsSubFoldersCount(Guid peerId);
         /// <summary>
-        /// The result is an int, unlike the long sizes on documents.
+        /// The total of the live documents' sizes, a long as a document's size is.
         /// </summary>
-        int GetFolderSize(Guid fid);
+        long GetFolderSize(Guid fid);
         /// <summary>
         /// Takes the parent id, the candidate name and whether the object is a folder, and returns
         /// a name as a string.
