@@ -56,12 +56,11 @@ namespace DBProtection.Steps
 
                 string fileContent = File.ReadAllText(pwdFile);
 
-                // The file holds Base64 text. Bad Base64 throws FormatException, which is not
-                // caught here.
-                byte[] encrypted = Convert.FromBase64String(fileContent);
-                
                 try
                 {
+                    // The file holds Base64 text. Bad Base64 throws FormatException, which asks
+                    // for the password as a file that does not decrypt does.
+                    byte[] encrypted = Convert.FromBase64String(fileContent);
                     RSAHelper crypto = new RSAHelper(117);
                     byte[] decrypted = crypto.Decrypt(privateKey, encrypted, 0, encrypted.Length);
                     string pwd = Encoding.UTF8.GetString(decrypted);
@@ -83,6 +82,11 @@ namespace DBProtection.Steps
                     ctx[Context.DataKey.MESSAGE] = "Message.DBPassword.Required";
                     next = State.GetState(StateType.AskPassword);
 
+                }
+                catch(FormatException)
+                {
+                    ctx[Context.DataKey.MESSAGE] = "Message.DBPassword.Required";
+                    next = State.GetState(StateType.AskPassword);
                 }
             }
 

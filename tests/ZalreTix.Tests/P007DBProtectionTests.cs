@@ -42,6 +42,25 @@ namespace ZalreTix.Tests
             }
         }
 
+        [Theory]
+        [InlineData("not a saved password")]
+        [InlineData("truncated")]
+        public void CorruptPasswordFile_AsksForThePassword(string content)
+        {
+            string dir = CreateDatabase("s3cret");
+            string mdp = Path.Combine(dir, "SEDB.mdp");
+            if (content == "truncated")
+                content = File.ReadAllText(mdp).Substring(0, 50);
+            File.WriteAllText(mdp, content);
+            var start = new StartAppContext(mdp, Container, string.Format("Data Source = \"{0}\"", Path.Combine(dir, "SEDB.sdf")));
+
+            start.Request(true);
+            start.Request(true);
+
+            Assert.Same(State.GetState(StateType.AskPassword), start.CurrentState);
+            Assert.Equal("Message.DBPassword.Required", start[Context.DataKey.MESSAGE]);
+        }
+
         [Fact]
         public void WrongOrMissingPassword_IsRefused()
         {
