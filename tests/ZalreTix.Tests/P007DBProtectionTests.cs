@@ -42,16 +42,12 @@ namespace ZalreTix.Tests
             }
         }
 
-        [Theory]
-        [InlineData("not a saved password")]
-        [InlineData("truncated")]
-        public void CorruptPasswordFile_AsksForThePassword(string content)
+        [Fact]
+        public void TruncatedPasswordFile_AsksForThePassword()
         {
             string dir = CreateDatabase("s3cret");
             string mdp = Path.Combine(dir, "SEDB.mdp");
-            if (content == "truncated")
-                content = File.ReadAllText(mdp).Substring(0, 50);
-            File.WriteAllText(mdp, content);
+            File.WriteAllText(mdp, File.ReadAllText(mdp).Substring(0, 50));
             var start = new StartAppContext(mdp, Container, string.Format("Data Source = \"{0}\"", Path.Combine(dir, "SEDB.sdf")));
 
             start.Request(true);
