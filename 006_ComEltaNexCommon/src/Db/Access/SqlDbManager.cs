@@ -186,15 +186,19 @@ namespace Com.EltaNex.Common.Db.Access {
          // exposes its connection.
          Assert.IsValid(connection = t.Connection);
 
+         bool release = true;
          try {
-            // A failed commit is only traced and not rethrown, so the caller cannot tell that the
-            // work was not saved.
             t.Commit();
          } catch (Exception e) {
+            // A failed commit is passed on to the caller, whose AbortActivity rolls back and
+            // returns the connection; a transaction the failed commit has ended no longer exposes
+            // its connection, so that one is returned here.
             Trace.WriteLine(String.Format(" \n\n\t > Complete activity Error: {0} \n", e));
+            release = t.Connection == null;
+            throw;
          } finally {
-            // The connection goes back to the pool whether the commit succeeded or not.
-            CloseConnection(connection);
+            if (release)
+               CloseConnection(connection);
          }
       }
 
@@ -204,7 +208,9 @@ namespace Com.EltaNex.Common.Db.Access {
       /// </summary>
       public void AbortActivity(IDbTransaction t) {
 
-        if (t==null)
+        // A transaction already ended (by a failed commit, whose CompleteActivity returned the
+        // connection, or by the server) no longer exposes its connection: nothing to roll back.
+        if (t==null || t.Connection == null)
            return;
 
         AssertState();
