@@ -217,8 +217,10 @@ namespace Com.EltaNex.Common.Db.Access
 
 			lock(cnct)
 			{
-				// A failed commit is only logged; the caller is not told, and the connection is
-				// still closed and returned in the finally block.
+				// A failed commit is logged and passed on to the caller, whose AbortActivity rolls
+				// back and releases the connection; a transaction the failed commit has ended no
+				// longer exposes its connection, so that one is released here.
+				bool release = true;
 				try
 				{
 					t.Commit();
@@ -226,12 +228,17 @@ namespace Com.EltaNex.Common.Db.Access
 				catch (Exception ex)
 				{
 					Console.Out.WriteLine(" \n\n\t > Complete activity Error: {0} \n", ex);
+					release = t.Connection == null;
+					throw;
 				}
 				finally
 				{
-					CloseConnection(cnct);
+					if (release)
+					{
+						CloseConnection(cnct);
 
-					Assert.True(m_semaphore.Release(cnct), "connection_not_found");
+						Assert.True(m_semaphore.Release(cnct), "connection_not_found");
+					}
 				}
 			}
 		}
