@@ -655,7 +655,7 @@ namespace Com.EltaNex.Common.Db.Access
                     }
                 }
                 // csize is stored as given and is not compared with the bytes written. A failure
-                // here is only traced, so the file can exist with a stale or missing row.
+                // here is traced and passed on, as in the mode without a folder.
                 try
                 {
                     if (ExecuteNonQuerySimple(t, "UPDATE t_content SET signature=@s, content_size=@cs, date_update=@u WHERE content_id=@id",
@@ -675,6 +675,7 @@ namespace Com.EltaNex.Common.Db.Access
                 catch (Exception e)
                 {
                     System.Diagnostics.Trace.WriteLine(string.Format("Cannot save content state '{0}' in DB: {1}", id,e));
+                    throw;
                 }
             }
         }
