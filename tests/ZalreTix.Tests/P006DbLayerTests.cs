@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Threading;
 using Com.EltaNex.Common.Configuration;
 using Com.EltaNex.Common.Db.Access;
 using Com.EltaNex.Common.TimeService;
@@ -12,11 +13,12 @@ namespace ZalreTix.Tests
     public class P006DbLayerTests
     {
         /// <summary>A new database from the schema script, opened through the Db layer as the server does.</summary>
-        static void OpenNewDatabase()
+        static string OpenNewDatabase()
         {
             string dir = P007DBProtectionTests.CreateDatabase("pw");
             // the provider name as the server's storage writes it
             DbManager.ChangeDBLayer("SQLServerCe", 5, string.Format("Data Source = \"{0}\"; password=\"pw\"", Path.Combine(dir, "SEDB.sdf")));
+            return dir;
         }
 
         [Fact]
@@ -49,6 +51,41 @@ namespace ZalreTix.Tests
             DbManager.ExecuteNonQuerySimple(null, "INSERT INTO t_indexing_queue (fk_id, otype, action, comment) VALUES (@fid, 1, 2, 'c')",
                 DbManager.GetDbParameter("@fid", Guid.NewGuid()));
             Assert.False(DbManager.CheckAndUpdate());
+        }
+
+        /// <summary>Another thread's transaction holds a content row past the lock timeout.</summary>
+        [Fact]
+        public void RowLockedByAnotherWriter_ContentSaveFailsAndStartActivityKeepsNoConnection()
+        {
+            string dir = OpenNewDatabase();
+            string folder = DbManager.ContentSavePath;
+            DbManager.ContentSavePath = dir;
+            Guid cid = Guid.NewGuid();
+            ManualResetEvent held = new ManualResetEvent(false), done = new ManualResetEvent(false);
+            Thread writer = new Thread(() =>
+            {
+                IDbTransaction t = DbManager.StartActivity();
+                DbManager.AddContent(t, cid, "s0", 0);
+                held.Set();
+                done.WaitOne();
+                DbManager.AbortActivity(t);
+            });
+            writer.Start();
+            try
+            {
+                Assert.True(held.WaitOne(30000));
+                int used = SqlCeConnectionPool.Instance.UsedObjectsCount;
+                Assert.ThrowsAny<Exception>(() => DbManager.StartActivity());
+                Assert.Equal(used, SqlCeConnectionPool.Instance.UsedObjectsCount);
+                // the content's file is written, its row is not: the caller is told
+                Assert.ThrowsAny<Exception>(() => DbManager.AddContent(null, cid, "s1", 1, new MemoryStream(new byte[1])));
+            }
+            finally
+            {
+                done.Set();
+                writer.Join();
+                DbManager.ContentSavePath = folder;
+            }
         }
 
         /// <summary>The T-SQL forms the product's SQL uses, run through the Db layer over SQLite.</summary>

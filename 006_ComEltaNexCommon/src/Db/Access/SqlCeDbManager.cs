@@ -82,8 +82,18 @@ namespace Com.EltaNex.Common.Db.Access
 
             lock (connection)
             {
-                IDbTransaction tr = connection.BeginTransaction(il);
-                return tr;
+                try
+                {
+                    IDbTransaction tr = connection.BeginTransaction(il);
+                    return tr;
+                }
+                catch
+                {
+                    // A connection that cannot begin a transaction goes back to the pool (which
+                    // drops it once it is no longer open).
+                    ReleaseConnection(connection);
+                    throw;
+                }
             }
         }
 

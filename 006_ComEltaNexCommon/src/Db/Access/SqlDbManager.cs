@@ -58,7 +58,14 @@ namespace Com.EltaNex.Common.Db.Access {
          // hands it back to the pool.
          IDbConnection cnct = GetConnection();
          lock(cnct)
-            return cnct.BeginTransaction(il);
+            try {
+               return cnct.BeginTransaction(il);
+            } catch {
+               // A connection that cannot begin a transaction goes back to the pool (which drops
+               // it once it is no longer open).
+               ReleaseConnection(cnct);
+               throw;
+            }
       }
 
 
