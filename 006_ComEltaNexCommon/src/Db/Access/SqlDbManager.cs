@@ -101,8 +101,9 @@ namespace Com.EltaNex.Common.Db.Access {
 
          try {
             // This opens a fresh connection outside the pool, so it works before InitDBLayer and
-            // leaves the pool untouched.
-            cnct = new SqlConnection(DbManager.ConnectionString);
+            // leaves the pool untouched. It tests the connection string InitDBLayer gives the pool,
+            // the default one before that.
+            cnct = new SqlConnection(SqlConnectionPool.ConnectionString ?? DbManager.ConnectionString);
             cnct.Open();
             return true;
          } catch (Exception) {
@@ -575,6 +576,7 @@ namespace Com.EltaNex.Common.Db.Access {
             cnStringLocal = DbManager.ConnectionString;
          else
             cnStringLocal = cp;
+         SqlConnectionPool.ConnectionString = cnStringLocal;
 
          // Si la base de donnée n'est pas démarré, l'exec ne fonction pas
          StartDatabase();
@@ -584,7 +586,6 @@ namespace Com.EltaNex.Common.Db.Access {
          Trace.WriteLine(" > Sql Express Db Manager > use specific isolation level !!");
 
          // ----------
-         SqlConnectionPool.ConnectionString = cnStringLocal;
          m_pool = SqlConnectionPool.Instance;
          m_pool.Init();
       }
