@@ -58,7 +58,14 @@ namespace Com.EltaNex.Common.Db.Access {
          // hands it back to the pool.
          IDbConnection cnct = GetConnection();
          lock(cnct)
-            return cnct.BeginTransaction(il);
+            try {
+               return cnct.BeginTransaction(il);
+            } catch {
+               // A connection that cannot begin a transaction goes back to the pool (which drops
+               // it once it is no longer open).
+               ReleaseConnection(cnct);
+               throw;
+            }
       }
 
 
@@ -94,8 +101,9 @@ namespace Com.EltaNex.Common.Db.Access {
 
          try {
             // This opens a fresh connection outside the pool, so it works before InitDBLayer and
-            // leaves the pool untouched.
-            cnct = new SqlConnection(DbManager.ConnectionString);
+            // leaves the pool untouched. It tests the connection string InitDBLayer gives the pool,
+            // the default one before that.
+            cnct = new SqlConnection(SqlConnectionPool.ConnectionString ?? DbManager.ConnectionString);
             cnct.Open();
             return true;
          } catch (Exception) {
@@ -186,15 +194,19 @@ namespace Com.EltaNex.Common.Db.Access {
          // exposes its connection.
          Assert.IsValid(connection = t.Connection);
 
+         bool release = true;
          try {
-            // A failed commit is only traced and not rethrown, so the caller cannot tell that the
-            // work was not saved.
             t.Commit();
          } catch (Exception e) {
+            // A failed commit is passed on to the caller, whose AbortActivity rolls back and
+            // returns the connection; a transaction the failed commit has ended no longer exposes
+            // its connection, so that one is returned here.
             Trace.WriteLine(String.Format(" \n\n\t > Complete activity Error: {0} \n", e));
+            release = t.Connection == null;
+            throw;
          } finally {
-            // The connection goes back to the pool whether the commit succeeded or not.
-            CloseConnection(connection);
+            if (release)
+               CloseConnection(connection);
          }
       }
 
@@ -204,7 +216,9 @@ namespace Com.EltaNex.Common.Db.Access {
       /// </summary>
       public void AbortActivity(IDbTransaction t) {
 
-        if (t==null)
+        // A transaction already ended (by a failed commit, whose CompleteActivity returned the
+        // connection, or by the server) no longer exposes its connection: nothing to roll back.
+        if (t==null || t.Connection == null)
            return;
 
         AssertState();
@@ -562,6 +576,7 @@ namespace Com.EltaNex.Common.Db.Access {
             cnStringLocal = DbManager.ConnectionString;
          else
             cnStringLocal = cp;
+         SqlConnectionPool.ConnectionString = cnStringLocal;
 
          // Si la base de donnée n'est pas démarré, l'exec ne fonction pas
          StartDatabase();
@@ -571,7 +586,6 @@ namespace Com.EltaNex.Common.Db.Access {
          Trace.WriteLine(" > Sql Express Db Manager > use specific isolation level !!");
 
          // ----------
-         SqlConnectionPool.ConnectionString = cnStringLocal;
          m_pool = SqlConnectionPool.Instance;
          m_pool.Init();
       }
