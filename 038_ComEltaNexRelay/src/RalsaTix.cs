@@ -728,12 +728,11 @@ namespace Com.EltaNex.Relay
                 if (state == RelayState.Disabled && !_enabled)
                     return false;
 
-                // Communication never overwrites Connected with a notification. Acceptance may
-                // arrive before Connect reaches this call.
+                // Communication never overwrites Connected. Acceptance may arrive before Connect
+                // reaches this call.
                 if (newState == RelayState.Communication && state == RelayState.Connected)
                 {
-                    state = newState;
-                    return true;
+                    return false;
                 }
 
                 // The delay reported here is the next expected wait in seconds: 10 when no offset

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
@@ -18,6 +19,7 @@ namespace ZalreTix.Tests
     {
         readonly List<string> received = new List<string>();
         readonly List<Guid> notAvailable = new List<Guid>();
+        int receiveErrors;
 
         /// <summary>A program folder whose settings point the relay and meeting point at 127.0.0.1.</summary>
         public static P038Peer Create(List<AppDomain> domains, int relayPort, int meetingPointPort)
@@ -104,6 +106,19 @@ namespace ZalreTix.Tests
             }
         }
 
+        /// <summary>
+        /// Connect's state change once the relay's acceptance has already come in (the order a quick relay
+        /// gives), then the receive errors until the acceptance timer (10 s) is past.
+        /// </summary>
+        public int ReceiveErrorsWhenAcceptedFirst()
+        {
+            RalsaTix.ErrorReceving += (s, e) => Interlocked.Increment(ref receiveErrors);
+            typeof(RalsaTix).GetMethod("UpdateState", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(RelayState), typeof(bool) }, null)
+                .Invoke(RalsaTix.Instance, new object[] { RelayState.Communication, true });
+            Thread.Sleep(11000);
+            return receiveErrors;
+        }
+
         public bool RegisterAndCheck()
         {
             RalsaTix.InitConnection(Data.PeerId); // registers the relay manager PeerMonitor asks through
@@ -177,6 +192,21 @@ namespace ZalreTix.Tests
                 Guid absent = Guid.NewGuid();
                 Assert.True(a.Send(absent, "anyone?"));
                 Assert.True(a.WaitNotAvailable(absent, 5000));
+            }
+            finally { relay.Stop(); }
+        }
+
+        [Fact]
+        public void AcceptanceBeforeConnectsStateChange_KeepsTheStream()
+        {
+            RelayService.Relay relay = new RelayService.Relay(IPAddress.Loopback, 0, RelayService.Relay.DefaultCertificate());
+            relay.Start();
+            try
+            {
+                P038Peer a = Peer(relay.Port, 1);
+                a.Connect(Guid.NewGuid());
+                Assert.True(a.WaitConnected(20000));
+                Assert.Equal(0, a.ReceiveErrorsWhenAcceptedFirst());
             }
             finally { relay.Stop(); }
         }
