@@ -319,13 +319,15 @@ namespace Com.EltaNex.Relay
             }
         }
 
-        private static void OnDestinationNotAvailable(Guid IdDestination, Byte[] Message)
+        private static void OnDestinationNotAvailable(Guid IdDestination, Byte[] Message, int length)
         {
             if (DestinationNotAvailable != null)
             {
                 // Raised asynchronously, so the receive loop is not held up by handlers. The
-                // buffer may be overwritten by the next frame before a handler runs.
-                DestinationNotAvailable.BeginInvoke(null, new DestinationNotAvailableArgs(IdDestination, Message), null, null);
+                // handlers get a copy of the frame's bytes, as the next frame overwrites the buffer.
+                Byte[] msg = new Byte[length];
+                Buffer.BlockCopy(Message, 0, msg, 0, length);
+                DestinationNotAvailable.BeginInvoke(null, new DestinationNotAvailableArgs(IdDestination, msg), null, null);
             }
         }
 
@@ -1505,12 +1507,12 @@ namespace Com.EltaNex.Relay
                         }
                         else if (guilaid != Data.PeerId)
                         {
-                            OnDestinationNotAvailable(guilaid, buffer);
+                            OnDestinationNotAvailable(guilaid, buffer, length);
                         }
                     }
                     else if (guilaid != Data.PeerId)
                     {
-                        OnDestinationNotAvailable(guilaid, buffer);
+                        OnDestinationNotAvailable(guilaid, buffer, length);
                     }
                     else
                     {

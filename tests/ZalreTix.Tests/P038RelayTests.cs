@@ -18,7 +18,7 @@ namespace ZalreTix.Tests
     public class P038Peer : MarshalByRefObject
     {
         readonly List<string> received = new List<string>();
-        readonly List<Guid> notAvailable = new List<Guid>();
+        readonly Dictionary<Guid, string> notAvailable = new Dictionary<Guid, string>();
         int receiveErrors;
 
         /// <summary>A program folder whose settings point the relay and meeting point at 127.0.0.1.</summary>
@@ -61,7 +61,7 @@ namespace ZalreTix.Tests
             };
             RalsaTix.DestinationNotAvailable += (s, e) =>
             {
-                lock (notAvailable) { notAvailable.Add(e.IdDestination); Monitor.PulseAll(notAvailable); }
+                lock (notAvailable) { notAvailable[e.IdDestination] = Encoding.UTF8.GetString(e.Message); Monitor.PulseAll(notAvailable); }
             };
             RalsaTix.InitConnection(Data.PeerId);
             List<RelayServer> relays = PeerMonitor.RelayLocation;
@@ -95,14 +95,15 @@ namespace ZalreTix.Tests
             }
         }
 
-        public bool WaitNotAvailable(Guid id, int timeoutMs)
+        /// <summary>The text of the frame the relay returned for the peer, or null.</summary>
+        public string WaitNotAvailable(Guid id, int timeoutMs)
         {
             DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
             lock (notAvailable)
             {
-                while (!notAvailable.Contains(id) && DateTime.Now < end)
+                while (!notAvailable.ContainsKey(id) && DateTime.Now < end)
                     Monitor.Wait(notAvailable, 100);
-                return notAvailable.Contains(id);
+                return notAvailable.ContainsKey(id) ? notAvailable[id] : null;
             }
         }
 
@@ -189,9 +190,11 @@ namespace ZalreTix.Tests
                 P038Peer a = Peer(relay.Port, 1);
                 a.Connect(Guid.NewGuid());
                 Assert.True(a.WaitConnected(20000));
-                Guid absent = Guid.NewGuid();
+                Guid absent = Guid.NewGuid(), other = Guid.NewGuid();
                 Assert.True(a.Send(absent, "anyone?"));
-                Assert.True(a.WaitNotAvailable(absent, 5000));
+                Assert.True(a.Send(other, "a longer second frame"));
+                Assert.Equal("anyone?", a.WaitNotAvailable(absent, 5000));
+                Assert.Equal("a longer second frame", a.WaitNotAvailable(other, 5000));
             }
             finally { relay.Stop(); }
         }
