@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
@@ -17,7 +18,8 @@ namespace ZalreTix.Tests
     public class P038Peer : MarshalByRefObject
     {
         readonly List<string> received = new List<string>();
-        readonly List<Guid> notAvailable = new List<Guid>();
+        readonly Dictionary<Guid, string> notAvailable = new Dictionary<Guid, string>();
+        int receiveErrors;
 
         /// <summary>A program folder whose settings point the relay and meeting point at 127.0.0.1.</summary>
         public static P038Peer Create(List<AppDomain> domains, int relayPort, int meetingPointPort)
@@ -59,7 +61,7 @@ namespace ZalreTix.Tests
             };
             RalsaTix.DestinationNotAvailable += (s, e) =>
             {
-                lock (notAvailable) { notAvailable.Add(e.IdDestination); Monitor.PulseAll(notAvailable); }
+                lock (notAvailable) { notAvailable[e.IdDestination] = Encoding.UTF8.GetString(e.Message); Monitor.PulseAll(notAvailable); }
             };
             RalsaTix.InitConnection(Data.PeerId);
             List<RelayServer> relays = PeerMonitor.RelayLocation;
@@ -93,15 +95,29 @@ namespace ZalreTix.Tests
             }
         }
 
-        public bool WaitNotAvailable(Guid id, int timeoutMs)
+        /// <summary>The text of the frame the relay returned for the peer, or null.</summary>
+        public string WaitNotAvailable(Guid id, int timeoutMs)
         {
             DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);
             lock (notAvailable)
             {
-                while (!notAvailable.Contains(id) && DateTime.Now < end)
+                while (!notAvailable.ContainsKey(id) && DateTime.Now < end)
                     Monitor.Wait(notAvailable, 100);
-                return notAvailable.Contains(id);
+                return notAvailable.ContainsKey(id) ? notAvailable[id] : null;
             }
+        }
+
+        /// <summary>
+        /// Connect's state change once the relay's acceptance has already come in (the order a quick relay
+        /// gives), then the receive errors until the acceptance timer (10 s) is past.
+        /// </summary>
+        public int ReceiveErrorsWhenAcceptedFirst()
+        {
+            RalsaTix.ErrorReceving += (s, e) => Interlocked.Increment(ref receiveErrors);
+            typeof(RalsaTix).GetMethod("UpdateState", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(RelayState), typeof(bool) }, null)
+                .Invoke(RalsaTix.Instance, new object[] { RelayState.Communication, true });
+            Thread.Sleep(11000);
+            return receiveErrors;
         }
 
         public bool RegisterAndCheck()
@@ -174,9 +190,26 @@ namespace ZalreTix.Tests
                 P038Peer a = Peer(relay.Port, 1);
                 a.Connect(Guid.NewGuid());
                 Assert.True(a.WaitConnected(20000));
-                Guid absent = Guid.NewGuid();
+                Guid absent = Guid.NewGuid(), other = Guid.NewGuid();
                 Assert.True(a.Send(absent, "anyone?"));
-                Assert.True(a.WaitNotAvailable(absent, 5000));
+                Assert.True(a.Send(other, "a longer second frame"));
+                Assert.Equal("anyone?", a.WaitNotAvailable(absent, 5000));
+                Assert.Equal("a longer second frame", a.WaitNotAvailable(other, 5000));
+            }
+            finally { relay.Stop(); }
+        }
+
+        [Fact]
+        public void AcceptanceBeforeConnectsStateChange_KeepsTheStream()
+        {
+            RelayService.Relay relay = new RelayService.Relay(IPAddress.Loopback, 0, RelayService.Relay.DefaultCertificate());
+            relay.Start();
+            try
+            {
+                P038Peer a = Peer(relay.Port, 1);
+                a.Connect(Guid.NewGuid());
+                Assert.True(a.WaitConnected(20000));
+                Assert.Equal(0, a.ReceiveErrorsWhenAcceptedFirst());
             }
             finally { relay.Stop(); }
         }
