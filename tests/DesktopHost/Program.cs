@@ -719,6 +719,29 @@ namespace ZalreTix.Tests
                 Find<Button>(config, "OKBtn").PerformClick();
                 seen.Add("OK " + config.IsDisposed);
             }
+            if (scenario == "notifcancel")
+            {
+                // the notification page's "disable all": Cancel leaves the setting, OK writes it
+                Func<Form> page = () =>
+                {
+                    srv.ShowNotificationConfiguration();
+                    return Application.OpenForms.Cast().First(f => f is ZalreTix1_1.Configuration.SEConfiguration);
+                };
+                Form config = page();
+                Find<CheckBox>(config, "disableAllCB").Checked = true;
+                Find<Button>(config, "CancelBtn").PerformClick();
+                seen.Add("cancel " + config.IsDisposed + " enabled " + srv.NotificationsEnabled);
+                config = page();
+                seen.Add("reopened " + Find<CheckBox>(config, "disableAllCB").Checked);
+                Find<CheckBox>(config, "disableAllCB").Checked = true;
+                Find<Button>(config, "OKBtn").PerformClick();
+                seen.Add("OK " + config.IsDisposed + " enabled " + srv.NotificationsEnabled);
+                config = page();
+                Find<CheckBox>(config, "disableAllCB").Checked = false;
+                seen.Add("unchecked boxes " + Find<TreeView>(config, null).CheckBoxes);
+                Find<Button>(config, "CancelBtn").PerformClick();
+                seen.Add("cancel enabled " + srv.NotificationsEnabled);
+            }
         }
 
         /// <summary>

@@ -87,6 +87,13 @@ namespace ZalreTix.Tests
             Assert.Equal("window True True|open SEConfiguration|open NotificationLoggerForm|OK True", Run("settings"));
         }
 
+        [Fact]
+        public void NotificationPage_DisableAll_CancelLeavesTheSetting_OKWritesIt()
+        {
+            Assert.Equal("cancel True enabled True|reopened False|OK True enabled False|unchecked boxes True|cancel enabled False",
+                Run("notifcancel"));
+        }
+
         // the scenarios below start as the program does behind its checks (SESrv's own start): the
         // search index, the notifier and the tray's state are there
 

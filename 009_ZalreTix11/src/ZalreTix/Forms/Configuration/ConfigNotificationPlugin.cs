@@ -77,7 +77,7 @@ namespace ZalreTix.Forms.Configuration
 
         public void BuildNotificationTree()
         {
-            treeNotifications.CheckBoxes = SESrv.Instance.NotificationsEnabled;
+            treeNotifications.CheckBoxes = !disableAllCB.Checked;
 
             treeNotifications.Nodes.Clear();
             treeNotifications.Nodes.Add(new TaskBarNotifier.SyncTreeNode(LocalizedString.Get("Title.General")));
@@ -359,21 +359,17 @@ namespace ZalreTix.Forms.Configuration
         private void disableAllCB_CheckedChanged(object sender, EventArgs e)
         {
             // Checking CheckBoxes keeps each branch from running again when the tree already
-            // matches the box.
+            // matches the box. The setting itself is written by Save (AcceptBtn_Click), so Cancel
+            // leaves it as it was.
             if (disableAllCB.Checked && treeNotifications.CheckBoxes)
             {
                 treeNotifications.CheckBoxes = false;
-                if (SESrv.Instance.NotificationsEnabled)
-                    SESrv.Instance.NotificationsEnabled = false;
 
                 if (treeNotifications.Nodes.Count > 0)
                     treeNotifications.Nodes[0].Expand();
             }
             else if (!disableAllCB.Checked && !treeNotifications.CheckBoxes)
             {
-                if (!SESrv.Instance.NotificationsEnabled)
-                    SESrv.Instance.NotificationsEnabled = true;
-
                 // The tree is rebuilt and refilled because turning CheckBoxes back on needs the
                 // check states set again.
                 BuildNotificationTree();
