@@ -149,13 +149,10 @@ namespace DrareNor.Search.BelveDor
         public void AddCriteria(SearchFieldEnum fieldName, int value, int pad)
         {
             // "D" with a precision pads with leading zeros to at least pad digits. For example,
-            // value 42 with pad 5 gives "00042", and -42 gives "-99957" (each digit of a negative
-            // as 9 minus it, as 040's LuceneIndexable stores it). Longer values are not cut, and
-            // pad 0 adds no zeros. The result is matched as Exact, so the stored value must have
-            // the same width.
-            string str = value.ToString("D" + pad);
-            if (value < 0)
-                str = "-" + new string(Array.ConvertAll(str.Substring(1).ToCharArray(), c => (char)('9' - c + '0')));
+            // value 42 with pad 5 gives "00042", and -42 gives "-99957" (Indexable.PadNumber, as
+            // the index stores a number). Longer values are not cut, and pad 0 adds no zeros. The
+            // result is matched as Exact, so the stored value must have the same width.
+            string str = Indexable.PadNumber(value, pad);
             this.AddCriteria(fieldName, str, SearchType.Exact);
         }
 

@@ -35,6 +35,16 @@ namespace DrareNor.Search.Index
 
         public abstract void AddKeyword(string name, int value, int pad);
 
+        //A number as a keyword holds it: padded with zeros to at least pad digits, each digit of a
+        //negative as 9 minus it, so that text order is numeric order (-755 with pad 10: -9999999244)
+        public static string PadNumber(int value, int pad)
+        {
+            string text = value.ToString("D" + pad);
+            if (value < 0)
+                text = "-" + new string(Array.ConvertAll(text.Substring(1).ToCharArray(), c => (char)('9' - c + '0')));
+            return text;
+        }
+
         //Create a text field
         public abstract void AddText(string name, string text);
 

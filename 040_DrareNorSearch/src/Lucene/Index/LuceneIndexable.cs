@@ -57,10 +57,8 @@ namespace DrareNor.Search.Lucene.Index
         {
             // The pad is a minimum width and never truncates: 42 with pad 5 gives 00042, while
             // 123456 with pad 3 stays 123456.
-            string text = value.ToString("D" + pad);
-            if (value < 0)
-                text = "-" + new string(Array.ConvertAll(text.Substring(1).ToCharArray(), c => (char)('9' - c + '0')));
-            m_fields.Add(new LuceneField(FieldHelper.Keyword(name, text)));
+            m_fields.Add(new LuceneField(FieldHelper.Keyword(name,
+                PadNumber(value, pad))));
         }
 
         //Text field

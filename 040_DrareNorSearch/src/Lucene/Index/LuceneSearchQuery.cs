@@ -153,13 +153,9 @@ namespace DrareNor.Search.Lucene.Index
     public void AddCriteria(string name, int begin, int end , int pad, bool include)
     {
       // Zero-padding keeps text order equal to numeric order, e.g. 42 with pad 5 gives "00042";
-      // a negative is written as LuceneIndexable stores it, each digit as 9 minus it.
-      string s_begin = begin.ToString("D" + pad);
-      string s_end = end.ToString("D" + pad);
-      if (begin < 0)
-        s_begin = "-" + new string(Array.ConvertAll(s_begin.Substring(1).ToCharArray(), c => (char)('9' - c + '0')));
-      if (end < 0)
-        s_end = "-" + new string(Array.ConvertAll(s_end.Substring(1).ToCharArray(), c => (char)('9' - c + '0')));
+      // the bounds are written as the index stores a number (Indexable.PadNumber).
+      string s_begin = Indexable.PadNumber(begin, pad);
+      string s_end = Indexable.PadNumber(end, pad);
 
       AddCriteria(name, s_begin, s_end, include);
     }
