@@ -181,7 +181,7 @@ namespace ZalreTix.Tests
         }
 
         [Fact]
-        public void FrameForAnAbsentPeerComesBackAsNotAvailable()
+        public void FrameForAnAbsentPeerComesBackAsNotAvailable_AcceptanceBeforeConnectsStateChangeKeepsTheStream()
         {
             RelayService.Relay relay = new RelayService.Relay(IPAddress.Loopback, 0, RelayService.Relay.DefaultCertificate());
             relay.Start();
@@ -195,20 +195,6 @@ namespace ZalreTix.Tests
                 Assert.True(a.Send(other, "a longer second frame"));
                 Assert.Equal("anyone?", a.WaitNotAvailable(absent, 5000));
                 Assert.Equal("a longer second frame", a.WaitNotAvailable(other, 5000));
-            }
-            finally { relay.Stop(); }
-        }
-
-        [Fact]
-        public void AcceptanceBeforeConnectsStateChange_KeepsTheStream()
-        {
-            RelayService.Relay relay = new RelayService.Relay(IPAddress.Loopback, 0, RelayService.Relay.DefaultCertificate());
-            relay.Start();
-            try
-            {
-                P038Peer a = Peer(relay.Port, 1);
-                a.Connect(Guid.NewGuid());
-                Assert.True(a.WaitConnected(20000));
                 Assert.Equal(0, a.ReceiveErrorsWhenAcceptedFirst());
             }
             finally { relay.Stop(); }
