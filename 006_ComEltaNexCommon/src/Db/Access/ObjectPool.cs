@@ -278,11 +278,13 @@ namespace Com.EltaNex.Common.Db.Access
             lock (_syncLock)
             {
 
-                if (aTime == null)
-                    return;
-
-                aTime.Enabled = false;
-                aTime = null;
+                // The timer is made once, by the singleton's constructor: a later Dispose (after
+                // FreeResources and InitDBLayer again) still empties the pool of the old connections.
+                if (aTime != null)
+                {
+                    aTime.Enabled = false;
+                    aTime = null;
+                }
 
                 // Remove all objects in the unlocked pool.
                 try
