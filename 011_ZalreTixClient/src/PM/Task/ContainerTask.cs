@@ -257,6 +257,9 @@ namespace ZalreTix.Client.PM.Task
                 if (null != taskParameters)
                     task.InputParameters.AddRange(taskParameters);
 
+                // Cleared before the child starts: its completion, on its own thread, may come
+                // before Start returns, and must then advance to the next child.
+                initialStart = false;
                 task.Start(); // start task
                 #endregion
             }
